@@ -1,0 +1,40 @@
+using UnityEngine;
+
+/// <summary>
+/// Placement for walls, which also records each wall on its GridObjectWall.
+/// </summary>
+public class BuildingWallPlacement : PlacementBase {
+
+    GridObjectWall gridWall;
+
+    public bool wall_X_Aligned = true;
+
+    // Use this for initialization
+    void Start () {
+
+        // Filled before Place is called, since placing may use the doors.
+        poiDoors = GetComponentsInChildren<BuildingDoor>();
+        gridWall = GetComponent<GridObjectWall>();
+
+        if (placeOnStartUp)
+        {
+            Place();
+        }
+    }
+
+    public override void UseBlockedLocationsAndPlace()
+    {
+        ObjectPlacer.BlockAndPlaceWall(gameObject, locationsToBlock, attackLocations, attackType, height);
+        BuildingWall wall = new BuildingWall();
+        // The same list is shared, not copied, so later changes to locationsToBlock show up in the
+        // wall as well.
+        wall.locations = locationsToBlock;
+        wall.identifier = gameObject;
+        gridWall.Walls.Add(wall);
+    }
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+}

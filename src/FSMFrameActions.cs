@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members yet.
+/// </summary>
+public class FSMFrameActions 
+{
+	
+	
+	
+	
+}

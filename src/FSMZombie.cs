@@ -1,0 +1,40 @@
+using UnityEngine;
+
+/// <summary>
+/// Each frame the current state first chooses a transition with Reason, then acts with Act. Here
+/// the zombie object is passed as the player argument and this object as the npc.
+/// </summary>
+public class FSMZombie : MonoBehaviour, IFSMSystem 
+{
+	public GameObject zombie;
+	FSMSystem fsm;
+	
+	public void SetTransition(Transition t) 
+	{ 
+		// fsm is created only in MakeFSM, and MakeFSM is currently empty.
+		fsm.PerformTransition(t); 
+	}
+	
+	public void TransitionBack()
+	{
+        
+	}
+	
+	// Use this for initialization
+	void Start () 
+	{
+		MakeFSM();
+	}
+	
+	// Update is called once per frame
+	void Update () 
+	{
+		fsm.CurrentState.Reason(zombie, gameObject);
+		fsm.CurrentState.Act(zombie, gameObject);
+    }
+	
+	void MakeFSM()
+	{
+        
+	}
+}

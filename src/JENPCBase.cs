@@ -1,0 +1,152 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+using Assets.Scripts.System.Common.JERecyclePool;
+
+/// <summary>
+/// Runs conditions each frame, queues reactions and drives the current action.
+/// </summary>
+public class JENPCBase : JEResetableMonoObject
+{
+   
+
+    public IJEMovement movementSystem;
+    public Globals.TargetType typeOfObject;
+    public JEHealth health;
+
+    public delegate void TargetNotification();
+
+    public TargetNotification OnDestinationReached;
+    public TargetNotification OnDestinationFailed;
+
+    private BetterList<JENPCAction> _actions = new BetterList<JENPCAction>();
+
+    public JENPCAction currentAction;
+
+    public List<JEConditionHolder> conditions = new List<JEConditionHolder>();
+    public List<JENPCAction> defaultAction;
+
+    public BetterList<Vector3> requestedDestinations = new BetterList<Vector3>();
+    public BetterList<Vector3> previousLocations = new BetterList<Vector3>();
+
+    public Vector3 currentDestination;
+    public bool hasHealth
+    {
+        get { return health != null; }
+    }
+
+    void Start()
+    {
+        if (health != null)
+        {
+            health.npc = this;
+        }
+        // movementSystem must be assigned before Start.
+        movementSystem.GoalReachedEvent += OnGoalReached;
+        movementSystem.GoalNotReachedEvent += OnGoalNotReached;
+
+        // Registers with the grid so others can find it; OnDisable removes it.
+        GridManager.AddObject(this.typeOfObject, gameObject);
+    }
+
+    void OnDisable()
+    {
+        GridManager.RemoveObject(this.typeOfObject, gameObject);
+    }
+
+    private void OnGoalReached()
+    {
+        if (currentAction != null)
+        {
+            currentAction.OnGoalReached();
+        }
+    }
+
+    private void OnGoalNotReached()
+    {
+        if (currentAction != null)
+        {
+            currentAction.OnGoalNotReached();
+        }
+    }
+
+    private int currentDefault;
+    /// <summary>
+    /// Cycles through defaultAction in order; an empty list throws.
+    /// </summary>
+    private JENPCAction SetNextDefaultAction()
+    {
+        if (currentDefault >= defaultAction.Count)
+        {
+            currentDefault = 0;
+        }
+        JENPCAction action = defaultAction[currentDefault];
+        currentDefault++;
+        return action;
+    }
+
+    void Update()
+    {
+
+
+        foreach (JEConditionHolder reaction in conditions)
+        {
+            if (reaction.Evaluate(this))
+            {
+                // A reaction already queued or running is not added twice.
+                if (!_actions.Contains(reaction.reaction) && currentAction != reaction.reaction)
+                {
+                    // Newest reaction goes to the front of the queue.
+                    _actions.Insert(0, reaction.reaction);
+                    if (currentAction != null && currentAction.RequestChangeAction(this))
+                    {
+                        currentAction.ActionRemoved();
+                        currentAction = null;
+                    }
+                    // Stops at the first newly queued reaction, so later holders skip their info
+                    // update this frame.
+                    break;
+                }
+            }
+            if (reaction.reaction != null)
+            {
+                reaction.reaction.ReactionInfoUpdated(this, reaction.combinedInfo);
+            }
+        }
+
+        // Falls back to the queue, then to defaults.
+        if (currentAction == null)
+        {
+            SetNextAction();
+        }
+
+        if (!currentAction.Completed(this))
+        {
+            currentAction.Execute(this);
+        }
+        else
+        {
+            currentAction.ActionRemoved();
+            SetNextAction();
+        }
+    }
+
+    private void SetNextAction()
+    {
+        if (_actions.size > 0)
+        {
+            currentAction = _actions[0];
+            _actions.RemoveAt(0);
+        }
+        else
+        {
+            currentAction = SetNextDefaultAction();
+        }
+
+        currentAction.ActionSet();
+    }
+
+    public override void Reset()
+    {
+    }
+}

@@ -1,0 +1,133 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// Picks a target from the grid, then delegates to followTarget.
+/// </summary>
+public class JENPCFindTargetAction : JENPCAction
+{
+    public JENPCFollowTargetAction followTarget;
+
+    public List<Globals.TargetGroup> targetGroup = new List<Globals.TargetGroup>();
+    
+    private int targetTypesCombined;
+
+    private bool initialized;
+    private BetterList<GridManager.SphereObject> targets = new BetterList<GridManager.SphereObject>();
+    
+    private GridManager.SphereObject currentTarget;
+
+    public List<GridManager.SphereObject> currentTargets = new List<GridManager.SphereObject>();
+
+    private Vector3 targetGoal = Vector3.zero;
+
+    private bool goalSet;
+
+    private JEReactionInfo info = new JEReactionInfo();
+
+    public override void OnGoalReached()
+    {
+        followTarget.OnGoalReached();
+    }
+
+    public override void OnGoalNotReached()
+    {
+        followTarget.OnGoalNotReached();
+    }
+
+    public void TargetRemoved()
+    {
+        if (currentTarget == null)
+        {
+            return;
+        }
+        currentTarget.OnRemoval -= TargetRemoved;
+        currentTarget = null;
+    }
+
+    public override bool Execute(JENPCBase npc)
+    {
+        if (!initialized)
+        {
+            Init();
+        }
+
+        if (currentTarget == null)
+        {
+            targets = new BetterList<GridManager.SphereObject>();
+            GridManager.BetterTargets(targetTypesCombined, targets);
+            int nbr = 0;
+            // With MaxValue every target passes, so the last one scanned ends up first.
+            float distanceSQR = float.MaxValue;
+            currentTargets.Clear();
+            foreach (GridManager.SphereObject o in targets)
+            {
+                if (o.gameObject == npc.gameObject)
+                {
+                    continue;
+                }
+                if (Vector3.SqrMagnitude(npc.gameObject.transform.position - o.gameObject.transform.position) <= distanceSQR)
+                {
+                    currentTargets.Insert(0, o);
+                    nbr++;
+                }
+            }
+
+            // Throws when no target other than itself exists.
+            currentTarget = currentTargets[0];
+            currentTarget.OnRemoval += TargetRemoved;
+            if (info.targets.size <= 0 || info.targets[0].gameObject != currentTarget.gameObject)
+            {
+                info.targets.Clear();
+                info.targets.Add(currentTarget.gameObject);
+            }
+            // Empty override, so followTarget never gets this info here.
+            ReactionInfoUpdated(npc, info);
+        }
+        else
+        {
+            return followTarget.Execute(npc);
+        }
+        return false;
+    }
+
+    private void Init()
+    {
+        List<Globals.TargetType> types = new List<Globals.TargetType>();
+        foreach (Globals.TargetGroup group in targetGroup)
+        {
+            types.Add(group.targetType);
+        }
+        targetTypesCombined = Globals.SetupBits(types.ToArray());
+        initialized = true;
+    }
+
+    public override bool Completed(JENPCBase npc)
+    {
+        return followTarget.Completed(npc);
+    }
+
+    /// <summary>
+    /// Clears the previous target so a fresh search runs.
+    /// </summary>
+    public override void ActionSet()
+    {
+        TargetRemoved();
+        
+        followTarget.ActionSet();
+    }
+
+    public override void ActionRemoved()
+    {
+        followTarget.ActionRemoved();
+    }
+
+    public override void ReactionInfoUpdated(JENPCBase npc, JEReactionInfo info)
+    {
+    }
+
+    public override bool RequestChangeAction(JENPCBase npc)
+    {
+        return true;
+    }
+}

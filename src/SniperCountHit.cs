@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Carries no behaviour; attaching it has no effect.
+/// </summary>
+public class SniperCountHit : MonoBehaviour
+{
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class rotateSpine : MonoBehaviour {
+
+	// Use this for initialization
+	void Start () {
+
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		gameObject.transform.rotation.eulerAngles.Set(284f, -372f,-345f);	
+	}
+	void LateUpdate(){
+		gameObject.transform.rotation.eulerAngles.Set(284f, -372f,-345f);		
+	}
+}
