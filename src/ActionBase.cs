@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Assets.Scripts.Base;
-using Assets.Scripts.System.Common.JERecyclePool;
+using static Assets.Scripts.System.Common.JERecyclePool;
 
 public class ActionBase : JEResetableMonoObject
 {
@@ -10,6 +10,7 @@ public class ActionBase : JEResetableMonoObject
 	
 	public enum ActiveState
 	{
+		None,
 		Standing,
 		Crouching,
 		Crawling

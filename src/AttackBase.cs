@@ -581,7 +581,7 @@ public class AttackBase : WalkBase, IAttacker
         // drop twice per frame.
         lastAttackTime -= Time.deltaTime;
 
-        float targetDistanceSqr = (position - position2).SqrMagnitude();
+        float targetDistanceSqr = (position - position2).sqrMagnitude;
         bool rangeToTarget = targetDistanceSqr <= attackRange * attackRange;
         if (overrideRange)
         {
@@ -631,7 +631,7 @@ public class AttackBase : WalkBase, IAttacker
                     eatSound[UnityEngine.Random.Range(0, eatSound.Length)].PlayClip();
                 }
 
-                if (targetLocation.AttackType == ActionBase.AttackLocation.RequireAttackType.Attack && attackSound != null && attackSound.Length > 0)
+                if (targetLocation.AttackType == ActionBase.AttackLocation.RequireAttackType.Normal && attackSound != null && attackSound.Length > 0)
                 {
                     attackSound[UnityEngine.Random.Range(0, attackSound.Length)].PlayClip();
                 }
@@ -646,7 +646,7 @@ public class AttackBase : WalkBase, IAttacker
                 {
                     ownActions.TransitionManager.TransitionToState(Assets.Scripts.Base.AnimationTransition.Transitions.Idle, false, true);
                 }
-                else if(targetLocation.AttackType == ActionBase.AttackLocation.RequireAttackType.Attack)
+                else if(targetLocation.AttackType == ActionBase.AttackLocation.RequireAttackType.Normal)
                 {
                     ownActions.TransitionManager.TransitionToState(Assets.Scripts.Base.AnimationTransition.Transitions.Attack, false, true);
                 }

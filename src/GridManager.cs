@@ -124,7 +124,7 @@ public class GridManager
 	/// The target type is set on the object's actions before it is listed, so code reacting to the
 	/// new entry already sees the type.
 	/// </summary>
-	public static void AddObject ( Globals.TargetType type, GameObject obj, float sizeRadius )
+	public static void AddObject ( Globals.TargetType type, GameObject obj, float sizeRadius = 0f )
 	{
 		// Set the target type on any actions.
 		ActionBase actions;

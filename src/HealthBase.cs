@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Assets.Scripts.Health;
 using Assets.Scripts.Base;
-using Assets.Scripts.System.Common.JERecyclePool;
+using static Assets.Scripts.System.Common.JERecyclePool;
 using System.Linq;
 
 

@@ -76,7 +76,7 @@ public class HealthZoneDamage
     /// </summary>
     public void SetCurrentActiveState(ActionBase.ActiveState state, HumanHealthZones hz)
     {
-        if (state != ActionBase.ActiveState.none && hz != null)
+        if (state != ActionBase.ActiveState.None && hz != null)
         {
             List<AnimationClip> list = hz.stateSpecificDeath[(int)state];
             if (list.Count > 0)

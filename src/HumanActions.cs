@@ -14,8 +14,8 @@ public class HumanActions : ActionBase
     // Set which POIs this human interacts with and its attack locations.
     private void Start()
     {
-        interactsWithPOITypes |= (int)POIType.Ammo;
-        interactsWithPOITypes |= (int)POIType.Health;
+        interactsWithPOITypes |= (int)Globals.POIType.Ammo;
+        interactsWithPOITypes |= (int)Globals.POIType.Health;
 
         // Set our Human Specific Stuff.
         humanAttack = (HumanAttack)gameObject.GetComponent<HumanAttack>();

@@ -1,4 +1,5 @@
 using Assets.Scripts.System.Common;
+using Assets.Scripts.System.Security;
 using UnityEngine;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.System.Debug;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using Debug = UnityEngine.Debug;

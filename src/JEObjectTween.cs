@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
-using Assets.Scripts.System.Common.JERecyclePool;
+using static Assets.Scripts.System.Common.JERecyclePool;
 /// <summary>
 /// A very simple example script of fading out game objects
 /// based on elapsed time.  This is not an animation tutorial.

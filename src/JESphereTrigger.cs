@@ -117,7 +117,7 @@ public class JESphereTrigger : MonoBehaviour
             }
 
             if (material != null && Globals.AffectedMaterial(affectedMaterials, material.material))
-                material.SetState(triggerActionOnInteraction);
+                material.SetState(triggerActionOnInteraction, true);
         }
     }
 

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using SniperWeapon;
+using static SniperWeapon;
 using Assets.Scripts.System.Common;
 
 /// <summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SniperWeapon;
+using static SniperWeapon;
 
 /// <summary>
 /// Drives melee animations: charging while the button is held, a release clip after letting go,

@@ -51,7 +51,7 @@ public class PlacementBase : MonoBehaviour {
     /// Returns false only when attack squares fail validation and forcePlacement is off; then
     /// nothing is activated or blocked.
     /// </summary>
-    public bool Place(bool requireLight, Vector3? usePosition = null)
+    public bool Place(bool requireLight = false, Vector3? usePosition = null)
     {
         poiDoors = GetComponentsInChildren<BuildingDoor>(true);
         Vector3 attackPosition;

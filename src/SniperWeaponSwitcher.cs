@@ -49,7 +49,7 @@ public class SniperWeaponSwitcher : MonoBehaviour
         for (int i = 0; i < weaponSlotsUsed.Length; i++)
         {
             JEHUDWeaponSlot slot = weaponSlotsUsed[i];
-            if (slot == null || slot.autoBoundWeapon == ExternBoundWeapon.NONE)
+            if (slot == null || slot.autoBoundWeapon == GlobalStatistics.JEWeapon.Weapons.None)
                 continue;
 
             slot.WeaponSlotBind();
@@ -101,7 +101,7 @@ public class SniperWeaponSwitcher : MonoBehaviour
             for (int i = 0; i < weaponSlotsUsed.Length; i++)
             {
                 JEHUDWeaponSlot slot = weaponSlotsUsed[i];
-                if (slot == null || slot.autoBoundWeapon == ExternBoundWeapon.NONE || slot.autoBoundWeaponObject == null || SniperScope.instance.useTouch)
+                if (slot == null || slot.autoBoundWeapon == GlobalStatistics.JEWeapon.Weapons.None || slot.autoBoundWeaponObject == null || SniperScope.instance.useTouch)
                     continue;
 
                 if (i < 2)
@@ -223,7 +223,7 @@ public class SniperWeaponSwitcher : MonoBehaviour
                     fireButtonHidden.Trigger();
 
                     if (weaponSlotsUsed[2] != null && weaponSlotsUsed[2].autoBoundWeaponObject != null
-                        && weaponSlotsUsed[2].autoBoundWeapon != ExternBoundWeapon.NONE
+                        && weaponSlotsUsed[2].autoBoundWeapon != GlobalStatistics.JEWeapon.Weapons.None
                         && GlobalStatistics.guiBinderWeapons.TryGetValue(weaponSlotsUsed[2].autoBoundWeapon, out myWeapon)
                         && myWeapon != null)
                     {
@@ -250,7 +250,7 @@ public class SniperWeaponSwitcher : MonoBehaviour
     /// </summary>
     private void ResetStatus(int i)
     {
-        if (weaponSlotsUsed[i].autoBoundWeapon == ExternBoundWeapon.NONE || weaponSlotsUsed[i].autoBoundWeaponObject == null)
+        if (weaponSlotsUsed[i].autoBoundWeapon == GlobalStatistics.JEWeapon.Weapons.None || weaponSlotsUsed[i].autoBoundWeaponObject == null)
             return;
 
         SniperWeapon myWeapon;

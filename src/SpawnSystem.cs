@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Sniper;
-using Assets.Scripts.System.Common.JERecyclePool;
+using static Assets.Scripts.System.Common.JERecyclePool;
+using Assets.Scripts.System.Common;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,5 @@
 using Assets.Scripts.Algorithm;
-using Assets.Scripts.System.Common.JERecyclePool;
+using static Assets.Scripts.System.Common.JERecyclePool;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -383,7 +383,7 @@ public class WalkBase : JEResetableMonoObject
 		return true;
 	}
 
-	public bool SetPath(Vector3 from, Vector3 to, ActionBase actions, bool unblock = true, bool linearPath = false, bool justSetGoal = false)
+	public bool SetPath(Vector3 from, Vector3 to, ActionBase actions = null, bool unblock = true, bool linearPath = false, bool justSetGoal = false)
 	{
 		this.path.Clear();
 		if (justSetGoal)
@@ -857,7 +857,7 @@ public class WalkBase : JEResetableMonoObject
 		}
 	}
 
-	public void UpdatePath(Transform transformBase, float walkSpeed, GameObject target)
+	public void UpdatePath(Transform transformBase, float walkSpeed, GameObject target = null)
 	{
 		try
 		{

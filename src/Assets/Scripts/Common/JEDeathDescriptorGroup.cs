@@ -192,7 +192,7 @@ public class JEGridAreaCalculator
 
                 // Only inside placements feed placement and blocked squares. Other area types add
                 // to attack locations only, and their blocked squares are dropped.
-                if (placements[i].areaType == PlacementByObjects.AreaType.AreaPlacementInside)
+                if (placements[i].areaType == Globals.BlockAreaType.AreaPlacementInside)
                 {
                     placementLocations.AddRange(area.CoveredPositions);
                     blockedLocationsNeeded.AddRange(area.BlockedPositions);

@@ -56,7 +56,7 @@ namespace Assets.Scripts.Health
 			//find the topparent
 			obj = Globals.GetTopParent(obj);
 
-			var ontrigger = new System.Collections.Generic.List<OnTriggerInteraction>();
+			var ontrigger = new global::System.Collections.Generic.List<OnTriggerInteraction>();
 
 			// Components on the top object are returned by both calls, so they may get OnTrigger
 			// twice.

@@ -1,0 +1,6 @@
+// The ids of the FSM states; NullState stands for "no state" (a transition with no target).
+public enum StateID
+{
+    NullState = 0,
+    Attacking,
+}
