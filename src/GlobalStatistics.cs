@@ -213,9 +213,12 @@ public static class GlobalStatistics
     }
 
     // Records the kill for this game (also under TargetType None, so None looks up every kill),
-    // adds one to its stored count and gives the experience manager's xp for it.
+    // adds one to its stored count and gives the experience manager's xp for it. A DontRegister
+    // death (an object removed, not killed) is not recorded.
     public static void RegisterDeath(DeathDescriptor death)
     {
+        if (death._dt == Globals.DeathType.DontRegister)
+            return;
         AllDeathDescriptors.Add(death);
         DeathDescGroup.AddDescriptor(death, death._tt, death._tet, death._dt);
         if (death._tt != Globals.TargetType.None)
