@@ -42,6 +42,11 @@ namespace UnityEngine
             objects.Clear(); pendingDestroy.Clear(); coroutines.Clear(); invokes.Clear(); loads.Clear(); scenes.Clear();
             Log.Clear(); OpenedUrls.Clear(); Exceptions = Errors = 0; QuitRequested = false;
             Time.Reset();
+            FrameTime = 0.02f;
+            Screen.SetResolution(1280, 720, true);
+            Cursor.visible = true;
+            RenderSettings.fog = false;
+            QualitySettings.lodBias = 1f;
             Input.Clear();
             Physics.EngineReset();
             Application.loadedLevel = -1; Application.loadedLevelName = "";
