@@ -45,5 +45,9 @@ public class JEAtlasSwitcher : MonoBehaviour
 
     public void Run()
     {
+        foreach (AtlasRef change in atlasChanges)
+        {
+            change.CurrentAtlas.replacement = change.ReplacementAtlas;
+        }
     }
 }

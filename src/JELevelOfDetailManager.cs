@@ -43,16 +43,18 @@ public class JELevelOfDetailManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Ultra 1.5, High 1.0, Medium 0.5, Low 0.1 for the LOD bias; Medium and Low also turn fog off,
-    /// and no level turns it back on here.
+    /// Ultra 1.5, High 1.0, Medium 0.5, Low 0.1 for the LOD bias; Ultra and High turn fog on,
+    /// Medium and Low turn it off.
     /// </summary>
     public static void Activate(JELevelOfDetailObject.LODLevels details) {
         switch (details) {
             case JELevelOfDetailObject.LODLevels.Ultra:
                 QualitySettings.lodBias = 1.5f;
+                RenderSettings.fog = true;
                 break;
             case JELevelOfDetailObject.LODLevels.High:
                 QualitySettings.lodBias = 1.0f;
+                RenderSettings.fog = true;
                 break;
             case JELevelOfDetailObject.LODLevels.Medium:
                 QualitySettings.lodBias = 0.5f;
@@ -159,7 +161,7 @@ public class JELevelOfDetailManager : MonoBehaviour {
         // A stored value of 4 or more is out of range and gives the default instead; a negative
         // value is not caught here.
         if (level < allValues.Length) {
-            Debug.Log("JELevelOfDetailManager changed to last detail setting " + defaultLOD.ToString());
+            Debug.Log("JELevelOfDetailManager changed to last detail setting " + allValues.GetValue(level));
 			return (JELevelOfDetailObject.LODLevels) allValues.GetValue(level);
         }
 		return defaultLOD;

@@ -8,11 +8,17 @@ public class JEOpenWebLink : MonoBehaviour
 	public string wpLink = "www.studio.example";
 	// Use this for initialization
 	void Start () {
-		// The handler is empty, so the button has no effect.
 		activationButton.OnFullButtonClick += NotificationStatus;
 	}
 
     public void NotificationStatus(ButtonClicked sender, bool Clicked)
     {
+#if UNITY_IPHONE
+        Application.OpenURL(iosLink);
+#elif UNITY_WP8
+        Application.OpenURL(wpLink);
+#else
+        Application.OpenURL(link);
+#endif
     }
 }

@@ -34,6 +34,7 @@ public class JESwapInputControls : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
+        changeMode.OnFullButtonClick += ChangeMode;
 	}
 	
 	// Update is called once per frame

@@ -9,9 +9,9 @@ public class rotateSpine : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		gameObject.transform.rotation.eulerAngles.Set(284f, -372f,-345f);	
+		gameObject.transform.eulerAngles = new Vector3(284f, -372f,-345f);	
 	}
 	void LateUpdate(){
-		gameObject.transform.rotation.eulerAngles.Set(284f, -372f,-345f);		
+		gameObject.transform.eulerAngles = new Vector3(284f, -372f,-345f);		
 	}
 }

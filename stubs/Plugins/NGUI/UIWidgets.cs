@@ -27,8 +27,10 @@ public class UISprite : UIWidget
 {
 }
 
+// A reference atlas: while replacement is set, the sprites that use it draw from the replacement.
 public class UIAtlas : MonoBehaviour
 {
+    public UIAtlas replacement;
 }
 
 public class UIFont : MonoBehaviour

@@ -179,8 +179,21 @@ namespace Assets.Scripts.System.Common
         /// </summary>
         public static void ExcludeFromRecycle(GameObject createdObject)
         {
-            JERecyclePool target = JERecyclePool.CreateRecyclePool(createdObject);
+            JERecyclePool target = JERecyclePool.PoolOf(createdObject);
             target.ModifiyExclusionStatus(createdObject, true);
+        }
+
+        /// <summary>
+        /// Pools are keyed by prefab, so an instance is looked up among the active objects; one no
+        /// pool holds gets a pool of its own, as a prefab would.
+        /// </summary>
+        static JERecyclePool PoolOf(GameObject createdObject)
+        {
+            foreach (JERecyclePool pool in _globalPools.Values)
+                for (int i = 0; i < pool.activeList.size; i++)
+                    if (pool.activeList[i].GameObject == createdObject)
+                        return pool;
+            return JERecyclePool.CreateRecyclePool(createdObject);
         }
 
         public void ModifiyExclusionStatus(GameObject obj, bool newState)
@@ -197,7 +210,7 @@ namespace Assets.Scripts.System.Common
 
         public static void IncludeInRecycle(GameObject createdObject)
         {
-            JERecyclePool target = JERecyclePool.CreateRecyclePool(createdObject);
+            JERecyclePool target = JERecyclePool.PoolOf(createdObject);
             target.ModifiyExclusionStatus(createdObject, false);
         }
 
@@ -298,7 +311,7 @@ namespace Assets.Scripts.System.Common
 
         public static void DestroyOnPool(GameObject obj)
         {
-            JERecyclePool createPool = JERecyclePool.CreateRecyclePool(obj);
+            JERecyclePool createPool = JERecyclePool.PoolOf(obj);
             createPool.Destroy(obj);
         }
 

@@ -1,0 +1,373 @@
+using System;
+using System.Linq;
+using System.Reflection.Emit;
+using Assets.Scripts.System.Security;
+using UnityEngine;
+using Xunit;
+
+public class CoreServicesTests : GameTest
+{
+    public CoreServicesTests()
+    {
+        RerunStaticInitializers();
+    }
+
+    // GameTest's TypeInitializer.Invoke leaves the statics at their defaults on this runtime (the
+    // type initializer does not run again), so the game's static initializers are called here.
+    internal static void RerunStaticInitializers()
+    {
+        foreach (Type t in typeof(JEStartFirst).Assembly.GetTypes().Concat(typeof(AdMobPlugin).Assembly.GetTypes()))
+        {
+            if (t.IsGenericTypeDefinition || t.TypeInitializer == null) continue;
+            var call = new DynamicMethod("cctor", null, Type.EmptyTypes, t.Module, true);
+            ILGenerator il = call.GetILGenerator();
+            il.Emit(OpCodes.Call, t.TypeInitializer);
+            il.Emit(OpCodes.Ret);
+            call.Invoke(null, null);
+        }
+    }
+
+    public override void Dispose()
+    {
+        UnityHost.FrameTime = 0.02f;
+        Screen.SetResolution(1280, 720, true);
+        Cursor.visible = true;
+        base.Dispose();
+    }
+
+    // A component on an object that wakes only after its fields are set, as a scene loads it.
+    static T Build<T>(string name, Action<T> set) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        T c = go.AddComponent<T>();
+        set(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    static ButtonClicked KeyButton(KeyCode key)
+    {
+        var button = new GameObject("Button " + key).AddComponent<ButtonClicked>();
+        button.clickTrigger = key;
+        return button;
+    }
+
+    static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Run(1);
+        Input.SetKey(key, false);
+        Run(1);
+    }
+
+    static OnTriggerInteraction Shows(GameObject target)
+    {
+        target.SetActive(false);
+        return Build<OnTriggerInteraction>("Show " + target.name, t => t.activate = new UnityEngine.Object[] { target });
+    }
+
+    static JESoundClip Music(string name, float length)
+    {
+        var go = new GameObject(name);
+        var source = go.AddComponent<AudioSource>();
+        source.clip = new AudioClip { length = length };
+        source.loop = true;
+        var clip = go.AddComponent<JESoundClip>();
+        clip.audioSource = source;
+        return clip;
+    }
+
+    static JESoundClipFade FadeTo(JESoundClip track)
+    {
+        return Build<JESoundClipFade>("Fade to " + track.name, f => f.track2 = track);
+    }
+
+    [Fact]
+    public void SceneActionsQuitLoadWipeAndOpenTheLink()
+    {
+        int menuBuilt = 0;
+        UnityHost.RegisterScene(0, "Start", () => new GameObject("Start"));
+        UnityHost.RegisterScene(1, "Menu", () => { menuBuilt++; new GameObject("Menu").AddComponent<OptionsMenu>(); });
+        UnityHost.RegisterScene(2, "Level", () => new GameObject("Level"));
+        Application.LoadLevel(1);
+        Run(1);
+
+        // The menu's third button, "Level 3", at (20, 100) 80x20 in GUI space.
+        Input.mousePosition = new Vector3(50f, Screen.height - 110f, 0f);
+        Input.SetMouseButton(0, true);
+        Run(1);
+        Input.SetMouseButton(0, false);
+        Run(1);
+        Assert.Equal(2, Application.loadedLevel);
+
+        Application.LoadLevel("Menu");
+        Run(1);
+        PlayerPrefs.SetInt("coins", 50);
+        new GameObject("Reset").AddComponent<JEDebugResetAllSavedData>();
+        Run(1);
+        Assert.False(PlayerPrefs.HasKey("coins"));
+        Assert.Equal(3, menuBuilt);
+
+        new GameObject("Cloud").AddComponent<JECloudDataWriter>();
+        Run(1);
+        Assert.Equal(0, Application.loadedLevel);
+
+        var web = Build<JEOpenWebLink>("Web", w => w.activationButton = KeyButton(KeyCode.W));
+        Run(1);
+        Press(KeyCode.W);
+        Assert.Equal(new[] { web.link }, UnityHost.OpenedUrls);
+
+        new GameObject("Quit").AddComponent<JEApplicationQuit>();
+        Assert.True(UnityHost.QuitRequested);
+    }
+
+    [Fact]
+    public void SoundClipsPlayAtTheSetVolumesAndMusicCrossfades()
+    {
+        NGUITools.soundVolume = 0.4f;
+        NGUITools.musicVolume = 0.5f;
+        var click = Music("Click", 0.1f);
+        click.audioSource.loop = false;
+        click.disableOnComplete = true;
+        click.PlayClip();
+        Assert.True(click.Playing);
+        Assert.Equal(0.4f, click.audioSource.volume);
+        Run(10);
+        Assert.False(click.gameObject.activeSelf);
+
+        var ngui = new GameObject("Tap").AddComponent<JESoundClip>();
+        ngui.clip = new AudioClip { length = 1f };
+        ngui.PlayClip();
+        Assert.True(ngui.Playing);
+        Assert.Equal(0.4f, ngui.audioSource.volume);
+
+        var menuMusic = Music("Menu music", 100f);
+        var fadeIn = FadeTo(menuMusic);
+        Assert.True(menuMusic.Playing);
+        Assert.Equal(0f, menuMusic.audioSource.volume);
+        Assert.True(UnityHost.RunUntil(() => !fadeIn.gameObject.activeSelf, 100));
+        Assert.Equal(0.5f, menuMusic.audioSource.volume);
+
+        var gameMusic = Music("Game music", 100f);
+        var crossfade = FadeTo(gameMusic);
+        UnityHost.RunFor(0.5f);
+        Assert.InRange(menuMusic.audioSource.volume, 0.2f, 0.3f);
+        Assert.InRange(gameMusic.audioSource.volume, 0.2f, 0.3f);
+        Assert.True(UnityHost.RunUntil(() => !crossfade.gameObject.activeSelf, 100));
+        Assert.False(menuMusic.Playing);
+        Assert.Equal(0.5f, gameMusic.audioSource.volume);
+
+        var soundCheck = Build<JESoundCheckbox>("Sound", c => c.checkSprite = new GameObject("Check").AddComponent<UISprite>());
+        var musicCheck = Build<JEMusicCheckbox>("Music", c => c.checkSprite = new GameObject("Check").AddComponent<UISprite>());
+        Run(1);
+        soundCheck.SendMessage("OnClick");
+        musicCheck.SendMessage("OnClick");
+        Run(1);
+        Assert.Equal(0f, NGUITools.soundVolume);
+        Assert.False(soundCheck.checkSprite.enabled);
+        Assert.False(musicCheck.checkSprite.enabled);
+        Assert.True(crossfade.gameObject.activeSelf);
+        Assert.Equal(0f, gameMusic.audioSource.volume);
+        soundCheck.SendMessage("OnClick");
+        musicCheck.SendMessage("OnClick");
+        Assert.True(UnityHost.RunUntil(() => !crossfade.gameObject.activeSelf, 100));
+        Assert.Equal(0.5f, NGUITools.soundVolume);
+        Assert.True(soundCheck.checkSprite.enabled && musicCheck.checkSprite.enabled);
+        Assert.Equal(0.35f, gameMusic.audioSource.volume, 4);
+        Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    [Fact]
+    public void SystemMenuSlidersChangeAndStoreTheSettings()
+    {
+        Func<int, UISlider> slider = steps =>
+        {
+            var s = new GameObject("Slider").AddComponent<UISlider>();
+            s.numberOfSteps = steps;
+            return s;
+        };
+        var menu = Build<JESystemMenu>("Settings", m =>
+        {
+            m.musicSlider = slider(0); m.soundSlider = slider(0); m.sensitivity = slider(0);
+            m.graphicsSetting = slider(4); m.gyroOnOff = slider(0); m.screenSize = slider(0);
+        });
+        Run(1);
+        Assert.Equal(1f / 3f, menu.graphicsSetting.value, 4);
+        Assert.Equal(0.5f, menu.sensitivity.value);
+        Assert.Equal(1f, menu.screenSize.value);
+        Assert.False(Input.gyro.enabled);
+
+        menu.musicSlider.value = 0.2f;
+        menu.soundSlider.value = 0.3f;
+        menu.sensitivity.value = 0.8f;
+        menu.graphicsSetting.value = 1f;
+        menu.gyroOnOff.value = 1f;
+        menu.screenSize.value = 0f;
+        Assert.Equal(0.2f, NGUITools.musicVolume);
+        Assert.Equal(0.3f, NGUITools.soundVolume);
+        Assert.Equal(0.8f, SniperMouse.GetSensitivity());
+        Assert.Equal((int)JELevelOfDetailObject.LODLevels.Ultra, JEDataAccess.GetInt("CurrentLOD", -1));
+        Assert.Equal(1.5f, QualitySettings.lodBias);
+        Assert.True(Input.gyro.enabled);
+        Assert.Equal(1, JEDataAccess.GetInt("GyroSetting", 0));
+        Assert.Equal(JESystemSettings.JEResolutionLevel.small, JESystemSettings.currentScreenRes);
+        Assert.Equal(640, Screen.width);
+    }
+
+    [Fact]
+    public void SwapInputControlsButtonSwitchesAndStoresTheControlMode()
+    {
+        var mouseHelp = new GameObject("Mouse help");
+        var swap = Build<JESwapInputControls>("Controls", s =>
+        {
+            s.changeMode = KeyButton(KeyCode.M);
+            s.onMouse = Shows(mouseHelp);
+        });
+        Run(1);
+        Assert.True(JESwapInputControls.IsUsingTouchControls);
+
+        Press(KeyCode.M);
+        Assert.False(JESwapInputControls.IsUsingTouchControls);
+        Assert.True(Cursor.visible);
+        Assert.True(mouseHelp.activeSelf);
+
+        Press(KeyCode.M);
+        Assert.True(JESwapInputControls.IsUsingTouchControls);
+        Assert.False(Cursor.visible);
+    }
+
+    [Fact]
+    public void DetailLevelIsStoredAndSwitchesObjectsBiasAndFog()
+    {
+        JEDataAccess.SetInt("CurrentLOD", (int)JELevelOfDetailObject.LODLevels.Ultra);
+        RenderSettings.fog = false;
+        Build<JELevelOfDetailManager>("Detail", m => m.overwriteLastLODLevelWithDefault = false);
+        Assert.Contains("JELevelOfDetailManager changed to last detail setting Ultra", UnityHost.Log);
+
+        var trees = new GameObject("Trees");
+        var bushes = new GameObject("Bushes");
+        Build<JELevelOfDetailObject>("Forest", o =>
+        {
+            o.reactions.Add(new JELevelOfDetailObject.LevelObjectOrTrigger { lodLevel = JELevelOfDetailObject.LODLevels.Ultra, triggerObject = trees });
+            o.reactions.Add(new JELevelOfDetailObject.LevelObjectOrTrigger { lodLevel = JELevelOfDetailObject.LODLevels.Low, triggerObject = bushes });
+        });
+        Run(1);
+        Assert.True(trees.activeSelf);
+        Assert.False(bushes.activeSelf);
+        Assert.Equal(1.5f, QualitySettings.lodBias);
+        Assert.True(RenderSettings.fog);
+
+        var setting = Build<JELevelOfDetailSetting>("Low", s => s.level = JELevelOfDetailObject.LODLevels.Low);
+        Assert.False(trees.activeSelf);
+        Assert.True(bushes.activeSelf);
+        Assert.Equal(0.1f, QualitySettings.lodBias);
+        Assert.False(RenderSettings.fog);
+        Assert.Equal((int)JELevelOfDetailObject.LODLevels.Low, JEDataAccess.GetInt("CurrentLOD", -1));
+        Run(1);
+        Assert.False(setting.gameObject.activeSelf);
+
+        JELevelOfDetailManager.SetDetailLevel(JELevelOfDetailObject.LODLevels.High);
+        Assert.True(RenderSettings.fog);
+        Assert.False(trees.activeSelf || bushes.activeSelf);
+    }
+
+    [Fact]
+    public void AdaptiveQualityLowersDetailAtOnceOrResolutionAfterConfirm()
+    {
+        // 50 frames a second against thresholds of 60.
+        var quality = Build<JEAutoAdaptiveQualitySettings>("Quality", q =>
+        {
+            q.detectionDuration = 1f;
+            q.fpsLowerThreshold = 60f;
+            q.fpsLowerResolutionThreshold = 0f;
+            q.fpsLowerHatsThreshold = 60f;
+            q.fpsMediumSpawnSystemThreshold = 60f;
+        });
+        Assert.True(UnityHost.RunUntil(() => JEDataAccess.GetInt("CurrentLOD", -1) == (int)JELevelOfDetailObject.LODLevels.Medium, 60));
+        Assert.False(JEAutoAdaptiveQualitySettings.useHats);
+        Assert.False(JEAutoAdaptiveQualitySettings.limitSpawnSystemsMedium);
+        Assert.True(UnityHost.RunUntil(() => JEAutoAdaptiveQualitySettings.limitSpawnSystemsMedium, 120));
+        Assert.Equal((int)JELevelOfDetailObject.LODLevels.Low, JEDataAccess.GetInt("CurrentLOD", -1));
+        Assert.False(JEAutoAdaptiveQualitySettings.limitSpawnSystemsSmall);
+        UnityEngine.Object.Destroy(quality.gameObject);
+
+        Screen.SetResolution(1920, 1080, true);
+        var dialog = new GameObject("Lower the graphics?");
+        Build<JEAutoAdaptiveQualitySettings>("Quality", q =>
+        {
+            q.detectionDuration = 1f;
+            q.fpsLowerResolutionThreshold = 60f;
+            q.systemWantsToLowerTheGraphics = Shows(dialog);
+            q.confirmLoweringSetting = KeyButton(KeyCode.Y);
+        });
+        Assert.True(UnityHost.RunUntil(() => dialog.activeSelf, 60));
+        UnityHost.RunFor(1f);
+        Assert.Equal(1920, Screen.width);
+        Press(KeyCode.Y);
+        Assert.Equal(JESystemSettings.JEResolutionLevel.medium, JESystemSettings.currentScreenRes);
+        Assert.Equal(1440, Screen.width);
+        Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    [Fact]
+    public void EquipmentShowsAtMostOneWeightedPiecePerGroupOnlyWithHats()
+    {
+        UnityEngine.Random.seed = 7;
+        Func<JEEquipmentSelector> head = () =>
+        {
+            var go = new GameObject("Head");
+            go.SetActive(false);
+            Func<string, JEEquipmentItem.ItemGroupType, float, JEEquipmentItem> piece = (name, group, weight) =>
+            {
+                var item = new GameObject(name).AddComponent<JEEquipmentItem>();
+                item.transform.parent = go.transform;
+                item.item = group;
+                item.probability = weight;
+                return item;
+            };
+            piece("Cap", JEEquipmentItem.ItemGroupType.Hat, 1f);
+            piece("Helmet", JEEquipmentItem.ItemGroupType.Hat, 1f);
+            piece("Shades", JEEquipmentItem.ItemGroupType.Glasses, -1f);
+            var beard = piece("Beard", JEEquipmentItem.ItemGroupType.Mustasch, 1f);
+            var selector = go.AddComponent<JEEquipmentSelector>();
+            selector.selectedItemTypes = new[] { JEEquipmentItem.ItemGroupType.Hat, JEEquipmentItem.ItemGroupType.Glasses };
+            selector.activeEquipments.Add(beard);
+            go.SetActive(true);
+            return selector;
+        };
+        Func<JEEquipmentSelector, JEEquipmentItem.ItemGroupType, int> shown = (s, group) =>
+            s.GetComponentsInChildren<JEEquipmentItem>().Count(i => i.item == group);
+
+        var heads = Enumerable.Range(0, 12).Select(i => head()).ToList();
+        Run(1);
+        Assert.All(heads, h => Assert.InRange(shown(h, JEEquipmentItem.ItemGroupType.Hat), 0, 1));
+        Assert.All(heads, h => Assert.InRange(shown(h, JEEquipmentItem.ItemGroupType.Glasses), 0, 1));
+        Assert.All(heads, h => Assert.Equal(1, shown(h, JEEquipmentItem.ItemGroupType.Mustasch)));
+        Assert.Contains(heads, h => shown(h, JEEquipmentItem.ItemGroupType.Hat) == 1);
+        Assert.Contains(heads, h => shown(h, JEEquipmentItem.ItemGroupType.Hat) == 0);
+
+        JEAutoAdaptiveQualitySettings.useHats = false;
+        heads = Enumerable.Range(0, 12).Select(i => head()).ToList();
+        Run(1);
+        Assert.All(heads, h => Assert.Equal(1, h.GetComponentsInChildren<JEEquipmentItem>().Length));
+    }
+
+    [Fact]
+    public void FpsCounterShowsTheRateInItsColourBand()
+    {
+        var counter = Build<JEFPSCounter>("FPS", c => c.displayText = new GameObject("Label").AddComponent<UILabel>());
+        UnityHost.RunFor(0.6f);
+        Assert.Equal("50.00", counter.displayText.text);
+        Assert.Equal(Color.green, counter.displayText.color);
+        UnityHost.FrameTime = 0.05f;
+        UnityHost.RunFor(1.2f);
+        Assert.Equal("20.00", counter.displayText.text);
+        Assert.Equal(Color.yellow, counter.displayText.color);
+        UnityHost.FrameTime = 0.2f;
+        UnityHost.RunFor(2.4f);
+        Assert.Equal("5.00", counter.displayText.text);
+        Assert.Equal(Color.red, counter.displayText.color);
+        Assert.Equal(0, UnityHost.Exceptions);
+    }
+}
