@@ -32,6 +32,8 @@ public class CoreServicesTests : GameTest
         UnityHost.FrameTime = 0.02f;
         Screen.SetResolution(1280, 720, true);
         Cursor.visible = true;
+        RenderSettings.fog = false;
+        QualitySettings.lodBias = 1f;
         base.Dispose();
     }
 
@@ -369,5 +371,204 @@ public class CoreServicesTests : GameTest
         Assert.Equal("5.00", counter.displayText.text);
         Assert.Equal(Color.red, counter.displayText.color);
         Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    [Fact]
+    public void RandomMaterialsShareOneIndexAndRenderQueueGetsItsOwnMaterial()
+    {
+        UnityEngine.Random.seed = 3;
+        var zombie = new GameObject("Zombie");
+        zombie.SetActive(false);
+        var parts = new[] { "Head", "Body", "Legs" }.Select(part =>
+        {
+            var go = new GameObject(part);
+            go.transform.parent = zombie.transform;
+            var child = go.AddComponent<JERandomMaterialChild>();
+            child.renderer = go.AddComponent<MeshRenderer>();
+            for (int i = 0; i < 3; i++) child.materialsForRenderer.Add(new Material(Shader.Find("Diffuse")) { name = part + " " + i });
+            return child;
+        }).ToList();
+        zombie.AddComponent<JERandomMaterialHead>();
+        Func<string> picked = () => string.Join(",", parts.Select(p => p.renderer.sharedMaterial.name.Last()));
+        var seen = new System.Collections.Generic.HashSet<string>();
+        for (int i = 0; i < 8; i++)
+        {
+            zombie.SetActive(true);
+            Assert.Single(picked().Distinct().Where(c => c != ','));
+            seen.Add(picked());
+            zombie.SetActive(false);
+        }
+        Assert.True(seen.Count > 1);
+
+        var shared = new Material(Shader.Find("Particles")) { name = "Smoke" };
+        var other = new GameObject("Other smoke").AddComponent<MeshRenderer>();
+        other.sharedMaterial = shared;
+        var smoke = new GameObject("Smoke");
+        var renderer = smoke.AddComponent<MeshRenderer>();
+        renderer.sharedMaterial = shared;
+        smoke.AddComponent<SetRenderQueue>().renderQueue = 3100;
+        Run(1);
+        Material own = renderer.sharedMaterial;
+        Assert.Equal(3100, own.renderQueue);
+        Assert.Equal(2000, shared.renderQueue);
+        Assert.Same(shared, other.sharedMaterial);
+        UnityEngine.Object.Destroy(smoke);
+        Run(2);
+        Assert.True(own == null);
+    }
+
+    [Fact]
+    public void SetupComponentsApplyTheirSettingsOnWake()
+    {
+        var runner = new GameObject("Runner");
+        var run = new AnimationClip { name = "Run", length = 1f };
+        runner.AddComponent<Animation>().AddClip(run, "Run");
+        runner.AddComponent<AnimationSpeed>().clipToChange = run;
+        runner.GetComponent<AnimationSpeed>().speed = 2f;
+
+        var crates = new GameObject("Crates");
+        crates.SetActive(false);
+        for (int i = 0; i < 2; i++)
+        {
+            var crate = new GameObject("Crate " + i);
+            crate.transform.parent = crates.transform;
+            crate.AddComponent<Rigidbody>();
+            crate.SetActive(i == 0);
+        }
+        crates.AddComponent<StartAllChildrenSleeping>();
+        crates.SetActive(true);
+
+        var camera = new GameObject("Camera").AddComponent<EnableCameraDepthInForward>().GetComponent<Camera>();
+        Build<JECameraManager>("Cameras", m => m.gameCamera = camera);
+
+        Func<JEAtlasSwitcher.AtlasRef> change = () => new JEAtlasSwitcher.AtlasRef
+        {
+            CurrentAtlas = new GameObject("Reference").AddComponent<UIAtlas>(),
+            ReplacementAtlas = new GameObject("HD").AddComponent<UIAtlas>()
+        };
+        var atStart = change();
+        Build<JEAtlasSwitcher>("Atlas", a => a.atlasChanges = new[] { atStart });
+        var beforeLoad = change();
+        Build<JEAtlasSwitcher>("Atlas later", a => { a.atlasChanges = new[] { beforeLoad }; a.runBeforeLevelLoad = true; });
+        Run(1);
+
+        Assert.Equal(2f, runner.GetComponent<Animation>()["Run"].speed);
+        Assert.All(crates.GetComponentsInChildren<Rigidbody>(true), body => Assert.True(body.IsSleeping()));
+        Assert.Equal(DepthTextureMode.Depth, camera.depthTextureMode);
+        Assert.Same(camera, JECameraManager.GameCamera);
+        Assert.Same(atStart.ReplacementAtlas, atStart.CurrentAtlas.replacement);
+        Assert.Null(beforeLoad.CurrentAtlas.replacement);
+        JEAtlasSwitcher.RunBeforeLevelSwitch();
+        Assert.Same(beforeLoad.ReplacementAtlas, beforeLoad.CurrentAtlas.replacement);
+    }
+
+    [Fact]
+    public void SearchCacheKeepsItsFirstLookups()
+    {
+        var zombie = new GameObject("Zombie");
+        var arm = new GameObject("Arm");
+        arm.transform.parent = zombie.transform;
+        var armBody = arm.AddComponent<Rigidbody>();
+        Assert.Null(zombie.GetCachedComponentInChildren<BoxCollider>());
+        Assert.Same(armBody, zombie.GetCachedComponentInChildren<Rigidbody>());
+
+        var leg = new GameObject("Leg");
+        leg.transform.parent = zombie.transform;
+        leg.AddComponent<Rigidbody>();
+        leg.AddComponent<BoxCollider>();
+        Assert.Null(zombie.GetCachedComponentInChildren<BoxCollider>());
+        Rigidbody[] bodies = zombie.GetCachedComponentsInChildren<Rigidbody>();
+        bodies[0] = null;
+        Assert.Equal(new[] { armBody, leg.GetComponent<Rigidbody>() }, zombie.GetCachedComponentsInChildren<Rigidbody>());
+        leg.SetActive(false);
+        Assert.Equal(2, zombie.GetCachedComponentsInChildren<Rigidbody>().Length);
+        Assert.Single(zombie.GetComponents<JESearchCache>());
+    }
+
+    [Fact]
+    public void ObjectTweenFadesOverItsDurationThroughTheSwappedShader()
+    {
+        var ghost = new GameObject("Ghost");
+        ghost.SetActive(false);
+        var body = ghost.AddComponent<MeshRenderer>();
+        body.sharedMaterial = new Material(Shader.Find("Diffuse"));
+        var swap = ghost.AddComponent<JEShaderSwap>();
+        swap.swapShader = new Material(Shader.Find("Transparent/Diffuse"));
+        var fadeIn = ghost.AddComponent<JEObjectTween>();
+        fadeIn.swapShader = swap;
+        fadeIn.duration = 1f;
+        ghost.SetActive(true);
+        Assert.Equal("Transparent/Diffuse", body.sharedMaterial.shader.name);
+        Assert.Equal(0f, body.sharedMaterial.color.a);
+        UnityHost.RunFor(0.5f);
+        Assert.InRange(body.sharedMaterial.color.a, 0.45f, 0.55f);
+        Assert.True(UnityHost.RunUntil(() => !fadeIn.enabled, 40));
+        Assert.Equal(1f, body.sharedMaterial.color.a);
+        Assert.Equal("Diffuse", body.sharedMaterial.shader.name);
+
+        var corpse = Build<JEObjectTween>("Corpse", t =>
+        {
+            t.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Transparent/Diffuse"));
+            t.fadeDirection = JEObjectTween.FadeDirection.FadeOut;
+            t.duration = 0.5f;
+        });
+        var skin = corpse.GetComponent<MeshRenderer>();
+        Assert.True(UnityHost.RunUntil(() => !corpse.enabled, 40));
+        Assert.Equal(0f, skin.sharedMaterial.color.a);
+        corpse.enabled = true;
+        Assert.Equal(1f, skin.sharedMaterial.color.a);
+        Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    [Fact]
+    public void BindersFollowTheTargetKeepToTheGroundAndHoldTheSpine()
+    {
+        var player = new GameObject("Player");
+        var shadow = Build<JEBindToObjectByPositionOnly>("Shadow", b =>
+        {
+            b.transform.position = new Vector3(1f, 2f, 0f);
+            b.boundTo = player;
+            b.useStartUpDelta = true;
+        });
+        var ground = new GameObject("Ground");
+        ground.SetActive(false);
+        ground.transform.position = new Vector3(0f, 2f, 0f);
+        ground.AddComponent<Terrain>();
+        ground.AddComponent<TerrainBinder>();
+        ground.SetActive(true);
+        var landed = new GameObject("Landed");
+        var can = Build<JEOnGroundLimiter>("Can", g =>
+        {
+            g.transform.position = new Vector3(3f, 0.5f, 0f);
+            g.onGround = Shows(landed);
+        });
+        var spine = new GameObject("Spine").AddComponent<rotateSpine>();
+        Run(1);
+        player.transform.position = new Vector3(5f, 0f, 0f);
+        player.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+        Run(1);
+
+        Assert.Equal(new Vector3(6f, 2f, 0f), shadow.transform.position);
+        Assert.Equal(Quaternion.identity, shadow.transform.rotation);
+        Assert.Equal(Globals.TerrainLayer, ground.layer);
+        Assert.Equal(2f, can.transform.position.y);
+        Assert.True(landed.activeSelf);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(284f, -372f, -345f), spine.transform.rotation) < 0.01f);
+    }
+
+    [Fact]
+    public void CubicSplinePassesThroughItsKnots()
+    {
+        var knots = new[] { Vector3.zero, new Vector3(1f, 2f, 0f), new Vector3(3f, 3f, 1f), new Vector3(6f, 1f, 0f) };
+        var spline = new CubicSpline.Spline(3, (Vector3[])knots.Clone());
+        Assert.True(spline.Valid);
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.True(Vector3.Distance(knots[i], spline.Points[i].GetPointOnSpline(0f)) < 1e-4f);
+            Assert.True(Vector3.Distance(knots[i + 1], spline.Points[i].GetPointOnSpline(1f)) < 1e-4f);
+        }
+        Assert.Equal(Vector3.Distance(knots[0], knots[1]), spline.distances[0], 4);
+        Assert.True(Vector3.Distance(knots[1], spline.PointOnSpline(spline.distances[0])) < 1e-4f);
+        Assert.False(new CubicSpline.Spline(1, new[] { Vector3.zero, Vector3.one }).Valid);
     }
 }
