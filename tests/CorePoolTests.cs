@@ -4,11 +4,6 @@ using Xunit;
 
 public class CorePoolTests : GameTest
 {
-    public CorePoolTests()
-    {
-        CoreServicesTests.RerunStaticInitializers();
-    }
-
     // A prefab as the scene holds one: inactive, with a part that the pool puts back in place.
     static GameObject Prefab(string name)
     {

@@ -1,42 +1,11 @@
 using System;
 using System.Linq;
-using System.Reflection.Emit;
 using Assets.Scripts.System.Security;
 using UnityEngine;
 using Xunit;
 
 public class CoreServicesTests : GameTest
 {
-    public CoreServicesTests()
-    {
-        RerunStaticInitializers();
-    }
-
-    // GameTest's TypeInitializer.Invoke leaves the statics at their defaults on this runtime (the
-    // type initializer does not run again), so the game's static initializers are called here.
-    internal static void RerunStaticInitializers()
-    {
-        foreach (Type t in typeof(JEStartFirst).Assembly.GetTypes().Concat(typeof(AdMobPlugin).Assembly.GetTypes()))
-        {
-            if (t.IsGenericTypeDefinition || t.TypeInitializer == null) continue;
-            var call = new DynamicMethod("cctor", null, Type.EmptyTypes, t.Module, true);
-            ILGenerator il = call.GetILGenerator();
-            il.Emit(OpCodes.Call, t.TypeInitializer);
-            il.Emit(OpCodes.Ret);
-            call.Invoke(null, null);
-        }
-    }
-
-    public override void Dispose()
-    {
-        UnityHost.FrameTime = 0.02f;
-        Screen.SetResolution(1280, 720, true);
-        Cursor.visible = true;
-        RenderSettings.fog = false;
-        QualitySettings.lodBias = 1f;
-        base.Dispose();
-    }
-
     // A component on an object that wakes only after its fields are set, as a scene loads it.
     static T Build<T>(string name, Action<T> set) where T : Component
     {
