@@ -266,10 +266,9 @@ public class GridManager
 				return true ;
 			}
 			float cHeight = HeightOfSquare ( currentPos ) ;
-			// Expected height at this step. Interpolation uses squared distance, not distance, and
-			// is clamped at the far end. Halfway along, the fraction is 0.25, so heights 0 and 4
-			// give 1.
-			float targetHeight = height1 + (height2 - height1)*Math.Min(1.0f, sqrLength * invMaxSqrLength);
+			// Expected height at this step, interpolated by distance and clamped at the far end.
+			// Halfway along, heights 0 and 4 give 2.
+			float targetHeight = height1 + (height2 - height1)*Math.Min(1.0f, Mathf.Sqrt(sqrLength * invMaxSqrLength));
 			if ( cHeight > targetHeight ) {
 				return false ;
 			}

@@ -94,6 +94,8 @@ public class Tiles : MonoBehaviour
 
     public void CreateGridManager()
     {
+        if (GridManager.Singleton == null)
+            new GridManager(Columns, Rows, Columns / 2, Rows / 2);
     }
 
     /// <summary>

@@ -61,6 +61,7 @@ namespace Assets.Scripts.Algorithm
 		public JEThreadedSearchWorker()
 		{
 			this._thread = new Thread(new ThreadStart(this.DoWork));
+			this._thread.IsBackground = true;
 			this._thread.Start();
 		}
 
@@ -113,6 +114,7 @@ namespace Assets.Scripts.Algorithm
 						this._completedTasks[i].result = null;
 						this._completedTasks[i].completed = false;
 						this._freeList.Add(this._completedTasks[i]);
+						this._completedTasks.RemoveAt(i);
 						return true;
 					}
 				}

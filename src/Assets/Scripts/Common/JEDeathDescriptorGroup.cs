@@ -241,7 +241,7 @@ public class JEGridAreaCalculator
     /// </summary>
     void FindMaximaAndMinima()
     {
-        _maxima = _minima = _points[0];
+        _maxima = _minima = new Vector2(_points[0].x, _points[0].z);
         for (int i = 1; i < _points.Length; i++)
         {
             if (_minima.x > _points[i].x)

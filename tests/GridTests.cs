@@ -1,0 +1,265 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.Algorithm;
+using UnityEngine;
+using Xunit;
+
+public class GridTests : GameTest
+{
+    // A square board of size x size tiles, made as a scene makes it: the fields set before Awake.
+    static TileSelector Board(int size = 20)
+    {
+        var go = new GameObject("Board");
+        go.SetActive(false);
+        var selector = go.AddComponent<TileSelector>();
+        selector.gameBoardSizeX = selector.gameBoardSizeY = size;
+        go.SetActive(true);
+        return selector;
+    }
+
+    static GameObject OnGrid(string name, Globals.TargetType type, Vector3 position, float radius = 0.5f)
+    {
+        var go = new GameObject(name);
+        go.transform.position = position;
+        var gridObject = go.AddComponent<GridObject>();
+        gridObject.ObjectType = type;
+        gridObject.sizeRadius = radius;
+        return go;
+    }
+
+    static void Block(float x, float z, float height = 1f)
+    {
+        GridManager.Singleton.BlockLocation(new ActionBase.BlockedLocation(new Vector3(x, 0, z), height), false);
+    }
+
+    [Fact]
+    public void BoardConvertsBothWaysBlocksTilesAndTakesTerrainHeight()
+    {
+        var ground = new GameObject("Terrain");
+        ground.transform.position = new Vector3(0, 2, 0);
+        ground.AddComponent<Terrain>();
+        ground.AddComponent<TerrainBinder>();
+        var board = new GameObject("Board");
+        board.SetActive(false);
+        var selector = board.AddComponent<TileSelector>();
+        selector.gameBoardSizeX = 20;
+        selector.gameBoardSizeY = 16;
+        selector.moveBoard = new Vector2(1, 0);
+        selector.Offset = new Vector2(0.75f, 0);
+        var tiles = board.AddComponent<Tiles>();
+        tiles.Columns = 20;
+        tiles.Rows = 16;
+        tiles.blockedSquare.Add(new Tiles.Square(13, 6) { position = new Vector3(3.75f, 0, -3) });
+        board.SetActive(true);
+        Run(1);
+
+        Assert.Same(selector, GridManager.TileSelector);
+        Assert.Equal(20, GridManager.Singleton.grid.GetLength(0));
+        Assert.Equal(16, GridManager.Singleton.grid.GetLength(1));
+        Vector3 world = GridManager.GridPositionToWorldPosition(4, 7);
+        Assert.Equal(new Vector3((4 - 11) * 1.5f + 0.75f, 2, (7 - 8) * 1.5f), world);
+        Assert.Equal(new Vector2(4, 7), TileSelector.GetGridPositionFromPosition(world + new Vector3(0.6f, 0, -0.6f)));
+        Assert.True(GridManager.Singleton.IsLocationBlocked(13, 6));
+        Assert.False(GridManager.IsLocationBlocked(world));
+    }
+
+    [Fact]
+    public void TilesWithoutSelectorCreateTheBoardGrid()
+    {
+        var tiles = new GameObject("Tiles").AddComponent<Tiles>();
+        tiles.Columns = 8;
+        tiles.Rows = 6;
+        tiles.blockedSquare.Add(new Tiles.Square(5, 3) { position = new Vector3(1.5f, 0, 0) });
+        Run(1);
+
+        Assert.Equal(8, GridManager.Singleton.grid.GetLength(0));
+        Assert.Equal(6, GridManager.Singleton.grid.GetLength(1));
+        Assert.True(GridManager.Singleton.IsLocationBlocked(5, 3));
+        Assert.Equal(1, GridManager.Singleton.grid.Cast<GridSquare>().Count(s => s.IsWall));
+    }
+
+    [Fact]
+    public void GridObjectsJoinTheirListsAndAreFoundByRange()
+    {
+        Board();
+        var zombie = OnGrid("Zombie", Globals.TargetType.Zombie, Vector3.zero);
+        var near = OnGrid("Near", Globals.TargetType.Human, new Vector3(3, 0, 0));
+        var far = OnGrid("Far", Globals.TargetType.Human, new Vector3(9, 0, 0), 2f);
+        var house = OnGrid("House", Globals.TargetType.Building, new Vector3(0, 0, 9));
+        var actions = house.AddComponent<BuildingActions>();
+        actions.attackLocations.Add(new ActionBase.AttackLocation(actions, new Vector3(0, 0, 6)));
+        var wall = OnGrid("Wall", Globals.TargetType.Wall, new Vector3(-6, 0, 0));
+        Run(1);
+
+        var targets = new BetterList<GridManager.SphereObject>();
+        GridManager.BetterTargets((int)(Globals.TargetType.Human | Globals.TargetType.Building), targets);
+        Assert.Equal(new[] { near, far, house }, targets.Select(s => s.gameObject));
+        Assert.Equal(Globals.TargetType.Building, actions.TargetEnumType);
+        Assert.Same(near, GridManager.FindClosestInRange(GridManager.Human, zombie, 4).gameObject);
+        Assert.Null(GridManager.FindClosestInRange(GridManager.Human, zombie, 2));
+        Assert.Equal(1, GridManager.FindAllInRange(GridManager.Human, zombie, 8f).size);
+        Assert.Equal(2, GridManager.FindAllInRange(GridManager.Human, zombie, 8.8f).size);
+        Assert.True(GridManager.IsObjectInRange(GridManager.Human, zombie, far, 8.8f));
+        Assert.False(GridManager.IsObjectInRange(GridManager.Human, zombie, far, 8f));
+        // The house counts from its free attack spot at distance 6, not from its centre at 9.
+        Assert.Same(house, GridManager.FindClosestInRangeFree(GridManager.Buildings, zombie, 6.5f).gameObject);
+        Assert.Null(GridManager.FindClosestInRange(GridManager.Buildings, zombie, 6.5f));
+
+        bool removed = false;
+        GridManager.Human[0].OnRemoval = () => removed = true;
+        near.SetActive(false);
+        wall.GetComponent<GridObject>().enabled = false;
+        Assert.True(removed);
+        Assert.Equal(new[] { far }, GridManager.Human.Select(s => s.gameObject));
+        Assert.Equal(0, GridManager.Walls.size);
+        Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    [Fact]
+    public void SquaresTrackBlocksOccupantsWallsSightAndLight()
+    {
+        Board();
+        var grid = GridManager.Singleton;
+        var unit = new GameObject("Unit");
+        var changes = new List<GridSquare.GridChange>();
+        grid.grid[12, 10].OnModified += (square, changed, change) => { Assert.Same(unit, changed); changes.Add(change); };
+        grid.AddGameObjectToLocation(new Vector3(3, 0, 0), unit);
+        grid.AddGameObjectToLocation(new Vector3(3.2f, 0, 0.2f), unit);
+        Assert.True(GridManager.IsLocationOccupied(new Vector3(3, 0, 0)));
+        Assert.Equal(1, grid.grid[12, 10].Occupants);
+        grid.RemoveGameObjectFromGrid(unit);
+        Assert.False(grid.IsLocationOccupied(12, 10));
+        Assert.Equal(new[] { GridSquare.GridChange.Added, GridSquare.GridChange.Removed }, changes);
+
+        var blocked = new ActionBase.BlockedLocation(new Vector3(-3, 0, 0), 2f);
+        grid.BlockLocation(blocked, false);
+        Assert.True(grid.IsLocationBlocked(8, 10));
+        Assert.Equal(2f, GridManager.HeightOfSquare(new Vector3(-3, 0, 0)));
+        Assert.True(GridManager.IsLineBlocked(new Vector3(-6, 0, -1.5f), new Vector3(0, 0, 1.5f)));
+        Assert.False(GridManager.IsLineBlocked(new Vector3(-6, 0, 3), new Vector3(0, 0, 3)));
+        grid.UnBlockLocation(blocked);
+        Assert.False(grid.IsLocationBlocked(8, 10));
+        Assert.True(grid.IsLocationBlocked(20, 10) && grid.IsLocationBlocked(0, -1) && grid.IsLocationOccupied(-1, 0));
+
+        var wall = new GameObject("Fence");
+        Assert.True(grid.PlaceWall(new Vector3(0, 0, 3), new Vector3(0, 0, 4.5f), wall));
+        Assert.True(GridManager.IsWalledBetween(new Vector3(0, 0, 4.5f), new Vector3(0, 0, 3)));
+        Assert.False(grid.grid[10, 12].LinkPassable(grid.grid[10, 13]));
+        Assert.True(grid.grid[10, 12].LinkPassable(grid.grid[11, 12]));
+        grid.RemoveWall(new Vector3(0, 0, 3), wall);
+        Assert.False(GridManager.IsWalledBetween(new Vector3(0, 0, 4.5f), new Vector3(0, 0, 3)));
+        Assert.True(grid.grid[10, 13].LinkPassable(grid.grid[10, 12]));
+
+        // The sight line rises evenly from height 0 to 4: halfway it is at 2, over a block of 1.5.
+        Block(0, 6, 1.5f);
+        Assert.True(GridManager.LineOfSight(new Vector3(-6, 0, 6), new Vector3(6, 0, 6), 0, 4));
+        Block(0, 7.5f, 2.5f);
+        Assert.False(GridManager.LineOfSight(new Vector3(-6, 0, 7.5f), new Vector3(6, 0, 7.5f), 0, 4));
+
+        Vector3 centre = Vector3.zero;
+        GridManager.LightSquares(ref centre, 2, 1, 0, 1);
+        Assert.Equal(1f, GridManager.LightOfSquare(ref centre));
+        Assert.Equal(9, grid.grid.Cast<GridSquare>().Count(s => s.light == 1f));
+        GridManager.DimAllLightSquares(0.5f);
+        Assert.Equal(0.5f, grid.grid[11, 11].light);
+        GridManager.DimAllLightSquares(0.5f);
+        Assert.Equal(GridManager.ExploredMinimumLight, grid.grid[11, 11].light);
+        Assert.Equal(0f, grid.grid[12, 12].light);
+    }
+
+    [Fact]
+    public void PathsGoRoundBlocksAndWallsOnBothSearches()
+    {
+        Board();
+        var grid = GridManager.Singleton;
+        for (int x = 8; x <= 12; x++)
+            grid.grid[x, 10].IsWall = true;
+        var fence = new GameObject("Fence");
+        grid.PlaceWall(new Vector2(13, 10), new Vector2(13, 11), fence);
+        Vector3 from = new Vector3(0, 0, -3), to = new Vector3(0, 0, 3);
+
+        var path = grid.FindPath(from, to, true, false).ToList();
+        Assert.Equal(new Vector2(10, 8), path[0].pos);
+        Assert.Equal(new Vector2(10, 12), path.Last().pos);
+        Assert.DoesNotContain(path, s => s.IsWall);
+        // The fence closes the way round the right end of the row, so the path goes round the left.
+        Assert.Contains(path, s => s.pos == new Vector2(7, 10));
+        Assert.Equal(9, path.Count);
+        Assert.Contains(grid.FindPath(from, to, false, false), s => s.pos == new Vector2(13, 10));
+        Assert.Null(grid.FindPath(from, new Vector3(0, 0, 0), true, false));
+
+        var first = grid.SearchPath(from, to, true, false);
+        var second = grid.SearchPath(to, new Vector3(-6, 0, -3), true, false);
+        Assert.True(SpinUntil(() => second.completed));
+        Assert.True(first.completed);
+        IEnumerable<GridSquare> threaded;
+        Assert.True(grid.SearchCompleted(first, out threaded));
+        Assert.Equal(path, threaded);
+        Assert.True(grid.SearchCompleted(second, out threaded));
+        Assert.Equal(new Vector2(6, 8), threaded.Last().pos);
+        Assert.Null(grid.SearchPath(from, new Vector3(0, 0, 0), true, false));
+
+        // A finished search is handed out once; the recycled object is not complete until searched.
+        grid._searchWorker.Active = false;
+        var again = grid.SearchPath(from, to, true, false);
+        Assert.Same(first, again);
+        Assert.False(grid.SearchCompleted(again, out threaded));
+    }
+
+    static bool SpinUntil(System.Func<bool> condition)
+    {
+        return System.Threading.SpinWait.SpinUntil(condition, 5000);
+    }
+
+    [Fact]
+    public void FunnelTurnsPortalsIntoCornersEndingAtTheGoal()
+    {
+        // Portals (left, right) of the squares a path crosses going +x to (3,0), then +z to (3,3).
+        var portals = new BetterList<Vector3>();
+        portals.AddRange(new[] {
+            new Vector3(2.25f, 0, 0.75f), new Vector3(2.25f, 0, -0.75f),
+            new Vector3(2.25f, 0, 0.75f), new Vector3(3.75f, 0, 0.75f),
+            new Vector3(2.25f, 0, 2.25f), new Vector3(3.75f, 0, 2.25f) });
+        var corners = new BetterList<Vector3>();
+        JEFunnelCalculator.Funnel(portals, Vector3.zero, new Vector3(3, 0, 3), corners);
+        Assert.Equal(new[] { new Vector3(2.25f, 0, 0.75f), new Vector3(3, 0, 3) }, corners.Distinct().ToArray());
+        Assert.Equal(new Vector3(3, 0, 3), corners[corners.size - 1]);
+        Assert.Equal(6, portals.size);
+    }
+
+    [Fact]
+    public void PatrolPathsHoldTheirNodesAndFreeAlternatives()
+    {
+        Board();
+        var first = new GameObject("Node 1").AddComponent<SearchPathNode>();
+        var second = new GameObject("Node 2");
+        second.transform.position = new Vector3(6, 0, 0);
+        var patrol = new GameObject("Patrol").AddComponent<SearchPath>();
+        patrol.pathObjects = new[] { first.gameObject, second };
+        patrol.behaviour = FollowSearchPath.Behaviour.Patrol;
+        var circle = new GameObject("Circle").AddComponent<SearchPath>();
+        circle.pathObjects = new[] { second, first.gameObject };
+        circle.behaviour = FollowSearchPath.Behaviour.Circle;
+        GridManager.Singleton.grid[11, 10].IsWall = true;
+        Run(2);
+
+        var secondNode = second.GetComponent<SearchPathNode>();
+        Assert.Equal(new[] { first, secondNode }, patrol.path.pathPositions);
+        Assert.Equal(16, secondNode.alternatives.Count);
+        Assert.Equal(15, first.alternatives.Count);
+        Assert.Equal(new Vector2(10, 10), first.alternatives[0].pos);
+        patrol.path.cPos = 1;
+        patrol.path.PathCompleted();
+        Assert.Equal(new[] { secondNode, first }, patrol.path.pathPositions);
+        Assert.Equal(1, patrol.path.cPos);
+        circle.path.cPos = 1;
+        circle.path.PathCompleted();
+        Assert.Equal(0, circle.path.cPos);
+
+        Assert.Equal(Vector3.zero, first.GetBestFreeLocation());
+        GridManager.Singleton.AddGameObjectToLocation(Vector3.zero, new GameObject("Sitter"));
+        Vector3 free = first.GetBestFreeLocation();
+        Assert.Equal(1.5f, Vector3.Distance(free, Vector3.zero), 3);
+        Assert.False(GridManager.IsLocationBlocked(free) || GridManager.IsLocationOccupied(free));
+    }
+}
