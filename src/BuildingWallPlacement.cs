@@ -24,11 +24,10 @@ public class BuildingWallPlacement : PlacementBase {
 
     public override void UseBlockedLocationsAndPlace()
     {
-        ObjectPlacer.BlockAndPlaceWall(gameObject, locationsToBlock, attackLocations, attackType, height);
         BuildingWall wall = new BuildingWall();
-        // The same list is shared, not copied, so later changes to locationsToBlock show up in the
-        // wall as well.
-        wall.locations = locationsToBlock;
+        // A copy, taken before BlockAndPlaceWall clears locationsToBlock.
+        wall.locations.AddRange(locationsToBlock);
+        ObjectPlacer.BlockAndPlaceWall(gameObject, locationsToBlock, attackLocations, attackType, height);
         wall.identifier = gameObject;
         gridWall.Walls.Add(wall);
     }

@@ -332,10 +332,10 @@ public partial class ObjectPlacer : MonoBehaviour
 			{
 				for (int i = 0; i < attackLocations.Count; i++)
 				{
-					Vector2 vec = attackLocations[i];
+					Vector3 vec = attackLocations[i];
 					float temp = vec.x;
-					vec.x = vec.y;
-					vec.y = temp;
+					vec.x = vec.z;
+					vec.z = temp;
 					attackLocations[i] = vec;
 				}
 				outX = -1;

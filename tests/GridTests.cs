@@ -32,6 +32,55 @@ public class GridTests : GameTest
         GridManager.Singleton.BlockLocation(new ActionBase.BlockedLocation(new Vector3(x, 0, z), height), false);
     }
 
+    // A prefab: an object under an inactive holder, so it never runs but clones come up active.
+    static GameObject Prefab(string name)
+    {
+        var holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        var go = new GameObject(name);
+        go.transform.parent = holder.transform;
+        return go;
+    }
+
+    static GameObject Child(GameObject parent, string name, Vector3 position)
+    {
+        var go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        go.transform.position = position;
+        return go;
+    }
+
+    // A building as a scene holds it: grid object, actions and placement of the given size.
+    static GameObject Building(GameObject go, Vector2 size)
+    {
+        var gridObject = go.AddComponent<GridObject>();
+        gridObject.ObjectType = Globals.TargetType.Building;
+        gridObject.sizeRadius = 2f;
+        go.AddComponent<BuildingActions>();
+        go.AddComponent<PlacementBase>().buildingSize = size;
+        return go;
+    }
+
+    // A door whose outside spot is at outside and whose inside spot lies one square further in z.
+    static BuildingDoor Door(GameObject building, Vector3 outside)
+    {
+        var door = Child(building, "Door", outside).AddComponent<BuildingDoor>();
+        door.door = Child(door.gameObject, "Leaf", outside);
+        door.outSideDoorLocation = Child(door.gameObject, "Outside", outside);
+        door.walkToLocation.Add(Child(door.gameObject, "Inside", outside + new Vector3(0, 0, 1.5f)));
+        door.closedDoor = Child(door.gameObject, "Closed", outside).transform;
+        door.enterDoor = Child(door.gameObject, "Enter", outside).transform;
+        door.enterDoor.rotation = Quaternion.Euler(0, 90, 0);
+        door.exitDoor = Child(door.gameObject, "Exit", outside).transform;
+        door.exitDoor.rotation = Quaternion.Euler(0, -90, 0);
+        return door;
+    }
+
+    static int WallSquares()
+    {
+        return GridManager.Singleton.grid.Cast<GridSquare>().Count(s => s.IsWall);
+    }
+
     [Fact]
     public void BoardConvertsBothWaysBlocksTilesAndTakesTerrainHeight()
     {
@@ -261,5 +310,153 @@ public class GridTests : GameTest
         Vector3 free = first.GetBestFreeLocation();
         Assert.Equal(1.5f, Vector3.Distance(free, Vector3.zero), 3);
         Assert.False(GridManager.IsLocationBlocked(free) || GridManager.IsLocationOccupied(free));
+    }
+
+    [Fact]
+    public void PlacedBuildingBlocksItsSquaresAndGetsSpotsDoorAndScripts()
+    {
+        Board();
+        var house = new GameObject("House");
+        house.SetActive(false);
+        house.transform.position = new Vector3(0.4f, 0, -0.3f);
+        Building(house, new Vector2(3, 2));
+        Door(house, new Vector3(1.5f, 0, 0));
+        var lamp = Child(house, "Lamp", Vector3.zero);
+        lamp.SetActive(false);
+        var script = lamp.AddComponent<BuildingConstruction>();
+        script.enabled = false;
+        house.GetComponent<PlacementBase>().scriptsToActivate.Add(script);
+        house.SetActive(true);
+        Run(1);
+
+        var actions = house.GetComponent<BuildingActions>();
+        // A 3x2 footprint from the snapped square (10,10), less the door's square (11,10).
+        Assert.Equal(5, actions.blockedLocations.Count);
+        Assert.Equal(5, WallSquares());
+        Assert.True(GridManager.Singleton.IsLocationBlocked(12, 11));
+        Assert.False(GridManager.Singleton.IsLocationBlocked(11, 10));
+        // The ring of squares round the footprint.
+        Assert.Equal(14, actions.attackLocations.Count);
+        Assert.Single(GridManager.Singleton.grid[9, 9].sharedAttackLocations);
+        Assert.Empty(GridManager.Singleton.grid[11, 10].sharedAttackLocations);
+        var door = Assert.IsType<POIDoor>(Assert.Single(actions.poiLocations));
+        Assert.Equal(new Vector3(1.5f, 0, 0), door.Position);
+        Assert.Equal(new Vector3(1.5f, 0, 1.5f), door.ReferencePosition);
+        Assert.True(lamp.activeSelf && script.enabled);
+        Assert.Same(house, GridManager.Buildings[0].gameObject);
+    }
+
+    [Fact]
+    public void MarkersPlaceTheWholeAreaTheyOutline()
+    {
+        Board();
+        var shed = new GameObject("Shed");
+        shed.SetActive(false);
+        Building(shed, Vector2.zero);
+        var markers = shed.AddComponent<PlacementByObjects>();
+        // A diamond whose first corner is its lowest point in z.
+        markers.positions = new[] {
+            Child(shed, "South", new Vector3(0.75f, 0, -6)), Child(shed, "East", new Vector3(6.75f, 0, 0)),
+            Child(shed, "North", new Vector3(0.75f, 0, 6)), Child(shed, "West", new Vector3(-5.25f, 0, 0)) };
+        shed.SetActive(true);
+        Run(1);
+
+        // Squares strictly inside |x - 0.75| + |z| < 6: 32, the southern tip at z = -4.5 among them.
+        Assert.Equal(32, WallSquares());
+        Assert.True(GridManager.IsLocationBlocked(new Vector3(1.5f, 0, -4.5f)));
+        Assert.False(GridManager.IsLocationBlocked(new Vector3(0, 0, -6)));
+        Assert.Equal(new[] { ActionBase.AttackLocation.RequireAttackType.Normal }, shed.GetComponent<PlacementBase>().attackType);
+    }
+
+    [Fact]
+    public void RotatedBuildingKeepsItsAttackSpotsApart()
+    {
+        Board();
+        var house = Building(new GameObject("House"), new Vector2(3, 2));
+        var squares = new List<Vector3> { new Vector3(3, 0, 3), new Vector3(4.5f, 0, 3) };
+        var offsets = new List<Vector3> { new Vector3(2, 0, 1), new Vector3(-1, 0, 0) };
+        ObjectPlacer.BlockAndPlaceBuilding(house, squares, offsets, true, new Vector2(3, 2), 2f, false);
+
+        var actions = house.GetComponent<BuildingActions>();
+        Assert.Equal(2, actions.blockedLocations.Count);
+        Assert.Equal(new[] { new Vector3(4.5f, 0, -3), new Vector3(3, 0, 1.5f) }, actions.attackLocations.Select(a => a.Position));
+        Assert.Empty(squares);
+    }
+
+    [Fact]
+    public void WallRecordsItsSquaresAndTakesItsWallsAwayWhenDisabled()
+    {
+        Board();
+        var fence = new GameObject("Fence");
+        fence.SetActive(false);
+        fence.AddComponent<GridObjectWall>().ObjectType = Globals.TargetType.Wall;
+        var actions = fence.AddComponent<BuildingActions>();
+        fence.AddComponent<BuildingWallPlacement>().buildingSize = new Vector2(3, 1);
+        fence.SetActive(true);
+        Run(1);
+
+        var wall = Assert.Single(fence.GetComponent<GridObjectWall>().Walls);
+        Assert.Same(fence, wall.identifier);
+        Assert.Equal(new[] { new Vector3(0, 0, 0), new Vector3(1.5f, 0, 0), new Vector3(3, 0, 0) }, wall.locations);
+        Assert.True(GridManager.Singleton.grid[11, 10].Destructable);
+        Assert.False(GridManager.Singleton.grid[11, 10].LinkPassable(GridManager.Singleton.grid[11, 11]));
+        Assert.Equal(12, actions.attackLocations.Count);
+        foreach (Vector3 square in wall.locations)
+            GridManager.Singleton.PlaceWall(square, square + new Vector3(0, 0, 1.5f), fence);
+        Assert.True(GridManager.IsWalledBetween(new Vector3(3, 0, 1.5f), new Vector3(3, 0, 0)));
+
+        fence.SetActive(false);
+        Assert.False(GridManager.IsWalledBetween(new Vector3(3, 0, 1.5f), new Vector3(3, 0, 0)));
+        Assert.DoesNotContain(GridManager.Singleton.grid.Cast<GridSquare>(), s => s.HasSquareWall);
+        Assert.Equal(0, GridManager.Walls.size);
+    }
+
+    [Fact]
+    public void BuildingsOfferSpotsAndDoorsUpgradeAndFallIntoRubble()
+    {
+        Board();
+        var hut = new GameObject("Hut");
+        hut.SetActive(false);
+        Building(hut, new Vector2(2, 2));
+        Door(hut, new Vector3(1.5f, 0, 0));
+        var tower = Building(Prefab("Tower"), new Vector2(2, 2));
+        var towerActions = tower.GetComponent<BuildingActions>();
+        towerActions.replaceBuildingOnDestroy = Prefab("Rubble");
+        towerActions.destroyedEffect = Prefab("Dust");
+        var part = Child(tower, "Walls", Vector3.zero).AddComponent<BuildingPart>();
+        part.intact.Add(Child(part.gameObject, "Whole", Vector3.zero));
+        part.destroyed.Add(Child(part.gameObject, "Broken", Vector3.zero));
+        part.destroyed[0].SetActive(false);
+        hut.GetComponent<BuildingActions>().upgradeToObject = tower;
+        hut.SetActive(true);
+        Run(1);
+
+        var actions = hut.GetComponent<BuildingActions>();
+        ActionBase.AttackLocation spot;
+        Assert.True(actions.FindClosestAttackSpace(new Vector3(-6, 0, 0.5f), out spot));
+        Assert.Equal(new Vector3(-1.5f, 0, 0), spot.Position);
+        GridManager.Singleton.AddGameObjectToLocation(spot.Position, new GameObject("Zombie"));
+        Assert.True(actions.FindClosestAttackSpace(new Vector3(-6, 0, 0.5f), out spot));
+        Assert.Equal(new Vector3(-1.5f, 0, 1.5f), spot.Position);
+        ActionBase.POILocation door;
+        Assert.True(actions.FindClosestPOIOfType(Vector3.zero, Globals.POIType.Door, out door));
+        Assert.False(actions.FindClosestPOIOfType(Vector3.zero, Globals.POIType.Ammo, out door));
+
+        Assert.True(actions.OnLeftClick());
+        Run(1);
+        Assert.False(hut.activeSelf);
+        var built = Object.FindObjectsOfType<BuildingActions>().Single(b => b.name == "Tower(Clone)");
+        Assert.Equal(new[] { built.gameObject }, GridManager.Buildings.Select(s => s.gameObject));
+        Assert.Equal(4, WallSquares());
+        Assert.Equal(4, built.blockedLocations.Count);
+
+        built.OnDeath(5f);
+        Assert.Equal(0, WallSquares());
+        Assert.NotNull(GameObject.Find("Rubble(Clone)"));
+        Assert.NotNull(GameObject.Find("Dust(Clone)"));
+        Assert.False(built.transform.Find("Walls/Whole").gameObject.activeSelf);
+        Assert.True(built.transform.Find("Walls/Broken").gameObject.activeSelf);
+        Assert.False(built.gameObject.activeSelf);
+        Assert.Equal(0, GridManager.Buildings.size);
     }
 }
