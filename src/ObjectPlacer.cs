@@ -179,6 +179,7 @@ public partial class ObjectPlacer : MonoBehaviour
 				Vector3 terrLoc;
 				if (TileSelector.MouseOnGridPosition(out terrLoc))
 				{
+					currentPlacement.rotated = rotated;
 					currentPlacement.Place(true, terrLoc);
 				}
 				

@@ -459,4 +459,104 @@ public class GridTests : GameTest
         Assert.False(built.gameObject.activeSelf);
         Assert.Equal(0, GridManager.Buildings.size);
     }
+
+    static void Ground()
+    {
+        var ground = new GameObject("Terrain");
+        ground.transform.position = new Vector3(0, -0.5f, 0);
+        ground.AddComponent<BoxCollider>().size = new Vector3(300, 1, 300);
+        ground.AddComponent<TerrainBinder>();
+    }
+
+    // Looks straight down on the board from 30 units up, +z at the top of the screen.
+    static Camera TopCamera()
+    {
+        var go = new GameObject("Camera");
+        go.tag = "MainCamera";
+        go.transform.position = new Vector3(0, 30, 0);
+        go.transform.rotation = Quaternion.Euler(90, 0, 0);
+        return go.AddComponent<Camera>();
+    }
+
+    static void MoveMouse(Vector3 screen)
+    {
+        Input.mousePosition = screen;
+        Run(1);
+    }
+
+    static void Click(Vector3 screen)
+    {
+        Input.mousePosition = screen;
+        Input.SetMouseButton(0, true);
+        Run(1);
+        Input.SetMouseButton(0, false);
+        Run(1);
+    }
+
+    static Vector3 Light(Vector3 centre, float radius)
+    {
+        GridManager.LightSquares(ref centre, radius, 1, 0, 1);
+        return centre;
+    }
+
+    [Fact]
+    public void BuildMenuHoldsAPreviewAndPlacesItWhereItFits()
+    {
+        Board(40);
+        Ground();
+        var camera = TopCamera();
+        Light(Vector3.zero, 10);
+        Block(-6, -3);
+        var hut = Building(Prefab("Hut"), new Vector2(3, 1));
+        Child(hut, "Model", Vector3.zero).AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+        var builder = new GameObject("Builder");
+        var placer = builder.AddComponent<ObjectPlacer>();
+        placer.buildings = new[] { hut };
+        placer.names = new[] { "Hut" };
+        placer.selectShader = Shader.Find("Ghost");
+        builder.AddComponent<BuildMenu>();
+        Run(1);
+
+        Vector3 close = new Vector3(40, 50), hutButton = new Vector3(50, 20), rotate = new Vector3(120, 20), cancel = new Vector3(190, 20);
+        Click(close);
+        Assert.False(GridManager.TileSelector.tilesActive);
+        Click(close);
+        Assert.True(GridManager.TileSelector.tilesActive);
+        Click(hutButton);
+        Assert.True(placer.IsPlacing);
+        Click(rotate);
+        var preview = GameObject.Find("Hut(Clone)");
+        var model = preview.GetComponentInChildren<MeshRenderer>();
+        Assert.Equal("Ghost", model.sharedMaterial.shader.name);
+
+        MoveMouse(camera.WorldToScreenPoint(new Vector3(3.3f, 0, 2.8f)));
+        Assert.Equal(new Vector3(3, 0, 3), preview.transform.position);
+        Assert.Equal(placer.selectedColor, model.sharedMaterial.color);
+        MoveMouse(camera.WorldToScreenPoint(new Vector3(-6, 0, -6)));
+        Assert.Equal(placer.notBuildableColor, model.sharedMaterial.color);
+        MoveMouse(camera.WorldToScreenPoint(new Vector3(3, 0, 3)));
+        Assert.Equal(placer.selectedColor, model.sharedMaterial.color);
+        Click(camera.WorldToScreenPoint(new Vector3(3, 0, 3)));
+
+        // Rotated, the 3x1 hut runs along z.
+        Assert.False(placer.IsPlacing);
+        Assert.Equal(4, WallSquares());
+        Assert.True(GridManager.IsLocationBlocked(new Vector3(3, 0, 6)));
+        Assert.Equal(Color.white, model.sharedMaterial.color);
+        Assert.Equal("Diffuse", model.sharedMaterial.shader.name);
+
+        // A click over the menu does not reach the board under it, even where the hut would fit.
+        Click(hutButton);
+        MoveMouse(cancel);
+        Vector3 underMenu;
+        Assert.True(GridManager.MouseOnTerrainPosition(out underMenu));
+        Light(underMenu, 5);
+        MoveMouse(cancel + Vector3.right);
+        var second = GameObject.FindObjectsOfType<PlacementBase>().Single(p => p.gameObject != preview);
+        Assert.Equal(placer.selectedColor, second.GetComponentInChildren<MeshRenderer>().sharedMaterial.color);
+        Click(cancel);
+        Assert.False(placer.IsPlacing);
+        Assert.Equal(4, WallSquares());
+        Assert.Single(GameObject.FindObjectsOfType<PlacementBase>());
+    }
 }
