@@ -559,4 +559,117 @@ public class GridTests : GameTest
         Assert.Equal(4, WallSquares());
         Assert.Single(GameObject.FindObjectsOfType<PlacementBase>());
     }
+
+    // A survivor as its prefab holds it: clips, walker, actions, a collider to be clicked and a model.
+    static HumanActions Survivor(Vector3 position)
+    {
+        var go = new GameObject("Survivor");
+        go.SetActive(false);
+        go.transform.position = position;
+        var animation = go.AddComponent<Animation>();
+        foreach (string clip in new[] { "idle", "walk", "run", "breath", "fall", "open" })
+            animation.AddClip(new AnimationClip { name = clip, length = 1, wrapMode = WrapMode.Loop }, clip);
+        var walker = go.AddComponent<HumanBase>();
+        walker.idleClip = animation["idle"].clip;
+        walker.walkClip = animation["walk"].clip;
+        walker.runClip = animation["run"].clip;
+        walker.outOfBreathClip = animation["breath"].clip;
+        walker.fallClip = animation["fall"].clip;
+        var actions = go.AddComponent<HumanActions>();
+        actions.interactsWithPOITypes = (int)Globals.POIType.Door;
+        go.AddComponent<SphereCollider>().center = new Vector3(0, 1, 0);
+        Child(go, "Body", position).AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Skin"));
+        go.SetActive(true);
+        return actions;
+    }
+
+    static GameObject ClickableBuilding(string name, Vector3 position)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.position = position;
+        Building(go, new Vector2(2, 2));
+        go.AddComponent<BoxCollider>().center = new Vector3(0.75f, 1, 0.75f);
+        Child(go, "Model", position).AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
+        return go;
+    }
+
+    [Fact]
+    public void SelectorHighlightsUpgradesAndCommandsSurvivors()
+    {
+        Board(40);
+        Ground();
+        var camera = TopCamera();
+        var shop = ClickableBuilding("Shop", new Vector3(-6, 0, 6));
+        Door(shop, new Vector3(-4.5f, 0, 6)).openClip = new AnimationClip { name = "open" };
+        shop.SetActive(true);
+        var hut = ClickableBuilding("Hut", new Vector3(6, 0, 6));
+        hut.GetComponent<BuildingActions>().upgradeToObject = Building(Prefab("Tower"), new Vector2(2, 2));
+        hut.SetActive(true);
+        var survivor = Survivor(new Vector3(-6, 0, -6));
+        var selector = new GameObject("Builder");
+        selector.AddComponent<ObjectPlacer>();
+        selector.AddComponent<ObjectSelector>().hightlightShader = Shader.Find("Outline");
+        Run(2);
+
+        var shopModel = shop.GetComponentInChildren<MeshRenderer>();
+        Click(camera.WorldToScreenPoint(new Vector3(-5.5f, 2, 6.5f)));
+        Assert.Equal("Outline", shopModel.sharedMaterial.shader.name);
+        Click(camera.WorldToScreenPoint(new Vector3(-5, 2, 6.5f)));
+        Assert.Equal("Diffuse", shopModel.sharedMaterial.shader.name);
+
+        Click(camera.WorldToScreenPoint(new Vector3(6.5f, 2, 6.5f)));
+        Assert.False(hut.activeSelf);
+        Assert.NotNull(GameObject.Find("Tower(Clone)"));
+
+        var walker = survivor.GetComponent<HumanBase>();
+        Click(camera.WorldToScreenPoint(new Vector3(-6, 1, -6)));
+        Assert.Equal("Outline", survivor.GetComponentInChildren<MeshRenderer>().sharedMaterial.shader.name);
+        Click(camera.WorldToScreenPoint(new Vector3(3, 0, -6)));
+        Assert.True(walker.IsWalking);
+        Assert.Equal(new Vector3(3, 0, -6), walker.GoalLocation);
+
+        Click(camera.WorldToScreenPoint(new Vector3(-5.5f, 2, 6.5f)));
+        Assert.Equal(new Vector3(-4.5f, 0, 6), walker.GoalLocation);
+        Assert.True(UnityHost.RunUntil(() => walker.POIController.POIStatus == Globals.POIStatus.Using, 1000));
+        Assert.Same(survivor.gameObject, shop.GetComponent<BuildingActions>().poiLocations[0].User);
+    }
+
+    [Fact]
+    public void SurvivorVisitsADoorThroughItsSteps()
+    {
+        Board(20);
+        var shop = new GameObject("Shop");
+        shop.SetActive(false);
+        shop.transform.position = new Vector3(-6, 0, 6);
+        Building(shop, new Vector2(2, 2));
+        var door = Door(shop, new Vector3(-4.5f, 0, 6));
+        door.openClip = new AnimationClip { name = "open" };
+        shop.SetActive(true);
+        var survivor = Survivor(new Vector3(-4.5f, 0, 3));
+        Run(2);
+
+        var walker = survivor.GetComponent<HumanBase>();
+        var poi = (POIDoor)shop.GetComponent<BuildingActions>().poiLocations[0];
+        Assert.True(survivor.GoToAndUsePOI(poi));
+        var seen = new List<Globals.POIStatus>();
+        bool inside = false, opened = false, closed = false, leaving = false;
+        Assert.True(UnityHost.RunUntil(() =>
+        {
+            if (seen.Count == 0 || seen[seen.Count - 1] != walker.POIController.POIStatus)
+                seen.Add(walker.POIController.POIStatus);
+            inside |= Vector3.Distance(survivor.transform.position, poi.ReferencePosition) < 0.01f;
+            opened |= Quaternion.Angle(door.door.transform.rotation, door.enterDoor.rotation) < 15;
+            closed |= inside && Quaternion.Angle(door.door.transform.rotation, door.closedDoor.rotation) < 5;
+            leaving |= closed && Quaternion.Angle(door.door.transform.rotation, door.exitDoor.rotation) < 15;
+            return seen.Count > 1 && walker.POIController.POIStatus == Globals.POIStatus.NotStarted;
+        }, 3000));
+        Assert.Equal(new[] { Globals.POIStatus.EnRoute, Globals.POIStatus.Using, Globals.POIStatus.Complete, Globals.POIStatus.NotStarted }, seen);
+        // In: the door opens, the survivor walks to its inside spot, the door closes; out: it opens outward.
+        Assert.True(inside && opened && closed && leaving);
+        Assert.Null(poi.User);
+        Assert.True(GridManager.AreLocationsOnSameGridSquare(survivor.transform.position, poi.Position));
+        Assert.True(GridManager.IsLocationOccupied(poi.Position));
+        Assert.Equal(0, UnityHost.Exceptions);
+    }
 }
