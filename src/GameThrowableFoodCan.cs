@@ -75,7 +75,7 @@ public class GameThrowableFoodCan : JERecyclePool.JEResetableMonoObject {
 					if(xDir== -lvl) {direction++;}
 				}else if(direction == 3){
 					xDir = -lvl;zDir--;
-					if(zDir==-lvl){ lvl++; direction = 0; }
+					if(zDir==-lvl){ lvl++; xDir = -lvl; direction = 0; }
 				}
 
 				// create our new vector3 from the increment

@@ -36,6 +36,7 @@ public class MouseRts : MonoBehaviour
 		// Pull back
 		hitFloor -= GetComponent<Camera>().transform.forward * ZoomLevels[currentZoomLevel];
 		Camera.main.transform.position = hitFloor;
+		desiredPosition = hitFloor;
 	}
 
 	void Start () {

@@ -5,9 +5,10 @@ public partial class ObjectPlacer
 {
 	/// <summary>
 	/// Snaps pos to the grid and lists the footprint's square centres, buildingSize squares from the
-	/// snapped square toward +x and +z (axes swapped when rotated), in locationsToBlock. attackLocations
-	/// is refilled with the ring of squares around the footprint. Returns whether every footprint
-	/// square is on the board, free, and (when requireLight is set) lit.
+	/// snapped square toward +x and +z (axes swapped when rotated), in locationsToBlock, which is
+	/// refilled so a failed try leaves nothing for the next. attackLocations is refilled with the
+	/// ring of squares around the footprint. Returns whether every footprint square is on the
+	/// board, free, and (when requireLight is set) lit.
 	/// </summary>
 	public static bool CalculateLocationsToBlock(List<Vector3> locationsToBlock, List<Vector3> attackLocations, Vector3 pos, Vector2 buildingSize, bool rotated, bool requireLight, out Vector3 snappedPos)
 	{
@@ -16,6 +17,7 @@ public partial class ObjectPlacer
 		snappedPos = TileSelector.SnapPositionToGridCenter(pos);
 		Vector2 start = TileSelector.GetGridPositionFromPosition(snappedPos);
 		bool free = true;
+		locationsToBlock.Clear();
 		attackLocations.Clear();
 		for (int x = -1; x <= sizeX; x++)
 		{

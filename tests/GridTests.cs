@@ -672,4 +672,185 @@ public class GridTests : GameTest
         Assert.True(GridManager.IsLocationOccupied(poi.Position));
         Assert.Equal(0, UnityHost.Exceptions);
     }
+
+    [Fact]
+    public void RtsCameraZoomsInStepsPansAndDrags()
+    {
+        var go = new GameObject("Camera");
+        go.SetActive(false);
+        go.tag = "MainCamera";
+        go.transform.position = new Vector3(0, 20, -20);
+        go.transform.rotation = Quaternion.Euler(45, 0, 0);
+        go.AddComponent<Camera>();
+        var rts = go.AddComponent<MouseRts>();
+        rts.ZoomLevels = new[] { 10, 20, 30 };
+        rts.currentZoomLevel = 1;
+        go.SetActive(true);
+        Run(1);
+        Vector3 back = -go.transform.forward;
+        Assert.Equal(0f, Vector3.Distance(back * 20, go.transform.position), 3);
+
+        Input.SetAxis("Mouse ScrollWheel", 0.1f);
+        Run(1);
+        Input.SetAxis("Mouse ScrollWheel", 0);
+        Assert.Equal(0, rts.currentZoomLevel);
+        Run(300);
+        // The spring holds the new zoom step instead of pulling the camera back.
+        Assert.Equal(0f, Vector3.Distance(back * 10, go.transform.position), 2);
+        Input.SetAxis("Mouse ScrollWheel", 0.1f);
+        Run(1);
+        Assert.Equal(0, rts.currentZoomLevel);
+
+        Input.SetAxis("Mouse ScrollWheel", 0);
+        Input.SetAxis("Horizontal", 1);
+        Run(10);
+        Input.SetAxis("Horizontal", 0);
+        Run(300);
+        Assert.Equal(0f, Vector3.Distance(back * 10 + new Vector3(10, 0, 0), go.transform.position), 2);
+
+        Input.SetMouseButton(1, true);
+        Input.SetAxis("Mouse X", 1);
+        Run(10);
+        Input.SetAxis("Mouse X", 0);
+        Run(300);
+        // Each dragged frame moves DragSpeed (100) times the frame time (0.02) along the camera's right.
+        Assert.Equal(0f, Vector3.Distance(back * 10 + new Vector3(30, 0, 0), go.transform.position), 2);
+    }
+
+    [Fact]
+    public void EconomyIncomeCreditsAfterItsStepsAndTheGuiShowsAmounts()
+    {
+        TopCamera();
+        var economy = new GameObject("Economy");
+        economy.AddComponent<EconomyManager>();
+        var gui = economy.AddComponent<EconomyGUI>();
+        for (int i = 0; i < 3; i++)
+        {
+            gui.textSpaceBetween.Add(40);
+            gui.resourceTextureSize.Add(new Vector2(16, 16));
+            gui.resourceTextures.Add(new Texture());
+        }
+        var popup = new GameObject("Income");
+        popup.SetActive(false);
+        var income = popup.AddComponent<EconomyIncome>();
+        income.amounts = new[] { 5, 0, 2 };
+        income.text = "+5";
+        income.fadeTimeAmount.Add(new Vector2(1, 0.4f));
+        income.fadeTimeAmount.Add(new Vector2(0, 0.6f));
+        income.sizeScales.AddRange(new[] { Vector2.one, Vector2.one });
+        income.offsets.AddRange(new[] { Vector3.up, Vector3.up });
+        popup.SetActive(true);
+        Run(2);
+
+        Assert.Equal(new[] { "100", "1", "0" }, Labels().Where(l => l != "+5"));
+        Assert.Contains("+5", Labels());
+        Run(52);
+        Assert.Equal(new[] { "105", "1", "2" }, Labels());
+        Run(60);
+        Assert.Equal(new[] { 105, 1, 2 }, EconomyManager.Manager.resourceAmount);
+
+        income = popup.AddComponent<EconomyIncome>();
+        income.amounts = new[] { 0, 1, 0 };
+        income.continuous = true;
+        income.fadeTimeAmount.Add(new Vector2(1, 0.5f));
+        income.sizeScales.Add(Vector2.one);
+        income.offsets.Add(Vector3.zero);
+        Run(60);
+        Assert.Equal(new[] { 105, 3, 2 }, EconomyManager.Manager.resourceAmount);
+
+        Assert.True(EconomyManager.Afford(0, 105) && !EconomyManager.Afford(0, 106) && !EconomyManager.Afford(2, 0));
+        Assert.False(EconomyManager.Add(1, -1) || EconomyManager.Deduct(2, 3) || EconomyManager.Deduct(2, -1));
+        Assert.True(EconomyManager.Deduct(0, 100) && EconomyManager.Add(2, 4));
+        Assert.Equal(new[] { 5, 3, 6 }, EconomyManager.Manager.resourceAmount);
+    }
+
+    static IEnumerable<string> Labels()
+    {
+        return GUI.drawn.Where(d => d.kind == "Label").Select(d => d.text);
+    }
+
+    // A food can as its prefab holds it: a falling body, and the food inside, off until it lands.
+    static GameThrowableFoodCan Can(Vector3 position)
+    {
+        var go = new GameObject("Can");
+        go.SetActive(false);
+        go.transform.position = position;
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<BoxCollider>().size = new Vector3(0.3f, 0.3f, 0.3f);
+        var can = go.AddComponent<GameThrowableFoodCan>();
+        can.maxTrySquares = 25;
+        var food = Child(go, "Food", position);
+        food.SetActive(false);
+        var gridObject = food.AddComponent<GridObject>();
+        gridObject.ObjectType = Globals.TargetType.Building;
+        gridObject.autoAddToGrid = false;
+        food.AddComponent<BuildingActions>();
+        var placement = food.AddComponent<PlacementBase>();
+        placement.buildingSize = Vector2.one;
+        placement.placeOnStartUp = false;
+        placement.forcePlacement = false;
+        can.onTouchGround = Trigger(go, "Landed");
+        can.onFailedPlace = Trigger(go, "Returned");
+        go.SetActive(true);
+        return can;
+    }
+
+    // A trigger that switches on a marker object of that name.
+    static OnTriggerInteraction Trigger(GameObject owner, string marker)
+    {
+        var flag = new GameObject(marker);
+        flag.SetActive(false);
+        var trigger = Child(owner, marker + " trigger", owner.transform.position).AddComponent<OnTriggerInteraction>();
+        trigger.activate = new Object[] { flag };
+        return trigger;
+    }
+
+    [Fact]
+    public void FoodCanLandsOnTheNearestFreeSquareAndGoesBackToThePoolWhenEaten()
+    {
+        Board();
+        Ground();
+        // Everything within two squares of the landing point is taken but (-1, -2).
+        for (int x = -2; x <= 2; x++)
+            for (int z = -2; z <= 2; z++)
+                if (x != -1 || z != -2)
+                    Block(x * 1.5f, z * 1.5f);
+        var can = Can(new Vector3(0.2f, 2, 0.1f));
+        var body = can.GetComponent<Rigidbody>();
+        Assert.True(UnityHost.RunUntil(() => body.isKinematic, 200));
+        Assert.Equal(0, UnityHost.Exceptions);
+
+        Assert.NotNull(GameObject.Find("Landed"));
+        Assert.Null(GameObject.Find("Returned"));
+        Assert.Equal(new Vector3(-1.5f, 0, -3), TileSelector.SnapPositionToGridCenter(can.transform.position));
+        Assert.Equal(25, WallSquares());
+        Assert.True(can.buildingAction.gameObject.activeSelf);
+        Assert.Same(can.buildingAction.gameObject, GridManager.Buildings[0].gameObject);
+        Assert.Single(can.buildingAction.blockedLocations);
+
+        Run(1);
+        can.buildingAction.OnDeath(1f);
+        Assert.Equal(24, WallSquares());
+        Assert.False(can.gameObject.activeSelf);
+        Assert.False(can.buildingAction.gameObject.activeSelf);
+        Assert.Equal(0, GridManager.Buildings.size);
+    }
+
+    [Fact]
+    public void FoodCanGoesBackToItsOwnerWhenItCannotLand()
+    {
+        Board(8);
+        Ground();
+        for (int x = 0; x < 8; x++)
+            for (int z = 0; z < 8; z++)
+                GridManager.Singleton.grid[x, z].IsWall = true;
+        var blocked = Can(new Vector3(0, 2, 0));
+        var lost = Can(new Vector3(500, 2, 0));
+        Assert.True(UnityHost.RunUntil(() => !blocked.gameObject.activeSelf, 200));
+        Assert.True(lost.gameObject.activeSelf);
+        Assert.True(UnityHost.RunUntil(() => !lost.gameObject.activeSelf, 600));
+        Assert.InRange(Time.time, 10f, 10.1f);
+        Assert.Equal(2, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Returned"));
+        Assert.Equal(0, GridManager.Buildings.size);
+    }
 }
