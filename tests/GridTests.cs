@@ -560,7 +560,7 @@ public class GridTests : GameTest
         Assert.Single(GameObject.FindObjectsOfType<PlacementBase>());
     }
 
-    // A survivor as its prefab holds it: clips, walker, actions, a collider to be clicked and a model.
+    // A survivor as its prefab holds it: clips, walker, actions and a body.
     static HumanActions Survivor(Vector3 position)
     {
         var go = new GameObject("Survivor");
@@ -577,8 +577,12 @@ public class GridTests : GameTest
         walker.fallClip = animation["fall"].clip;
         var actions = go.AddComponent<HumanActions>();
         actions.interactsWithPOITypes = (int)Globals.POIType.Door;
-        go.AddComponent<SphereCollider>().center = new Vector3(0, 1, 0);
-        Child(go, "Body", position).AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Skin"));
+        // The body is what a click hits; its ReferenceBase hands the click on to the survivor.
+        var body = Child(go, "Body", position + Vector3.up);
+        body.AddComponent<SphereCollider>();
+        body.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Skin"));
+        var reference = body.AddComponent<ReferenceBase>();
+        reference.actionHolder = reference.healthHolder = go;
         go.SetActive(true);
         return actions;
     }
@@ -615,6 +619,9 @@ public class GridTests : GameTest
         var shopModel = shop.GetComponentInChildren<MeshRenderer>();
         Click(camera.WorldToScreenPoint(new Vector3(-5.5f, 2, 6.5f)));
         Assert.Equal("Outline", shopModel.sharedMaterial.shader.name);
+        // The selected building's attack spots are marked on the tiles.
+        Assert.True(GridManager.TileSelector.IsTileSelected(new Vector3(-7.5f, 0, 6)));
+        Assert.False(GridManager.TileSelector.IsTileSelected(new Vector3(-6, 0, 6)));
         Click(camera.WorldToScreenPoint(new Vector3(-5, 2, 6.5f)));
         Assert.Equal("Diffuse", shopModel.sharedMaterial.shader.name);
 
