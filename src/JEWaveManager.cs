@@ -71,13 +71,6 @@ public class JEWaveManager : MonoBehaviour {
 
 		return bAllComplete;
 	}
-	void Start()
-	{
-		// Start repeats the reset so the first wave fires even if OnEnable ran before other
-		// objects were ready.
-		OnEnable();
-	}
-
 	void OnEnable ()
 	{
 		cWave = 0;
@@ -126,6 +119,7 @@ public class JEWaveManager : MonoBehaviour {
 			{
 				onGoalsAchieved.Trigger();
 				this.enabled = false;
+				return;
 			}
 			
 			// Fail uses the any-complete rule: one finished fail scenario, global or per wave,
@@ -134,6 +128,7 @@ public class JEWaveManager : MonoBehaviour {
 			{
 				onFailed.Trigger();
 				this.enabled = false;
+				return;
 			}
 
 
