@@ -1,10 +1,33 @@
 // Levels, goals, score and progress: waves, HUD goals, the timer and the score, run as a level scene runs them.
+using System;
+using System.Linq;
+using System.Reflection.Emit;
 using Assets.Scripts.Sniper;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class LevelsTests : GameTest
 {
+    public LevelsTests() { RerunStaticInitializers(); }
+
+    // GameTest nulls the game's statics and invokes each type initializer, but since .NET 5 reflection no longer
+    // runs an initializer twice, so static lists and tables stay null. This calls each initializer's code itself.
+    internal static void RerunStaticInitializers()
+    {
+        foreach (Type t in typeof(JEStartFirst).Assembly.GetTypes().Concat(typeof(AdMobPlugin).Assembly.GetTypes()))
+        {
+            if (t.IsGenericTypeDefinition || t.TypeInitializer == null) continue;
+            var rerun = new DynamicMethod("Rerun" + t.Name, typeof(void), Type.EmptyTypes, typeof(LevelsTests).Module, true);
+            ILGenerator il = rerun.GetILGenerator();
+            il.Emit(OpCodes.Ldc_I8, (long)t.TypeInitializer.MethodHandle.GetFunctionPointer());
+            il.Emit(OpCodes.Conv_I);
+            il.EmitCalli(OpCodes.Calli, System.Reflection.CallingConventions.Standard, typeof(void), Type.EmptyTypes, null);
+            il.Emit(OpCodes.Ret);
+            ((Action)rerun.CreateDelegate(typeof(Action)))();
+        }
+    }
+
     static T Add<T>(string name, GameObject parent = null) where T : Component
     {
         var go = new GameObject(name);
@@ -36,6 +59,36 @@ public class LevelsTests : GameTest
         var timer = Add<SniperHUDTimer>(name, parent);
         timer.time = time;
         return timer;
+    }
+
+    // A unit as the units code makes one: its action names its kind, its health takes the damage.
+    static HealthBase Zombie(string name, Globals.DeathType death = Globals.DeathType.Normal)
+    {
+        var go = new GameObject(name);
+        var action = go.AddComponent<ItemActions>();
+        action.ObjectType = Globals.TargetType.Zombie;
+        action.SetDeathType(death);
+        var health = go.AddComponent<HealthBase>();
+        health.MaxHealth = health.CurrentHealth = 10f;
+        return health;
+    }
+
+    static SniperHUDTargets Targets(out GameObject anchor)
+    {
+        anchor = new GameObject("Anchor");
+        var targets = Add<SniperHUDTargets>("Targets");
+        targets.targetAnchor = anchor;
+        targets.targetSprite = Add<UISprite>("Icon").gameObject;
+        targets.combineText = Add<UILabel>("Count");
+        return targets;
+    }
+
+    static int ActiveIcons(GameObject anchor)
+    {
+        int count = 0;
+        foreach (Transform icon in anchor.transform)
+            if (icon.gameObject.activeSelf) count++;
+        return count;
     }
 
     [Fact]
@@ -128,5 +181,111 @@ public class LevelsTests : GameTest
         Assert.True(failed.activeSelf);
         Assert.False(manager.enabled);
         Assert.False(wave1Shown.activeSelf);
+    }
+
+    [Fact]
+    public void TargetGoalShowsAnIconPerLiveTargetOrTheCountAndCompletesWhenAllDied()
+    {
+        GameObject anchor;
+        var targets = Targets(out anchor);
+        targets.combineCount = 3;
+        var done = new GameObject("Done");
+        done.SetActive(false);
+        targets.onComplete = Trigger("TargetsDone", null, done);
+        var zombies = new HealthBase[3];
+        for (int i = 0; i < zombies.Length; i++)
+        {
+            zombies[i] = Zombie("Zombie" + i);
+            zombies[i].gameObject.AddComponent<SniperHUDTargetObject>().owner = targets;
+        }
+        Run(2);
+        Assert.Equal(1, ActiveIcons(anchor));
+        Assert.True(targets.combineText.enabled);
+        Assert.Equal("3", targets.combineText.text);
+
+        zombies[1].DoDamage(50f);
+        Run(2);
+        Assert.Equal(2, ActiveIcons(anchor));
+        Assert.False(anchor.transform.GetChild(1).gameObject.activeSelf);
+        Assert.False(targets.combineText.enabled);
+        Assert.False(targets.IsComplete);
+
+        zombies[0].DoDamage(50f);
+        zombies[2].DoDamage(50f);
+        Run(2);
+        Assert.Equal(0, ActiveIcons(anchor));
+        Assert.True(targets.IsComplete);
+        Assert.True(done.activeSelf);
+        Assert.Equal(3, GlobalStatistics.AllDeathDescriptors.Count);
+    }
+
+    [Fact]
+    public void GeneratedTargetsCompleteAtTheSpawnCountAfterTheTimerSteps()
+    {
+        GameObject anchor;
+        var targets = Targets(out anchor);
+        targets.combineCount = 2;
+        targets.completeWhenSpawnReached = 3;
+        targets.showLimitInLabel = true;
+        var duration = Add<SniperHUDTargetsCompletionDuration>("Hold");
+        targets.durationBeforeComplete = duration;
+        var steps = new[] { new GameObject("Step1"), new GameObject("Step2") };
+        foreach (GameObject step in steps)
+        {
+            step.SetActive(false);
+            duration.timerSteps.Add(new SniperHUDTargetsCompletionDuration.TimerInstance { activate = step, duration = 1f });
+        }
+        var generator = Add<SniperHUDTargetGenerator>("Generator");
+        generator.generateTargetsWithoutSpawnSystem = true;
+        generator.totalTargets = 3;
+        generator.owner = targets;
+        Run(3);
+        Assert.Equal("3/3", targets.combineText.text);
+        Assert.Equal(1, ActiveIcons(anchor));
+        Assert.False(targets.IsComplete);
+
+        UnityHost.RunFor(1.1f);
+        Assert.True(steps[0].activeSelf);
+        Assert.False(steps[1].activeSelf);
+        Assert.False(targets.IsComplete);
+        UnityHost.RunFor(1f);
+        Assert.Equal(0, UnityHost.Exceptions);
+        Assert.True(steps[1].activeSelf);
+        Assert.True(targets.IsComplete);
+    }
+
+    [Fact]
+    public void TargetsGeneratedBySpawnLeaveWithTheirOwnEnemy()
+    {
+        GameObject anchor;
+        var targets = Targets(out anchor);
+        var spawner = Add<SpawnSystem>("Spawner");
+        var generator = Add<SniperHUDTargetGenerator>("Generator");
+        generator.generateTargetsWithoutSpawnSystem = true;
+        generator.generateBySpawn = true;
+        generator.spawnSystem = spawner;
+        generator.totalTargets = 2;
+        generator.owner = targets;
+        Run(1);
+        Assert.Same(generator, spawner.targetGenerator);
+        Assert.Equal(2, spawner.spawnMax);
+
+        // Two enemies wired as SpawnSystem wires the ones it spawns.
+        var zombies = new[] { Zombie("Zombie0"), Zombie("Zombie1") };
+        foreach (HealthBase zombie in zombies)
+        {
+            zombie.GetComponent<ActionBase>().OnDeathEvent += spawner.OnZombieDeathEvent;
+            spawner.targetGenerator.GenerateTarget().AttachToGameObject(zombie.gameObject);
+        }
+        Run(2);
+        Assert.Equal(2, ActiveIcons(anchor));
+
+        zombies[1].DoDamage(50f);
+        Run(2);
+        Assert.Equal(1, ActiveIcons(anchor));
+        Assert.False(targets.IsComplete);
+        zombies[0].DoDamage(50f);
+        Run(2);
+        Assert.True(targets.IsComplete);
     }
 }

@@ -77,16 +77,16 @@ namespace Assets.Scripts.Sniper
         }
 
         public void RemoveGeneratedTarget() {
-            // Index-order removal; with generateBySpawn the array is never created, so these calls
-            // would fail on null.
-            if (targetsRemoved < totalTargets) {
+            // Index-order removal; with generateBySpawn no array is made, as each spawned target
+            // leaves with its own enemy's death.
+            if (targetsGenerated != null && targetsRemoved < totalTargets) {
                 owner.RemoveTarget(targetsGenerated[targetsRemoved]);
                 targetsRemoved++;
             }
         }
 
         public void OnZombieDeathComplete() {
-            if (targetsRemoved < totalTargets) {
+            if (targetsGenerated != null && targetsRemoved < totalTargets) {
                 targetsGenerated[targetsRemoved].OnDeathComplete();
                 targetsRemoved++;
             }
