@@ -73,11 +73,11 @@ public class SniperHUDTimer : JEWaveManager.WaveGoalBehaviour
 
 		if (combineTextGraphics != null)
 		{
+			if (targetAnchor == null)
+				throw new UnityException("Missing targetAnchor on: " + transform.gameObject.name);
+
 			combineTextGraphics.transform.parent = targetAnchor.transform;
 			combineTextGraphics.SetActive(true);
-
-			if (targetAnchor == null)
-				throw new UnityException("Missing combineTextGraphics on: " + transform.gameObject.name);
 		}
 
 		if (combineText != null)

@@ -16,6 +16,7 @@ public class SniperHighScoreConsecutiveHits : MonoBehaviour
 	private float cTimeout;
 	public bool inEffect;
 	public GameObject activitateOnTargetReached;
+	private GameObject newActivation;
 
 	private int tempScore;
 
@@ -53,7 +54,7 @@ public class SniperHighScoreConsecutiveHits : MonoBehaviour
 
 			if (activitateOnTargetReached != null)
 			{
-				GameObject newActivation = (GameObject)Instantiate(activitateOnTargetReached);
+				newActivation = (GameObject)Instantiate(activitateOnTargetReached);
 				newActivation.transform.parent = activitateOnTargetReached.transform.parent;
 				newActivation.SetActive(true);
 
@@ -74,9 +75,9 @@ public class SniperHighScoreConsecutiveHits : MonoBehaviour
 				cHits = 0;
 				inEffect = false;
 
-				if (activitateOnTargetReached != null)
+				if (newActivation != null)
 				{
-					activitateOnTargetReached.SetActive(false);
+					newActivation.SetActive(false);
 				}
 			}
 

@@ -288,4 +288,137 @@ public class LevelsTests : GameTest
         Run(2);
         Assert.True(targets.IsComplete);
     }
+
+    static bool Near(Color a, Color b) { return Mathf.Abs(a.r - b.r) < 0.05f && Mathf.Abs(a.g - b.g) < 0.05f && Mathf.Abs(a.b - b.b) < 0.05f; }
+
+    [Fact]
+    public void TimerGoalCountsDownPinnedOverItsTargetAndCompletes()
+    {
+        Add<JERecyclePoolManager>("Pools");
+        var cameras = Add<JECameraManager>("Cameras");
+        cameras.gameCamera = Add<Camera>("GameCamera");
+        cameras.uiCamera = Add<Camera>("UICamera");
+        cameras.guiAnchor = new GameObject("GUIAnchor");
+        var gui = new GameObject("TimerGUI");
+        gui.SetActive(false);
+        gui.AddComponent<JEFollowTarget>();
+        Add<UILabel>("Text", gui);
+        var bomb = new GameObject("Bomb");
+        bomb.transform.position = new Vector3(0f, 0f, 10f);
+
+        var root = new GameObject("Timers");
+        root.SetActive(false);
+        var timer = Timer("Defuse", root, 10f);
+        timer.prefabGUI = gui;
+        timer.prefabGUITarget = bomb;
+        timer.outOfScreenLock = JEFollowTarget.Screenlocation.Edge;
+        timer.textBeforeTimer = "Defuse ";
+        var boom = new GameObject("Boom");
+        boom.SetActive(false);
+        timer.onComplete = Trigger("Boom", null, boom);
+        var upTimer = Timer("Survive", root, 2f);
+        upTimer.timeDir = SniperHUDTimer.TimeDirection.CountUp;
+        upTimer.timeFormat = Globals.TimeFormat.SS;
+        upTimer.combineText = Add<UILabel>("SurviveText");
+        root.SetActive(true);
+        Run(1);
+
+        var label = timer.combineText;
+        Assert.Equal("Defuse 00:09", label.text);
+        Assert.Same(cameras.guiAnchor.transform, timer.prefab.transform.parent);
+        var follow = timer.prefab.GetComponent<JEFollowTarget>();
+        Assert.Same(bomb.transform, follow.target);
+        Assert.Equal(JEFollowTarget.Screenlocation.Edge, follow.outOfScreenLock);
+        Color start = label.color;
+
+        UnityHost.RunFor(1.1f);
+        Assert.Equal("01", upTimer.combineText.text);
+        Assert.False(upTimer.IsComplete);
+        UnityHost.RunFor(1f);
+        Assert.True(upTimer.IsComplete);
+        UnityHost.RunFor(2.8f);
+        Assert.Equal("Defuse 00:05", label.text);
+        Assert.True(Near(Color.yellow, label.color));
+        Assert.False(Near(start, label.color));
+        Assert.False(timer.IsComplete);
+
+        UnityHost.RunFor(5.1f);
+        Assert.Equal(0, UnityHost.Exceptions);
+        Assert.True(timer.IsComplete);
+        Assert.True(boom.activeSelf);
+        Assert.False(timer.prefab.activeSelf);
+        Assert.False(timer.enabled);
+    }
+
+    [Fact]
+    public void TimerGraphicsWithoutAnAnchorNameTheMissingAnchor()
+    {
+        var timer = Timer("Defuse", null, 10f);
+        timer.combineTextGraphics = new GameObject("Clock");
+        UnityHost.Step(1);
+        Assert.Equal(1, UnityHost.Exceptions);
+        Assert.Contains(UnityHost.Log, line => line.Contains("UnityException: Missing targetAnchor on: Defuse"));
+    }
+
+    [Fact]
+    public void ScoreCountsKillsAndHitsWithStreakBonusesIntoTheLevel()
+    {
+        GlobalStatistics.CurrentLevel = new Assets.Scripts.System.Level.JELevelData("Level1");
+        var root = new GameObject("Score");
+        root.SetActive(false);
+        var score = root.AddComponent<SniperHighScore>();
+        score.highscoreLabel = Add<UILabel>("ScoreLabel");
+        score.scoreList.Add(new SniperHighScore.ScoreInstance { targetType = Globals.TargetType.Zombie, score = 100.9f });
+        var hits = Add<SniperHighScoreConsecutiveHits>("HitStreak", root);
+        hits.consecutiveHits = 3;
+        hits.targetType = Globals.TargetType.Zombie;
+        hits.hitZone = Globals.HitZones.NotSpecific;
+        hits.hitScoreBonus = 50f;
+        hits.activitateOnTargetReached = new GameObject("HitStreakShown");
+        hits.activitateOnTargetReached.transform.parent = root.transform;
+        hits.activitateOnTargetReached.SetActive(false);
+        var kills = Add<SniperHighScoreKillsOverTime>("DoubleKill", root);
+        kills.nbrkillsGoal = 2;
+        kills.timeFromFirstKill = 1f;
+        kills.targetType = Globals.TargetType.Zombie;
+        kills.deathType = Globals.DeathType.HeadShot;
+        kills.hitScoreBonus = 200f;
+        kills.activitateOnTargetReached = new GameObject("DoubleKillShown");
+        kills.activitateOnTargetReached.SetActive(false);
+        var condition = Add<SniperHighscoreCondition>("Over420");
+        condition.highscoreThreshold = 420;
+        root.SetActive(true);
+
+        var first = Zombie("Zombie0", Globals.DeathType.HeadShot);
+        var second = Zombie("Zombie1", Globals.DeathType.HeadShot);
+        Run(1);
+        first.DoDamage(50f);
+        Run(10);
+        second.DoDamage(50f);
+        Run(2);
+        Assert.Equal("200", score.highscoreLabel.text);
+        Assert.Equal(400, GlobalStatistics.CurrentLevel.currentHighScore);
+        Assert.Equal(300, GlobalStatistics.AllDeathDescriptors[1].score);
+        Assert.True(kills.activitateOnTargetReached.activeSelf);
+        Assert.False(condition.IsComplete);
+
+        var target = Zombie("Zombie2").gameObject;
+        Run(1);
+        for (int i = 0; i < 3; i++)
+        {
+            GlobalStatistics.SniperHit(target, null);
+            Run(1);
+        }
+        Assert.Equal(450, GlobalStatistics.CurrentLevel.currentHighScore);
+        Assert.Equal(50, GlobalStatistics.HitDescriptors[2].score);
+        Assert.True(condition.IsComplete);
+        var shown = root.GetComponentsInChildren<Transform>(true).Where(t => t.name == "HitStreakShown(Clone)").Single().gameObject;
+        Assert.True(shown.activeSelf);
+
+        UnityHost.RunFor(1.1f);
+        Assert.Equal(0, UnityHost.Exceptions);
+        Assert.False(shown.activeSelf);
+        Assert.False(kills.activitateOnTargetReached.activeSelf);
+        Assert.Equal("200", score.highscoreLabel.text);
+    }
 }
