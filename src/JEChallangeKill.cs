@@ -108,6 +108,7 @@ public class JEChallangeKill : Assets.Scripts.System.Common.JEChallange
         if(descriptors.Count > lastKillCount && this.timerUsed && this.timerRunning == false)
         {
             this.timerRunning = true;
+            this.timer.Start();
             this.savedLastStart = descriptors.Count;
         }
 

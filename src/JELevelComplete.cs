@@ -85,6 +85,8 @@ public class JELevelComplete : MonoBehaviour {
 						item.gameObject.SetActive(true);
 					
 					item.AddScore();
+					item.CreateNumberText();
+					item.score.text = item.CalculateScore().ToString();
 					
 				}
 				
@@ -137,7 +139,8 @@ public class JELevelComplete : MonoBehaviour {
 					GlobalStatistics.CurrentLevel.starsAchieved =3;					
 		}
 	
-
+		// The level's record keeps the new stars, best score and best time.
+		GlobalStatistics.CurrentLevel.WriteAllData(this.timeMode != Times.PlayTimeMustBeLarger);
 	}
 	// Use this for initialization
 	void Start () {

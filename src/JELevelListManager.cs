@@ -107,9 +107,7 @@ public class JELevelListManager : MonoBehaviour {
 	public JELevelData.JELevelRelationData GetNextLevel(string currentLevelName) {
 		
 		foreach(JELevelData.JELevelRelationData rel in levelRelations) {
-			// Contains matching means a short name can match a longer one first, such as a name
-			// that ends with a digit matching the same name with another digit appended.
-			if (rel.levelName.Contains(currentLevelName)) {
+			if (rel.levelName == currentLevelName) {
 				
 				// An out-of-range nextLevelNbr skips this match and keeps searching.
 				if (rel.nextLevelNbr >=0 && rel.nextLevelNbr < levelRelations.Count) {
@@ -126,7 +124,7 @@ public class JELevelListManager : MonoBehaviour {
 	public JELevelData.JELevelRelationData GetCurrentLevel(string currentLevelName) {
 		
 		foreach(JELevelData.JELevelRelationData rel in levelRelations) {
-			if (rel.levelName.Contains(currentLevelName)) {
+			if (rel.levelName == currentLevelName) {
 				
 				return rel;
 			}
@@ -134,7 +132,7 @@ public class JELevelListManager : MonoBehaviour {
 		
 		// Main levels are searched before extra levels, so a main-level match wins.
 		foreach(JELevelData.JELevelRelationData rel in extraLevels) {
-			if (rel.levelName.Contains(currentLevelName)) {
+			if (rel.levelName == currentLevelName) {
 				
 				return rel;
 			}

@@ -39,6 +39,13 @@ public class JESniperAdditiveGameLoading : MonoBehaviour {
 		// Other scripts reach the current level setup through this static reference.
 		JESniperAdditiveGameLoading.active = this;
 		
+		// The level starts: its record is loaded and the last level's kills, hits and shots cleared.
+		GlobalStatistics.CurrentLevel = new Assets.Scripts.System.Level.JELevelData(Application.loadedLevelName);
+		GlobalStatistics.AllDeathDescriptors.Clear();
+		GlobalStatistics.DeathDescGroup = new Assets.Scripts.Common.JEDeathDescriptorGroup<GlobalStatistics.DeathDescriptor>();
+		GlobalStatistics.HitDescriptors.Clear();
+		GlobalStatistics.SniperShotsFired = GlobalStatistics.TotalHits = 0;
+		
 		JESniperAdditiveGameLoading.flashlightActive =
 			this.useFlashlight;
 		
@@ -65,6 +72,10 @@ public class JESniperAdditiveGameLoading : MonoBehaviour {
 	}
 	
 	void Update() {
+		// Play time runs until the level is completed (or paused).
+		if (!JEEnginePause.SystemPaused)
+			GlobalStatistics.CurrentLevel.currentPlayTime += Time.deltaTime;
+		
 		if (resumeFromPause) {
 			// Uses unscaled time because scaled time is slowed while resuming. From 0, time
 			// reaches full speed in about 2 seconds.
@@ -86,6 +97,12 @@ public class JESniperAdditiveGameLoading : MonoBehaviour {
 		// now.
 		var sniperHealtObject = GameObject.Find("SceneGameLogic/SniperHealth");
 		var sceneGameLogic = GameObject.Find("SceneGameLogic");
+		// The level list (loaded with the scenes) names the level's leaderboard and achievement.
+		var levelRelation = GlobalStatistics.levelList.GetCurrentLevel(GlobalStatistics.CurrentLevel.name);
+		if (levelRelation != null) {
+			GlobalStatistics.CurrentLevel.highScoreID = levelRelation.GetHighScoreID();
+			GlobalStatistics.CurrentLevel.achievementID = levelRelation.GetAchievementID();
+		}
 		var uiCamera = sceneGameLogic.transform.Search("UI_Camera").gameObject;
 		jeGUICamera = sceneGameLogic.transform.Search("JEGUICamera").gameObject;
 		

@@ -28,14 +28,14 @@ public class LevelsTests : GameTest
         }
     }
 
-    static T Add<T>(string name, GameObject parent = null) where T : Component
+    internal static T Add<T>(string name, GameObject parent = null) where T : Component
     {
         var go = new GameObject(name);
         if (parent != null) go.transform.parent = parent.transform;
         return go.AddComponent<T>();
     }
 
-    static OnTriggerInteraction Trigger(string name, GameObject parent, params Object[] activate)
+    internal static OnTriggerInteraction Trigger(string name, GameObject parent, params Object[] activate)
     {
         var trigger = Add<OnTriggerInteraction>(name, parent);
         trigger.activate = activate;
@@ -43,7 +43,7 @@ public class LevelsTests : GameTest
     }
 
     // A JEAwards left disabled in the scene: each trigger that enables it grants its coins once.
-    static JEAwards Award(int coins)
+    internal static JEAwards Award(int coins)
     {
         var go = new GameObject("Award");
         go.SetActive(false);
@@ -54,7 +54,7 @@ public class LevelsTests : GameTest
         return award;
     }
 
-    static SniperHUDTimer Timer(string name, GameObject parent, float time)
+    internal static SniperHUDTimer Timer(string name, GameObject parent, float time)
     {
         var timer = Add<SniperHUDTimer>(name, parent);
         timer.time = time;
@@ -62,7 +62,7 @@ public class LevelsTests : GameTest
     }
 
     // A unit as the units code makes one: its action names its kind, its health takes the damage.
-    static HealthBase Zombie(string name, Globals.DeathType death = Globals.DeathType.Normal)
+    internal static HealthBase Zombie(string name, Globals.DeathType death = Globals.DeathType.Normal)
     {
         var go = new GameObject(name);
         var action = go.AddComponent<ItemActions>();

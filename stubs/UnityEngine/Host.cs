@@ -102,7 +102,7 @@ namespace UnityEngine
                 pendingDestroy.Remove(due);
                 DestroyNow(due.Key);
             }
-            foreach (AsyncOperation op in loads.ToList())
+            foreach (AsyncOperation op in PendingLoads())
             {
                 op.progress = Mathf.Min(0.9f, op.progress + 0.3f);
                 if (op.progress < 0.9f || !op.allowSceneActivation) continue;
@@ -111,6 +111,15 @@ namespace UnityEngine
                 op.progress = 1f;
                 op.isDone = true;
             }
+        }
+
+        // The loads queued before this frame's end, then the ones (not async) that the scenes just loaded ask for in
+        // their Awake: those come in with them, before their objects start, as the game expects of Unity.
+        static IEnumerable<AsyncOperation> PendingLoads()
+        {
+            var seen = new HashSet<AsyncOperation>(loads);
+            for (List<AsyncOperation> pass = loads.ToList(); pass.Count > 0; pass = loads.Where(o => o.progress >= 0.9f && seen.Add(o)).ToList())
+                foreach (AsyncOperation op in pass) yield return op;
         }
 
         internal static AsyncOperation QueueLoad(int index, bool additive, bool immediate)

@@ -174,7 +174,8 @@ namespace Assets.Scripts.System.Level {
 					if (this.achievementID != string.Empty && Social.localUser.authenticated)
 						Social.ReportProgress( this.achievementID, 100.0f, OnUnlockAchievement);
 				
-					JEDataAccess.SetBool("levelPosted" + this.name, true);
+					if (Social.localUser.authenticated)
+						JEDataAccess.SetBool("levelPosted" + this.name, true);
 				} catch(global::System.Exception) {}
 			}
 		}
@@ -235,6 +236,8 @@ namespace Assets.Scripts.System.Level {
 				
 				if (updateStars)
 					GlobalStatistics.Stjarnor += diff;
+				
+				this._loadedStars = starsAchieved;
 				
 			}
 			
