@@ -58,8 +58,8 @@ public class JEGUIAchievementBinder : MonoBehaviour
 	}
 
 	/// <summary>
-	/// total must be above zero. With 0, the slider gets 0 steps and a value of NaN or infinity.
-	/// Example: 3 of 4 gives the text "3/4" and a value of 0.75 over 4 steps.
+	/// total must be above zero. With 0, the slider value is NaN or infinity.
+	/// Example: 3 of 4 gives the text "3/4" and a value of 0.75 over the 5 steps 0 to 4.
 	/// </summary>
 	public void SetProgress(int current, int total)
 	{
@@ -77,7 +77,7 @@ public class JEGUIAchievementBinder : MonoBehaviour
 
         if (progressSlider != null)
         {
-            progressSlider.numberOfSteps = total;
+            progressSlider.numberOfSteps = total + 1;
             progressSlider.sliderValue = ((float)current / (float)total);
         }
 	}

@@ -187,4 +187,184 @@ public class LevelsProgressTests : GameTest
         Assert.True(unlocked.activeSelf);
         Assert.Single(Cloud.scores);
     }
+
+    static GameObject Shown(string name)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    [Fact]
+    public void KillsGiveTheMostSpecificXpAndRaiseTheLevel()
+    {
+        var level = GlobalStatistics.CurrentLevel = new JELevelData("Level1");
+        var xpLevels = new GameObject("XpLevels");
+        xpLevels.SetActive(false);
+        xpLevels.AddComponent<JEXPLevels>().levelXpAmounts = new[] { 100, 250, 500 };
+        var experience = xpLevels.AddComponent<JEExperienceManager>();
+        experience.experiences.Add(new JEExperienceManager.JEExperience { _tt = Globals.TargetType.Zombie, xp = 10 });
+        experience.experiences.Add(new JEExperienceManager.JEExperience { _tt = Globals.TargetType.Zombie, _dt = Globals.DeathType.HeadShot, xp = 40 });
+        var ranks = new[] { Shown("Rank1"), Shown("Rank2") };
+        for (int i = 0; i < ranks.Length; i++)
+        {
+            var change = xpLevels.AddComponent<JEOnLevelChange>();
+            change.level = i + 1;
+            change.onLevelReached = Trigger("Rank" + (i + 1), null, ranks[i]);
+        }
+        xpLevels.SetActive(true);
+        Run(1);
+        Assert.Equal(new[] { 100, 250, 500 }, GlobalStatistics.levelShifts);
+
+        var kills = new[] { Zombie("Walker"), Zombie("Head0", Globals.DeathType.HeadShot), Zombie("Head1", Globals.DeathType.HeadShot), Zombie("Head2", Globals.DeathType.HeadShot) };
+        Run(1);
+        kills[0].DoDamage(50f);
+        kills[1].DoDamage(50f);
+        Run(2);
+        Assert.Equal(50, GlobalStatistics.CurrentXp);
+        Assert.Equal(0, GlobalStatistics.level);
+        kills[2].DoDamage(50f);
+        kills[3].DoDamage(50f);
+        Run(2);
+        Assert.Equal(130, GlobalStatistics.CurrentXp);
+        Assert.Equal(1, GlobalStatistics.level);
+        Assert.True(level.levelUp);
+        Assert.Equal(130, level.xpCollected);
+        Assert.True(ranks[0].activeSelf);
+        Assert.False(ranks[1].activeSelf);
+
+        var debugUp = new GameObject("DebugXpUp");
+        debugUp.SetActive(false);
+        debugUp.AddComponent<JEDebugXpChange>().addXp = 150;
+        debugUp.SetActive(true);
+        Run(1);
+        Assert.Equal(280, GlobalStatistics.CurrentXp);
+        Assert.Equal(2, GlobalStatistics.level);
+        Assert.True(ranks[1].activeSelf);
+        Assert.Equal(130, level.xpCollected);
+
+        var debugDown = new GameObject("DebugXpDown");
+        debugDown.SetActive(false);
+        debugDown.AddComponent<JEDebugXpChange>().addXp = -200;
+        debugDown.SetActive(true);
+        Assert.Equal(80, GlobalStatistics.CurrentXp);
+        Assert.Equal(0, GlobalStatistics.level);
+    }
+
+    static JEChallangeKill KillChallenge(GameObject manager, int nbr, int required)
+    {
+        var challenge = Add<JEChallangeKill>("Kills" + nbr, manager);
+        challenge.challengeNbr = nbr;
+        challenge.nbrRequired = required;
+        challenge.killsToCount.Add(new JEGUIStatisticsScreen.Group { _tt = Globals.TargetType.Zombie });
+        return challenge;
+    }
+
+    [Fact]
+    public void AchievementsCountKillsShowProgressSaveAwardAndReport()
+    {
+        GlobalStatistics.CurrentLevel = new JELevelData("Level1");
+        var manager = new GameObject("Level1Achievements");
+        manager.SetActive(false);
+        manager.AddComponent<JEAchievementManager>();
+        var kills = KillChallenge(manager, 1, 3);
+        kills.achievement = JEAchievementManager.Achievements.Achievement01;
+        kills.achievementID = "ach-kills";
+        var award = new GameObject("Award");
+        award.SetActive(false);
+        kills.award = award.AddComponent<JEAwards>();
+        kills.award.enabled = false;
+        kills.award.coinsAwarded = 50;
+        kills.award.itemGroups.Add(new JEAwards.ItemAmount { itemType = GlobalStatistics.JEItem.UsableItems.Grenade, nbrItems = 2 });
+        kills.award.awardOnce = true;
+        kills.award.uniqueIdentifier = "Level1Kills";
+        award.SetActive(true);
+        var speedrun = Add<JEChallangeTime>("Speedrun", manager);
+        speedrun.challengeNbr = 2;
+        speedrun.levelCompletionTime = 60f;
+
+        var gui = new GameObject("KillsGUI");
+        gui.SetActive(false);
+        var binder = gui.AddComponent<JEGUIAchievementBinder>();
+        binder.achievement = JEAchievementManager.Achievements.Achievement01;
+        binder.progress = Add<UILabel>("Progress", gui);
+        binder.completed = Add<UILabel>("Completed", gui);
+        binder.progressSlider = Add<UISlider>("Slider", gui);
+        var firstTime = Shown("FirstTime");
+        binder.onCompleteOnce = Trigger("FirstTime", null, firstTime);
+        gui.SetActive(true);
+        SignIn();
+        manager.SetActive(true);
+
+        var zombies = Enumerable.Range(0, 3).Select(i => Zombie("Zombie" + i)).ToArray();
+        Run(1);
+        zombies[0].DoDamage(50f);
+        zombies[1].DoDamage(50f);
+        UnityHost.RunFor(2.2f);
+        Assert.Equal("2/3", binder.progress.text);
+        Assert.Equal(2f / 3f, binder.progressSlider.value, 3);
+        Assert.False(kills.IsComplete);
+        Assert.False(speedrun.IsComplete);
+
+        zombies[2].DoDamage(50f);
+        UnityHost.RunFor(2.1f);
+        Assert.Equal(0, UnityHost.Exceptions);
+        Assert.True(kills.IsComplete);
+        Assert.True(JEDataAccess.GetBool("Level1Achievements1"));
+        Assert.Equal("Complete", binder.completed.text);
+        Assert.False(binder.progress.gameObject.activeSelf);
+        Assert.True(firstTime.activeSelf);
+        Assert.Equal(50, GlobalStatistics.AllaMynt);
+        Assert.Equal(2, JEDataAccess.GetInt("totItemsGrenade"));
+        Assert.Equal("ach-kills", Cloud.achievements.Single().id);
+
+        GlobalStatistics.CurrentLevel.currentPlayTime = 55f;
+        GlobalStatistics.CurrentLevel.LevelCompleted = true;
+        UnityHost.RunFor(2.1f);
+        Assert.True(speedrun.IsComplete);
+
+        // The save section carries the completions; a replay loads them and awards nothing again.
+        var save = new byte[128];
+        int end = JEAchievementManager.Serialize("Level1Achievements", save, 0);
+        Assert.Equal(4 + 60, end);
+        JEDataAccess.SetBool("Level1Achievements1", false);
+        Assert.Equal(end, JEAchievementManager.Deserialize("Level1Achievements", save, 0));
+        Object.Destroy(manager);
+        Run(1);
+        var replay = new GameObject("Level1Achievements");
+        replay.SetActive(false);
+        replay.AddComponent<JEAchievementManager>();
+        var replayKills = KillChallenge(replay, 1, 3);
+        replayKills.award = kills.award;
+        replay.SetActive(true);
+        Run(1);
+        Assert.True(replayKills.IsComplete);
+        Assert.Equal(50, GlobalStatistics.AllaMynt);
+    }
+
+    [Fact]
+    public void ATimedKillChallengeOpensAFreshWindowAfterOneCloses()
+    {
+        GlobalStatistics.CurrentLevel = new JELevelData("Level1");
+        var manager = new GameObject("Level1Achievements");
+        manager.SetActive(false);
+        manager.AddComponent<JEAchievementManager>();
+        var fast = KillChallenge(manager, 1, 2);
+        fast.timerUsed = true;
+        fast.timer = new Assets.Scripts.System.Common.JETimer(3f);
+        manager.SetActive(true);
+        var zombies = Enumerable.Range(0, 3).Select(i => Zombie("Zombie" + i)).ToArray();
+        Run(1);
+
+        // One kill opens a window (at the next check, 2 s on) that closes 3 s later with no second kill.
+        zombies[0].DoDamage(50f);
+        UnityHost.RunFor(6.5f);
+        // Two more kills 2 s apart: the window the first opens is still open at the second.
+        zombies[1].DoDamage(50f);
+        UnityHost.RunFor(2f);
+        zombies[2].DoDamage(50f);
+        UnityHost.RunFor(2.1f);
+        Assert.Equal(0, UnityHost.Exceptions);
+        Assert.True(fast.IsComplete);
+    }
 }
