@@ -367,4 +367,161 @@ public class LevelsProgressTests : GameTest
         Assert.Equal(0, UnityHost.Exceptions);
         Assert.True(fast.IsComplete);
     }
+
+    // The level scene (its bootstrap first, as it sits at the top of the scene), the control scene it loads with the
+    // camera, health, pause button, level list and XP levels, and the menus scene with pause, game over and victory.
+    static void RegisterLevelScenes()
+    {
+        UnityHost.RegisterScene(1, "Level1", () =>
+        {
+            var boot = new GameObject("LevelLoader");
+            boot.SetActive(false);
+            var loading = boot.AddComponent<JESniperAdditiveGameLoading>();
+            loading.controlScene = "SceneGameLogic";
+            loading.menusScene = "SceneGameLogic_Menus";
+            loading.extraDataScene = string.Empty;
+            loading.sniperCameraLocation = new GameObject("SniperCameraLocation");
+            loading.sniperCameraLocation.transform.position = new Vector3(1f, 2f, 3f);
+            loading.maximumX = 45f;
+            loading.pauseTrigger = Add<OnTriggerInteraction>("PauseTrigger");
+            loading.gameoverTrigger = Add<OnTriggerInteraction>("GameOverTrigger");
+            loading.victoryTrigger = Add<OnTriggerInteraction>("VictoryTrigger");
+            var placement = new GameObject("HealthPlacement");
+            placement.AddComponent<SniperPlayerHealthPlacer>();
+            Add<ReferenceBase>("Reference", placement).actionHolder = placement;
+            boot.SetActive(true);
+        });
+        UnityHost.RegisterScene(2, "SceneGameLogic", () =>
+        {
+            var logic = new GameObject("SceneGameLogic");
+            new GameObject("SniperHealth").transform.parent = logic.transform;
+            Add<Camera>("UI_Camera", logic);
+            new GameObject("JEGUICamera").transform.parent = logic.transform;
+            Add<SniperMouse>("SniperCamera", logic);
+            // The scope (sniper play, not built here) hands the mouse its touch joystick.
+            SniperMouse.touchController = Add<UIJoystick>("Joystick", logic);
+            logic.AddComponent<JEMenuConnector>().connectPauseWithButtonOnClick = Add<ButtonClicked>("#Pause_Button", logic);
+            var list = Add<JELevelListManager>("LevelList", logic);
+            list.levelRelations.Add(Relation("Level1", 0, "board-1", "ach-1"));
+            Add<JEXPLevels>("XpLevels", logic).levelXpAmounts = new[] { 20, 100 };
+        });
+        UnityHost.RegisterScene(3, "SceneGameLogic_Menus", () =>
+        {
+            var menus = new GameObject("SceneGameLogic_Menus");
+            foreach (string name in new[] { "01 Prefab_Pause", "02 Prefab_GameOver", "03 Prefab_Victory" })
+            {
+                var menu = new GameObject(name);
+                menu.transform.parent = menus.transform;
+                menu.SetActive(false);
+                Add<OnTriggerInteraction>("Show", menu);
+            }
+            var gameOverMenu = menus.transform.Search("02 Prefab_GameOver").gameObject;
+            var gameOver = gameOverMenu.AddComponent<JELevelGameOver>();
+            gameOver.xpCollected = Add<UILabel>("Xp", gameOverMenu);
+            gameOver.coinsCollected = Add<UILabel>("Coins", gameOverMenu);
+            gameOver.levelUp = Add<OnTriggerInteraction>("LevelUp", gameOverMenu);
+            gameOver.levelUp.activate = new Object[] { Add<UILabel>("LevelUpBanner", gameOverMenu).gameObject };
+            var retry = new GameObject("#Retry");
+            retry.transform.parent = gameOverMenu.transform;
+            retry.SetActive(false);
+            retry.AddComponent<JEResetCurrentLevel>();
+            menus.transform.Search("03 Prefab_Victory").gameObject.AddComponent<JELevelComplete>();
+        });
+    }
+
+    [Fact]
+    public void LevelBootstrapLoadsItsPartsStartsTheLevelAndWiresTheMenus()
+    {
+        RegisterLevelScenes();
+        GlobalStatistics.RegisterDeath(new GlobalStatistics.DeathDescriptor(Globals.TargetType.Zombie, Globals.DeathType.Normal, Globals.TargetExactType.None));
+        GlobalStatistics.SniperShotsFired = 12;
+        Application.LoadLevel("Level1");
+        Run(2);
+
+        var loading = JESniperAdditiveGameLoading.active;
+        Assert.NotNull(loading);
+        Assert.Equal("Level1", GlobalStatistics.CurrentLevel.name);
+        Assert.Equal("board-1", GlobalStatistics.CurrentLevel.highScoreID);
+        Assert.Equal("ach-1", GlobalStatistics.CurrentLevel.achievementID);
+        Assert.Empty(GlobalStatistics.AllDeathDescriptors);
+        Assert.Empty(GlobalStatistics.DeathDescGroup.LookUpDescriptors(Globals.TargetType.Zombie, Globals.TargetExactType.None, Globals.DeathType.None));
+        Assert.Equal(0, GlobalStatistics.SniperShotsFired);
+        Assert.NotNull(RVO.Simulator.Instance);
+
+        var logic = GameObject.Find("SceneGameLogic");
+        var mouse = logic.GetComponentInChildren<SniperMouse>();
+        Assert.Equal(new Vector3(1f, 2f, 3f), mouse.transform.position);
+        Assert.Equal(45f, mouse.maximumX);
+        var placement = Object.FindObjectOfType<SniperPlayerHealthPlacer>();
+        var health = placement.GetComponentInChildren<ReferenceBase>().healthHolder;
+        Assert.Equal("SniperHealth", health.name);
+        Assert.Same(placement.transform, health.transform.parent);
+        var menus = GameObject.Find("SceneGameLogic_Menus");
+        Assert.Same(logic.transform.Search("UI_Camera"), menus.transform.parent);
+        var pause = menus.transform.Search("01 Prefab_Pause").gameObject;
+        Assert.Equal(new Object[] { pause, pause.GetComponentInChildren<OnTriggerInteraction>(true) }, loading.pauseTrigger.activate);
+        Assert.Same(loading.pauseTrigger, logic.GetComponent<JEMenuConnector>().connectPauseWithButtonOnClick.onClick);
+        Assert.Same(menus.transform.Search("02 Prefab_GameOver").gameObject, loading.gameoverTrigger.activate[0]);
+        var victory = menus.transform.Search("03 Prefab_Victory").gameObject;
+        Assert.Same(victory, loading.victoryTrigger.activate[0]);
+
+        // Play time runs while playing; after a resume time comes back to full speed in about two seconds.
+        UnityHost.RunFor(1f);
+        Assert.Equal(1f, GlobalStatistics.CurrentLevel.currentPlayTime, 1);
+        Time.timeScale = 0f;
+        loading.resumeFromPause = true;
+        UnityHost.RunFor(1f);
+        Assert.Equal(0.5f, Time.timeScale, 1);
+        UnityHost.RunFor(1.1f);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(loading.resumeFromPause);
+
+        // Victory ends the play time.
+        loading.victoryTrigger.Trigger();
+        Run(2);
+        Assert.True(victory.activeSelf);
+        Assert.True(GlobalStatistics.CurrentLevel.LevelCompleted);
+        float played = GlobalStatistics.CurrentLevel.currentPlayTime;
+        Run(10);
+        Assert.Equal(played, GlobalStatistics.CurrentLevel.currentPlayTime);
+        Assert.True(new JELevelData("Level1").LevelCompleted);
+    }
+
+    [Fact]
+    public void GameOverCountsTheLossAndRetryReloadsTheLevel()
+    {
+        RegisterLevelScenes();
+        Application.LoadLevel("Level1");
+        Run(2);
+        var loading = JESniperAdditiveGameLoading.active;
+        var pickup = new GameObject("Pickup");
+        pickup.SetActive(false);
+        var award = pickup.AddComponent<JEAwards>();
+        award.coinsAwarded = 5;
+        award.xpAward = 30;
+        pickup.SetActive(true);
+        UnityHost.RunFor(2f);
+
+        loading.gameoverTrigger.Trigger();
+        Run(2);
+        var menu = GameObject.Find("SceneGameLogic_Menus").transform.Search("02 Prefab_GameOver");
+        Assert.Equal(1, GlobalStatistics.AllLevelsGameOver);
+        Assert.Equal(2, GlobalStatistics.AllGameTime);
+        Assert.Equal("5", menu.Search("Coins").GetComponent<UILabel>().text);
+        Assert.Equal("30", menu.Search("Xp").GetComponent<UILabel>().text);
+        Assert.True(menu.Search("LevelUpBanner").gameObject.activeSelf);
+        Assert.Contains("AllLevelsGameOver", File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt")));
+
+        menu.Search("#Retry").gameObject.SetActive(true);
+        Assert.Equal(new[] { "12" }, Adunion4Unity.Instance.FullScreenAdsShown);
+        Assert.Equal(1, GlobalStatistics.AllLevelResets);
+        Assert.Equal(4, GlobalStatistics.AllGameTime);
+        Assert.Contains("AllLevelResets", File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt")));
+        Run(2);
+        Assert.NotSame(loading, JESniperAdditiveGameLoading.active);
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.Equal(0, GlobalStatistics.CurrentLevel.CoinsCollected);
+        Assert.True(GlobalStatistics.CurrentLevel.currentPlayTime < 0.1f);
+        Assert.Single(Object.FindObjectsOfType<JESniperAdditiveGameLoading>());
+    }
 }
