@@ -524,4 +524,68 @@ public class LevelsProgressTests : GameTest
         Assert.True(GlobalStatistics.CurrentLevel.currentPlayTime < 0.1f);
         Assert.Single(Object.FindObjectsOfType<JESniperAdditiveGameLoading>());
     }
+
+    static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Run(1);
+        Input.SetKey(key, false);
+        Run(1);
+    }
+
+    [Fact]
+    public void SubMenusLoadOnTheirFirstClickThenShowAndHide()
+    {
+        UnityHost.RegisterScene(5, "Talents", () =>
+        {
+            var scene = new GameObject("GUIScene_Talents");
+            var content = new GameObject("Content");
+            content.transform.parent = scene.transform;
+            content.SetActive(false);
+            new GameObject("UI Root (2D)").transform.parent = content.transform;
+            Add<ButtonClicked>("#Done_Button", content).clickTrigger = KeyCode.D;
+        });
+        var root = new GameObject("MainMenu");
+        root.SetActive(false);
+        var menus = root.AddComponent<JESniperAdditiveMenuLoading>();
+        menus.gameModes = new GameObject("GameModes");
+        menus.loadingScreen = Shown("LoadingScreen");
+        menus.loadingSlider = Add<UISlider>("LoadingSlider");
+        var title = new GameObject("Title");
+        menus.deactivateOnLoadClick = new System.Collections.Generic.List<GameObject> { title };
+        var talents = new JESniperAdditiveMenuLoading.SubMenu { scene = "Talents", scenePlacement = Shown("TalentsPlacement") };
+        talents.activationButton = Add<ButtonClicked>("TalentsButton");
+        talents.activationButton.clickTrigger = KeyCode.T;
+        var background = new GameObject("Background");
+        talents.sceneActiveHidden.Add(background);
+        menus.subMenues.Add(talents);
+        root.SetActive(true);
+        Run(1);
+
+        Press(KeyCode.T);
+        Assert.True(menus.loadingScreen.activeSelf);
+        Assert.False(title.activeSelf);
+        Run(1);
+        Assert.True(menus.loadingSlider.value > 0f && menus.loadingSlider.value < 1f);
+        Run(2);
+        Assert.False(menus.loadingScreen.activeSelf);
+        var loaded = GameObject.Find("GUIScene_Talents");
+        Assert.Same(talents.scenePlacement.transform, loaded.transform.parent);
+        Assert.True(loaded.transform.GetChild(0).gameObject.activeSelf);
+        Assert.False(loaded.transform.Search("UI Root (2D)").gameObject.activeSelf);
+        Assert.True(talents.scenePlacement.activeSelf);
+        Assert.False(menus.gameModes.activeSelf);
+        Assert.False(background.activeSelf);
+
+        Press(KeyCode.D);
+        Assert.False(talents.scenePlacement.activeSelf);
+        Assert.True(menus.gameModes.activeSelf);
+        Assert.True(background.activeSelf);
+
+        Press(KeyCode.T);
+        Run(3);
+        Assert.True(talents.scenePlacement.activeSelf);
+        Assert.False(menus.loadingScreen.activeSelf);
+        Assert.Single(Object.FindObjectsOfType<ButtonClicked>().Where(b => b.name == "#Done_Button"));
+    }
 }
