@@ -42,8 +42,8 @@ public class SniperHighscoreCondition : JEWaveManager.WaveGoalBehaviour
 		if (GlobalStatistics.CurrentLevel == null)
 			return;
 
-		// After the threshold is passed, onComplete fires again every frame.
-		if (GlobalStatistics.CurrentLevel.currentHighScore > highscoreThreshold)
+		// onComplete fires once, when the threshold is first passed.
+		if (!completed && GlobalStatistics.CurrentLevel.currentHighScore > highscoreThreshold)
 		{
 			completed = true;
 			onComplete.Trigger();

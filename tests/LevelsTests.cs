@@ -387,6 +387,7 @@ public class LevelsTests : GameTest
         kills.activitateOnTargetReached.SetActive(false);
         var condition = Add<SniperHighscoreCondition>("Over420");
         condition.highscoreThreshold = 420;
+        condition.onComplete = Trigger("Over420Reached", null, Award(25));
         root.SetActive(true);
 
         var first = Zombie("Zombie0", Globals.DeathType.HeadShot);
@@ -420,5 +421,6 @@ public class LevelsTests : GameTest
         Assert.False(shown.activeSelf);
         Assert.False(kills.activitateOnTargetReached.activeSelf);
         Assert.Equal("200", score.highscoreLabel.text);
+        Assert.Equal(25, GlobalStatistics.AllaMynt);
     }
 }
