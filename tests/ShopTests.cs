@@ -1,0 +1,207 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using Assets.Scripts.System.Security;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+using Weapons = GlobalStatistics.JEWeapon.Weapons;
+
+public class ShopTests : GameTest
+{
+    // The base class re-invokes each type initializer through reflection, which the runtime skips for a type
+    // already initialized, so static fields with initializers stay null: run each initializer here through a
+    // direct call, keeping the values of the read-only statics (which compiled code may hold as constants).
+    public ShopTests()
+    {
+        var types = typeof(JEStartFirst).Assembly.GetTypes().Concat(typeof(AdMobPlugin).Assembly.GetTypes());
+        foreach (Type t in types.Where(t => !t.IsGenericTypeDefinition && t.TypeInitializer != null))
+        {
+            FieldInfo[] fixedFields = t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                .Where(f => f.IsInitOnly).ToArray();
+            var dm = new DynamicMethod("reinit", null, new[] { typeof(object[]) }, t.Module, true);
+            ILGenerator il = dm.GetILGenerator();
+            il.Emit(OpCodes.Call, t.TypeInitializer);
+            for (int i = 0; i < fixedFields.Length; i++)
+            {
+                il.Emit(OpCodes.Ldarg_0);
+                il.Emit(OpCodes.Ldc_I4, i);
+                il.Emit(OpCodes.Ldelem_Ref);
+                il.Emit(OpCodes.Unbox_Any, fixedFields[i].FieldType);
+                il.Emit(OpCodes.Stsfld, fixedFields[i]);
+            }
+            il.Emit(OpCodes.Ret);
+            dm.Invoke(null, new object[] { fixedFields.Select(f => f.GetValue(null)).ToArray() });
+        }
+    }
+
+    // The scene under construction: inactive until Open, so every Awake sees its inspector fields.
+    static GameObject scene;
+
+    static T Make<T>(string name, Component parent = null) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.parent = parent != null ? parent.transform : scene.transform;
+        return go.AddComponent<T>();
+    }
+
+    static Transform Node(string name)
+    {
+        var go = new GameObject(name);
+        go.transform.parent = scene.transform;
+        return go.transform;
+    }
+
+    static GameObject Hidden(string name)
+    {
+        var go = new GameObject(name);
+        go.transform.parent = scene.transform;
+        go.SetActive(false);
+        return go;
+    }
+
+    // A trigger that shows the returned object when it fires.
+    static OnTriggerInteraction Shows(out GameObject shown)
+    {
+        shown = Hidden("shown");
+        var t = Make<OnTriggerInteraction>("trigger");
+        t.activate = new Object[] { shown };
+        return t;
+    }
+
+    static void Open()
+    {
+        scene.SetActive(true);
+    }
+
+    // Steps frames; a logged exception fails the test with the log.
+    static new void Run(int frames)
+    {
+        UnityHost.Step(frames);
+        Assert.True(UnityHost.Exceptions == 0, string.Join("\n", UnityHost.Log));
+    }
+
+    static void Click(ButtonClicked button)
+    {
+        button.SendMessage("OnClick");
+    }
+
+    static JEGUIWeaponStatisticsDisplay Stats(GameObject go)
+    {
+        var d = go.AddComponent<JEGUIWeaponStatisticsDisplay>();
+        d.damage = Make<UISlider>("damage"); d.fireRate = Make<UISlider>("fireRate"); d.recoil = Make<UISlider>("recoil");
+        d.spread = Make<UISlider>("spread"); d.reloadTime = Make<UISlider>("reload");
+        d.bullets = Make<UILabel>("bullets"); d.zoomlevels = Make<UILabel>("zoom");
+        return d;
+    }
+
+    static SniperWeapon Gun(Weapons type, float damage, float firePause, int mag)
+    {
+        var go = Hidden(type.ToString());
+        var w = go.AddComponent<Weapon>();
+        w.damage = damage; w.firePauseTime = firePause; w.maxBulletsInMag = mag;
+        var sw = go.AddComponent<SniperWeapon>();
+        sw.weaponType = type;
+        sw.guiInteraction = go.AddComponent<SniperGUIInteraction>();
+        sw.zoomLevels = 2;
+        go.SetActive(true);
+        return sw;
+    }
+
+    static JEWeaponFrontMenu FrontMenu(int slot, params Weapons[] weapons)
+    {
+        var go = new GameObject("Front " + weapons[0]);
+        go.transform.parent = scene.transform;
+        var assign = go.AddComponent<JEWeaponAssign>();
+        assign.slotNbr = slot;
+        assign.assignButton = Make<ButtonClicked>("assign", Node("assignPanel"));
+        assign.unassignButton = Make<ButtonClicked>("unassign");
+        Stats(go);
+        var menu = go.AddComponent<JEWeaponFrontMenu>();
+        menu.weapons = new List<Weapons>(weapons);
+        foreach (var w in weapons)
+        {
+            menu.preview.Add(Hidden("preview " + w));
+            menu.infoModels.Add(Hidden("model " + w));
+        }
+        menu.locked = Hidden("locked");
+        menu.infoButton = Make<ButtonClicked>("info");
+        menu.upgradeButton = Make<ButtonClicked>("upgrade");
+        menu.upgradeLabel = Make<UILabel>("upgradeLabel");
+        menu.levelLabel = Make<UILabel>("levelLabel");
+        menu.costLabel = Make<UILabel>("cost", Node("costPanel"));
+        return menu;
+    }
+
+    static JEWeaponMenuManager Shop(out GameObject dialog, out GameObject poor, params JEWeaponFrontMenu[] menus)
+    {
+        var go = new GameObject("Shop");
+        go.transform.parent = scene.transform;
+        Stats(go);
+        var shop = go.AddComponent<JEWeaponMenuManager>();
+        shop.sureMenuOk = Make<ButtonClicked>("ok");
+        shop.sureMenuTrigger = Shows(out dialog);
+        shop.notEnoughMoney = Shows(out poor);
+        shop.sureMenuTitle = Make<UILabel>("title"); shop.sureMenuLevel = Make<UILabel>("level");
+        shop.sureMenuCost = Make<UILabel>("cost"); shop.sureMenuDescription = Make<UILabel>("description");
+        shop.lvl1 = Make<ButtonClicked>("lvl1"); shop.lvl2 = Make<ButtonClicked>("lvl2"); shop.lvl3 = Make<ButtonClicked>("lvl3");
+        shop.enableOnActiveLvl1 = Hidden("on1"); shop.enableOnActiveLvl2 = Hidden("on2"); shop.enableOnActiveLvl3 = Hidden("on3");
+        shop.infoTitle = Make<UILabel>("infoTitle"); shop.infoLevel = Make<UILabel>("infoLevel"); shop.extraInfo = Make<UILabel>("extra");
+        shop.infoDone = Make<ButtonClicked>("done");
+        shop.frontMenues.AddRange(menus);
+        shop.weaponCosts.Add(new JEWeaponMenuManager.WeaponCost { weapon = Weapons.HuntingRifle_LVL1, cost = 0, title = "Hunting rifle" });
+        shop.weaponCosts.Add(new JEWeaponMenuManager.WeaponCost { weapon = Weapons.AWPMagnum, cost = 250, title = "Magnum", extraInfo = "Pierces" });
+        return shop;
+    }
+
+    [Fact]
+    public void WeaponShopUpgradesForCoinsAndShowsStatistics()
+    {
+        scene = new GameObject("Menu");
+        scene.SetActive(false);
+        Gun(Weapons.HuntingRifle_LVL1, 10f, 1f, 5);
+        Gun(Weapons.AWPMagnum, 40f, 2f, 10);
+        var rifle = FrontMenu(0, Weapons.HuntingRifle_LVL1, Weapons.AWPMagnum);
+        var magnum = FrontMenu(1, Weapons.AWPMagnum);
+        var shop = Shop(out var dialog, out var poor, rifle, magnum);
+        GlobalStatistics.AllaMynt = 100;
+        Open();
+        Run(1);
+
+        Assert.Equal(("Upgrade", "LVL1", "250", false), (rifle.upgradeLabel.text, rifle.levelLabel.text, rifle.costLabel.text, rifle.locked.activeSelf));
+        Assert.True(rifle.preview[0].activeSelf && !rifle.preview[1].activeSelf);
+        Assert.Equal(("Buy", "", true), (magnum.upgradeLabel.text, magnum.levelLabel.text, magnum.locked.activeSelf));
+        Assert.Equal(Weapons.HuntingRifle_LVL1, rifle.autoWeaponsDisplay.weaponType);
+
+        Click(rifle.upgradeButton);
+        Assert.True(dialog.activeSelf);
+        Assert.Equal((shop.sureMenuUpgradeText, "250", "Level 2", "Magnum"), (shop.sureMenuDescription.text, shop.sureMenuCost.text, shop.sureMenuLevel.text, shop.sureMenuTitle.text));
+        Click(shop.sureMenuOk);
+        Assert.True(poor.activeSelf);
+        Assert.Equal(100, GlobalStatistics.AllaMynt);
+        Assert.False(JEWeaponMenuManager.WeaponBought(Weapons.AWPMagnum));
+
+        GlobalStatistics.AllaMynt = 300;
+        Click(shop.sureMenuOk);
+        Run(1);
+        Assert.Equal(50, GlobalStatistics.AllaMynt);
+        Assert.True(JEWeaponMenuManager.WeaponBought(Weapons.AWPMagnum));
+        Assert.Equal(Weapons.AWPMagnum, JEGUISelectWeaponSlot.GetWeaponSlot(0));
+        Assert.False(rifle.upgradeButton.gameObject.activeSelf || rifle.costLabel.transform.parent.gameObject.activeSelf);
+        Assert.Equal("LVL2", rifle.levelLabel.text);
+        Assert.True(rifle.preview[1].activeSelf && !rifle.preview[0].activeSelf);
+        Assert.False(magnum.locked.activeSelf);
+
+        Click(rifle.infoButton);
+        Assert.Equal(("Level 2", "Magnum", "Pierces"), (shop.infoLevel.text, shop.infoTitle.text, shop.extraInfo.text));
+        Assert.True(shop.lvl2.gameObject.activeSelf && !shop.lvl3.gameObject.activeSelf && shop.enableOnActiveLvl2.activeSelf);
+        Assert.True(rifle.infoModels[1].activeSelf);
+        var stats = shop.GetComponent<JEGUIWeaponStatisticsDisplay>();
+        Assert.Equal((1f, 0f, "10"), (stats.damage.value, stats.fireRate.value, stats.bullets.text));
+        Click(shop.lvl1);
+        Assert.Equal((0.25f, 0.5f, "Level 1"), (stats.damage.value, stats.fireRate.value, shop.infoLevel.text));
+        Run(1);
+    }
+}
