@@ -8,7 +8,7 @@ public class JEGUISelectWeapon : MonoBehaviour
 
 	void Awake()
 	{
-		// Keyed by the enum name. Add throws if two objects share a weaponType.
-		JEGUISelectWeaponSlot.guiSelectWeapons.Add(weaponType.ToString(), this);
+		// Keyed by the enum name; a reloaded menu replaces the earlier object.
+		JEGUISelectWeaponSlot.guiSelectWeapons[weaponType.ToString()] = this;
 	}
 }

@@ -204,4 +204,134 @@ public class ShopTests : GameTest
         Assert.Equal((0.25f, 0.5f, "Level 1"), (stats.damage.value, stats.fireRate.value, shop.infoLevel.text));
         Run(1);
     }
+
+    static Camera UiCamera()
+    {
+        var cam = Make<Camera>("UI Camera");
+        cam.orthographic = true;
+        cam.transform.position = new Vector3(0f, 0f, -10f);
+        cam.gameObject.AddComponent<UICamera>();
+        Make<DragDropRoot>("Drag Root");
+        return cam;
+    }
+
+    static DragDropContainer Container(string name, float x, Component parent = null)
+    {
+        var c = Make<DragDropContainer>(name, parent);
+        c.transform.position = new Vector3(x, 0f, 0f);
+        c.gameObject.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 0.1f);
+        return c;
+    }
+
+    static JEDragDropItem Item(string name, DragDropContainer owner)
+    {
+        var item = Make<JEDragDropItem>(name, owner);
+        item.transform.localPosition = Vector3.zero;
+        var box = item.gameObject.AddComponent<BoxCollider>();
+        box.center = new Vector3(0f, 0f, -1f);
+        return item;
+    }
+
+    // Presses the left mouse button over one world point, drags to another and lets go, then lets the item settle.
+    static void Drag(Camera cam, Vector3 from, Vector3 to)
+    {
+        Input.mousePosition = cam.WorldToScreenPoint(from);
+        Input.SetMouseButton(0, true);
+        Run(1);
+        for (int i = 1; i <= 4; i++)
+        {
+            Input.mousePosition = cam.WorldToScreenPoint(Vector3.Lerp(from, to, i / 4f));
+            Run(1);
+        }
+        Input.SetMouseButton(0, false);
+        Run(60);
+    }
+
+    static Camera Loadout(out JEWeaponAssign magnum, out JEWeaponAssign rifle, out DragDropContainer[] slots, out JEDragDropItem rifleVisual)
+    {
+        scene = new GameObject("Loadout");
+        scene.SetActive(false);
+        var cam = UiCamera();
+        slots = new DragDropContainer[2];
+        for (int i = 0; i < 2; i++)
+        {
+            slots[i] = Container("slot" + i, -3f + 3f * i);
+            slots[i].gameObject.AddComponent<JEGUISelectWeaponSlot>().weaponSlot = i;
+        }
+        var visuals = new Dictionary<Weapons, JEDragDropItem>();
+        foreach (var w in new[] { Weapons.AWPMagnum, Weapons.HuntingRifle_LVL1 })
+        {
+            visuals[w] = Item(w + " visual", Container("inventory " + w, 3f * visuals.Count + 3f));
+            visuals[w].gameObject.AddComponent<JEGUISelectWeapon>().weaponType = w;
+        }
+        rifleVisual = visuals[Weapons.HuntingRifle_LVL1];
+        magnum = Assigner(Weapons.AWPMagnum);
+        rifle = Assigner(Weapons.HuntingRifle_LVL1);
+        return cam;
+    }
+
+    static JEWeaponAssign Assigner(Weapons weapon)
+    {
+        var a = Make<JEWeaponAssign>("assign " + weapon);
+        a.weapon = weapon;
+        a.assignButton = Make<ButtonClicked>("assign");
+        a.unassignButton = Make<ButtonClicked>("unassign");
+        a.onAssignment = Shows(out _);
+        a.onUnAssignment = Shows(out _);
+        return a;
+    }
+
+    static bool Fired(OnTriggerInteraction trigger)
+    {
+        return ((GameObject)trigger.activate[0]).activeSelf;
+    }
+
+    static JEWeaponSet.SlotSet Set(Weapons w)
+    {
+        return new JEWeaponSet.SlotSet { slotSet = new[] { w } };
+    }
+
+    [Fact]
+    public void LoadoutStoresSlotsByButtonAndDropAndRewardsSets()
+    {
+        var cam = Loadout(out var magnum, out var rifle, out var slots, out var rifleVisual);
+        var set = Make<JEWeaponSet>("set");
+        set.slotSets = new List<JEWeaponSet.SlotSet> { Set(Weapons.AWPMagnum), Set(Weapons.HuntingRifle_LVL1) };
+        set.activateOnSetAchieved = Shows(out var setMade);
+        set.deactivateOnSetRemoved = Shows(out var setBroken);
+        var setGui = Make<JEWeaponSetGUI>("set gui");
+        setGui.slotSets = new List<JEWeaponSet.SlotSet> { Set(Weapons.AWPMagnum), Set(Weapons.HuntingRifle_LVL1), Set(Weapons.None) };
+        setGui.firstTimeActivated = Shows(out var reward);
+        Open();
+        Run(2);
+        Assert.True(setBroken.activeSelf);
+
+        Click(magnum.assignButton);
+        Run(60);
+        Assert.Equal(Weapons.AWPMagnum, JEGUISelectWeaponSlot.GetWeaponSlot(0));
+        Assert.True(Fired(magnum.onAssignment) && Fired(rifle.onUnAssignment) && !Fired(rifle.onAssignment));
+        Assert.Equal(slots[0].transform, GameObject.Find("AWPMagnum visual").transform.parent);
+
+        Drag(cam, rifleVisual.transform.position, slots[1].transform.position);
+        Assert.Equal(slots[1], rifleVisual.currentOwner);
+        Assert.Equal(rifleVisual, slots[1].OccupiedBy);
+        Assert.Equal(Weapons.HuntingRifle_LVL1, JEGUISelectWeaponSlot.GetWeaponSlot(1));
+        Assert.True(setMade.activeSelf && reward.activeSelf);
+
+        reward.SetActive(false);
+        Run(1);
+        JEGUISelectWeaponSlot.AssignWeaponOnSlot(Weapons.HuntingRifle_LVL1, 1);
+        Assert.False(reward.activeSelf);
+        Click(magnum.unassignButton);
+        Assert.Equal(Weapons.None, JEGUISelectWeaponSlot.GetWeaponSlot(0));
+
+        // A second visit to the menu places the stored weapon in its slot again.
+        Object.Destroy(scene);
+        Run(1);
+        JEGUISelectWeaponSlot.AssignWeaponOnSlot(Weapons.AWPMagnum, 0);
+        Loadout(out _, out _, out slots, out _);
+        Open();
+        Run(60);
+        Assert.Equal(slots[0].transform, GameObject.Find("AWPMagnum visual").transform.parent);
+    }
 }
