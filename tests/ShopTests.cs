@@ -334,4 +334,71 @@ public class ShopTests : GameTest
         Run(60);
         Assert.Equal(slots[0].transform, GameObject.Find("AWPMagnum visual").transform.parent);
     }
+
+    static JEBuyItem Buyer()
+    {
+        var buy = Make<JEBuyItem>("buy grenades");
+        buy.itemType = GlobalStatistics.JEItem.UsableItems.Grenade;
+        buy.cost = 100;
+        buy.nbrItems = 2;
+        buy.increasingCostPerItemBought = 50;
+        buy.uniqueBuyIdentifier = "grenades";
+        buy.buyButton = Make<ButtonClicked>("buy");
+        buy.costLabel = Make<UILabel>("price");
+        buy.missingAmount = Make<UILabel>("missing");
+        buy.success = Shows(out _);
+        buy.failed = Shows(out _);
+        buy.notEnoughMoney = Shows(out _);
+        buy.enoughMoney = Shows(out _);
+        return buy;
+    }
+
+    [Fact]
+    public void ItemShopSellsAtRisingPricesAndSpendsCoins()
+    {
+        scene = new GameObject("Items shop");
+        scene.SetActive(false);
+        var buy = Buyer();
+        var draw = Make<JEDrawMoneyOnClick>("spend");
+        draw.buyButton = Make<ButtonClicked>("spend button");
+        draw.cost = 15;
+        draw.success = Shows(out var spent);
+        draw.failed = Shows(out var refused);
+        var checker = Make<JEMoneyChecker>("checker");
+        checker.moneyNeeded = 100;
+        checker.objectToEnable = Hidden("affordable");
+        GlobalStatistics.AllaMynt = 120;
+        Open();
+        Run(1);
+        Assert.Equal("100", buy.costLabel.text);
+        Assert.True(checker.objectToEnable.activeSelf);
+
+        Click(buy.buyButton);
+        Run(1);
+        Assert.Equal(20, GlobalStatistics.AllaMynt);
+        Assert.Equal(2, JEDataAccess.GetInt("totItemsGrenade"));
+        Assert.Equal("150", buy.costLabel.text);
+        Assert.True(Fired(buy.success) && Fired(buy.notEnoughMoney));
+        Assert.False(checker.objectToEnable.activeSelf);
+
+        Click(buy.buyButton);
+        Assert.True(Fired(buy.failed));
+        Assert.Equal("-130", buy.missingAmount.text);
+        Assert.Equal(2, JEDataAccess.GetInt("totItemsGrenade"));
+
+        Click(draw.buyButton);
+        Assert.True(spent.activeSelf);
+        Click(draw.buyButton);
+        Assert.True(refused.activeSelf);
+        Assert.Equal(5, GlobalStatistics.AllaMynt);
+
+        GlobalStatistics.AllaMynt = 200;
+        Run(1);
+        Assert.True(Fired(buy.enoughMoney));
+
+        // A shop opened later starts at the price the purchases reached.
+        var again = Buyer();
+        Run(1);
+        Assert.Equal("150", again.costLabel.text);
+    }
 }
