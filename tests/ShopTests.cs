@@ -401,4 +401,64 @@ public class ShopTests : GameTest
         Run(1);
         Assert.Equal("150", again.costLabel.text);
     }
+
+    static JEOfferManager.OfferFrequency Offer(JEOfferManager.Offers offer, float probability, int level, params DayOfWeek[] days)
+    {
+        return new JEOfferManager.OfferFrequency { offer = offer, probability = probability, requiredPlayerLevel = level, triggerDays = days, offerLengthSeconds = 1 };
+    }
+
+    [Fact]
+    public void OfferStartsOnItsDayShowsItsCountdownAndEndsOnTime()
+    {
+        scene = new GameObject("Menu");
+        scene.SetActive(false);
+        DayOfWeek today = DateTime.Now.DayOfWeek;
+        var manager = Make<JEOfferManager>("offers");
+        var sale = Offer(JEOfferManager.Offers.ItemSale, 0f, 0, today);
+        sale.onStarted = Shows(out var started);
+        sale.onEnded = Shows(out var ended);
+        manager.offerSettings = new[] {
+            Offer(JEOfferManager.Offers.CoinOffer1, 0f, 5, today),
+            Offer(JEOfferManager.Offers.WeaponRifleUpgrade, 0f, 0, (DayOfWeek)(((int)today + 1) % 7)),
+            sale };
+        var shown = Make<JEOfferObject>("sale banner");
+        shown.offerTrigger = JEOfferManager.Offers.ItemSale;
+        shown.offerActive = Shows(out var banner);
+        shown.offerInactive = Shows(out var noBanner);
+        shown.offerTimeLeft = Make<UILabel>("time left");
+        var buy = Buyer();
+        buy.offers = new[] { new JEOfferManager.CoinOffer { offer = JEOfferManager.Offers.ItemSale, factor = 0.25f } };
+        Open();
+        Run(2);
+        Assert.Equal(JEOfferManager.Offers.ItemSale, JEOfferManager.GetActiveOffer());
+        Assert.True(started.activeSelf && banner.activeSelf && !noBanner.activeSelf);
+        Assert.Equal("00:01", shown.offerTimeLeft.text);
+        Assert.Equal("25", buy.costLabel.text);
+
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!ended.activeSelf && clock.Elapsed.TotalSeconds < 5)
+        {
+            System.Threading.Thread.Sleep(50);
+            Run(1);
+        }
+        Assert.InRange(clock.Elapsed.TotalSeconds, 1, 3);
+        Assert.True(noBanner.activeSelf);
+        Assert.Equal(JEOfferManager.Offers.None, JEOfferManager.GetActiveOffer());
+        Run(1);
+        Assert.Equal("100", buy.costLabel.text);
+
+        // A request starts an offer that its odds never would.
+        Object.Destroy(scene);
+        Run(1);
+        scene = new GameObject("Menu again");
+        scene.SetActive(false);
+        Make<JEOfferRequest>("request").offer = JEOfferManager.Offers.CoinOffer2;
+        var again = Make<JEOfferManager>("offers");
+        again.daysBetweenAnyOffer = 0f;
+        again.offerSettings = new[] { Offer(JEOfferManager.Offers.CoinOffer2, 0f, 0) };
+        Open();
+        Run(1);
+        Assert.Equal(JEOfferManager.Offers.CoinOffer2, JEOfferManager.GetActiveOffer());
+        Assert.Equal(0, JEOfferManager.requestedOffers.size);
+    }
 }
