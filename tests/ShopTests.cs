@@ -461,4 +461,57 @@ public class ShopTests : GameTest
         Assert.Equal(JEOfferManager.Offers.CoinOffer2, JEOfferManager.GetActiveOffer());
         Assert.Equal(0, JEOfferManager.requestedOffers.size);
     }
+
+    static ItemActions LockedPickup()
+    {
+        var pickup = Make<ItemActions>("pickup");
+        var lockOnce = pickup.gameObject.AddComponent<JEItemLoadLock>();
+        lockOnce.uniqueIdentifier = "cellar grenade";
+        lockOnce.probabilityToReSpawn = 0f;
+        return pickup;
+    }
+
+    [Fact]
+    public void ItemsAreSeededRegisteredBoundAndShown()
+    {
+        scene = new GameObject("Level");
+        scene.SetActive(false);
+        var seed = Make<JEItemStartUp>("seed");
+        seed.item.Add(GlobalStatistics.JEItem.UsableItems.Grenade);
+        seed.nbr.Add(3);
+        var binder = Make<JEGUIItemBinder>("throw button");
+        binder.usage = GlobalStatistics.JEItem.UsageForm.ThrowItem;
+        binder.itemNbrLabel = Make<UILabel>("count", binder);
+        binder.itemButtonSelection = Make<ButtonClicked>("select", binder);
+        var grenade = Make<Assets.Scripts.Items.JEItemBase>("grenade");
+        grenade.item = new GlobalStatistics.JEItem { itemType = GlobalStatistics.JEItem.UsableItems.Grenade, usage = GlobalStatistics.JEItem.UsageForm.ThrowItem };
+        var label = Make<JEGUIItem>("grenades");
+        label.itemType = GlobalStatistics.JEItem.UsableItems.Grenade;
+        label.itemsNbr = Make<UILabel>("grenade count");
+        var pickup = LockedPickup();
+        Open();
+        Run(2);
+        Assert.Same(grenade.item, GlobalStatistics.allItems[GlobalStatistics.JEItem.UsableItems.Grenade]);
+        Assert.Equal(3, grenade.item.itemsOnLevel);
+        Assert.Same(binder, grenade.item.autoBindPrefab);
+        Assert.False(binder.gameObject.activeSelf);
+        Assert.Equal("3", label.itemsNbr.text);
+
+        grenade.item.UseItem(1);
+        pickup.OnDeath(100f);
+        Run(1);
+        Assert.Equal("2", label.itemsNbr.text);
+
+        // The next load keeps the count and leaves the picked-up object away.
+        Object.Destroy(scene);
+        Run(1);
+        scene = new GameObject("Level again");
+        scene.SetActive(false);
+        Make<JEItemStartUp>("seed").item.Add(GlobalStatistics.JEItem.UsableItems.Grenade);
+        pickup = LockedPickup();
+        Open();
+        Run(1);
+        Assert.Equal(2, JEDataAccess.GetInt("totItemsGrenade"));
+        Assert.False(pickup.gameObject.activeSelf);
+    }
 }
