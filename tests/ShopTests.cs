@@ -514,4 +514,42 @@ public class ShopTests : GameTest
         Assert.Equal(2, JEDataAccess.GetInt("totItemsGrenade"));
         Assert.False(pickup.gameObject.activeSelf);
     }
+
+    [Fact]
+    public void DragAndDropFollowsContainerRulesAndSurfacesSpawn()
+    {
+        scene = new GameObject("Drag and drop");
+        scene.SetActive(false);
+        var cam = UiCamera();
+        DragDropContainer homeA = Container("A", -6f), homeB = Container("B", -3f), onlyA = Container("only a", 0f), swap = Container("swap", 3f);
+        JEDragDropItem a = Item("a", homeA), b = Item("b", homeB);
+        onlyA.allowReplace = true;
+        onlyA.onlyAllow = new[] { a };
+        swap.allowReplace = true;
+        swap.swapableContainers = new[] { homeB };
+        var surface = Make<JEDragDropSurface>("ground");
+        surface.transform.position = new Vector3(6f, 0f, 0f);
+        surface.gameObject.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 0.1f);
+        a.prefab = new GameObject("mine");
+        Open();
+        Run(1);
+
+        Drag(cam, a.transform.position, onlyA.transform.position);
+        Assert.Equal((onlyA, a, (JEDragDropItem)null), (a.currentOwner, onlyA.OccupiedBy, homeA.OccupiedBy));
+        Assert.Equal(onlyA.transform, a.transform.parent);
+
+        Drag(cam, b.transform.position, onlyA.transform.position);
+        Assert.Equal((homeB, b, a), (b.currentOwner, homeB.OccupiedBy, onlyA.OccupiedBy));
+
+        Drag(cam, a.transform.position, swap.transform.position);
+        Drag(cam, b.transform.position, swap.transform.position);
+        Assert.Equal((swap, b, homeB, a), (b.currentOwner, swap.OccupiedBy, a.currentOwner, homeB.OccupiedBy));
+        Assert.True(homeB.transform.position == a.transform.position);
+
+        Drag(cam, a.transform.position, new Vector3(6.5f, 0.5f, 0f));
+        Assert.True(a == null);
+        var mine = surface.transform.GetChild(0);
+        Assert.Equal("mine(Clone)", mine.name);
+        Assert.True(mine.position == new Vector3(6.5f, 0.5f, -0.05f));
+    }
 }
