@@ -552,4 +552,68 @@ public class ShopTests : GameTest
         Assert.Equal("mine(Clone)", mine.name);
         Assert.True(mine.position == new Vector3(6.5f, 0.5f, -0.05f));
     }
+
+    static JELevelListManager Levels()
+    {
+        var list = new GameObject("Levels").AddComponent<JELevelListManager>();
+        list.levelRelations.Add(new Assets.Scripts.System.Level.JELevelData.JELevelRelationData { levelName = "Farm" });
+        list.extraLevels.Add(new Assets.Scripts.System.Level.JELevelData.JELevelRelationData { levelName = "Bonus" });
+        return list;
+    }
+
+    [Fact]
+    public void SaveBlobWritesEverySectionAndReadsItBack()
+    {
+        Levels();
+        GlobalStatistics.levelShifts = new[] { 100, 500, 1000 };
+        GlobalStatistics.AllaMynt = 1234;
+        GlobalStatistics.CurrentXp = 567;
+        GlobalStatistics.Stjarnor = 9;
+        GlobalStatistics.TotalAssignedStars = 4;
+        JEWeaponMenuManager.WeaponPurchased(Weapons.AWPMagnum);
+        JEGUISelectWeaponSlot.AssignWeaponOnSlot(Weapons.AWPMagnum, 2);
+        new Assets.Scripts.System.Level.JELevelData("Farm").WriteData(3, 900, true, 42);
+        new Assets.Scripts.System.Level.JELevelData("Bonus").WriteData(1, 50, false, 7);
+        JEDataAccess.SetInt("totItemsGrenade", 7);
+        JEDebugSelectedItems.SetAllSelectedItems(new[] { GlobalStatistics.JEItem.UsableItems.None, GlobalStatistics.JEItem.UsableItems.Grenade, GlobalStatistics.JEItem.UsableItems.None });
+        JEDataAccess.SetInt("controlMode", 1);
+        JEDataAccess.SetInt("SniperMouseSensitivity", 80);
+        JEDataAccess.SetInt("levelUpShown", 2);
+        for (int i = 0; i < 2; i++)
+            GlobalStatistics.RegisterDeath(new GlobalStatistics.DeathDescriptor(Globals.TargetType.Zombie, Globals.DeathType.HeadShot, Globals.TargetExactType.None));
+        JEDataAccess.SetString("selectSkillSlot1", "Focus");
+        JEDataAccess.SetInt("talentDoubleShot", 2);
+        JEDataAccess.SetBool("purchasedall_levels_unlock", true);
+        JEAppRate.HasRated = true;
+
+        var save = new JEGameDataSerializer.CloudSaveLoadHolder();
+        JEGameDataSerializer.CloudSaveLoadHolder saved = null;
+        save.completed = h => saved = h;
+        JEGameDataSerializer.SerializeData(save, 6, 0, new byte[2048]);
+        Assert.NotNull(saved);
+
+        PlayerPrefs.DeleteAll();
+        JEAppRate.HasRated = false;
+        var load = new JEGameDataSerializer.CloudSaveLoadHolder();
+        load.completed = h => Assert.True(h.loadSuccess);
+        JEGameDataSerializer.DeserializeData(load, saved.mySaveState);
+
+        Assert.Equal((12345, 6), (load.fileVersion, JEDataAccess.GetInt("saveVersion")));
+        Assert.Equal((1234, 567, 9, 4, 2), (GlobalStatistics.AllaMynt, GlobalStatistics.CurrentXp, GlobalStatistics.Stjarnor, GlobalStatistics.TotalAssignedStars, GlobalStatistics.level));
+        Assert.True(JEWeaponMenuManager.WeaponBought(Weapons.AWPMagnum) && !JEWeaponMenuManager.WeaponBought(Weapons.OldGun));
+        Assert.Equal(Weapons.AWPMagnum, JEHUDWeaponSlot.ReadWeaponOnSlotFromDisc(2));
+        var farm = new Assets.Scripts.System.Level.JELevelData("Farm");
+        Assert.Equal((true, 3, 900, 42f), (farm.LevelCompleted, farm.starsAchieved, farm.bestHighScore, farm.bestCompletionTime));
+        Assert.Equal(50, new Assets.Scripts.System.Level.JELevelData("Bonus").bestHighScore);
+        Assert.Equal(7, JEDataAccess.GetInt("totItemsGrenade"));
+        Assert.Equal(GlobalStatistics.JEItem.UsableItems.Grenade, JEDebugSelectedItems.GetAllSelectedItems()[1]);
+        Assert.Equal((1, 0, 80, 2), (JEDataAccess.GetInt("controlMode"), JEDataAccess.GetInt("GyroSetting"), JEDataAccess.GetInt("SniperMouseSensitivity"), JEDataAccess.GetInt("levelUpShown")));
+        Assert.Equal(2, JEDataAccess.GetInt("HeadShotNoneZombie"));
+        Assert.Equal(("None", "Focus"), (JEDataAccess.GetString("selectSkillSlot0"), JEDataAccess.GetString("selectSkillSlot1")));
+        Assert.Equal(2, JEDataAccess.GetInt("talentDoubleShot"));
+        Assert.True(JEDataAccess.GetBool("purchasedall_levels_unlock"));
+        Assert.False(JEDataAccess.GetBool("fullGameUnlocked"));
+        Assert.True(JEAppRate.HasRated);
+        Assert.Equal(0, UnityHost.Exceptions);
+    }
 }
