@@ -41,15 +41,16 @@ public class JEGameDataSerializer : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Reads only the first int of the buffer and compares it with the stored "saveVersion".
-	/// Returns true when the cloud value is not greater.
+	/// Skips the fixed marker, reads the save version after it and compares it with the stored
+	/// "saveVersion". Returns true when the cloud value is greater.
 	/// </summary>
 	public static bool NewVersion(byte[] data)
 	{
 		int startPos = 0;
+		JEDataSerialization.DeserializeInt(data, ref startPos);
 		int cloudSaveVersion = JEDataSerialization.DeserializeInt(data, ref startPos);
 		int localSaveVersion = Assets.Scripts.System.Security.JEDataAccess.GetInt("saveVersion", 0);
-		if (cloudSaveVersion <= localSaveVersion)
+		if (cloudSaveVersion > localSaveVersion)
 		{
 			return true;
 		}

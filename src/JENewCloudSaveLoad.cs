@@ -1,6 +1,9 @@
 using UnityEngine;
 using Assets.Scripts.System.Security;
 using System;
+using GooglePlayGames;
+using GooglePlayGames.BasicApi;
+using GooglePlayGames.BasicApi.SavedGame;
 
 public class JENewCloudSaveLoad : MonoBehaviour
 {
@@ -103,6 +106,15 @@ public class JENewCloudSaveLoad : MonoBehaviour
             windowsCloudLoad();
     }
 
+    void Start()
+    {
+        signInButton.OnFullButtonClick += SignInExtra;
+        signOutButton.OnFullButtonClick += SignOutExtra;
+        loadData.OnFullButtonClick += LoadNotificationStatus;
+        loadNewerData.OnFullButtonClick += (sender, clicked) => LoadLatest(LastCloudData);
+        saveData.OnFullButtonClick += SaveNotificationStatus;
+    }
+
     public static void SetSaveDate(double extra = 1)
     {
         // Stores UtcNow plus extra seconds as the last save, which the hourly check in Update
@@ -174,6 +186,7 @@ public class JENewCloudSaveLoad : MonoBehaviour
     void SignInExtra(ButtonClicked sender, bool Clicked)
     {
         print("+++ SignInExtra");
+        Authenticate();
     }
 
     void SaveNotificationStatus(ButtonClicked sender, bool Clicked)
@@ -295,6 +308,8 @@ public class JENewCloudSaveLoad : MonoBehaviour
     /// </summary>
     public void Authenticate()
     {
+        mAuthenticating = true;
+        UnityEngine.Social.localUser.Authenticate(adt);
     }
 
     public void Init()
@@ -311,7 +326,11 @@ public class JENewCloudSaveLoad : MonoBehaviour
         saving = createNew;
         Debug.Log("Show Selection UI");
         if(saving) OnTriggerExtensions.Trigger(onStartedSaving);
-        else OnTriggerExtensions.Trigger(onStartedLoading);
+        else
+        {
+            OnTriggerExtensions.Trigger(onStartedLoading);
+            FetchAll();
+        }
     }
     static bool initialized;
     /// <summary>
@@ -330,8 +349,31 @@ public class JENewCloudSaveLoad : MonoBehaviour
         OpenSavedGame(saveFileName);
     }
 
+    /// <summary>
+    /// Reads the most recently committed cloud save and hands it to CloudData.
+    /// </summary>
     public void FetchAll()
     {
+        PlayGamesPlatform.Instance.SavedGame.FetchAllSavedGames(DataSource.ReadNetworkOnly, (status, games) =>
+        {
+            if (status != SavedGameRequestStatus.Success || games.Count == 0)
+            {
+                OnTriggerExtensions.Trigger(onLoadingEnded);
+                return;
+            }
+            ISavedGameMetadata newest = games[0];
+            foreach (ISavedGameMetadata game in games)
+                if (game.LastModifiedTimestamp > newest.LastModifiedTimestamp) newest = game;
+            PlayGamesPlatform.Instance.SavedGame.OpenWithAutomaticConflictResolution(newest.Filename, DataSource.ReadNetworkOnly,
+                ConflictResolutionStrategy.UseLongestPlaytime, (openStatus, game) => PlayGamesPlatform.Instance.SavedGame.ReadBinaryData(game, SavedGameRead));
+        });
+    }
+
+    void SavedGameRead(SavedGameRequestStatus status, byte[] data)
+    {
+        if (status == SavedGameRequestStatus.Success)
+            CloudData(GetString(data));
+        OnTriggerExtensions.Trigger(onLoadingEnded);
     }
     bool saving = false;
     bool saveFileSelected = false;
@@ -357,11 +399,41 @@ public class JENewCloudSaveLoad : MonoBehaviour
     void OpenSavedGame(string filename)
     {
         saveFileName = filename;
-        
+        PlayGamesPlatform.Instance.SavedGame.OpenWithAutomaticConflictResolution(filename, DataSource.ReadCacheOrNetwork,
+            ConflictResolutionStrategy.UseLongestPlaytime, SavedGameOpened);
+    }
+
+    /// <summary>
+    /// Each save raises the stored save version, so another device sees the cloud save as newer.
+    /// </summary>
+    void SavedGameOpened(SavedGameRequestStatus status, ISavedGameMetadata game)
+    {
+        if (status != SavedGameRequestStatus.Success)
+        {
+            SaveEnded(false);
+            return;
+        }
+        int version = JEDataAccess.GetInt("saveVersion", 0) + 1;
+        JEDataAccess.SetInt("saveVersion", version);
+        JEGameDataSerializer.CloudSaveLoadHolder holder = new JEGameDataSerializer.CloudSaveLoadHolder();
+        holder.game = game;
+        holder.completed = SerializationCompleted;
+        // Room for every section; the unused end stays zero.
+        JEGameDataSerializer.SerializeData(holder, version, 0, new byte[16 * 1024]);
     }
 
     void SerializationCompleted(JEGameDataSerializer.CloudSaveLoadHolder h)
     {
+        PlayGamesPlatform.Instance.SavedGame.CommitUpdate(h.game, new SavedGameMetadataUpdate.Builder().Build(), h.mySaveState,
+            (status, game) => SaveEnded(status == SavedGameRequestStatus.Success));
+    }
+
+    void SaveEnded(bool success)
+    {
+        working = false;
+        saving = false;
+        OnTriggerExtensions.Trigger(success ? dataSavedSuccessTrigger : dataSavedFailedTrigger);
+        OnTriggerExtensions.Trigger(onEndedSaving);
     }
     #endregion
     #region Datahandling

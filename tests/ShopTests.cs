@@ -616,4 +616,82 @@ public class ShopTests : GameTest
         Assert.True(JEAppRate.HasRated);
         Assert.Equal(0, UnityHost.Exceptions);
     }
+
+    static JENewCloudSaveLoad Cloud()
+    {
+        var cloud = Make<JENewCloudSaveLoad>("cloud");
+        cloud.signInButton = Make<ButtonClicked>("sign in");
+        cloud.signOutButton = Make<ButtonClicked>("sign out");
+        cloud.loadData = Make<ButtonClicked>("load");
+        cloud.loadNewerData = Make<ButtonClicked>("load newer");
+        cloud.saveData = Make<ButtonClicked>("save");
+        cloud.isSignedIn = Shows(out _);
+        cloud.isSignedOut = Shows(out _);
+        cloud.newerSaveAvailable = Shows(out _);
+        cloud.dataSavedTrigger = Shows(out _);
+        cloud.dataSavedSuccessTrigger = Shows(out _);
+        cloud.onEndedSaving = Shows(out _);
+        cloud.onStartedLoading = Shows(out _);
+        cloud.onLoadingEnded = Shows(out _);
+        return cloud;
+    }
+
+    [Fact]
+    public void CloudSaveSignsInSavesHourlyOffersANewerSaveAndLoadsIt()
+    {
+        UnityHost.RegisterScene(0, "Start", () => new GameObject("Start scene"));
+        scene = new GameObject("Menu");
+        scene.SetActive(false);
+        Levels().transform.parent = scene.transform;
+        var cloud = Cloud();
+        GlobalStatistics.AllaMynt = 500;
+        Open();
+        Run(1);
+        Assert.True(Social.localUser.authenticated && JENewCloudSaveLoad.AutoSignIn && Fired(cloud.isSignedIn));
+        Assert.True(Fired(cloud.onLoadingEnded));
+        Assert.False(Fired(cloud.dataSavedTrigger));
+
+        JENewCloudSaveLoad.SetSaveDate(-61 * 60);
+        Run(1);
+        Assert.True(Fired(cloud.dataSavedTrigger) && Fired(cloud.dataSavedSuccessTrigger) && Fired(cloud.onEndedSaving));
+        Assert.Equal(1, JEDataAccess.GetInt("saveVersion"));
+        Assert.True(JENewCloudSaveLoad.LastCloudSave > DateTime.UtcNow);
+
+        // This device's own save is not offered back to it.
+        Click(cloud.loadData);
+        Run(1);
+        Assert.True(Fired(cloud.onStartedLoading));
+        Assert.False(Fired(cloud.newerSaveAvailable) || JENewCloudSaveLoad.newerCloudSaveAvailable);
+
+        // The same account on a fresh install: the cloud save is newer.
+        JEDataAccess.SetInt("saveVersion", 0);
+        GlobalStatistics.AllaMynt = 20;
+        Click(cloud.loadData);
+        Run(1);
+        Assert.True(Fired(cloud.newerSaveAvailable));
+        Click(cloud.loadNewerData);
+        Run(2);
+        Assert.Equal(0, Application.loadedLevel);
+        Assert.NotNull(GameObject.Find("Start scene"));
+        Assert.Equal((500, 1), (GlobalStatistics.AllaMynt, JEDataAccess.GetInt("saveVersion")));
+        Assert.False(JENewCloudSaveLoad.newerCloudSaveAvailable);
+    }
+
+    [Fact]
+    public void CloudSaveSignsInAgainOnlyWhileAutoSignInIsSet()
+    {
+        JENewCloudSaveLoad.TriedToSignIn = true;
+        scene = new GameObject("Menu");
+        scene.SetActive(false);
+        var cloud = Cloud();
+        Open();
+        Run(1);
+        Assert.False(Social.localUser.authenticated);
+        Assert.True(Fired(cloud.isSignedOut) && !Fired(cloud.isSignedIn));
+
+        Click(cloud.signInButton);
+        Assert.True(Social.localUser.authenticated && JENewCloudSaveLoad.AutoSignIn && Fired(cloud.isSignedIn));
+        Click(cloud.signOutButton);
+        Assert.False(JENewCloudSaveLoad.AutoSignIn);
+    }
 }
