@@ -6,6 +6,8 @@ public class JEGamePlayServices : MonoBehaviour
 {
 	// Use this for initialization
 	void Start () {
+		signInButton.OnFullButtonClick += SignIn;
+		signOutButton.OnFullButtonClick += SignOut;
 	}
 
 	public GameObject signInButtonGraphics;
@@ -21,6 +23,7 @@ public class JEGamePlayServices : MonoBehaviour
 
 	public void SignIn(ButtonClicked sender, bool Clicked)
 	{
+		Social.localUser.Authenticate(OnAuthCB);
 	}
 
 	// Callback method for authentication of GooglePlayGames. This method is passed into GooglePlayGames Authenticate call.

@@ -694,4 +694,30 @@ public class ShopTests : GameTest
         Click(cloud.signOutButton);
         Assert.False(JENewCloudSaveLoad.AutoSignIn);
     }
+
+    [Fact]
+    public void SignInButtonSignsInReportsTheLoginAchievementAndShowsSignOut()
+    {
+        scene = new GameObject("Menu");
+        scene.SetActive(false);
+        var services = Make<JEGamePlayServices>("play services");
+        services.signInButton = Make<ButtonClicked>("sign in");
+        services.signOutButton = Make<ButtonClicked>("sign out");
+        services.signInButtonGraphics = services.signInButton.gameObject;
+        services.signOutButtonGraphics = services.signOutButton.gameObject;
+        services.loggedInAchievementId = "logged-in";
+        Open();
+        Run(1);
+        Assert.True(services.signInButtonGraphics.activeSelf && !services.signOutButtonGraphics.activeSelf);
+
+        Click(services.signInButton);
+        Run(1);
+        Assert.True(JEGamePlayServices.hasSignedIn && JEDataAccess.GetBool("signedIn"));
+        var achievement = ((UnityEngine.SocialPlatforms.LocalSocialPlatform)Social.Active).achievements.Single();
+        Assert.Equal(("logged-in", true), (achievement.id, achievement.completed));
+        Assert.True(services.signOutButtonGraphics.activeSelf && !services.signInButtonGraphics.activeSelf);
+
+        Click(services.signOutButton);
+        Assert.False(JEGamePlayServices.hasSignedIn || JEDataAccess.GetBool("signedIn"));
+    }
 }
