@@ -720,4 +720,21 @@ public class ShopTests : GameTest
         Click(services.signOutButton);
         Assert.False(JEGamePlayServices.hasSignedIn || JEDataAccess.GetBool("signedIn"));
     }
+
+    [Fact]
+    public void StoreRegistersEveryProductAndOwnsNoneUnpaid()
+    {
+        JESniperStore.GetGoods();
+        Assert.Equal(27, JEIAPController.products.Count);
+        Assert.All(JEIAPController.products.Values, type => Assert.Equal(UnityEngine.Purchasing.ProductType.NonConsumable, type));
+        Assert.Contains(JESniperStore.NO_ADDS_NONCONS_PRODUCT_ID, JEIAPController.products.Keys);
+        Assert.Contains("goldpack_large_08", JEIAPController.products.Keys);
+
+        var owned = new byte[64];
+        int end = JESniperStoreController.SerializePurchases(owned, 0);
+        Assert.Equal(4 + 27, end);
+        Assert.Equal(27, BitConverter.ToInt32(owned, 0));
+        Assert.All(owned.Skip(4), b => Assert.Equal(0, b));
+        Assert.False(JEDataAccess.GetBool("fullGameUnlocked"));
+    }
 }
