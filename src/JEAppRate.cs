@@ -126,6 +126,8 @@ public class JEAppRate : MonoBehaviour
 	}
 	public void NotNowRateButtonClicked(ButtonClicked sender, bool Clicked)
 	{
+		// The count's setter writes once per start and Start has used it: let this reset through.
+		onlyOncePerStart = false;
 		TriggeredTimes = 0;
 		TriggerRateNextMenu = false;
 		onNotRightNow.Trigger();

@@ -737,4 +737,43 @@ public class ShopTests : GameTest
         Assert.All(owned.Skip(4), b => Assert.Equal(0, b));
         Assert.False(JEDataAccess.GetBool("fullGameUnlocked"));
     }
+
+    [Fact]
+    public void RatePromptAsksAfterEnoughLaunchesAndItsButtonsAnswer()
+    {
+        JEDataAccess.SetInt("triggeredRate", 2);
+        scene = new GameObject("Menu");
+        scene.SetActive(false);
+        var rate = Make<JEAppRate>("rate prompt");
+        rate.timesReachedBeforeTrigger = 3;
+        rate.notYetRated = Shows(out var asked);
+        rate.rateButton = Make<ButtonClicked>("rate");
+        rate.notRightNowButton = Make<ButtonClicked>("not now");
+        rate.neverRateButton = Make<ButtonClicked>("never");
+        rate.onRated = Shows(out var rated);
+        rate.onNotRightNow = Shows(out var later);
+        rate.onNeverRate = Shows(out var never);
+        Open();
+        Run(1);
+        Assert.False(asked.activeSelf);
+        Assert.Equal(3, JEDataAccess.GetInt("triggeredRate"));
+
+        rate.gameObject.SetActive(false);
+        rate.gameObject.SetActive(true);
+        Assert.True(asked.activeSelf);
+        Click(rate.notRightNowButton);
+        Assert.True(later.activeSelf);
+        Assert.Equal(0, JEDataAccess.GetInt("triggeredRate"));
+        asked.SetActive(false);
+        Run(1);
+        rate.gameObject.SetActive(false);
+        rate.gameObject.SetActive(true);
+        Assert.False(asked.activeSelf);
+
+        Click(rate.rateButton);
+        Assert.True(rated.activeSelf && JEAppRate.HasRated);
+        Assert.Equal(new[] { "market://details?id=" + rate.bundleVersion }, UnityHost.OpenedUrls);
+        Click(rate.neverRateButton);
+        Assert.True(never.activeSelf && JEDataAccess.GetBool("neverRate"));
+    }
 }
