@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Reflection.Emit;
 using Assets.Scripts.System.Security;
 using UnityEngine;
 using Xunit;
@@ -11,32 +9,6 @@ using Weapons = GlobalStatistics.JEWeapon.Weapons;
 
 public class ShopTests : GameTest
 {
-    // The base class re-invokes each type initializer through reflection, which the runtime skips for a type
-    // already initialized, so static fields with initializers stay null: run each initializer here through a
-    // direct call, keeping the values of the read-only statics (which compiled code may hold as constants).
-    public ShopTests()
-    {
-        var types = typeof(JEStartFirst).Assembly.GetTypes().Concat(typeof(AdMobPlugin).Assembly.GetTypes());
-        foreach (Type t in types.Where(t => !t.IsGenericTypeDefinition && t.TypeInitializer != null))
-        {
-            FieldInfo[] fixedFields = t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                .Where(f => f.IsInitOnly).ToArray();
-            var dm = new DynamicMethod("reinit", null, new[] { typeof(object[]) }, t.Module, true);
-            ILGenerator il = dm.GetILGenerator();
-            il.Emit(OpCodes.Call, t.TypeInitializer);
-            for (int i = 0; i < fixedFields.Length; i++)
-            {
-                il.Emit(OpCodes.Ldarg_0);
-                il.Emit(OpCodes.Ldc_I4, i);
-                il.Emit(OpCodes.Ldelem_Ref);
-                il.Emit(OpCodes.Unbox_Any, fixedFields[i].FieldType);
-                il.Emit(OpCodes.Stsfld, fixedFields[i]);
-            }
-            il.Emit(OpCodes.Ret);
-            dm.Invoke(null, new object[] { fixedFields.Select(f => f.GetValue(null)).ToArray() });
-        }
-    }
-
     // The scene under construction: inactive until Open, so every Awake sees its inspector fields.
     static GameObject scene;
 
@@ -202,6 +174,8 @@ public class ShopTests : GameTest
         Assert.Equal((1f, 0f, "10"), (stats.damage.value, stats.fireRate.value, stats.bullets.text));
         Click(shop.lvl1);
         Assert.Equal((0.25f, 0.5f, "Level 1"), (stats.damage.value, stats.fireRate.value, shop.infoLevel.text));
+        Click(shop.infoDone);
+        Assert.False(rifle.infoModels[0].activeSelf || rifle.infoModels[1].activeSelf || shop.enableOnActiveLvl1.activeSelf);
         Run(1);
     }
 
