@@ -15,6 +15,7 @@ public class JEOnTriggerStarter : MonoBehaviour {
 
 	void OnEnable()
 	{
+		nbrActive = 0;
 		Trigger ();
 	}
 
@@ -32,8 +33,7 @@ public class JEOnTriggerStarter : MonoBehaviour {
 		// Time stands still while paused, so the interval is not counted.
 		if (JEEnginePause.SystemPaused == true)
 			return;
-		// The equality test assumes activateTimes is at least 1.
-		if (nbrActive == activateTimes) {
+		if (nbrActive >= activateTimes) {
 			enabled = false;
 			return;
 		}

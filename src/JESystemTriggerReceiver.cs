@@ -13,7 +13,7 @@ public class JESystemTriggerReceiver : MonoBehaviour
     public ButtonClicked triggerClickOnButton;
 
 	/// <summary>
-	/// Entries are never removed here, so destroyed receivers stay listed.
+	/// A receiver leaves its list when it is destroyed.
 	/// </summary>
 	public static Dictionary<string, List<JESystemTriggerReceiver>> receivers = new Dictionary<string, List<JESystemTriggerReceiver>>();
     public static Dictionary<string, bool> unansweredReactions = new Dictionary<string, bool>();
@@ -37,6 +37,11 @@ public class JESystemTriggerReceiver : MonoBehaviour
                 unansweredReactions.Remove(triggerReaction.ToString());
             TriggerAll();
         }
+	}
+
+	void OnDestroy()
+	{
+		receivers[triggerReaction.ToString()].Remove(this);
 	}
 
 	public void TriggerAll()

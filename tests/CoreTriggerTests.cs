@@ -1,0 +1,344 @@
+using Type = System.Type;
+using Action = System.Action;
+using System.Linq;
+using System.Reflection.Emit;
+using UnityEngine;
+using Xunit;
+
+public class CoreTriggerTests : GameTest
+{
+    // GameTest's TypeInitializer.Invoke does not run an initializer a second time on .NET 10, which
+    // leaves static lists null and static flags false; calling the initializers from IL does.
+    public CoreTriggerTests()
+    {
+        foreach (Type t in typeof(JEStartFirst).Assembly.GetTypes().Concat(typeof(AdMobPlugin).Assembly.GetTypes()))
+        {
+            if (t.TypeInitializer == null || t.IsGenericTypeDefinition) continue;
+            var rerun = new DynamicMethod("Rerun", null, Type.EmptyTypes, t.Module, true);
+            ILGenerator il = rerun.GetILGenerator();
+            il.Emit(OpCodes.Call, t.TypeInitializer);
+            il.Emit(OpCodes.Ret);
+            ((Action)rerun.CreateDelegate(typeof(Action)))();
+        }
+    }
+
+    // Counts how often a trigger switched it on; it switches itself off again at the end of the frame.
+    class EnableProbe : MonoBehaviour
+    {
+        public int enables;
+        void OnEnable() { enables++; }
+        void LateUpdate() { enabled = false; }
+    }
+
+    // Adds a component to an inactive object, lets setup fill its fields as the inspector would, then activates it.
+    static T Build<T>(string name, System.Action<T> setup = null) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        if (setup != null) setup(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    static GameObject Inactive(string name)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    // A trigger that switches the probe on each time it fires.
+    static OnTriggerInteraction Firing(EnableProbe probe)
+    {
+        return Build<OnTriggerInteraction>("Fires " + probe.name, t => t.activate = new Object[] { probe });
+    }
+
+    static EnableProbe Probe(string name)
+    {
+        var probe = new GameObject(name).AddComponent<EnableProbe>();
+        probe.enabled = false;
+        probe.enables = 0;
+        return probe;
+    }
+
+    [Fact]
+    public void TriggerSequenceSwitchesEachEntryAfterItsDelayInUnscaledTimeAndResetsUndoIt()
+    {
+        var panel = Inactive("Panel");
+        var shown = new GameObject("Shown");
+        var box = new GameObject("Box").AddComponent<BoxCollider>();
+        box.enabled = false;
+        var mesh = box.gameObject.AddComponent<MeshRenderer>();
+        mesh.enabled = false;
+        var body = box.gameObject.AddComponent<Rigidbody>();
+        body.isKinematic = true;
+        var door = new GameObject("Door").AddComponent<Animation>();
+        door.enabled = false;
+        var chained = Build<OnTriggerInteraction>("Chained", t => t.activate = new Object[] { Inactive("Chained Panel") });
+        var follower = Build<OnTriggerInteraction>("Follower", t => t.activate = new Object[] { Inactive("Follower Panel") });
+        var run = new AnimationClip { name = "Run", length = 1f };
+        var seq = Build<OnTriggerInteraction>("Sequence", t =>
+        {
+            t.duration = 1f;
+            t.activate = new Object[] { panel, box, mesh, body, door, run, chained };
+            t.delayActivate = new[] { 0f, 0.5f, 0.5f, 0.5f, 0.5f, 0.5f, 0.5f };
+            t.deactivate = new Object[] { shown };
+            t.delayDeactivate = new[] { 0.8f };
+        });
+        var model = new GameObject("Model").AddComponent<Animation>();
+        model.AddClip(run, "Run");
+        model.transform.parent = seq.transform;
+        Run(1);
+        Time.timeScale = 0f;
+
+        seq.OnTrigger();
+        seq.enqueued.Add(follower);
+        Assert.True(panel.activeSelf);
+        Run(20);
+        Assert.False(box.enabled || mesh.enabled || door.enabled || !body.isKinematic);
+        Run(10);
+        Assert.True(box.enabled && mesh.enabled && door.enabled && !body.isKinematic);
+        Assert.True(model.IsPlaying("Run"));
+        Assert.True(GameObject.Find("Chained Panel") != null);
+        Assert.True(shown.activeSelf);
+        Run(15);
+        Assert.False(shown.activeSelf);
+        Assert.True(seq.IsRunning);
+        Assert.Null(GameObject.Find("Follower Panel"));
+        Run(10);
+        Assert.False(seq.IsRunning);
+        Assert.NotNull(GameObject.Find("Follower Panel"));
+
+        // Reset undoes the undelayed entries at once and the delayed ones after their delays.
+        seq.Reset();
+        Assert.False(panel.activeSelf);
+        Assert.True(box.enabled);
+        Run(30);
+        Assert.False(box.enabled || mesh.enabled || door.enabled || !body.isKinematic);
+        Assert.Null(GameObject.Find("Chained Panel"));
+        Assert.False(shown.activeSelf);
+        Run(15);
+        Assert.True(shown.activeSelf);
+        Run(10);
+
+        // A second trigger during a run is ignored; an instant reset undoes all at once and stops the run.
+        seq.OnTrigger();
+        Run(30);
+        seq.OnTrigger();
+        seq.ResetInstant();
+        Assert.False(panel.activeSelf || box.enabled || mesh.enabled || door.enabled || !body.isKinematic);
+        Assert.True(shown.activeSelf);
+        Assert.False(seq.IsRunning);
+        Run(60);
+        Assert.False(panel.activeSelf || box.enabled);
+
+        // Unassigned triggers are skipped.
+        OnTriggerInteraction none = null;
+        none.Trigger();
+        none.ResetTrigger();
+        none.ResetTriggerInstant();
+    }
+
+    [Fact]
+    public void SystemPausedTriggerWaitsForThePauseAndScaledTime()
+    {
+        var shown = new GameObject("Shown");
+        var seq = Build<OnTriggerInteraction>("Paused", t =>
+        {
+            t.isPausedBySystem = true;
+            t.deactivate = new Object[] { shown };
+            t.delayDeactivate = new[] { 0.2f };
+        });
+        Run(1);
+        JEEnginePause.SystemPaused = true;
+        seq.OnTrigger();
+        Run(20);
+        Assert.True(shown.activeSelf);
+        JEEnginePause.SystemPaused = false;
+        Time.timeScale = 0f;
+        Run(20);
+        Assert.True(shown.activeSelf);
+        Time.timeScale = 1f;
+        Run(11);
+        Assert.False(shown.activeSelf);
+    }
+
+    [Fact]
+    public void SyncGroupRunsQueuedRequestsInOrderAfterTheRunningOne()
+    {
+        var group = new GameObject("Group").AddComponent<OnTriggerSyncGroup>();
+        var panel = Inactive("Panel");
+        var seq = Build<OnTriggerInteraction>("Menu", t =>
+        {
+            t.syncGroup = group;
+            t.duration = 0.5f;
+            t.activate = new Object[] { panel };
+        });
+        Run(1);
+        seq.OnTrigger();
+        seq.Reset();
+        seq.OnTrigger();
+        Run(20);
+        Assert.True(panel.activeSelf);
+        Run(10);
+        Assert.False(panel.activeSelf);
+        Run(20);
+        Assert.False(panel.activeSelf);
+        Run(10);
+        Assert.True(panel.activeSelf);
+    }
+
+    [Fact]
+    public void StarterFiresOnEnableThenEveryIntervalUpToItsTimesAndNotWhilePaused()
+    {
+        var probe = Probe("Probe");
+        var fires = Firing(probe);
+        var starter = Build<JEOnTriggerStarter>("Starter", s =>
+        {
+            s.onTriggersToActivate.Add(fires);
+            s.activateEverySeconds = 0.5f;
+            s.activateTimes = 3;
+        });
+        Assert.Equal(1, probe.enables);
+        JEEnginePause.SystemPaused = true;
+        Run(50);
+        Assert.Equal(1, probe.enables);
+        JEEnginePause.SystemPaused = false;
+        Run(100);
+        Assert.Equal(3, probe.enables);
+        Assert.False(starter.enabled);
+
+        // Enabled again it starts counting afresh.
+        starter.enabled = true;
+        Run(100);
+        Assert.Equal(6, probe.enables);
+        Assert.False(starter.enabled);
+
+        // With no repeats it fires only on enable.
+        starter.activateTimes = 0;
+        starter.enabled = true;
+        Run(100);
+        Assert.Equal(7, probe.enables);
+    }
+
+    [Fact]
+    public void PlatformResolutionAndTimeOutStartersFireOnTheirCondition()
+    {
+        var probe = Probe("Probe");
+        var fires = Firing(probe);
+        Build<JEPlatformTrigger>("Android", p => { p.trigger = fires; p.platform = JEPlatformTrigger.Platform.Android; });
+        Build<JEPlatformTrigger>("IOS", p => { p.trigger = fires; p.platform = JEPlatformTrigger.Platform.IOS; });
+        Assert.Equal(1, probe.enables);
+        Run(1);
+
+        var detector = Build<JEResolutionDetector>("Detector", d => d.ipadResolutionDetected = fires);
+        Assert.Equal(1, probe.enables);
+        Assert.False(detector.enabled);
+        Screen.SetResolution(1024, 768, true);
+        try
+        {
+            detector.enabled = true;
+        }
+        finally
+        {
+            Screen.SetResolution(1280, 720, true);
+        }
+        Assert.Equal(2, probe.enables);
+
+        var popup = new GameObject("Popup");
+        Build<OnTimeOut>("TimeOut", o => { o.timeout = 0.5f; o.deactivate = popup; });
+        Run(22);
+        Assert.True(popup.activeSelf);
+        Run(5);
+        Assert.False(popup.activeSelf);
+        popup.SetActive(true);
+        Run(20);
+        Assert.True(popup.activeSelf);
+        Run(8);
+        Assert.False(popup.activeSelf);
+    }
+
+    [Fact]
+    public void CutscenesStartAndCompleteOnceOnClickOrAfterTheirDuration()
+    {
+        var started = Probe("Started");
+        var completed = Probe("Completed");
+        var onStart = Firing(started);
+        var onComplete = Firing(completed);
+        var skip = new GameObject("Skip").AddComponent<ButtonClicked>();
+        Build<JECutSceneByButtonClick>("ByClick", c => { c.onStart = onStart; c.onComplete = onComplete; c.reactOn = skip; });
+        Run(5);
+        Assert.Equal(1, started.enables);
+        Assert.Equal(0, completed.enables);
+        skip.OnClick();
+        Run(5);
+        skip.OnClick();
+        Run(5);
+        Assert.Equal(1, completed.enables);
+
+        Build<JECutsceneWithTimeout>("Timed", c => { c.onStart = onStart; c.onComplete = onComplete; c.duration = 1f; });
+        Run(45);
+        Assert.Equal(2, started.enables);
+        Assert.Equal(1, completed.enables);
+        Run(100);
+        Assert.Equal(2, completed.enables);
+    }
+
+    [Fact]
+    public void SystemTriggerReachesReceiversAndIsReplayedToLaterOnes()
+    {
+        var levels = Inactive("Levels");
+        var first = new GameObject("First Screen");
+        var receiver = Build<JESystemTriggerReceiver>("Show Levels", r =>
+        {
+            r.triggerReaction = JESystemTrigger.Triggers.ShowLevels;
+            r.enableOnActivation.Add(levels);
+            r.disableOnActivation.Add(first);
+        });
+        var sender = Build<JESystemTrigger>("Levels Sender", s => s.trigger = JESystemTrigger.Triggers.ShowLevels);
+        Assert.True(levels.activeSelf);
+        Assert.False(first.activeSelf);
+        Assert.False(sender.enabled);
+
+        // A persistent trigger sent by a button before any receiver exists reaches every later receiver.
+        var shop = new GameObject("Shop Button").AddComponent<ButtonClicked>();
+        Build<JESystemTrigger>("Shop Sender", s => { s.trigger = JESystemTrigger.Triggers.ShowItemsShop; s.triggerOnClick = shop; s.persistant = true; });
+        shop.OnClick();
+        var probe = Probe("Probe");
+        var fires = Firing(probe);
+        for (int i = 0; i < 2; i++)
+        {
+            Build<JESystemTriggerReceiver>("Items Shop", r => { r.triggerReaction = JESystemTrigger.Triggers.ShowItemsShop; r.onActivation = fires; });
+            Run(1);
+        }
+        Assert.Equal(2, probe.enables);
+
+        // A plain one is replayed only to the first receiver; a receiver can click a button in turn.
+        Build<JESystemTrigger>("Hide Sender", s => s.trigger = JESystemTrigger.Triggers.HideLevels);
+        var back = new GameObject("Back").AddComponent<ButtonClicked>();
+        for (int i = 0; i < 2; i++)
+        {
+            Build<JESystemTriggerReceiver>("Hide Levels", r => { r.triggerReaction = JESystemTrigger.Triggers.HideLevels; r.onActivation = fires; r.triggerClickOnButton = back; });
+            Run(1);
+        }
+        Assert.Equal(3, probe.enables);
+        Assert.True(back.isClicked);
+    }
+
+    [Fact]
+    public void SystemTriggerReceiversOfAnUnloadedSceneLeaveTheRegistry()
+    {
+        UnityHost.RegisterScene(0, "Menu", () => Build<JESystemTriggerReceiver>("Menu Receiver", r => r.triggerReaction = JESystemTrigger.Triggers.ShowLevels));
+        UnityHost.RegisterScene(1, "Level", () => Build<JESystemTriggerReceiver>("Level Receiver", r =>
+        {
+            r.triggerReaction = JESystemTrigger.Triggers.ShowLevels;
+            r.enableOnActivation.Add(Inactive("Level Menu"));
+        }));
+        Application.LoadLevel(0);
+        Application.LoadLevel(1);
+        Application.LoadLevel(0);
+        Run(1);
+        Assert.Single(JESystemTriggerReceiver.receivers["ShowLevels"]);
+    }
+}
