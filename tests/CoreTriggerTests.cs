@@ -62,6 +62,43 @@ public class CoreTriggerTests : GameTest
         return probe;
     }
 
+    // An NGUI camera at the origin looking along z; widgets stand in front of it with a box collider.
+    static Camera UiCamera()
+    {
+        var cam = new GameObject("UI Camera").AddComponent<Camera>();
+        cam.gameObject.AddComponent<UICamera>();
+        return cam;
+    }
+
+    static T Widget<T>(string name, float x, System.Action<T> setup = null) where T : Component
+    {
+        return Build<T>(name, c =>
+        {
+            c.transform.position = new Vector3(x, 0f, 10f);
+            c.gameObject.AddComponent<BoxCollider>();
+            if (setup != null) setup(c);
+        });
+    }
+
+    static void Press(Component widget)
+    {
+        Input.mousePosition = Object.FindObjectOfType<Camera>().WorldToScreenPoint(widget.transform.position);
+        Input.SetMouseButton(0, true);
+        Run(1);
+    }
+
+    static void Release()
+    {
+        Input.SetMouseButton(0, false);
+        Run(1);
+    }
+
+    static void Click(Component widget)
+    {
+        Press(widget);
+        Release();
+    }
+
     [Fact]
     public void TriggerSequenceSwitchesEachEntryAfterItsDelayInUnscaledTimeAndResetsUndoIt()
     {
@@ -340,5 +377,144 @@ public class CoreTriggerTests : GameTest
         Application.LoadLevel(0);
         Run(1);
         Assert.Single(JESystemTriggerReceiver.receivers["ShowLevels"]);
+    }
+
+    [Fact]
+    public void ButtonRunsItsTriggersOnNguiPressReleaseClickAndSecondClickAndOnItsKey()
+    {
+        UiCamera();
+        var pressed = Probe("Pressed");
+        var released = Probe("Released");
+        var clicked = Probe("Clicked");
+        var clickedAgain = Probe("Clicked Again");
+        int fullClicks = 0;
+        var button = Widget<ButtonClicked>("Zoom", 0f, b =>
+        {
+            b.onPress = Firing(pressed);
+            b.onRelease = Firing(released);
+            b.onClick = Firing(clicked);
+            b.onSecondClick = Firing(clickedAgain);
+            b.clickTrigger = KeyCode.Z;
+        });
+        button.OnFullButtonClick += (sender, on) => fullClicks++;
+        var other = Widget<ButtonClicked>("Other", 3f);
+        Run(1);
+
+        Press(button);
+        Assert.Equal(1, pressed.enables);
+        Assert.True(button.isPushed);
+        Assert.Equal(0, released.enables);
+        Release();
+        Run(1);
+        Assert.Equal(1, released.enables);
+        Assert.Equal(1, clicked.enables);
+        Assert.False(button.isPushed);
+        Click(button);
+        Run(1);
+        Assert.Equal(2, pressed.enables);
+        Assert.Equal(1, clicked.enables);
+        Assert.Equal(1, clickedAgain.enables);
+
+        // The shortcut key clicks it on release; a press elsewhere does not.
+        Input.SetKey(KeyCode.Z, true);
+        Run(1);
+        Assert.Equal(1, clicked.enables);
+        Input.SetKey(KeyCode.Z, false);
+        Run(2);
+        Assert.Equal(2, clicked.enables);
+        Click(other);
+        Run(1);
+        Assert.Equal(2, pressed.enables);
+        Assert.Equal(3, fullClicks);
+        Assert.True(other.isClicked);
+    }
+
+    [Fact]
+    public void EscapeReachesOnlyTheLastEnabledBackButtonOncePerPress()
+    {
+        int menuBacks = 0, dialogBacks = 0;
+        var menuBack = Build<ButtonClicked>("Menu Back", b => b.reactOnBackButton = true);
+        EventDelegate.Add(menuBack.gameObject.AddComponent<JEBackButton>().onBack, () => menuBacks++);
+        var dialogBack = Build<ButtonClicked>("Dialog Back", b => b.reactOnBackButton = true);
+        EventDelegate.Add(dialogBack.gameObject.AddComponent<JEBackButton>().onBack, () => dialogBacks++);
+        Run(1);
+
+        Input.SetKey(KeyCode.Escape, true);
+        Run(5);
+        Assert.Equal(0, menuBacks);
+        Assert.Equal(1, dialogBacks);
+        Assert.True(dialogBack.isClicked);
+        Input.SetKey(KeyCode.Escape, false);
+        Run(1);
+        dialogBack.gameObject.SetActive(false);
+        Input.SetKey(KeyCode.Escape, true);
+        Run(1);
+        Assert.Equal(1, menuBacks);
+        Assert.Equal(1, dialogBacks);
+    }
+
+    [Fact]
+    public void ButtonGroupLetsOneClickThroughPerIntervalAndThePauseButtonShowsItsAd()
+    {
+        UiCamera();
+        var group = new GameObject("Group").AddComponent<ButtonClickedGroup>();
+        var paused = Probe("Paused");
+        var shopped = Probe("Shopped");
+        var pause = Widget<ButtonClicked>("#Pause_Button", 0f, b => { b.groupOwner = group; b.onClick = Firing(paused); });
+        var shop = Widget<ButtonClicked>("Shop", 3f, b => { b.groupOwner = group; b.onClick = Firing(shopped); });
+        Run(1);
+
+        Click(pause);
+        Click(shop);
+        Click(pause);
+        Run(1);
+        Assert.Equal(1, paused.enables);
+        Assert.Equal(0, shopped.enables);
+        Assert.Equal(new[] { "10", "10" }, Adunion4Unity.Instance.FullScreenAdsShown);
+        Run(15);
+        Click(shop);
+        Run(1);
+        Assert.Equal(1, shopped.enables);
+    }
+
+    [Fact]
+    public void RecordButtonsStepForwardAndBackThroughMenuPages()
+    {
+        UiCamera();
+        new GameObject("Button Manager").AddComponent<JEGUIButtonManager>();
+        var main = new GameObject("Main Menu");
+        var levels = Inactive("Levels Menu");
+        var shop = Inactive("Shop Menu");
+        var toLevels = Build<OnTriggerInteraction>("To Levels", t => { t.duration = 0.2f; t.activate = new Object[] { levels }; t.deactivate = new Object[] { main }; });
+        var toShop = Build<OnTriggerInteraction>("To Shop", t => { t.duration = 0.2f; t.activate = new Object[] { shop }; t.deactivate = new Object[] { levels }; });
+        var play = Widget<JERecordButton>("Play", 0f, b => b.onClick = toLevels);
+        var buy = Widget<JERecordButton>("Shop", 3f, b => b.onClick = toShop);
+        var back = Widget<JERecordButton>("Back", -3f, b => { b.onClick = toShop; b.OnlyBackIfLastRecorded = true; });
+        Run(1);
+
+        // The second step waits until the first page has finished its run.
+        Click(play);
+        Click(buy);
+        Assert.True(levels.activeSelf);
+        Assert.False(main.activeSelf || shop.activeSelf);
+        Run(10);
+        Assert.True(shop.activeSelf);
+        Assert.False(levels.activeSelf);
+        Assert.Equal(new[] { toLevels, toShop }, Object.FindObjectOfType<JEGUIButtonManager>().onTriggers);
+
+        Run(10);
+        Click(back);
+        Assert.True(levels.activeSelf);
+        Assert.False(shop.activeSelf);
+        Run(12);
+        Assert.Equal(new[] { toLevels }, Object.FindObjectOfType<JEGUIButtonManager>().onTriggers);
+
+        // Back on the first page returns to the main menu.
+        var backToMain = Widget<JERecordButton>("Back To Main", 6f, b => { b.onClick = toLevels; b.OnlyBackIfLastRecorded = true; });
+        Click(backToMain);
+        Run(12);
+        Assert.True(main.activeSelf);
+        Assert.False(levels.activeSelf);
+        Assert.Empty(Object.FindObjectOfType<JEGUIButtonManager>().onTriggers);
     }
 }
