@@ -50,6 +50,8 @@ public class JEModalDialog : MonoBehaviour
     }
     public void LostFocus()
     {
+        if (UICamera.genericEventHandler == this.gameObject)
+            UICamera.genericEventHandler = null;
         OnTriggerExtensions.Trigger(onLostFocus);
     }
     // Use this for initialization

@@ -31,13 +31,13 @@ public class CoreTriggerTests : GameTest
     }
 
     // Adds a component to an inactive object, lets setup fill its fields as the inspector would, then activates it.
-    static T Build<T>(string name, System.Action<T> setup = null) where T : Component
+    static T Build<T>(string name, System.Action<T> setup = null, bool active = true) where T : Component
     {
         var go = new GameObject(name);
         go.SetActive(false);
         var c = go.AddComponent<T>();
         if (setup != null) setup(c);
-        go.SetActive(true);
+        go.SetActive(active);
         return c;
     }
 
@@ -516,5 +516,75 @@ public class CoreTriggerTests : GameTest
         Assert.True(main.activeSelf);
         Assert.False(levels.activeSelf);
         Assert.Empty(Object.FindObjectOfType<JEGUIButtonManager>().onTriggers);
+    }
+
+    // A closed dialog whose close button and panel are its children; onClose switches it off.
+    static JEModalDialog Dialog(string name, float x, bool excludePanel, EnableProbe focused)
+    {
+        var panel = new GameObject(name + " Panel").AddComponent<BoxCollider>().transform;
+        panel.position = new Vector3(x, 0f, 10f);
+        var close = Widget<ButtonClicked>(name + " Close", x + 1f);
+        var dialog = Build<JEModalDialog>(name, d =>
+        {
+            d.onFocus = Firing(focused);
+            d.onClose = Build<OnTriggerInteraction>(name + " Closing", t => t.deactivate = new Object[] { d.gameObject });
+            d.closeButtons.Add(close);
+            if (excludePanel)
+                d.exludedClosePresses.AddRange(new[] { panel.gameObject, close.gameObject });
+        }, false);
+        panel.parent = dialog.transform;
+        close.transform.parent = dialog.transform;
+        return dialog;
+    }
+
+    [Fact]
+    public void ModalDialogTakesFocusAndClosesByItsButtonOrAPressOutside()
+    {
+        UiCamera();
+        var modalOn = Probe("Modal On");
+        var allClosed = Probe("All Closed");
+        var quitFocused = Probe("Quit Focused");
+        var manager = Build<JEModalDialogManager>("Dialogs", m => { m.onActiveModal = Firing(modalOn); m.onAllClosed = Firing(allClosed); });
+        var fire = Widget<ButtonClicked>("Fire", 6f);
+        var quit = Dialog("Quit", 0f, true, quitFocused);
+        var info = Dialog("Info", -3f, false, Probe("Info Focused"));
+        Run(1);
+
+        quit.gameObject.SetActive(true);
+        Assert.Equal(quit, manager.hasFocus);
+        Assert.Equal(1, modalOn.enables);
+        Assert.Equal(1, quitFocused.enables);
+        Click(quit.transform.Find("Quit Panel"));
+        Assert.True(quit.gameObject.activeSelf);
+        Click(quit.transform.Find("Quit Close"));
+        Assert.False(quit.gameObject.activeSelf);
+        Assert.Null(manager.hasFocus);
+        Assert.Equal(1, allClosed.enables);
+
+        Run(1);
+        quit.gameObject.SetActive(true);
+        Click(fire);
+        Assert.False(quit.gameObject.activeSelf);
+        Assert.Equal(2, allClosed.enables);
+        Assert.True(fire.isClicked);
+
+        // A dialog opened over another one gets the presses; closing it gives focus back.
+        Run(1);
+        quit.gameObject.SetActive(true);
+        Run(1);
+        info.gameObject.SetActive(true);
+        Click(info.transform.Find("Info Close"));
+        Assert.False(info.gameObject.activeSelf);
+        Assert.True(quit.gameObject.activeSelf);
+        Assert.Equal(quit, manager.hasFocus);
+        Run(1);
+        Assert.Equal(4, quitFocused.enables);
+        Assert.Equal(3, modalOn.enables);
+        Assert.Equal(2, allClosed.enables);
+        Click(fire);
+        Assert.False(quit.gameObject.activeSelf);
+        Assert.Equal(3, allClosed.enables);
+        Click(fire);
+        Assert.Equal(3, allClosed.enables);
     }
 }
