@@ -9,8 +9,8 @@ public class JEPauseResume : MonoBehaviour {
     /// Static so that a resume instance can restore the aim state saved by a pause instance.
     /// </summary>
     static bool enabledAim = false;
-	// Use this for initialization
-	void Start () {
+	// Runs on each show, so every pause switches the aim off again.
+	void OnEnable () {
 		if (pause)
 		{
             enabledAim = sniperScope.enableAim;

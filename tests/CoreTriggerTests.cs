@@ -587,4 +587,71 @@ public class CoreTriggerTests : GameTest
         Click(fire);
         Assert.Equal(3, allClosed.enables);
     }
+
+    [Fact]
+    public void HideAndShowObjectsSwitchTheManagersObjectsAndHealthBars()
+    {
+        var hud = new GameObject("HUD");
+        var scope = new GameObject("Scope");
+        Build<JEHideManager>("Hide Manager", m => m.objectsToHide = new[] { hud, scope });
+        var hide = Build<JEHideSceneObject>("Hide", h => h.state = JEHideSceneObject.State.Hide, false);
+        var show = Build<JEHideSceneObject>("Show", h => h.state = JEHideSceneObject.State.Show, false);
+        var openMenu = Build<OnTriggerInteraction>("Open Menu", t => t.activate = new Object[] { hide.gameObject });
+        var closeMenu = Build<OnTriggerInteraction>("Close Menu", t => t.activate = new Object[] { show.gameObject });
+        Run(1);
+        Assert.True(hud.activeSelf && scope.activeSelf);
+
+        openMenu.OnTrigger();
+        Assert.False(hud.activeSelf || scope.activeSelf);
+        Assert.False(hide.gameObject.activeSelf);
+        Run(1);
+        closeMenu.OnTrigger();
+        Assert.True(hud.activeSelf && scope.activeSelf);
+        Run(1);
+        openMenu.OnTrigger();
+        Assert.False(hud.activeSelf);
+
+        // A manager that starts while the scene is hidden hides its objects at once.
+        var radar = new GameObject("Radar");
+        Build<JEHideManager>("Radar Manager", m => m.objectsToHide = new[] { radar });
+        Run(1);
+        Assert.False(radar.activeSelf);
+
+        Build<JEHideHealth>("Hide Health", h => h.visible = false);
+        var bar = new GameObject("Zombie").AddComponent<Healthbar>();
+        Assert.True(bar.hiddenHealth);
+        bar.enabled = false;
+        Build<JEHideHealth>("Show Health", h => h.visible = true);
+        bar.enabled = true;
+        Assert.False(bar.hiddenHealth);
+    }
+
+    [Fact]
+    public void PauseStopsTimeAndAimUntilResumeEachTime()
+    {
+        var scope = new GameObject("Sniper Scope").AddComponent<SniperScope>();
+        scope.enabled = false;
+        var pauseMenu = Build<JEPauseResume>("Pause Menu", p => { p.pause = true; p.sniperScope = scope; }, false).gameObject;
+        var playing = Build<JEPauseResume>("Resume", p => { p.pause = false; p.sniperScope = scope; }, false).gameObject;
+        var pause = Build<OnTriggerInteraction>("Pause", t => { t.activate = new Object[] { pauseMenu }; t.deactivate = new Object[] { playing }; });
+        var resume = Build<OnTriggerInteraction>("Resume Game", t => { t.activate = new Object[] { playing }; t.deactivate = new Object[] { pauseMenu }; });
+        Run(1);
+
+        for (int i = 0; i < 2; i++)
+        {
+            scope.enableAim = true;
+            pause.OnTrigger();
+            Run(1);
+            Assert.False(scope.enableAim);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(JEEnginePause.SystemPaused);
+            Run(2);
+            resume.OnTrigger();
+            Run(1);
+            Assert.True(scope.enableAim);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(JEEnginePause.SystemPaused);
+            Run(2);
+        }
+    }
 }
