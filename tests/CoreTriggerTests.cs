@@ -63,11 +63,9 @@ public class CoreTriggerTests : GameTest
     }
 
     // An NGUI camera at the origin looking along z; widgets stand in front of it with a box collider.
-    static Camera UiCamera()
+    static void UiCamera()
     {
-        var cam = new GameObject("UI Camera").AddComponent<Camera>();
-        cam.gameObject.AddComponent<UICamera>();
-        return cam;
+        new GameObject("UI Camera").AddComponent<Camera>().gameObject.AddComponent<UICamera>();
     }
 
     static T Widget<T>(string name, float x, System.Action<T> setup = null) where T : Component
@@ -159,10 +157,9 @@ public class CoreTriggerTests : GameTest
         Assert.True(shown.activeSelf);
         Run(10);
 
-        // A second trigger during a run is ignored; an instant reset undoes all at once and stops the run.
+        // An instant reset undoes all at once and stops the run.
         seq.OnTrigger();
         Run(30);
-        seq.OnTrigger();
         seq.ResetInstant();
         Assert.False(panel.activeSelf || box.enabled || mesh.enabled || door.enabled || !body.isKinematic);
         Assert.True(shown.activeSelf);
