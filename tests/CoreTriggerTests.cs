@@ -1,27 +1,8 @@
-using Type = System.Type;
-using Action = System.Action;
-using System.Linq;
-using System.Reflection.Emit;
 using UnityEngine;
 using Xunit;
 
 public class CoreTriggerTests : GameTest
 {
-    // GameTest's TypeInitializer.Invoke does not run an initializer a second time on .NET 10, which
-    // leaves static lists null and static flags false; calling the initializers from IL does.
-    public CoreTriggerTests()
-    {
-        foreach (Type t in typeof(JEStartFirst).Assembly.GetTypes().Concat(typeof(AdMobPlugin).Assembly.GetTypes()))
-        {
-            if (t.TypeInitializer == null || t.IsGenericTypeDefinition) continue;
-            var rerun = new DynamicMethod("Rerun", null, Type.EmptyTypes, t.Module, true);
-            ILGenerator il = rerun.GetILGenerator();
-            il.Emit(OpCodes.Call, t.TypeInitializer);
-            il.Emit(OpCodes.Ret);
-            ((Action)rerun.CreateDelegate(typeof(Action)))();
-        }
-    }
-
     // Counts how often a trigger switched it on; it switches itself off again at the end of the frame.
     class EnableProbe : MonoBehaviour
     {
@@ -270,14 +251,7 @@ public class CoreTriggerTests : GameTest
         Assert.Equal(1, probe.enables);
         Assert.False(detector.enabled);
         Screen.SetResolution(1024, 768, true);
-        try
-        {
-            detector.enabled = true;
-        }
-        finally
-        {
-            Screen.SetResolution(1280, 720, true);
-        }
+        detector.enabled = true;
         Assert.Equal(2, probe.enables);
 
         var popup = new GameObject("Popup");
