@@ -5,6 +5,11 @@ using UnityEngine;
 /// </summary>
 public class ChasePlayerState : FSMState
 {
+	public ChasePlayerState()
+	{
+		stateID = StateID.ChasingPlayer;
+	}
+
 	public override void Reason(GameObject player, GameObject npc)
 	{
 	}

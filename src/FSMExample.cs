@@ -35,5 +35,14 @@ public class FSMExample : MonoBehaviour, IFSMSystem
 
 	private void MakeFSM()
 	{
+		FollowPathState follow = new FollowPathState(path);
+		follow.AddTransition(Transition.SawPlayer, StateID.ChasingPlayer);
+
+		ChasePlayerState chase = new ChasePlayerState();
+		chase.AddTransition(Transition.LostPlayer, StateID.FollowingPath);
+
+		fsm = new FSMSystem();
+		fsm.AddState(follow);
+		fsm.AddState(chase);
 	}
 }

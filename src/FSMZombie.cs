@@ -11,7 +11,6 @@ public class FSMZombie : MonoBehaviour, IFSMSystem
 	
 	public void SetTransition(Transition t) 
 	{ 
-		// fsm is created only in MakeFSM, and MakeFSM is currently empty.
 		fsm.PerformTransition(t); 
 	}
 	
@@ -35,6 +34,14 @@ public class FSMZombie : MonoBehaviour, IFSMSystem
 	
 	void MakeFSM()
 	{
-        
+		ChasePlayerState chase = new ChasePlayerState();
+		chase.AddTransition(Transition.ReachedPlayer, StateID.Attacking);
+
+		FSMAttackingState attack = new FSMAttackingState();
+		attack.AddTransition(Transition.LostPlayer, StateID.ChasingPlayer);
+
+		fsm = new FSMSystem();
+		fsm.AddState(chase);
+		fsm.AddState(attack);
 	}
 }

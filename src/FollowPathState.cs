@@ -14,14 +14,17 @@ public class FollowPathState : FSMState
 		// wp needs at least one element, because Act indexes it directly.
 		waypoints = wp;
 		currentWayPoint = 0;
+		stateID = StateID.FollowingPath;
 	}
 	//perform checks for actions like chasing
 	public override void Reason(GameObject player, GameObject npc)
 	{
 		RaycastHit hitInfo;
 		
-		// Casts 15 units along the NPC's facing.
+		// Casts 15 units along the NPC's facing; seeing the player starts the chase.
 		if (Physics.Raycast(npc.transform.position, npc.transform.transform.forward, out hitInfo, 15.0f)) {
+			if (hitInfo.transform.gameObject == player)
+				npc.GetComponent<IFSMSystem>().SetTransition(Transition.SawPlayer);
 		}
 	}
 	

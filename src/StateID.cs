@@ -2,5 +2,7 @@
 public enum StateID
 {
     NullState = 0,
+    FollowingPath,
+    ChasingPlayer,
     Attacking,
 }

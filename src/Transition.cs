@@ -2,4 +2,7 @@
 public enum Transition
 {
     NullTransition = 0,
+    SawPlayer,
+    LostPlayer,
+    ReachedPlayer,
 }
