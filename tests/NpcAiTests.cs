@@ -4,6 +4,10 @@ using Xunit;
 
 public class NpcAiTests : GameTest
 {
+    // GameTest's reset leaves static fields that have initializers null (re-invoking a type initializer does not
+    // run it again on this runtime), so the grid's target lists are made again as the game does on a level load.
+    public NpcAiTests() { GridManager.ClearAllStaticReferences(); }
+
     // A state that records its entry and exit hooks, to watch FSMSystem call them.
     class Probe : FSMState
     {
@@ -111,5 +115,90 @@ public class NpcAiTests : GameTest
         zombie.SetTransition(Transition.LostPlayer);
         zombie.SetTransition(Transition.ReachedPlayer);
         Assert.Equal(1, UnityHost.Errors);
+    }
+
+    // An NPC as a scene holds one: agent and obstacle, the NavMesh mover and the brain, listed on the grid as its type.
+    static JENPCBase Npc(string name, Vector3 at, Globals.TargetType type)
+    {
+        var go = new GameObject(name);
+        go.transform.position = at;
+        go.AddComponent<NavMeshAgent>();
+        go.AddComponent<NavMeshObstacle>();
+        var npc = go.AddComponent<JENPCBase>();
+        npc.movementSystem = go.AddComponent<JENPCUnityNavMeshAgent>();
+        npc.typeOfObject = type;
+        return npc;
+    }
+
+    static JENPCIdleAction Idle(JENPCBase npc, float probability, float time, bool asDefault = true)
+    {
+        var idle = npc.gameObject.AddComponent<JENPCIdleAction>();
+        idle.idleProbability = probability;
+        idle.minIdleTime = idle.maxIdleTime = time;
+        if (asDefault) npc.defaultAction.Add(idle);
+        return idle;
+    }
+
+    static JENPCTargetDistanceCondition Within(JENPCBase npc, Globals.TargetType type, float distance, Globals.OperatorSize op, int count)
+    {
+        var condition = npc.gameObject.AddComponent<JENPCTargetDistanceCondition>();
+        condition.targetGroup.Add(new Globals.TargetGroup { targetType = type });
+        condition.distance = distance;
+        condition.op = op;
+        condition.nbrTargets = count;
+        condition.reEvaluateTime = 0f;
+        return condition;
+    }
+
+    static JEConditionGroup Group(JENPCBase npc, JEConditionBase c1, Globals.OperatorGroup combination = Globals.OperatorGroup.And, JEConditionBase c2 = null)
+    {
+        var group = npc.gameObject.AddComponent<JEConditionGroup>();
+        group.condition1 = c1;
+        group.combination = combination;
+        group.condition2 = c2;
+        return group;
+    }
+
+    static JEConditionHolder React(JENPCBase npc, JENPCAction reaction, JEConditionBase condition)
+    {
+        var holder = npc.gameObject.AddComponent<JEConditionHolder>();
+        holder.group = Group(npc, condition);
+        holder.reaction = reaction;
+        npc.conditions.Add(holder);
+        return holder;
+    }
+
+    static float Distance(Component a, Vector3 b) { return Vector3.Distance(a.transform.position, b); }
+
+    [Fact]
+    public void BrainRunsDefaultsInTurnAndReactsToItsConditions()
+    {
+        var zombie = Npc("Zombie", Vector3.zero, Globals.TargetType.Zombie);
+        var idleA = Idle(zombie, 100f, 0.1f);
+        var idleB = Idle(zombie, 100f, 0.1f);
+        var alarm = Idle(zombie, 100f, 0.2f, false);
+        React(zombie, alarm, Within(zombie, Globals.TargetType.Human, 3f, Globals.OperatorSize.Larger, 0));
+        var human = Npc("Human", new Vector3(0f, 0f, 10f), Globals.TargetType.Human);
+        Idle(human, 100f, 100f);
+
+        Run(1);
+        Assert.Equal(zombie.gameObject, GridManager.Enemies[0].gameObject);
+        Assert.Equal(human.gameObject, GridManager.Human[0].gameObject);
+        var seen = new List<JENPCAction>();
+        for (int i = 0; i < 25; i++)
+        {
+            Run(1);
+            if (seen.Count == 0 || seen[seen.Count - 1] != zombie.currentAction) seen.Add(zombie.currentAction);
+        }
+        Assert.Equal(new JENPCAction[] { idleA, idleB, idleA, idleB }, seen.GetRange(0, 4));
+
+        human.transform.position = new Vector3(0f, 0f, 2f);
+        Run(2);
+        Assert.Same(alarm, zombie.currentAction);
+        human.gameObject.SetActive(false);
+        Assert.Equal(0, GridManager.Human.size);
+        Assert.True(UnityHost.RunUntil(() => zombie.currentAction != alarm, 20));
+        Run(1);
+        Assert.Contains(zombie.currentAction, new JENPCAction[] { idleA, idleB });
     }
 }
