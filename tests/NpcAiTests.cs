@@ -201,4 +201,53 @@ public class NpcAiTests : GameTest
         Run(1);
         Assert.Contains(zombie.currentAction, new JENPCAction[] { idleA, idleB });
     }
+
+    static JENPCBase Standing(string name, Vector3 at, Globals.TargetType type)
+    {
+        JENPCBase npc = Npc(name, at, type);
+        Idle(npc, 100f, 100f);
+        return npc;
+    }
+
+    [Fact]
+    public void DistanceConditionsCountTheirTargetsAndGroupsJoinThem()
+    {
+        var zombie = Standing("Zombie", Vector3.zero, Globals.TargetType.Zombie);
+        var near = Standing("Near", new Vector3(1f, 0f, 0f), Globals.TargetType.Human);
+        var second = Standing("Second", new Vector3(0f, 0f, 2f), Globals.TargetType.Human);
+        var far = Standing("Far", new Vector3(10f, 0f, 0f), Globals.TargetType.Human);
+        Standing("Other zombie", new Vector3(0f, 0f, 1f), Globals.TargetType.Zombie);
+        var larger = Within(zombie, Globals.TargetType.Human, 3f, Globals.OperatorSize.Larger, 1);
+        var equal = Within(zombie, Globals.TargetType.Human, 3f, Globals.OperatorSize.Equal, 2);
+        equal.reEvaluateTime = 0.5f;
+        var smaller = Within(zombie, Globals.TargetType.Human, 3f, Globals.OperatorSize.Smaller, 2);
+        var zombies = Within(zombie, Globals.TargetType.Zombie, 3f, Globals.OperatorSize.Larger, 0);
+        Run(1);
+
+        Assert.True(larger.Evaluate(zombie));
+        Assert.True(equal.Evaluate(zombie));
+        Assert.Equal(new[] { near.gameObject, second.gameObject }, equal.returnInfo.targets);
+        Assert.False(smaller.Evaluate(zombie));
+
+        // A third human comes near: the equal count holds its answer until its next scan.
+        far.transform.position = new Vector3(0f, 0f, -1f);
+        int frames = 0;
+        while (equal.Evaluate(zombie) && frames < 100) { Run(1); frames++; }
+        Assert.InRange(frames, 23, 27);
+        // Removing a counted target re-scans at once.
+        near.gameObject.SetActive(false);
+        Assert.True(equal.Evaluate(zombie));
+
+        var both = Group(zombie, smaller, Globals.OperatorGroup.And, zombies);
+        var either = Group(zombie, smaller, Globals.OperatorGroup.Or, zombies);
+        var info = new JEReactionInfo();
+        Assert.False(both.Evaluate(zombie, info));
+        Assert.True(either.Evaluate(zombie, info));
+        Assert.Contains(GameObject.Find("Other zombie"), info.targets);
+        both.combinedWithGroup = either;
+        both.combinationWithGroup = Globals.OperatorGroup.Or;
+        Assert.True(both.Evaluate(zombie, new JEReactionInfo()));
+        both.combinationWithGroup = Globals.OperatorGroup.And;
+        Assert.False(both.Evaluate(zombie, new JEReactionInfo()));
+    }
 }
