@@ -57,7 +57,7 @@ public class JENPCFindTargetAction : JENPCAction
             targets = new BetterList<GridManager.SphereObject>();
             GridManager.BetterTargets(targetTypesCombined, targets);
             int nbr = 0;
-            // With MaxValue every target passes, so the last one scanned ends up first.
+            // Each nearer target lowers the best distance and goes first.
             float distanceSQR = float.MaxValue;
             currentTargets.Clear();
             foreach (GridManager.SphereObject o in targets)
@@ -68,6 +68,7 @@ public class JENPCFindTargetAction : JENPCAction
                 }
                 if (Vector3.SqrMagnitude(npc.gameObject.transform.position - o.gameObject.transform.position) <= distanceSQR)
                 {
+                    distanceSQR = Vector3.SqrMagnitude(npc.gameObject.transform.position - o.gameObject.transform.position);
                     currentTargets.Insert(0, o);
                     nbr++;
                 }
@@ -81,8 +82,7 @@ public class JENPCFindTargetAction : JENPCAction
                 info.targets.Clear();
                 info.targets.Add(currentTarget.gameObject);
             }
-            // Empty override, so followTarget never gets this info here.
-            ReactionInfoUpdated(npc, info);
+            followTarget.ReactionInfoUpdated(npc, info);
         }
         else
         {

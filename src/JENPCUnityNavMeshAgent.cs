@@ -20,7 +20,7 @@ public class JENPCUnityNavMeshAgent : IJEMovement
     bool moving = false;
     bool hasPath = false;
     //used to trigger one time
-    bool hasTriggeredFinished = false;
+    bool hasTriggeredFinished = true;
 
     // Use this for initialization
     void Start()
@@ -73,6 +73,7 @@ public class JENPCUnityNavMeshAgent : IJEMovement
             if (GoalReachedEvent != null)
                 GoalReachedEvent();
             hasPath = false;
+            hasTriggeredFinished = true;
 
             return true;
         }
@@ -105,7 +106,6 @@ public class JENPCUnityNavMeshAgent : IJEMovement
     {
         // The agent must be enabled before SetDestination, or the call cannot succeed.
         OnMoving();
-        target = goal;
         hasTriggeredFinished = false;
         hasPath = true;
         NavMeshHit test;
@@ -113,6 +113,7 @@ public class JENPCUnityNavMeshAgent : IJEMovement
         //Samples the goal to find ground point(under or above the goal) that we can use
         bool valid = NavMesh.SamplePosition(goal, out test, 1000f, int.MaxValue);
         goal.y = test.position.y; //sets the height value so the navigation still works
+        target = goal;
         // Both the sample and the path request must succeed; otherwise the goal is reported as not
         // reached and the character stays stationary.
         if (valid && agent.SetDestination(goal))

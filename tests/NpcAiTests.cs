@@ -250,4 +250,50 @@ public class NpcAiTests : GameTest
         both.combinationWithGroup = Globals.OperatorGroup.And;
         Assert.False(both.Evaluate(zombie, new JEReactionInfo()));
     }
+
+    [Fact]
+    public void IdleWaitsItsTimeOrPassesAndRoamWalksIntoAWeightedSphere()
+    {
+        var npc = Npc("NPC", Vector3.zero, Globals.TargetType.Zombie);
+        var pass = Idle(npc, 0f, 1f);
+        var roam = npc.gameObject.AddComponent<JENPCRoamAction>();
+        npc.defaultAction.Add(roam);
+        var wait = Idle(npc, 100f, 0.3f);
+        foreach (var area in new[] { new { at = new Vector3(-50f, 0f, 0f), radius = 0f }, new { at = new Vector3(10f, 0f, 0f), radius = 2f } })
+        {
+            var sphere = new GameObject("Roam area").AddComponent<SphereCollider>();
+            sphere.transform.position = area.at;
+            sphere.radius = area.radius;
+            roam.roamArea.Add(sphere);
+        }
+
+        Run(2);
+        Assert.Same(roam, npc.currentAction);
+        Assert.True(UnityHost.RunUntil(() => npc.currentAction == wait, 300));
+        Assert.True(Distance(npc, new Vector3(10f, 0f, 0f)) < 2.2f);
+        int frames = 0;
+        while (npc.currentAction == wait && frames < 100) { Run(1); frames++; }
+        Assert.InRange(frames, 16, 19);
+        Assert.Same(pass, npc.currentAction);
+    }
+
+    [Fact]
+    public void FindTargetFollowsTheNearestTargetAndItsDrift()
+    {
+        var zombie = Npc("Zombie", Vector3.zero, Globals.TargetType.Zombie);
+        var find = zombie.gameObject.AddComponent<JENPCFindTargetAction>();
+        find.targetGroup.Add(new Globals.TargetGroup { targetType = Globals.TargetType.Human });
+        find.followTarget = zombie.gameObject.AddComponent<JENPCFollowTargetAction>();
+        find.followTarget.acceptanceDistance = 0.5f;
+        zombie.defaultAction.Add(find);
+        var near = Standing("Near", new Vector3(3f, 0f, 0f), Globals.TargetType.Human);
+        Standing("Far", new Vector3(-8f, 0f, 0f), Globals.TargetType.Human);
+
+        Run(10);
+        Assert.True(zombie.transform.position.x > 0.3f);
+        // The target moves off beyond reTargetDistance: the follower takes a new goal on it.
+        near.transform.position = new Vector3(3f, 0f, 6f);
+        Assert.True(UnityHost.RunUntil(() => Distance(zombie, near.transform.position) < 0.6f, 300));
+        Assert.Equal(0, UnityHost.Errors);
+    }
 }
