@@ -29,6 +29,11 @@ public class JEHealth : MonoBehaviour
 
     private bool dead;
 
+    void Start()
+    {
+        currentHealth = maxHealth;
+    }
+
     /// <summary>
     /// Each matching part scales the damage in list order, then the default part always applies
     /// last; the result is added up and applied in Update.

@@ -4,10 +4,6 @@ using Xunit;
 
 public class NpcAiTests : GameTest
 {
-    // GameTest's reset leaves static fields that have initializers null (re-invoking a type initializer does not
-    // run it again on this runtime), so the grid's target lists are made again as the game does on a level load.
-    public NpcAiTests() { GridManager.ClearAllStaticReferences(); }
-
     // A state that records its entry and exit hooks, to watch FSMSystem call them.
     class Probe : FSMState
     {
@@ -295,5 +291,65 @@ public class NpcAiTests : GameTest
         near.transform.position = new Vector3(3f, 0f, 6f);
         Assert.True(UnityHost.RunUntil(() => Distance(zombie, near.transform.position) < 0.6f, 300));
         Assert.Equal(0, UnityHost.Errors);
+    }
+
+    [Fact]
+    public void AttackHitsOncePerCycleWithinReachAndIsNotInterrupted()
+    {
+        var zombie = Standing("Zombie", Vector3.zero, Globals.TargetType.Zombie);
+        var attack = zombie.gameObject.AddComponent<JENPCAttackTargetAction>();
+        attack.timeUntilDamage = 0.2f;
+        attack.attackCycle = 0.5f;
+        var inReach = Within(zombie, Globals.TargetType.Human, 1.5f, Globals.OperatorSize.Larger, 0);
+        React(zombie, attack, inReach);
+        var howl = Idle(zombie, 100f, 0.1f, false);
+        React(zombie, howl, inReach);
+        var human = Standing("Human", new Vector3(0f, 0f, 0.8f), Globals.TargetType.Human);
+        var health = human.gameObject.AddComponent<JEHealth>();
+        health.maxHealth = 30f;
+        health.defaultPart = human.gameObject.AddComponent<JEHealthPart>();
+        health.defaultPart.damageModifierRange = new Vector2(1f, 1f);
+        human.health = health;
+
+        Assert.True(UnityHost.RunUntil(() => health.currentHealth == 20f, 50));
+        for (int i = 0; i < 20; i++)
+        {
+            Run(1);
+            Assert.Same(attack, zombie.currentAction);
+        }
+        Assert.Equal(20f, health.currentHealth);
+        Assert.True(UnityHost.RunUntil(() => health.currentHealth == 10f, 20));
+        Assert.True(UnityHost.RunUntil(() => !human.gameObject.activeSelf, 40));
+        Assert.True(UnityHost.RunUntil(() => zombie.currentAction == howl, 40));
+        Run(20);
+        Assert.Equal(0f, health.currentHealth);
+    }
+
+    [Fact]
+    public void NavMeshMoverWalksToItsGoalAndReportsItOnce()
+    {
+        var walker = new GameObject("Walker");
+        var agent = walker.AddComponent<NavMeshAgent>();
+        var obstacle = walker.AddComponent<NavMeshObstacle>();
+        var mover = walker.AddComponent<JENPCUnityNavMeshAgent>();
+        int reached = 0, failed = 0;
+        mover.GoalReachedEvent += () => reached++;
+        mover.GoalNotReachedEvent += () => failed++;
+
+        Run(3);
+        Assert.Equal(0, reached + failed);
+        Assert.False(agent.enabled);
+        Assert.True(obstacle.enabled);
+        mover.SetGoal(new Vector3(5f, 0f, 0f));
+        Assert.True(agent.enabled && !obstacle.enabled && mover.IsMoving());
+        Run(10);
+        Assert.Equal(agent.speed, mover.CurrentSpeed(), 2);
+        Assert.True(mover.GetDirection().x > 0f);
+        Assert.True(UnityHost.RunUntil(() => reached == 1, 200));
+        Run(5);
+        Assert.Equal(1, reached);
+        Assert.Equal(0, failed);
+        Assert.True(!agent.enabled && obstacle.enabled && !mover.IsMoving());
+        Assert.Equal(0f, mover.CurrentSpeed());
     }
 }
