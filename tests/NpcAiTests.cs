@@ -352,4 +352,49 @@ public class NpcAiTests : GameTest
         Assert.True(!agent.enabled && obstacle.enabled && !mover.IsMoving());
         Assert.Equal(0f, mover.CurrentSpeed());
     }
+
+    static JEHealthPart Part(JENPCBase npc, Globals.HitZones zone, float modifier)
+    {
+        var part = npc.gameObject.AddComponent<JEHealthPart>();
+        part.zoneName = zone;
+        part.damageModifierRange = new Vector2(modifier, modifier);
+        return part;
+    }
+
+    [Fact]
+    public void HealthTakesEachHitThroughItsPartsAndSwitchesTheNpcOffAtDeath()
+    {
+        var human = Standing("Human", Vector3.zero, Globals.TargetType.Human);
+        var health = human.gameObject.AddComponent<JEHealth>();
+        health.maxHealth = 50f;
+        human.health = health;
+        var helmet = new GameObject("Helmet");
+        helmet.transform.parent = human.transform;
+        var head = Part(human, Globals.HitZones.Head, 1f);
+        head.useLocalHealth = true;
+        head.localHealth = 10f;
+        head.damageCollider = helmet.AddComponent<SphereCollider>();
+        head.simpleDisableOnDestroyed = helmet;
+        // A part whose condition fails (no zombie near) leaves the hit as it is.
+        var guarded = Part(human, Globals.HitZones.Torso, 0f);
+        guarded.condition = human.gameObject.AddComponent<JEConditionHolder>();
+        guarded.condition.group = Group(human, Within(human, Globals.TargetType.Zombie, 3f, Globals.OperatorSize.Larger, 0));
+        health.parts = new[] { head, guarded };
+        health.defaultPart = Part(human, Globals.HitZones.NotSpecific, 0.5f);
+        Run(1);
+
+        health.DoDamage(new JEDamage { amount = 30f }, null, Globals.HitZones.Head);
+        health.DoDamage(new JEDamage { amount = 30f }, null, Globals.HitZones.Torso);
+        Run(1);
+        Assert.Equal(25f, health.currentHealth);
+        Assert.False(helmet.activeSelf);
+        Assert.False(head.damageCollider.enabled);
+        Assert.True(human.gameObject.activeSelf);
+
+        health.DoDamage(new JEDamage { amount = 60f }, head.damageCollider, Globals.HitZones.Head);
+        Run(2);
+        Assert.Equal(-5f, health.currentHealth);
+        Assert.False(human.gameObject.activeSelf);
+        Assert.Equal(0, GridManager.Human.size);
+    }
 }
