@@ -10,8 +10,6 @@ using static LevelsTests;
 
 public class LevelsProgressTests : GameTest
 {
-    public LevelsProgressTests() { RerunStaticInitializers(); }
-
     static LocalSocialPlatform Cloud { get { return (LocalSocialPlatform)Social.Active; } }
 
     static void SignIn() { Social.localUser.Authenticate(null); }

@@ -1,7 +1,5 @@
 // Levels, goals, score and progress: waves, HUD goals, the timer and the score, run as a level scene runs them.
-using System;
 using System.Linq;
-using System.Reflection.Emit;
 using Assets.Scripts.Sniper;
 using UnityEngine;
 using Xunit;
@@ -9,25 +7,6 @@ using Object = UnityEngine.Object;
 
 public class LevelsTests : GameTest
 {
-    public LevelsTests() { RerunStaticInitializers(); }
-
-    // GameTest nulls the game's statics and invokes each type initializer, but since .NET 5 reflection no longer
-    // runs an initializer twice, so static lists and tables stay null. This calls each initializer's code itself.
-    internal static void RerunStaticInitializers()
-    {
-        foreach (Type t in typeof(JEStartFirst).Assembly.GetTypes().Concat(typeof(AdMobPlugin).Assembly.GetTypes()))
-        {
-            if (t.IsGenericTypeDefinition || t.TypeInitializer == null) continue;
-            var rerun = new DynamicMethod("Rerun" + t.Name, typeof(void), Type.EmptyTypes, typeof(LevelsTests).Module, true);
-            ILGenerator il = rerun.GetILGenerator();
-            il.Emit(OpCodes.Ldc_I8, (long)t.TypeInitializer.MethodHandle.GetFunctionPointer());
-            il.Emit(OpCodes.Conv_I);
-            il.EmitCalli(OpCodes.Calli, System.Reflection.CallingConventions.Standard, typeof(void), Type.EmptyTypes, null);
-            il.Emit(OpCodes.Ret);
-            ((Action)rerun.CreateDelegate(typeof(Action)))();
-        }
-    }
-
     internal static T Add<T>(string name, GameObject parent = null) where T : Component
     {
         var go = new GameObject(name);
