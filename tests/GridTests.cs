@@ -124,7 +124,7 @@ public class GridTests : GameTest
         Assert.Equal(8, GridManager.Singleton.grid.GetLength(0));
         Assert.Equal(6, GridManager.Singleton.grid.GetLength(1));
         Assert.True(GridManager.Singleton.IsLocationBlocked(5, 3));
-        Assert.Equal(1, GridManager.Singleton.grid.Cast<GridSquare>().Count(s => s.IsWall));
+        Assert.Equal(1, WallSquares());
     }
 
     [Fact]
