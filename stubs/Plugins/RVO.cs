@@ -1,4 +1,4 @@
-// Stand-in for the RVO2 crowd simulator (namespace RVO): agents on the ground plane go at their preferred velocity, capped at their top speed, and are pushed apart by their radius; the simulator advances by Time.time whenever it is used.
+// Stand-in for the RVO2 crowd simulator (namespace RVO): agents on the ground plane go at their preferred velocity, capped at their top speed, and are pushed apart by their radius; the simulator takes one step of its time step in each frame in which it is used (the per-frame doStep of the plug-in), so a preferred velocity is a distance per time step.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -109,14 +109,10 @@ namespace RVO
                 mTime = now;
                 return;
             }
-            float elapsed = now - mTime;
+            if (now == mTime)
+                return;
             mTime = now;
-            while (elapsed > 1e-6f)
-            {
-                float dt = mTimeStep > 0f ? Math.Min(elapsed, mTimeStep) : elapsed;
-                Step(dt);
-                elapsed -= dt;
-            }
+            Step(mTimeStep);
         }
 
         void Step(float dt)
