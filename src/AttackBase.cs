@@ -549,7 +549,7 @@ public class AttackBase : WalkBase, IAttacker
             MarkPresence();
         }
 
-        if (ownActions.TransitionManager.ActiveStateEquals(Assets.Scripts.Base.AnimationTransition.Transitions.Walking) || ownActions.TransitionManager.ActiveStateEquals(Assets.Scripts.Base.AnimationTransition.Transitions.Rushing))
+        if (ownActions.TransitionManager.ActiveStateEquals(Assets.Scripts.Base.AnimationTransition.Transitions.Walking) || ownActions.TransitionManager.ActiveStateEquals(Assets.Scripts.Base.AnimationTransition.Transitions.Running) || ownActions.TransitionManager.ActiveStateEquals(Assets.Scripts.Base.AnimationTransition.Transitions.Rushing))
         {
             UpdatePathImproved(transform, speed, targetLocation.Owner.gameObject);
         }

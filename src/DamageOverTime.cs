@@ -13,6 +13,21 @@ public class DamageOverTime : MonoBehaviour {
     public float activeTime = 100.0f;
     public bool tickAfterDeath = true;
     HealthBase health;
+    float startActiveTime;
+    float startDamagePerTick;
+
+    // A pooled instance starts each use with its configured time and damage.
+    void Awake()
+    {
+        startActiveTime = activeTime;
+        startDamagePerTick = damagePerTick;
+    }
+
+    void OnEnable()
+    {
+        activeTime = startActiveTime;
+        damagePerTick = startDamagePerTick;
+    }
 
     // Use this for initialization
     void Start () 
@@ -36,21 +51,17 @@ public class DamageOverTime : MonoBehaviour {
         if (activeTime < 0.0f)
             gameObject.SetActive(false);
         
-        // This is re-activated every frame, not once per tick.
-        if (this.enablePerTick != null)
-            this.enablePerTick.SetActive(true);
-        
         if (cCurrentTimeChange > tickDelta)
         {
             cCurrentTimeChange -= tickDelta;
+            if (this.enablePerTick != null)
+                this.enablePerTick.SetActive(true);
             // Without a health component no tick is armed and no damage is ever dealt.
             if( health != null) 
             {
                 // Damage lands this long after the tick, at least 0.01 s so the countdown below
-                // starts. Scaling comes first, so with 10 and factor 0.5 the hits are 5, 2.5,
-                // 1.25.
+                // starts.
                 cDelayTickDamage = Mathf.Max(0.01f, delayTickDamage);
-                damagePerTick *= factorChangePerTick;
             }
         }
 
@@ -72,6 +83,8 @@ public class DamageOverTime : MonoBehaviour {
                     zoneDamage.CarryDeath = Globals.DeathType.Normal;
                     health.DoDamage(zoneDamage);
                 }
+                // Scaling follows each hit, so with 10 and factor 0.5 the hits are 10, 5, 2.5.
+                damagePerTick *= factorChangePerTick;
             }
         }
     }

@@ -353,7 +353,7 @@ public class EnemyAttack : AttackBase
             if (!rushing && !IsAttacking &&
                 targetHealth != null && targetActions != null &&
                 (targetActions.TargetType & rushTargetTypes) > 0 &&
-                targetLocation.AttackerDistanceSqr < rushDistance &&
+                targetLocation.AttackerDistanceSqr < rushDistance * rushDistance &&
                 cRushTimeOut <= 0)
             {
                 // A rush needs a clear line between the two positions; without it the enemy keeps

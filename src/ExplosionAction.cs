@@ -82,7 +82,7 @@ public class ExplosionAction : MonoBehaviour
 							{
 								for (int e = 0; e < excludes.Length; e++)
 								{
-									if (action.TargetType == (int)excludes [e])
+									if ((action.TargetType & (int)excludes [e]) != 0)
 									{
 										skip = true;
 										break;
@@ -93,7 +93,7 @@ public class ExplosionAction : MonoBehaviour
 							{
 								for (int g = 0; g < groupExcludes.Length; g++)
 								{
-									if(action.TargetType == (int)groupExcludes[g].excludes)
+									if((action.TargetType & (int)groupExcludes[g].excludes) != 0)
 									{
 										if(action.exactType == groupExcludes[g].excludesExact)
 										{

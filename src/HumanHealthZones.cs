@@ -18,16 +18,13 @@ public class HumanHealthZones : MonoBehaviour
 		Globals.HitZones.RightLeg
 	};
 
-	/// <summary>
-	/// Seven slots against six default hitzones; Start only fills as many as hitzones has.
-	/// </summary>
-	public GameObject[] healthZone = new GameObject[7];
+	public GameObject[] healthZone = new GameObject[6];
 
-	public float[] damageFactor = new float[7];
+	public float[] damageFactor = new float[6];
 
-	public float[] stunTimeOnAnimationsOnZone = new float[7];
-	public float[] localHealth = new float[7];
-	public AnimationClip[] animationsOnZone = new AnimationClip[7];
+	public float[] stunTimeOnAnimationsOnZone = new float[6];
+	public float[] localHealth = new float[6];
+	public AnimationClip[] animationsOnZone = new AnimationClip[6];
 	[HideInInspector]
 	public List<List<AnimationClip>> deathAnimationsOnZones = new List<List<AnimationClip>>();
 	[HideInInspector]
@@ -47,7 +44,7 @@ public class HumanHealthZones : MonoBehaviour
 	}
 	public List<ExtraAnimations> extraAnimations = new List<ExtraAnimations>();
 
-	public HealthZone[] healthZones = new HealthZone[7];
+	public HealthZone[] healthZones = new HealthZone[6];
 	List<List<AnimationClip>> internalAnimationsOnZone = new List<List<AnimationClip>>();
 	// used by healthZoneDamage to get a verbose description of the torso damage,
 	//what zones and possible animations that can be played on damage
@@ -129,7 +126,7 @@ public class HumanHealthZones : MonoBehaviour
 		}
 
 		//finally create the healthzones on the healthbase
-		if (hitzones.Length != animationsOnZone.Length)
+		if (hitzones.Length != healthZone.Length)
 			throw new UnityException("In " + gameObject.name + " the healthzones are not set to the same number of hit zones");
 		
 		for (int i = 0; i < hitzones.Length; i++)

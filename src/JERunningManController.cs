@@ -60,8 +60,8 @@ public class JERunningManController : MonoBehaviour
 	        }
 	    }
 
-	    // True when the sampled ground minus characterHeight is above the character's y.
-	    bool onGround = Globals.SampleHeight(runningMan.transform.position) - characterHeight > runningMan.transform.position.y;        
+	    // True when the character's y is at or below characterHeight above the sampled ground.
+	    bool onGround = Globals.SampleHeight(runningMan.transform.position) + characterHeight >= runningMan.transform.position.y;        
         if (onGround && lastJumpTime > jumpAgainTimeout)
             jumped = false;
 

@@ -54,7 +54,7 @@ public class JESphereTrigger : MonoBehaviour
         targetTypes = Globals.SetupBits(targets);
     }
 
-    void Disable()
+    void OnDisable()
     {
         backgroundSound.StopClip();
     }

@@ -54,6 +54,8 @@ public class JEZoneTrigger : JEWaveManager.WaveGoalBehaviour
         ActionBase actionBase;
         bool found = Globals.GetActionOnObject(obj, out actionBase);
         bool satisfied = false;
+        if (!found)
+            return false;
         foreach ( JETargetCount jt in reactors )
         {
             if ( actionBase.TargetEnumType == jt.tt )
@@ -148,13 +150,13 @@ public class JEZoneTrigger : JEWaveManager.WaveGoalBehaviour
     {
         size = gameObject.GetComponent<SphereCollider>();
         // Example: radius 5 and GridSpacing 2 give actualSize = 5*2/2*0.5 = 2.5, s = 3 and max =
-        // (2.5*2)^2 = 25.
+        // 2.5^2 = 6.25.
         float actualSize = size.radius * 2.0f / Globals.GridSpacing * 0.5f;
         int s = (int)(actualSize+0.5f); // round off to int
         Vector3 pos = gameObject.transform.position;
         Vector2 gp = GridManager.GetGridPositionFromPosition(ref pos);
 		
-		float max = ((float)actualSize * 2.0f) * ((float)actualSize * 2.0f);
+		float max = (float)actualSize * (float)actualSize;
 
 		// Offsets run from -s to s-1 on each axis. Only offsets with squared length below max
 		// subscribe.

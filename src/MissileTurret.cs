@@ -98,7 +98,7 @@ public class MissileTurret : MonoBehaviour {
 		//return if we don't have any muzzle positions
 		if((muzzlePositions == null) || (muzzlePositions.Length <= 0)) { return; }
 		
-		int index =  (int)Random.Range(0.0f, (float)muzzlePositions.Length);
+		int index =  Random.Range(0, muzzlePositions.Length);
 		
 		//make a new muzzle effect
 		if(muzzleEffect != null){

@@ -86,6 +86,8 @@ public class Projectile : MonoBehaviour{
             {
                 dealDamageOn.DoDamage(damage);                                
             }
+            // Damage is dealt once a shot; a second explosion in the same flight deals none.
+            dealDamageOn = null;
 
            
         }

@@ -28,7 +28,7 @@ public class TrajectoryRenderer : MonoBehaviour {
         float distToTarget = diff.magnitude;
         if (distToTarget < minimumMagnitude)
         {
-            target *= minimumMagnitude / distToTarget;
+            target = start.position + diff * (minimumMagnitude / distToTarget);
         }
         Vector3 direction = target - start.position;
         float height = direction.y;

@@ -48,7 +48,8 @@ public class Turret : MonoBehaviour
         GridManager.AddObject(Globals.TargetType.Building, transform.parent.gameObject, sizeRadius);
 
         // Pooled objects come back through MuzzleFinished and ProjectileFinished.
-        muzzleEffects = JERecyclePool.CreateRecyclePool(muzzleEffect, false, 0, 3);
+        if (muzzleEffect != null)
+            muzzleEffects = JERecyclePool.CreateRecyclePool(muzzleEffect, false, 0, 3);
         projectiles = JERecyclePool.CreateRecyclePool(projectile, false, 0, 0);
 	}
 

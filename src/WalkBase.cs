@@ -201,10 +201,9 @@ public class WalkBase : JEResetableMonoObject
 		{
 			value = false;
 		}
-		if (this.shakeOnWalk && this.doShake)
+		if (this.shakeOnWalk && this.doShake && SniperScope.shake != null)
 		{
-			// Shake instances are created lazily, once SniperScope.shake exists. Until then shake1
-			// stays null.
+			// Shake instances are created lazily, once SniperScope.shake exists.
 			if (this.shake1 == null && SniperScope.shake != null)
 			{
 				this.shake1 = SniperScope.shake.Create(this.distanceUntilFirstShake, this.distanceShakeCycle, this.shakeStrength);
@@ -776,7 +775,7 @@ public class WalkBase : JEResetableMonoObject
 					this.internalSpeed = 0f;
 					position = this.lastPosition;
 					RVO.Simulator.Instance.setAgentPosition(this.simulatorId, new RVO.Vector2(position.x, position.z));
-					if (GridManager.IsLocationBlocked(this.lastPosition + vector.normalized * num))
+					if (GridManager.IsLocationBlocked(this.lastPosition + (vector - this.lastPosition).normalized * num))
 					{
 						this.FailedToReachGoal();
 						return;

@@ -3,11 +3,14 @@ using Assets.Scripts.Base;
 using UnityEngine;
 using Xunit;
 
-public class UnitsTests : GameTest
+// The defence scene's parts, built as a level builds them, for the units and combat tests.
+public abstract class UnitsTestBase : GameTest
 {
+    GameObject prefabs;
+
     // GameTest's TypeInitializer.Invoke does not run a type initializer a second time on this runtime,
     // so the statics it cleared stay null; calling each initializer from IL runs it again.
-    public UnitsTests()
+    protected UnitsTestBase()
     {
         foreach (System.Type t in typeof(JEStartFirst).Assembly.GetTypes().Concat(typeof(AdMobPlugin).Assembly.GetTypes()))
         {
@@ -22,7 +25,7 @@ public class UnitsTests : GameTest
 
     // The board as a defence level has it: the tile grid, the recycle pools and the crowd simulator
     // set up as the level loader sets it.
-    static void Board()
+    protected static void Board()
     {
         var board = new GameObject("Board");
         board.AddComponent<JERecyclePoolManager>();
@@ -32,14 +35,32 @@ public class UnitsTests : GameTest
         RVO.Simulator.Instance.setAgentDefaults(15f, 10, 10f, 10f, 1.5f, 2f, new RVO.Vector2(0f, 0f));
     }
 
-    static AnimationClip Clip(Animation anim, string name, float length = 1f)
+    // A prefab: kept under an inactive holder, so only its copies run.
+    protected GameObject Prefab(string name)
+    {
+        if (prefabs == null)
+        {
+            prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+        }
+        var go = new GameObject(name);
+        go.transform.parent = prefabs.transform;
+        return go;
+    }
+
+    protected static AnimationClip Clip(Animation anim, string name, float length = 1f)
     {
         var clip = new AnimationClip { name = name, length = length };
         anim.AddClip(clip, name);
         return clip;
     }
 
-    static EnemyAttack Zombie(GameObject z, params Globals.TargetType[] targets)
+    protected static AttackBase.AnimationClipTime ClipTime(Animation anim, AnimationTransition.Transitions transition, string name)
+    {
+        return new AttackBase.AnimationClipTime { transition = transition, clip = Clip(anim, name), time = 1f };
+    }
+
+    protected static EnemyAttack Zombie(GameObject z, params Globals.TargetType[] targets)
     {
         var anim = z.AddComponent<Animation>();
         z.AddComponent<ActionBase>();
@@ -47,14 +68,23 @@ public class UnitsTests : GameTest
         var attack = z.AddComponent<EnemyAttack>();
         attack.TargetTypes = targets;
         attack.AttackTypes = new[] { Globals.AttackType.Melee };
-        attack.animationTypes.Add(new AttackBase.AnimationClipTime { transition = AnimationTransition.Transitions.Idle, clip = Clip(anim, "idle"), time = 1f });
+        attack.animationTypes.Add(ClipTime(anim, AnimationTransition.Transitions.Idle, "idle"));
+        attack.animationTypes.Add(ClipTime(anim, AnimationTransition.Transitions.Running, "run"));
         attack.walkClip = Clip(anim, "walk");
         attack.attackClip = Clip(anim, "attack");
         attack.attackClipEating = Clip(anim, "eat");
         return attack;
     }
 
-    static HumanBase Survivor(Vector3 position)
+    protected static EnemyAttack Zombie(Vector3 position, params Globals.TargetType[] targets)
+    {
+        var z = new GameObject("Zombie");
+        z.transform.position = position;
+        return Zombie(z, targets);
+    }
+
+    // A survivor that stands where it is put: it sees no enemy and idles.
+    protected static HumanBase Survivor(Vector3 position)
     {
         var h = new GameObject("Survivor");
         h.transform.position = position;
@@ -67,23 +97,206 @@ public class UnitsTests : GameTest
         human.runClip = Clip(anim, "run");
         human.outOfBreathClip = Clip(anim, "breath");
         human.fallClip = Clip(anim, "fall");
+        human.sightRange = 0f;
+        human.maxIdleTime = 1000f;
         return human;
     }
 
+    protected static float Flat(Vector3 a, Vector3 b)
+    {
+        a.y = b.y = 0f;
+        return Vector3.Distance(a, b);
+    }
+}
+
+public class UnitsTests : UnitsTestBase
+{
     [Fact]
-    public void ZombieWalksToSurvivorAndBitesAfterTheDelay()
+    public void ZombieWalksToASurvivorsSpotAndBitesAfterTheAnimationDelay()
     {
         Board();
         var survivor = Survivor(new Vector3(9f, 0f, 0f));
-        survivor.sightRange = 0f;
-        survivor.maxIdleTime = 1000f;
-        var z = new GameObject("Zombie");
-        var zombie = Zombie(z, Globals.TargetType.Human);
+        var zombie = Zombie(Vector3.zero, Globals.TargetType.Human);
         zombie.damage = 7f;
+        zombie.fromAnimationStartToDamageDealt = 0.5f;
         var health = survivor.GetComponent<HealthBase>();
-        bool ok = UnityHost.RunUntil(() => health.CurrentHealth < 100f, 1500);
-        System.Console.WriteLine(Time.time + " " + z.transform.position + "\n" + string.Join("\n", UnityHost.Log.Distinct().Take(8)));
-        Assert.True(ok);
+        Assert.True(UnityHost.RunUntil(() => zombie.IsAttacking, 1000));
+        float attackStart = Time.time;
+        Assert.True(UnityHost.RunUntil(() => health.CurrentHealth < 100f, 100));
+        Assert.InRange(Time.time - attackStart, 0.48f, 0.56f);
+        Assert.Equal(93f, health.CurrentHealth);
+        var spots = survivor.GetComponent<HumanActions>().attackLocations;
+        Assert.Equal(8, spots.Count);
+        Assert.Contains(spots, s => s.Attacker == (IAttacker)zombie && GridManager.AreLocationsOnSameGridSquare(s.Position, zombie.transform.position));
+        Assert.True(zombie.GetComponent<Animation>().IsPlaying("attack"));
+        Assert.Equal(0, UnityHost.Exceptions + UnityHost.Errors);
+    }
+
+    [Fact]
+    public void ZombieRushesFromItsRushDistanceAndPushesTheSurvivorOver()
+    {
+        Board();
+        var survivor = Survivor(new Vector3(10.5f, 0f, 0f));
+        survivor.maxStamina = 20f;
+        var zombie = Zombie(Vector3.zero, Globals.TargetType.Human);
+        var anim = zombie.GetComponent<Animation>();
+        zombie.RushTargetTypes = new[] { Globals.TargetType.Human };
+        zombie.rushDistance = 6f;
+        zombie.rushClip = Clip(anim, "rush");
+        zombie.prepRushClip = Clip(anim, "preRush");
+        Assert.True(UnityHost.RunUntil(() => zombie.rushing, 1000));
+        float spot = Flat(zombie.transform.position, new Vector3(9f, 0f, 0f));
+        Assert.InRange(spot, 4.5f, 6f);
+        Assert.True(anim.IsPlaying("preRush"));
+        Assert.True(UnityHost.RunUntil(() => survivor.GetComponent<Animation>().IsPlaying("fall"), 500));
+        Assert.True(survivor.CurrentStamina <= 0f);
+        Assert.False(zombie.rushing);
+        Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    [Fact]
+    public void ZombieStandsWhilePausedAndWhileStunned()
+    {
+        Board();
+        Survivor(new Vector3(10.5f, 0f, 0f));
+        var zombie = Zombie(Vector3.zero, Globals.TargetType.Human);
+        zombie.animationTypes.Add(ClipTime(zombie.GetComponent<Animation>(), AnimationTransition.Transitions.Stun, "stun"));
+        Assert.True(UnityHost.RunUntil(() => zombie.transform.position.x > 3f, 1000));
+        JEEnginePause.SystemPaused = true;
+        Run(2);
+        Vector3 held = zombie.transform.position;
+        Run(20);
+        Assert.Equal(held, zombie.transform.position);
+        JEEnginePause.SystemPaused = false;
+        zombie.walkSpeedFactor = 0f;
+        zombie.walkSpeedAffectDuration = 0.5f;
+        zombie.stunAnimation = AnimationTransition.Transitions.Stun;
+        Run(2);
+        held = zombie.transform.position;
+        Run(20);
+        Assert.Equal(held, zombie.transform.position);
+        Assert.True(zombie.GetComponent<Animation>().IsPlaying("stun"));
+        Run(80);
+        Assert.True(zombie.transform.position.x > held.x);
+    }
+
+    [Fact]
+    public void SurvivorShootsTheNearestZombieInRangeOnItsReloadTimer()
+    {
+        Board();
+        var near = Zombie(new Vector3(6f, 0f, 0f));
+        var far = Zombie(new Vector3(-9f, 0f, 0f));
+        var bullet = Prefab("Bullet");
+        bullet.AddComponent<Projectile>().Speed = 30f;
+        var survivor = Survivor(Vector3.zero);
+        var anim = survivor.GetComponent<Animation>();
+        var gun = survivor.gameObject.AddComponent<HumanAttack>();
+        gun.TargetTypes = new[] { Globals.TargetType.Zombie };
+        gun.attackClip = Clip(anim, "shoot");
+        gun.aimClip = Clip(anim, "aim");
+        gun.projectile = bullet;
+        gun.hitChance = 1f;
+        gun.damage = 20f;
+        gun.reloadTime = 1f;
+        gun.turnSpeed = 10f;
+        gun.turretBall = survivor.transform;
+        gun.muzzlePosition = new GameObject("Muzzle").transform;
+        gun.muzzlePosition.parent = survivor.transform;
+        var health = near.GetComponent<HealthBase>();
+        Assert.True(UnityHost.RunUntil(() => health.CurrentHealth < 100f, 300));
+        Assert.Equal(80f, health.CurrentHealth);
+        float first = Time.time;
+        Assert.True(UnityHost.RunUntil(() => health.CurrentHealth < 80f, 100));
+        Assert.InRange(Time.time - first, 0.96f, 1.04f);
+        Assert.Equal(100f, far.GetComponent<HealthBase>().CurrentHealth);
+        Assert.True(anim.IsPlaying("shoot") || anim.IsPlaying("aim"));
+        Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    [Fact]
+    public void SurvivorFleesAZombieInSightUntilOutOfBreath()
+    {
+        Board();
+        Zombie(new Vector3(3f, 0f, 0f));
+        var survivor = Survivor(Vector3.zero);
+        survivor.sightRange = 6f;
+        survivor.maxStamina = 1f;
+        var anim = survivor.GetComponent<Animation>();
+        Assert.True(UnityHost.RunUntil(() => anim.IsPlaying("run"), 100));
+        Assert.True(UnityHost.RunUntil(() => anim.IsPlaying("breath"), 100));
+        Assert.True(Flat(survivor.transform.position, new Vector3(3f, 0f, 0f)) > 3.5f);
+        Assert.True(survivor.CurrentStamina <= 0f);
+        Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    [Fact]
+    public void SurvivorHoldsThePositionItIsSentTo()
+    {
+        Board();
+        var survivor = Survivor(Vector3.zero);
+        survivor.maxIdleTime = 0.2f;
+        Run(1);
+        Assert.True(survivor.GetComponent<HumanActions>().GoToPosition(new Vector3(6f, 0f, 3f)));
+        Assert.True(survivor.HoldTargetPosition);
+        Run(300);
+        Assert.True(GridManager.AreLocationsOnSameGridSquare(survivor.transform.position, new Vector3(6f, 0f, 3f)));
+        Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    // A body whose actions sit on a holder child: the death turns the holder off and the body plays
+    // its death clip and stays.
+    [Fact]
+    public void ZoneHitsAreTakenOnceAFrameAndADeathPlaysItsTypesClipAndRegistersOnce()
+    {
+        Board();
+        var body = new GameObject("Body");
+        var anim = body.AddComponent<Animation>();
+        var zones = body.AddComponent<HumanHealthZones>();
+        for (int i = 0; i < 6; i++)
+        {
+            zones.healthZone[i] = new GameObject("Zone" + i);
+            zones.healthZone[i].transform.parent = body.transform;
+            zones.damageFactor[i] = 1f;
+        }
+        zones.damageFactor[0] = 2f;
+        zones.animationsOnZone[0] = Clip(anim, "hitHead", 0.5f);
+        zones.stunTimeOnAnimationsOnZone[0] = 0.4f;
+        zones.extraAnimations.Add(new HumanHealthZones.ExtraAnimations { isDeathClip = true, deathType = Globals.DeathType.HeadShot, clip = Clip(anim, "dieHeadShot", 0.6f) });
+        var holder = new GameObject("Actions");
+        holder.transform.parent = body.transform;
+        var actions = holder.AddComponent<ActionBase>();
+        int completed = 0;
+        actions.OnDeathCompleteEvent += () => completed++;
+        var health = body.AddComponent<HealthBase>();
+        health.healthZoneScriptObject = body;
+        health.actionHolder = holder;
+        Run(1);
+        for (int i = 0; i < 2; i++)
+        {
+            var hit = health.GetHealthDamageZone(zones.healthZone[0]);
+            hit.Damage = 10f;
+            health.DoDamage(hit);
+        }
+        Assert.Equal(100f, health.CurrentHealth);
+        Run(1);
+        Assert.Equal(60f, health.CurrentHealth);
+        Assert.True(anim.IsPlaying("hitHead"));
+        Run(40);
+        var kill = health.GetHealthDamageZone(zones.healthZone[0]);
+        kill.Damage = 50f;
+        kill.CarryDeath = Globals.DeathType.HeadShot;
+        health.DoDamage(kill);
+        Run(1);
+        Assert.True(health.IsDead);
+        Assert.False(holder.activeSelf);
+        Assert.Single(GlobalStatistics.AllDeathDescriptors);
+        Assert.Equal(Globals.DeathType.HeadShot, GlobalStatistics.AllDeathDescriptors[0]._dt);
+        Run(10);
+        Assert.True(anim.IsPlaying("dieHeadShot"));
+        Assert.Equal(0, completed);
+        Run(40);
+        Assert.Equal(1, completed);
+        Assert.Single(GlobalStatistics.AllDeathDescriptors);
         Assert.Equal(0, UnityHost.Exceptions);
     }
 }
