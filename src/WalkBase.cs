@@ -526,6 +526,7 @@ public class WalkBase : JEResetableMonoObject
 			position = transformBase.position;
 			this.currentlyActive = false;
 		}
+		transformBase.position = position;
 		if (this.updateHeight)
 		{
 			Vector3 position2 = transformBase.position;

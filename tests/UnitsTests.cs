@@ -8,21 +8,6 @@ public abstract class UnitsTestBase : GameTest
 {
     GameObject prefabs;
 
-    // GameTest's TypeInitializer.Invoke does not run a type initializer a second time on this runtime,
-    // so the statics it cleared stay null; calling each initializer from IL runs it again.
-    protected UnitsTestBase()
-    {
-        foreach (System.Type t in typeof(JEStartFirst).Assembly.GetTypes().Concat(typeof(AdMobPlugin).Assembly.GetTypes()))
-        {
-            if (t.IsGenericTypeDefinition || t.TypeInitializer == null) continue;
-            var rerun = new System.Reflection.Emit.DynamicMethod("rerun", null, null, t.Module, true);
-            var il = rerun.GetILGenerator();
-            il.Emit(System.Reflection.Emit.OpCodes.Call, t.TypeInitializer);
-            il.Emit(System.Reflection.Emit.OpCodes.Ret);
-            ((System.Action)rerun.CreateDelegate(typeof(System.Action)))();
-        }
-    }
-
     // The board as a defence level has it: the tile grid, the recycle pools and the crowd simulator
     // set up as the level loader sets it.
     protected static void Board()
