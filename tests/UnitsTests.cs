@@ -145,6 +145,7 @@ public class UnitsTests : UnitsTestBase
         Board();
         Survivor(new Vector3(10.5f, 0f, 0f));
         var zombie = Zombie(Vector3.zero, Globals.TargetType.Human);
+        zombie.shakeOnWalk = true;
         zombie.animationTypes.Add(ClipTime(zombie.GetComponent<Animation>(), AnimationTransition.Transitions.Stun, "stun"));
         Assert.True(UnityHost.RunUntil(() => zombie.transform.position.x > 3f, 1000));
         JEEnginePause.SystemPaused = true;
@@ -170,9 +171,12 @@ public class UnitsTests : UnitsTestBase
     {
         Board();
         var near = Zombie(new Vector3(6f, 0f, 0f));
+        near.gameObject.AddComponent<SphereCollider>().radius = 0.5f;
         var far = Zombie(new Vector3(-9f, 0f, 0f));
         var bullet = Prefab("Bullet");
         bullet.AddComponent<Projectile>().Speed = 30f;
+        bullet.AddComponent<SphereCollider>().radius = 0.1f;
+        bullet.GetComponent<SphereCollider>().isTrigger = true;
         var survivor = Survivor(Vector3.zero);
         var anim = survivor.GetComponent<Animation>();
         var gun = survivor.gameObject.AddComponent<HumanAttack>();
