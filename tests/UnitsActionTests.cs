@@ -39,8 +39,8 @@ public class UnitsActionTests : UnitsTestBase
         enemy.transform.position = new Vector3(6f, 0f, 6f);
         Run(20);
         Assert.True(Vector3.Angle(turret.pivot_Pan.forward, new Vector3(1f, 0f, 1f)) < 30f);
-        Assert.True(UnityHost.RunUntil(() => Object.FindObjectsOfType<Missile>().Length == 1, 20));
-        Assert.True(UnityHost.RunUntil(() => Object.FindObjectsOfType<Transform>().Any(t => t.name == "Boom(Clone)"), 50));
+        Assert.True(RunUntil(() => Object.FindObjectsOfType<Missile>().Length == 1, 20));
+        Assert.True(RunUntil(() => Object.FindObjectsOfType<Transform>().Any(t => t.name == "Boom(Clone)"), 50));
         var explosion = Object.FindObjectsOfType<Transform>().Single(t => t.name == "Boom(Clone)");
         Assert.True(Vector3.Distance(explosion.position, enemy.transform.position) < 1.5f);
         Assert.Equal(0, UnityHost.Exceptions);
@@ -69,7 +69,7 @@ public class UnitsActionTests : UnitsTestBase
         Run(1);
         Assert.True(Vector3.Distance(item.velocity, launch) < 0.25f);
         Assert.NotEqual(Vector3.zero, item.angularVelocity);
-        Assert.True(UnityHost.RunUntil(() => item.transform.position.y <= 0f, 200));
+        Assert.True(RunUntil(() => item.transform.position.y <= 0f, 200));
         Assert.InRange(item.transform.position.x, 9.4f, 10.6f);
 
         start.transform.position = new Vector3(10f, 1f, 0f);
@@ -152,7 +152,7 @@ public class UnitsActionTests : UnitsTestBase
 
         Survivor(new Vector3(10.5f, 0f, 0f));
         var walker = Zombie(new Vector3(0f, 0f, 0f), Globals.TargetType.Human);
-        Assert.True(UnityHost.RunUntil(() => zone.IsComplete, 500));
+        Assert.True(RunUntil(() => zone.IsComplete, 500));
         Assert.False(walker.gameObject.activeSelf);
         Assert.True(walker.transform.position.x > 5.9f);
         Assert.Empty(GlobalStatistics.AllDeathDescriptors);

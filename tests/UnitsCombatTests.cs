@@ -315,16 +315,16 @@ public class UnitsCombatTests : UnitsTestBase
         spawner.spawnFrequency = 0.1f;
         spawner.maxAlive = 1;
         spawner.paths = new[] { route };
-        Assert.True(UnityHost.RunUntil(() => Object.FindObjectOfType<EnemyAttack>() != null, 20));
+        Assert.True(RunUntil(() => Object.FindObjectOfType<EnemyAttack>() != null, 20));
         var zombie = Object.FindObjectOfType<EnemyAttack>();
         Assert.NotSame(route.path, zombie.searchPath);
         var anim = zombie.GetComponent<Animation>();
-        Assert.True(UnityHost.RunUntil(() => anim.IsPlaying("look"), 500));
+        Assert.True(RunUntil(() => anim.IsPlaying("look"), 500));
         Assert.True(Flat(zombie.transform.position, a.transform.position) < 3f);
         Vector3 held = zombie.transform.position;
         Run(25);
         Assert.Equal(held, zombie.transform.position);
-        Assert.True(UnityHost.RunUntil(() => Flat(zombie.transform.position, b.transform.position) < 1f, 500));
+        Assert.True(RunUntil(() => Flat(zombie.transform.position, b.transform.position) < 1f, 500));
         Assert.Equal(0, UnityHost.Exceptions);
     }
 
@@ -364,13 +364,59 @@ public class UnitsCombatTests : UnitsTestBase
         Run(1);
         Assert.Contains(GridManager.Buildings.ToList(), b => b.gameObject == tower);
         var health = near.GetComponent<HealthBase>();
-        Assert.True(UnityHost.RunUntil(() => health.CurrentHealth < 100f, 300));
+        Assert.True(RunUntil(() => health.CurrentHealth < 100f, 300));
         Assert.Equal(91f, health.CurrentHealth);
         Assert.True(Vector3.Angle(tower.transform.GetChild(0).forward, Vector3.right) < 15f);
         float first = Time.time;
-        Assert.True(UnityHost.RunUntil(() => health.CurrentHealth < 91f, 100));
+        Assert.True(RunUntil(() => health.CurrentHealth < 91f, 100));
         Assert.InRange(Time.time - first, 0.96f, 1.04f);
         Assert.Equal(100f, far.GetComponent<HealthBase>().CurrentHealth);
         Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    // The small defence scene: a house with a turret on the board, a survivor with a gun beside it and
+    // a spawner sending zombies at the house.
+    [Fact]
+    public void ZombiesFromASpawnerBiteTheHouseWhileItsTurretAndASurvivorShootThem()
+    {
+        Board();
+        var house = Tower(Vector3.zero);
+        house.SetActive(false);
+        house.AddComponent<PlacementBase>().buildingSize = new Vector2(2f, 2f);
+        house.AddComponent<BuildingActions>();
+        house.AddComponent<GridObject>().ObjectType = Globals.TargetType.Building;
+        var walls = house.AddComponent<HealthBase>();
+        walls.MaxHealth = walls.CurrentHealth = 1000f;
+        house.transform.GetChild(0).GetComponent<Turret>().damage = 25f;
+        house.transform.GetChild(0).GetComponent<Turret>().sightRange = 20f;
+        house.transform.GetChild(0).localPosition = new Vector3(0f, 10f, 0f);
+        house.SetActive(true);
+        var survivor = Survivor(new Vector3(6f, 0f, -6f));
+        var anim = survivor.GetComponent<Animation>();
+        var gun = survivor.gameObject.AddComponent<HumanAttack>();
+        gun.TargetTypes = new[] { Globals.TargetType.Zombie };
+        gun.attackClip = Clip(anim, "shoot");
+        gun.aimClip = Clip(anim, "aim");
+        gun.projectile = Prefab("Bullet");
+        gun.projectile.AddComponent<Projectile>().Speed = 30f;
+        gun.damage = 20f;
+        gun.turretBall = survivor.transform;
+        gun.muzzlePosition = survivor.transform;
+        var zombiePrefab = Prefab("ZombiePrefab");
+        Zombie(zombiePrefab, Globals.TargetType.Building).damage = 15f;
+        var spawner = new GameObject("Spawner").AddComponent<SpawnSystem>();
+        spawner.transform.position = new Vector3(12f, 0f, 0f);
+        spawner.spawnObject = zombiePrefab;
+        spawner.spawnRadius = 2f;
+        spawner.spawnFrequency = 1f;
+        spawner.maxAlive = 3;
+        spawner.spawnMax = 5;
+        spawner.TargetTypes = new[] { Globals.TargetType.Building };
+        Run(2000);
+        Assert.Equal(5, spawner.spawned);
+        Assert.True(walls.CurrentHealth < 1000f);
+        Assert.True(spawner.spawned - SpawnSystem.totalAlive >= 2);
+        Assert.Equal(100f, survivor.GetComponent<HealthBase>().CurrentHealth);
+        Assert.Equal(0, UnityHost.Exceptions + UnityHost.Errors);
     }
 }

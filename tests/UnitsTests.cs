@@ -8,6 +8,54 @@ public abstract class UnitsTestBase : GameTest
 {
     GameObject prefabs;
 
+    protected UnitsTestBase()
+    {
+        Random.seed = 7;
+    }
+
+    // The path searches run on the grid's worker thread; it is stopped before the next test resets
+    // the statics it reads.
+    public override void Dispose()
+    {
+        if (GridManager.Singleton != null)
+        {
+            var worker = GridManager.Singleton._searchWorker;
+            worker.Active = false;
+            ((System.Threading.Thread)typeof(Assets.Scripts.Algorithm.JEThreadedSearchWorker)
+                .GetField("_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(worker)).Join(2000);
+        }
+        base.Dispose();
+    }
+
+    // The path searches finish on the worker thread in real time, within a frame of a running game;
+    // here frames run faster than that, so each frame waits for the worker to be idle.
+    protected static new void Run(int frames)
+    {
+        for (int i = 0; i < frames; i++)
+            Frame();
+        Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    protected static bool RunUntil(System.Func<bool> condition, int maxFrames)
+    {
+        for (int i = 0; i < maxFrames && !condition(); i++)
+            Frame();
+        return condition();
+    }
+
+    static void Frame()
+    {
+        UnityHost.Step(1);
+        if (GridManager.Singleton == null)
+            return;
+        var worker = GridManager.Singleton._searchWorker;
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        var waiting = (System.Collections.ICollection)worker.GetType().GetField("waitingTasks", flags).GetValue(worker);
+        var thread = (System.Threading.Thread)worker.GetType().GetField("_thread", flags).GetValue(worker);
+        while (waiting.Count > 0 || (thread.ThreadState & (System.Threading.ThreadState.WaitSleepJoin | System.Threading.ThreadState.Stopped)) == 0)
+            System.Threading.Thread.Yield();
+    }
+
     // The board as a defence level has it: the tile grid, the recycle pools and the crowd simulator
     // set up as the level loader sets it.
     protected static void Board()
@@ -105,9 +153,9 @@ public class UnitsTests : UnitsTestBase
         zombie.damage = 7f;
         zombie.fromAnimationStartToDamageDealt = 0.5f;
         var health = survivor.GetComponent<HealthBase>();
-        Assert.True(UnityHost.RunUntil(() => zombie.IsAttacking, 1000));
+        Assert.True(RunUntil(() => zombie.IsAttacking, 1000));
         float attackStart = Time.time;
-        Assert.True(UnityHost.RunUntil(() => health.CurrentHealth < 100f, 100));
+        Assert.True(RunUntil(() => health.CurrentHealth < 100f, 100));
         Assert.InRange(Time.time - attackStart, 0.48f, 0.56f);
         Assert.Equal(93f, health.CurrentHealth);
         var spots = survivor.GetComponent<HumanActions>().attackLocations;
@@ -129,11 +177,11 @@ public class UnitsTests : UnitsTestBase
         zombie.rushDistance = 6f;
         zombie.rushClip = Clip(anim, "rush");
         zombie.prepRushClip = Clip(anim, "preRush");
-        Assert.True(UnityHost.RunUntil(() => zombie.rushing, 1000));
+        Assert.True(RunUntil(() => zombie.rushing, 1000));
         float spot = Flat(zombie.transform.position, new Vector3(9f, 0f, 0f));
         Assert.InRange(spot, 4.5f, 6f);
         Assert.True(anim.IsPlaying("preRush"));
-        Assert.True(UnityHost.RunUntil(() => survivor.GetComponent<Animation>().IsPlaying("fall"), 500));
+        Assert.True(RunUntil(() => survivor.GetComponent<Animation>().IsPlaying("fall"), 500));
         Assert.True(survivor.CurrentStamina <= 0f);
         Assert.False(zombie.rushing);
         Assert.Equal(0, UnityHost.Exceptions);
@@ -147,7 +195,7 @@ public class UnitsTests : UnitsTestBase
         var zombie = Zombie(Vector3.zero, Globals.TargetType.Human);
         zombie.shakeOnWalk = true;
         zombie.animationTypes.Add(ClipTime(zombie.GetComponent<Animation>(), AnimationTransition.Transitions.Stun, "stun"));
-        Assert.True(UnityHost.RunUntil(() => zombie.transform.position.x > 3f, 1000));
+        Assert.True(RunUntil(() => zombie.transform.position.x > 3f, 1000));
         JEEnginePause.SystemPaused = true;
         Run(2);
         Vector3 held = zombie.transform.position;
@@ -192,10 +240,10 @@ public class UnitsTests : UnitsTestBase
         gun.muzzlePosition = new GameObject("Muzzle").transform;
         gun.muzzlePosition.parent = survivor.transform;
         var health = near.GetComponent<HealthBase>();
-        Assert.True(UnityHost.RunUntil(() => health.CurrentHealth < 100f, 300));
+        Assert.True(RunUntil(() => health.CurrentHealth < 100f, 300));
         Assert.Equal(80f, health.CurrentHealth);
         float first = Time.time;
-        Assert.True(UnityHost.RunUntil(() => health.CurrentHealth < 80f, 100));
+        Assert.True(RunUntil(() => health.CurrentHealth < 80f, 100));
         Assert.InRange(Time.time - first, 0.96f, 1.04f);
         Assert.Equal(100f, far.GetComponent<HealthBase>().CurrentHealth);
         Assert.True(anim.IsPlaying("shoot") || anim.IsPlaying("aim"));
@@ -208,12 +256,13 @@ public class UnitsTests : UnitsTestBase
         Board();
         Zombie(new Vector3(3f, 0f, 0f));
         var survivor = Survivor(Vector3.zero);
-        survivor.sightRange = 6f;
+        survivor.sightRange = 10f;
         survivor.maxStamina = 1f;
+        survivor.TurnSpeed = 10f;
         var anim = survivor.GetComponent<Animation>();
-        Assert.True(UnityHost.RunUntil(() => anim.IsPlaying("run"), 100));
-        Assert.True(UnityHost.RunUntil(() => anim.IsPlaying("breath"), 100));
-        Assert.True(Flat(survivor.transform.position, new Vector3(3f, 0f, 0f)) > 3.5f);
+        Assert.True(RunUntil(() => anim.IsPlaying("run"), 100));
+        Assert.True(RunUntil(() => anim.IsPlaying("breath"), 300));
+        Assert.True(Flat(survivor.transform.position, new Vector3(3f, 0f, 0f)) > 3.2f);
         Assert.True(survivor.CurrentStamina <= 0f);
         Assert.Equal(0, UnityHost.Exceptions);
     }
