@@ -128,7 +128,7 @@ public class EnemyAttack : AttackBase
             // door sends the enemy a short random walk of up to 2 squares before trying again.
             if (!(GridManager.AreLocationsOnSameGridSquare(transform.position, location.Position)))
             {
-                SetPath(transform.position, location.Position, null, false, false, false);
+                SearchPath(transform.position, location.Position, null, false, false);
             }
             else if (!location.InUse)
             {

@@ -382,7 +382,9 @@ public class UnitsCombatTests : UnitsTestBase
         Board();
         var house = Tower(Vector3.zero);
         house.SetActive(false);
-        house.AddComponent<PlacementBase>().buildingSize = new Vector2(2f, 2f);
+        var placement = house.AddComponent<PlacementBase>();
+        placement.buildingSize = new Vector2(2f, 2f);
+        placement.attackType.AddRange(Enumerable.Repeat(ActionBase.AttackLocation.RequireAttackType.Eating, 12));
         house.AddComponent<BuildingActions>();
         house.AddComponent<GridObject>().ObjectType = Globals.TargetType.Building;
         var walls = house.AddComponent<HealthBase>();
@@ -412,11 +414,38 @@ public class UnitsCombatTests : UnitsTestBase
         spawner.maxAlive = 3;
         spawner.spawnMax = 5;
         spawner.TargetTypes = new[] { Globals.TargetType.Building };
-        Run(2000);
+        Assert.True(RunUntil(() => Object.FindObjectsOfType<Animation>().Any(a => a.IsPlaying("eat")), 1000));
+        Run(1000);
         Assert.Equal(5, spawner.spawned);
         Assert.True(walls.CurrentHealth < 1000f);
         Assert.True(spawner.spawned - SpawnSystem.totalAlive >= 2);
         Assert.Equal(100f, survivor.GetComponent<HealthBase>().CurrentHealth);
         Assert.Equal(0, UnityHost.Exceptions + UnityHost.Errors);
+    }
+
+    [Fact]
+    public void ZombieGoesInThroughTheDoorOfTheHouseItBroke()
+    {
+        Board();
+        var house = new GameObject("House");
+        house.SetActive(false);
+        var placement = house.AddComponent<PlacementBase>();
+        placement.buildingSize = new Vector2(2f, 2f);
+        house.AddComponent<BuildingActions>();
+        house.AddComponent<GridObject>().ObjectType = Globals.TargetType.Building;
+        house.AddComponent<HealthBase>().CurrentHealth = 20f;
+        var door = new GameObject("Door").AddComponent<BuildingDoor>();
+        door.transform.parent = house.transform;
+        door.door = new GameObject("Leaf");
+        door.enterDoor = door.closedDoor = door.exitDoor = door.door.transform;
+        door.outSideDoorLocation = new GameObject("Outside");
+        door.outSideDoorLocation.transform.position = new Vector3(-1.5f, 0f, 0f);
+        door.walkToLocation.Add(new GameObject("Inside"));
+        house.SetActive(true);
+        var zombie = Zombie(new Vector3(7.5f, 0f, 0f), Globals.TargetType.Building);
+        Assert.True(RunUntil(() => !house.activeSelf, 1000));
+        Assert.True(RunUntil(() => Flat(zombie.transform.position, Vector3.zero) < 0.1f, 1000));
+        Assert.True(RunUntil(() => Flat(zombie.transform.position, new Vector3(-1.5f, 0f, 0f)) < 0.1f, 200));
+        Assert.Equal(0, UnityHost.Exceptions);
     }
 }

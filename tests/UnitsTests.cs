@@ -162,6 +162,10 @@ public class UnitsTests : UnitsTestBase
         Assert.Equal(8, spots.Count);
         Assert.Contains(spots, s => s.Attacker == (IAttacker)zombie && GridManager.AreLocationsOnSameGridSquare(s.Position, zombie.transform.position));
         Assert.True(zombie.GetComponent<Animation>().IsPlaying("attack"));
+        health.DoDamage(1000f);
+        Run(3);
+        Assert.False(survivor.gameObject.activeSelf);
+        Assert.False(zombie.IsAttacking);
         Assert.Equal(0, UnityHost.Exceptions + UnityHost.Errors);
     }
 
