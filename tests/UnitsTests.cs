@@ -272,12 +272,12 @@ public class UnitsTests : UnitsTestBase
     }
 
     [Fact]
-    public void SurvivorHoldsThePositionItIsSentTo()
+    public void SurvivorWandersUntilSentToAPositionItThenHolds()
     {
         Board();
         var survivor = Survivor(Vector3.zero);
         survivor.maxIdleTime = 0.2f;
-        Run(1);
+        Assert.True(RunUntil(() => !GridManager.AreLocationsOnSameGridSquare(survivor.transform.position, Vector3.zero), 500));
         Assert.True(survivor.GetComponent<HumanActions>().GoToPosition(new Vector3(6f, 0f, 3f)));
         Assert.True(survivor.HoldTargetPosition);
         Run(300);
