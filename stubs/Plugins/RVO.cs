@@ -1,4 +1,4 @@
-// Stand-in for the RVO2 crowd simulator (namespace RVO): agents on the ground plane go at their preferred velocity, capped at their top speed, and are pushed apart by their radius; the simulator takes one step of its time step in each frame in which it is used (the per-frame doStep of the plug-in), so a preferred velocity is a distance per time step.
+// Stand-in for the RVO2 crowd simulator (namespace RVO): agents on the ground plane go at their preferred velocity, capped at their top speed, and are pushed apart by their radius; the simulator takes one step of its time step in each frame in which it is used, as a doStep once a frame would.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
