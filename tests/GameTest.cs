@@ -37,6 +37,13 @@ public abstract class GameTest : IDisposable
 
     public virtual void Dispose()
     {
+        // The grid's path searches run on a worker thread: it is stopped before the next test resets the statics it reads.
+        if (GridManager.Singleton != null && GridManager.Singleton._searchWorker != null)
+        {
+            var worker = GridManager.Singleton._searchWorker;
+            worker.Active = false;
+            ((System.Threading.Thread)worker.GetType().GetField("_thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(worker)).Join(2000);
+        }
         UnityHost.Reset();
         if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
     }

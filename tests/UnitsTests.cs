@@ -13,20 +13,6 @@ public abstract class UnitsTestBase : GameTest
         Random.seed = 7;
     }
 
-    // The path searches run on the grid's worker thread; it is stopped before the next test resets
-    // the statics it reads.
-    public override void Dispose()
-    {
-        if (GridManager.Singleton != null)
-        {
-            var worker = GridManager.Singleton._searchWorker;
-            worker.Active = false;
-            ((System.Threading.Thread)typeof(Assets.Scripts.Algorithm.JEThreadedSearchWorker)
-                .GetField("_thread", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(worker)).Join(2000);
-        }
-        base.Dispose();
-    }
-
     // The path searches finish on the worker thread in real time, within a frame of a running game;
     // here frames run faster than that, so each frame waits for the worker to be idle.
     protected static new void Run(int frames)
