@@ -13,15 +13,26 @@ static class Program
         slider.transform.parent = boot.transform;
         boot.AddComponent<AdMobPluginDemoScript>();
         boot.AddComponent<AdmobInterstital>();
-        boot.AddComponent<JEStartFirst>().loadingSlider = slider;
+        var start = boot.AddComponent<JEStartFirst>();
+        start.loadingSlider = slider;
+        start.loadnbr = defence ? 2 : 1;
     }
 
-    static int Main()
+    static bool defence;
+
+    static int Main(string[] args)
     {
+        defence = args.Contains("defence");
         UnityHost.RegisterScene(0, "JEStart", BuildBoot);
         UnityHost.RegisterScene(1, "Level1", () => new GameObject("Level 1"));
         Application.LoadLevel(0);
-        UnityHost.RunUntil(() => Application.loadedLevel == 1, 500);
+        UnityHost.RegisterScene(2, "Defence", DefenceLevel.Build);
+        UnityHost.RunUntil(() => Application.loadedLevel > 0, 500);
+        if (defence)
+        {
+            // The path searches run on the grid's worker thread in real time: each frame gives it a moment.
+            for (int i = 0; i < 1500; i++) { UnityHost.Step(); System.Threading.Thread.Sleep(1); }
+        }
 
         Console.WriteLine();
         Console.WriteLine("== Summary ==");
@@ -29,6 +40,12 @@ static class Program
         Console.WriteLine("level loaded: " + Application.loadedLevel + " (" + Application.loadedLevelName + ")");
         Console.WriteLine("full-screen ad slots shown: " + string.Join(", ", Adunion4Unity.Instance.FullScreenAdsShown));
         Console.WriteLine("ad plug-in calls: " + string.Join("; ", AdMobPlugin.Calls));
+        if (defence)
+        {
+            Console.WriteLine("zombies spawned: " + DefenceLevel.spawner.spawned + ", alive: " + SpawnSystem.totalAlive);
+            Console.WriteLine("house health: " + DefenceLevel.house.CurrentHealth + "/" + DefenceLevel.house.MaxHealth
+                + ", survivor health: " + DefenceLevel.survivor.CurrentHealth);
+        }
         Console.WriteLine("errors logged: " + UnityHost.Errors + ", exceptions: " + UnityHost.Exceptions);
         return UnityHost.Exceptions == 0 ? 0 : 1;
     }
