@@ -407,7 +407,7 @@ void Update(){
 
 public float SmallestAngleDiff(float diff) {
 	if(diff > 180) {
-		diff = 360-diff;
+		diff = diff-360;
 	}else if (diff < -180) {
 		diff = 360+diff;
 	}

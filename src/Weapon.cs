@@ -138,7 +138,7 @@ public class Weapon : MonoBehaviour {
         if (bulletsInMag >= internalMaxBullets)
             return 0;
 
-        return MaxReloadTime() - totalAccumulatedReloadTime;
+        return ReloadTime() - accumulatedReload;
     }
 
     /// <summary>

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Reflection.Emit;
 using Assets.Scripts.Health;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 public class SniperTests : GameTest
@@ -159,9 +160,10 @@ public class SniperTests : GameTest
     }
 
     // A target as simple as a scene allows: a kinematic body with a box and health.
-    static HealthBase Target(string name, Vector3 at, float health = 100f)
+    static HealthBase Target(string name, Vector3 at, float health = 100f, System.Action<GameObject> before = null)
     {
         var go = Inactive(name);
+        if (before != null) before(go);
         go.transform.position = at;
         Add<BoxCollider>(go);
         Add<Rigidbody>(go).isKinematic = true;
@@ -203,5 +205,250 @@ public class SniperTests : GameTest
         Assert.Equal(50f, target.CurrentHealth, 3);
         Assert.Single(GlobalStatistics.HitDescriptors);
         Assert.Equal(1, GlobalStatistics.TotalHits);
+    }
+
+    static int ActiveChildren(Transform t)
+    {
+        int n = 0;
+        foreach (Transform c in t) if (c.gameObject.activeSelf) n++;
+        return n;
+    }
+
+    [Fact]
+    public void MeleeHitsEachBodyInItsSphereOnceAndStunsIt()
+    {
+        var s = Build(damage: 30f);
+        s.weapon.attackType = Globals.AttackType.Melee;
+        s.bullet.stunTime = 2f;
+        EnemyAttack attack = null;
+        var zombie = Target("Zombie", new Vector3(0, 0, 2.5f), 100f, go =>
+        {
+            var head = new GameObject("Head");
+            head.transform.parent = go.transform;
+            head.transform.localPosition = new Vector3(0, 1, 0);
+            Add<BoxCollider>(head);
+            attack = Add<EnemyAttack>(go);
+            attack.enabled = false;
+        });
+        var far = Target("Far", new Vector3(0, 0, 10));
+        Run(3);
+
+        Click();
+        Run(2);
+        Assert.Equal(70f, zombie.CurrentHealth, 3);
+        Assert.Equal(100f, far.CurrentHealth);
+        Assert.Single(GlobalStatistics.HitDescriptors);
+        Assert.Equal(0f, attack.walkSpeedFactor);
+        Assert.Equal(2f, attack.walkSpeedAffectDuration);
+    }
+
+    [Fact]
+    public void EmptyMagazineOrReloadKeyReloadsWithSliderAndAmmoSprites()
+    {
+        var s = Build(mag: 2);
+        s.weapon.reloadTime = 0.5f;
+        s.hud.reloadButton = Add<ButtonClicked>(new GameObject("ReloadButton"));
+        Run(3);
+        Run(1);
+        Assert.Equal(2, ActiveChildren(s.hud.bulletAnchor.transform) - 0);
+        Click();
+        Run(15);
+        Click();
+        Assert.Equal(2, GlobalStatistics.SniperShotsFired);
+        Assert.True(UnityHost.RunUntil(() => s.hud.IsReloading, 20));
+        Assert.Equal(1, GlobalStatistics.Reloads);
+        Click();
+        Assert.Equal(2, GlobalStatistics.SniperShotsFired);
+
+        float last = -1f;
+        while (s.hud.IsReloading)
+        {
+            Assert.True(s.reloadSlider.value >= last);
+            last = s.reloadSlider.value;
+            Run(1);
+        }
+        Assert.True(last > 0.9f);
+        Assert.Equal(2, s.weapon.bulletsInMag);
+        Run(2);
+        Assert.Equal(2, ActiveChildren(s.hud.bulletAnchor.transform));
+        Click();
+        Run(15);
+        Assert.Equal(1, s.weapon.bulletsInMag);
+        Input.SetKey(KeyCode.R, true);
+        Run(1);
+        Input.SetKey(KeyCode.R, false);
+        Run(2);
+        Assert.True(s.hud.IsReloading);
+        Assert.Equal(2, GlobalStatistics.Reloads);
+        Run(10);
+        Assert.True(s.reloadSlider.value > 0.2f);
+        Assert.True(UnityHost.RunUntil(() => !s.hud.IsReloading, 100));
+        Assert.Equal(2, s.weapon.bulletsInMag);
+    }
+
+    [Fact]
+    public void CrosshairKicksOnShotSpreadsWithWeaponAndHidesWhileReloading()
+    {
+        var s = Build(mag: 1);
+        s.hud.centerCrosshair = new GameObject("Crosshair");
+        s.hud.centerCrosshair.transform.parent = s.hud.transform;
+        var part = new GameObject("Left");
+        part.transform.parent = s.hud.transform;
+        s.hud.crosshairParts.Add(new SniperGUIInteraction.CrosshairPart { crosshairPart = part, dir = Vector3.left, minDistance = 0.1f, maxDistance = 2f, partMovement = new AnimationCurve() });
+        s.hud.crosshairSpring.Stiffness = 400f;
+        s.weapon.spreadAmount = 0.049f;
+        Run(400);
+        Assert.Equal(-1f, part.transform.localPosition.x, 2);
+        Input.SetMouseButton(0, true);
+        Run(1);
+        Input.SetMouseButton(0, false);
+        Run(1);
+        Run(3);
+        Assert.True(part.transform.localPosition.x < -1.2f);
+        Assert.True(UnityHost.RunUntil(() => s.hud.IsReloading, 20));
+        Run(1);
+        Assert.False(part.activeSelf);
+        Assert.False(s.hud.centerCrosshair.activeSelf);
+        Run(200);
+        Assert.True(part.activeSelf);
+        Assert.Equal(-1f, part.transform.localPosition.x, 1);
+    }
+
+    [Fact]
+    public void AimEasesFieldOfViewToZoomLevelWithSensitivityBreathAndVignette()
+    {
+        var s = Build();
+        s.sniperWeapon.ZoomLevels = new[] { 30f, 20f, 10f };
+        s.scope.breathInComplete = Add<JESoundClip>(new GameObject("BreathIn"));
+        s.scope.breathInComplete.clip = new AudioClip { length = 1f };
+        s.scope.breathOutComplete = Add<JESoundClip>(new GameObject("BreathOut"));
+        s.scope.breathOutComplete.clip = new AudioClip { length = 1f };
+        Run(200);
+        Assert.Equal(30f, s.cam.fieldOfView, 3);
+        Assert.Equal(1f, s.look.sensitivty);
+        Assert.Equal(0.5f, s.health.vignette.alpha, 3);
+        s.sniperWeapon.ZoomIn();
+        Run(1);
+        float fov = s.cam.fieldOfView;
+        Assert.True(fov < 30f && fov > 20f, "fov " + fov);
+        Run(100);
+        Assert.Equal(20f, s.cam.fieldOfView, 3);
+        Assert.Equal(0.5f, s.look.sensitivty);
+        Assert.Equal(0.7f, s.health.vignette.alpha, 3);
+        s.sniperWeapon.ForceZoomLevel(2);
+        Assert.True(s.sniperWeapon.MaxZoomReached());
+        Run(100);
+        Assert.Equal(10f, s.cam.fieldOfView, 3);
+        s.sniperWeapon.ZoomOut();
+        Run(100);
+        Assert.Equal(20f, s.cam.fieldOfView, 3);
+
+        Input.SetMouseButton(0, true);
+        Run(5);
+        Assert.True(s.scope.holdBreath);
+        Assert.True(s.scope.breathInOutModifier > 0f && s.scope.breathInOutModifier < 1f);
+        Run(20);
+        Assert.True(s.scope.breathInComplete.Playing);
+        Assert.Equal(1f, s.scope.breathInOutModifier);
+        Input.SetMouseButton(0, false);
+        Run(2);
+        Assert.True(s.scope.breathInOutModifier < 1f);
+        Run(20);
+        Assert.True(s.scope.breathOutComplete.Playing);
+    }
+
+    [Fact]
+    public void HeldBreathChargesShotByCurveAndGlowsScope()
+    {
+        var s = Build(damage: 10f, mag: 5);
+        GlobalStatistics.level = 1;
+        var reached = Add<OnTriggerInteraction>(new GameObject("Reached"));
+        var ended = Add<OnTriggerInteraction>(new GameObject("Ended"));
+        var reachedMark = new GameObject("ReachedMark");
+        var endedMark = new GameObject("EndedMark");
+        reachedMark.SetActive(false);
+        endedMark.SetActive(false);
+        reached.activate = new Object[] { reachedMark };
+        ended.activate = new Object[] { endedMark };
+        s.sniperWeapon.powerLevels.Add(new SniperScope.PowerChargeLevels { powerLevel = 0.5f, onPowerChargedStepReached = reached, onPowerChargedStepEnded = ended });
+        s.sniperWeapon.damageDistanceFallOff = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
+        var glowScope = Inactive("PowerScope");
+        var power = Add<SniperPowerUpScope>(glowScope);
+        power.weaponsToAutoBindOn = new[] { GlobalStatistics.JEWeapon.Weapons.AWPMagnum };
+        power.glow = new GameObject("Glow");
+        power.glow.SetActive(false);
+        power.mainScope = new GameObject("ScopeModel");
+        Add<MeshRenderer>(power.mainScope).sharedMaterial = new Material(Shader.Find("Rim"));
+        glowScope.SetActive(true);
+        var target = Target("Wall", new Vector3(0, 0, 30), 1000f);
+        target.transform.localScale = new Vector3(40, 40, 1);
+        Run(3);
+        Assert.Same(power, s.sniperWeapon.powerUpScope);
+
+        Input.SetMouseButton(0, true);
+        Run(50);
+        Assert.True(s.scope.shakeStart > 0f && s.scope.shakeStart < 1f);
+        Assert.True(power.lastPower > 0f);
+        Run(300);
+        Assert.Equal(1f, s.scope.shakeStart);
+        Assert.True(reachedMark.activeSelf);
+        Assert.True(power.glow.activeSelf);
+        Input.SetMouseButton(0, false);
+        Run(1);
+        Assert.Equal(1, GlobalStatistics.SniperShotsFired);
+        Assert.True(endedMark.activeSelf);
+        Assert.False(power.glow.activeSelf);
+        Run(5);
+        Assert.True(target.CurrentHealth <= 980f && target.CurrentHealth >= 955f, "health " + target.CurrentHealth);
+    }
+
+    [Fact]
+    public void MouseTurnsViewClampedWithFrameDeltaAcrossTheWrapAndDeathSpin()
+    {
+        var s = Build();
+        Run(3);
+        Input.SetAxis("Mouse X", 50f);
+        Run(1);
+        Assert.True(s.look.RotationX > 0f);
+        bool wrapped = false;
+        for (int i = 0; i < 200; i++)
+        {
+            float before = s.look.RotationX;
+            Run(1);
+            wrapped |= s.look.RotationX < before;
+            Assert.True(s.look.FrameDelta.x < 0f, "frame " + i + " delta " + s.look.FrameDelta.x);
+        }
+        Assert.True(wrapped);
+        Input.SetAxis("Mouse X", 0f);
+        Input.SetAxis("Mouse Y", 50f);
+        Run(30);
+        Assert.Equal(60f, s.look.RotationY);
+        Input.SetAxis("Mouse Y", 0f);
+        Run(30);
+        float y = s.look.RotationY;
+        SniperMouse.Death();
+        Run(20);
+        Assert.True(s.look.RotationY < y - 5f);
+    }
+
+    [Fact]
+    public void StoredSensitivityAndGyroSettingDriveTheLook()
+    {
+        SniperMouse.SetSensitivity(0.8f);
+        Assets.Scripts.System.Security.JEDataAccess.SetInt("GyroSetting", 1);
+        var s = Build();
+        var gyro = Add<JEGyroController>(new GameObject("Gyro"));
+        s.look.gyroController = gyro;
+        Assert.Equal(0.8f, s.look.inputSensitivity, 3);
+        Assert.True(s.look.accelerometerControls);
+        Assert.True(Input.gyro.enabled);
+        Input.gyro.gravity = new Vector3(0, 0, -1);
+        Run(3);
+        Assert.True(gyro.GyroActive);
+        Input.gyro.gravity = new Vector3(0.3f, 0, -1);
+        Run(10);
+        Assert.True(s.look.RotationX > 0.1f);
+        SniperMouse.SetGyro(false);
+        Assert.False(s.look.accelerometerControls);
     }
 }
