@@ -105,6 +105,8 @@ public class SniperCameraShake : MonoBehaviour
 	    else if (Shaking)
 	    {	        
             Shaking = false;
+            transform.position = OriginalPos;
+            transform.rotation = OriginalRot;
 	    }
 	}
 

@@ -112,7 +112,7 @@ public class SniperHealth : MonoBehaviour {
 		for(int i=0;i<amount;i++) {		
 			GameObject heart = JERecyclePool.Create(prefabHeart, position, Quaternion.Euler(0,0,0), -1);
 			heart.transform.parent = heartLocation.gameObject.transform;
-			heart.transform.localScale = Vector2.one;
+			heart.transform.localScale = Vector3.one;
 			
 		    Vector3 final;
 			Vector3 toPos =Vector3.zero;	

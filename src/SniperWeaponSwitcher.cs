@@ -72,14 +72,13 @@ public class SniperWeaponSwitcher : MonoBehaviour
         if (weaponButtonSelection == null)
             return;
 
-        // Stops at the first slot that has no bound weapon, so later slots do not reload that
-        // frame.
+        // A slot that has no bound weapon is skipped.
         for (int i = 0; i < weaponButtonSelection.Length; i++)
         {
             SniperWeapon sw;
             // A null entry in weaponSlotsUsed throws here, because it is not checked.
             if (!GlobalStatistics.guiBinderWeapons.TryGetValue(weaponSlotsUsed[i].autoBoundWeapon, out sw))
-                return;
+                continue;
 
             if (sw.guiInteraction.IsReloading)
             {

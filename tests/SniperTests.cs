@@ -43,6 +43,7 @@ public class SniperTests : GameTest
         public SniperWeapon sniperWeapon;
         public SniperTravelBullet bullet;
         public SniperWeaponSwitcher switcher;
+        public Transform ui;
     }
 
     static new void Run(int frames)
@@ -61,7 +62,55 @@ public class SniperTests : GameTest
         return go;
     }
 
-    static Scene Build(float damage = 50f, int mag = 5, Weapon.FireType mode = Weapon.FireType.SingleBullet)
+    // One weapon of the type with its HUD, bullet and slot button (a box the UI camera can hit).
+    static SniperWeapon AddWeapon(Scene s, GlobalStatistics.JEWeapon.Weapons type, float damage, int mag)
+    {
+        var hudGo = Inactive(type + "HUD", s.ui);
+        var hud = Add<SniperGUIInteraction>(hudGo);
+        hud.sniperScope = s.scope;
+        var reload = new GameObject("Reload");
+        reload.transform.parent = hudGo.transform;
+        Add<UISlider>(reload);
+        hud.reloadAnimation = reload;
+        hud.bulletAnchor = new GameObject("Bullets");
+        hud.bulletAnchor.transform.parent = hudGo.transform;
+        hud.bulletSprite = new GameObject("Bullet");
+        hud.emptyBulletSprite = new GameObject("EmptyBullet");
+        hud.bulletSprite.transform.parent = hud.emptyBulletSprite.transform.parent = hudGo.transform;
+        hudGo.SetActive(true);
+
+        var projectile = Inactive("Projectile");
+        new GameObject("Tracer").transform.parent = projectile.transform;
+        var weaponGo = Inactive(type.ToString());
+        var weapon = Add<Weapon>(weaponGo);
+        weapon.damage = damage;
+        weapon.maxBulletsInMag = weapon.bulletsInMag = mag;
+        var w = Add<SniperWeapon>(weaponGo);
+        w.weaponType = type;
+        w.guiInteraction = hud;
+        w.zoomCamera = new GameObject("ZoomCamera");
+        w.zoomObject = new GameObject(type + "Scope");
+        w.ZoomLevels = new[] { 40f, 20f, 10f };
+        w.zoomLevels = 3;
+        w.sensitivity = new[] { 1f, 0.5f, 0.25f };
+        w.vignetteZoomAlpha = new[] { 0.5f, 0.7f, 0.9f };
+        w.springMovementFactorZoom = new[] { 1f, 1f, 1f };
+        w.bulletCode = Add<SniperTravelBullet>(weaponGo);
+        w.bulletCode.projectile = projectile;
+        w.bulletCode.bulletSpeed = 500f;
+        weaponGo.SetActive(true);
+
+        var binderGo = Inactive(type + "Button", s.ui);
+        var binder = Add<JEGUIWeaponBinder>(binderGo);
+        binder.weaponType = type;
+        binder.buttonClicked = Add<ButtonClicked>(binderGo);
+        Add<BoxCollider>(binderGo);
+        binderGo.SetActive(true);
+        return w;
+    }
+
+    static Scene Build(float damage = 50f, int mag = 5, Weapon.FireType mode = Weapon.FireType.SingleBullet,
+        GlobalStatistics.JEWeapon.Weapons[] slots = null, params GlobalStatistics.JEWeapon.Weapons[] weapons)
     {
         var s = new Scene();
         Add<JERecyclePoolManager>(new GameObject("Pools"));
@@ -107,51 +156,23 @@ public class SniperTests : GameTest
         s.health.vignette = Add<UISprite>(new GameObject("Vignette"));
         player.SetActive(true);
 
-        var hudGo = Inactive("WeaponHUD", ui.transform);
-        s.hud = Add<SniperGUIInteraction>(hudGo);
-        s.hud.sniperScope = s.scope;
-        var reload = new GameObject("Reload");
-        reload.transform.parent = hudGo.transform;
-        s.reloadSlider = Add<UISlider>(reload);
-        s.hud.reloadAnimation = reload;
-        s.hud.bulletAnchor = new GameObject("Bullets");
-        s.hud.bulletAnchor.transform.parent = hudGo.transform;
-        s.hud.bulletSprite = new GameObject("Bullet");
-        s.hud.emptyBulletSprite = new GameObject("EmptyBullet");
-        s.hud.bulletSprite.transform.parent = s.hud.emptyBulletSprite.transform.parent = hudGo.transform;
-        hudGo.SetActive(true);
-
-        var projectile = Inactive("Projectile");
-        new GameObject("Tracer").transform.parent = projectile.transform;
-        var weaponGo = Inactive("AWP");
-        s.weapon = Add<Weapon>(weaponGo);
-        s.weapon.damage = damage;
-        s.weapon.maxBulletsInMag = s.weapon.bulletsInMag = mag;
-        s.weapon.fireMode = mode;
-        s.sniperWeapon = Add<SniperWeapon>(weaponGo);
-        s.sniperWeapon.weaponType = GlobalStatistics.JEWeapon.Weapons.AWPMagnum;
-        s.sniperWeapon.guiInteraction = s.hud;
-        s.sniperWeapon.zoomCamera = new GameObject("ZoomCamera");
-        s.sniperWeapon.ZoomLevels = new[] { 40f, 20f, 10f };
-        s.sniperWeapon.zoomLevels = 3;
-        s.sniperWeapon.sensitivity = new[] { 1f, 0.5f, 0.25f };
-        s.sniperWeapon.vignetteZoomAlpha = new[] { 0.5f, 0.7f, 0.9f };
-        s.sniperWeapon.springMovementFactorZoom = new[] { 1f, 1f, 1f };
-        s.bullet = Add<SniperTravelBullet>(weaponGo);
-        s.bullet.projectile = projectile;
-        s.bullet.bulletSpeed = 500f;
-        s.sniperWeapon.bulletCode = s.bullet;
-        weaponGo.SetActive(true);
-
-        var binderGo = Inactive("AWPButton", ui.transform);
-        var binder = Add<JEGUIWeaponBinder>(binderGo);
-        binder.weaponType = GlobalStatistics.JEWeapon.Weapons.AWPMagnum;
-        binder.buttonClicked = Add<ButtonClicked>(binderGo);
-        binderGo.SetActive(true);
+        s.ui = ui.transform;
+        var w = AddWeapon(s, GlobalStatistics.JEWeapon.Weapons.AWPMagnum, damage, mag);
+        w.weapon.fireMode = mode;
+        s.weapon = w.weapon;
+        s.sniperWeapon = w;
+        s.hud = w.guiInteraction;
+        s.reloadSlider = w.guiInteraction.reloadAnimation.GetComponent<UISlider>();
+        s.bullet = w.bulletCode;
+        foreach (var extra in weapons)
+            AddWeapon(s, extra, damage, mag);
+        if (slots != null)
+            Add<JEDebugSelectedWeapons>(new GameObject("DebugWeapons")).weapons = slots;
 
         for (int i = 0; i < 3; i++)
         {
             var slot = Inactive("WeaponSlot" + i, ui.transform);
+            slot.transform.localPosition = new Vector3(i * 2f - 2f, -2f, 10f);
             Add<JEHUDWeaponSlot>(slot).weaponSlot = i;
             slot.SetActive(true);
         }
@@ -450,5 +471,175 @@ public class SniperTests : GameTest
         Assert.True(s.look.RotationX > 0.1f);
         SniperMouse.SetGyro(false);
         Assert.False(s.look.accelerometerControls);
+    }
+
+    // A finger tap on a UI object, sent through the UI camera as NGUI would.
+    static void Tap(GameObject button)
+    {
+        Vector2 at = UICamera.currentCamera.WorldToScreenPoint(button.transform.position);
+        Input.SetTouches(new Touch { fingerId = 0, position = at, phase = TouchPhase.Began });
+        Run(1);
+        Input.SetTouches(new Touch { fingerId = 0, position = at, phase = TouchPhase.Ended });
+        Run(1);
+        Input.SetTouches();
+        Run(1);
+    }
+
+    static void Key(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Run(1);
+        Input.SetKey(key, false);
+        Run(1);
+    }
+
+    [Fact]
+    public void SlotButtonsAndKeysSelectWeaponCopyFactorsAndRefillOthers()
+    {
+        var rifleType = GlobalStatistics.JEWeapon.Weapons.HuntingRifle_LVL1;
+        var s = Build(slots: new[] { GlobalStatistics.JEWeapon.Weapons.AWPMagnum, GlobalStatistics.JEWeapon.Weapons.None, rifleType }, weapons: rifleType);
+        var rifle = GlobalStatistics.guiBinderWeapons[rifleType];
+        rifle.weapon.maxBulletsInMag = rifle.weapon.bulletsInMag = 1;
+        s.scope.DamageFactor = 1.5f;
+        s.scope.ReloadSpeedFactor = 0.5f;
+        s.scope.ammoLevel = 2;
+        Run(3);
+        Assert.Same(s.sniperWeapon, s.scope.CurrentWeapon);
+        Assert.Equal(KeyCode.A, s.sniperWeapon.weaponBinder.buttonClicked.clickTrigger);
+        Assert.Equal(1.5f, s.weapon.DamageFactor);
+        Assert.True(s.sniperWeapon.zoomObject.activeSelf);
+        Assert.False(rifle.zoomObject.activeSelf);
+
+        Tap(rifle.weaponBinder.gameObject);
+        Assert.Same(rifle, s.scope.CurrentWeapon);
+        Assert.Equal(1.5f, rifle.weapon.DamageFactor);
+        Assert.Equal(0.5f, rifle.weapon.ReloadSpeedFactor);
+        Assert.Equal(3f, rifle.weapon.internalMaxBullets);
+        Assert.False(s.sniperWeapon.zoomObject.activeSelf);
+        Assert.False(s.hud.enabled);
+        Assert.True(rifle.zoomObject.activeSelf);
+
+        Click();
+        Assert.Equal(0, rifle.weapon.bulletsInMag);
+        Assert.True(UnityHost.RunUntil(() => rifle.guiInteraction.IsReloading, 20));
+        Key(KeyCode.A);
+        Assert.Same(s.sniperWeapon, s.scope.CurrentWeapon);
+        Run(100);
+        Assert.Equal(3, rifle.weapon.bulletsInMag);
+        Key(KeyCode.S);
+        Assert.Same(s.sniperWeapon, s.scope.CurrentWeapon);
+    }
+
+    [Fact]
+    public void WeaponModelSwaysOnItsSpringWithTheLookAndSettles()
+    {
+        var s = Build();
+        var model = new GameObject("Model");
+        model.transform.parent = s.weapon.transform;
+        model.transform.localPosition = new Vector3(0, -0.2f, 0.5f);
+        s.weapon.weaponModel = model;
+        Run(3);
+        Input.SetAxis("Mouse X", 5f);
+        Run(3);
+        Assert.True(Mathf.Abs(model.transform.localPosition.x) > 0.05f);
+        Input.SetAxis("Mouse X", 0f);
+        Run(400);
+        Assert.Equal(0f, model.transform.localPosition.x, 2);
+        Assert.Equal(-0.2f, model.transform.localPosition.y, 2);
+    }
+
+    [Fact]
+    public void CameraShakeJittersAndSettlesBackToItsPose()
+    {
+        var s = Build();
+        s.cam.transform.position = new Vector3(1, 2, 3);
+        Run(3);
+        SniperScope.shake.DoShake(0f, 0.1f);
+        Run(1);
+        Assert.NotEqual(new Vector3(1, 2, 3), s.cam.transform.position);
+        Run(15);
+        Assert.False(SniperScope.shake.Shaking);
+        Assert.Equal(new Vector3(1, 2, 3), s.cam.transform.position);
+
+        var trigger = Inactive("ShakeTrigger");
+        Add<JECameraShakeTrigger>(trigger).delay = 0.1f;
+        trigger.SetActive(true);
+        Assert.False(trigger.activeSelf);
+        Run(3);
+        Assert.False(SniperScope.shake.Shaking);
+        Run(4);
+        Assert.True(SniperScope.shake.Shaking);
+        Run(200);
+        Assert.Equal(new Vector3(1, 2, 3), s.cam.transform.position);
+    }
+
+    // The heart prefab: a binder whose five state triggers each switch on a marker of their own.
+    static GameObject HeartPrefab()
+    {
+        var heart = Inactive("Heart");
+        var binder = Add<SniperHeartBinder>(heart);
+        OnTriggerInteraction State(string name)
+        {
+            var go = new GameObject(name);
+            go.transform.parent = heart.transform;
+            var mark = new GameObject(name + "Mark");
+            mark.transform.parent = go.transform;
+            mark.SetActive(false);
+            var t = Add<OnTriggerInteraction>(go);
+            t.activate = new Object[] { mark };
+            return t;
+        }
+        binder.onFull = State("Full");
+        binder.onHalf = State("Half");
+        binder.onFullBeating = State("FullBeating");
+        binder.onHalfBeating = State("HalfBeating");
+        binder.onBrokenHeart = State("Broken");
+        return heart;
+    }
+
+    static bool Marked(SniperHeartBinder heart, string state)
+    {
+        return heart.transform.Find(state + "/" + state + "Mark").gameObject.activeSelf;
+    }
+
+    [Fact]
+    public void HeartsFollowHealthDamageFlashesAndShakesAndDeathSpins()
+    {
+        var s = Build();
+        var hb = s.health.healthBase;
+        hb.MaxHealth = hb.CurrentHealth = 90f;
+        s.health.prefabHeart = HeartPrefab();
+        s.health.heartLocation = new GameObject("Hearts");
+        s.health.heartLocation.transform.parent = s.ui;
+        s.health.createHeartsInstant = true;
+        Run(3);
+        var hearts = s.health.heartLocation.GetComponentsInChildren<SniperHeartBinder>();
+        Assert.Equal(3, hearts.Length);
+        Assert.Equal(Vector3.one, hearts[0].transform.localScale);
+        Assert.Equal(5, hearts[2].currentState);
+        Color rest = s.health.vignette.color;
+
+        hb.DoDamage(45f);
+        Run(2);
+        Assert.True(Marked(hearts[2], "Broken"));
+        Assert.Equal(3, hearts[1].currentState);
+        Assert.True(Marked(hearts[1], "Half"));
+        Assert.True(s.scope.takingDamage);
+        Assert.NotEqual(rest, s.health.vignette.color);
+        Assert.True(SniperScope.shake.Shaking);
+        Run(60);
+        Assert.False(s.scope.takingDamage);
+
+        hb.DoDamage(30f);
+        Run(2);
+        Assert.Equal(3, hearts[0].currentState);
+        Assert.True(Marked(hearts[0], "HalfBeating"));
+        float y = s.look.RotationY;
+        hb.DoDamage(30f);
+        Run(2);
+        Assert.True(hb.IsDead);
+        Assert.True(Marked(hearts[0], "Broken"));
+        Run(20);
+        Assert.True(s.look.RotationY < y - 5f);
     }
 }
