@@ -163,7 +163,7 @@ public class SniperHealth : MonoBehaviour {
 				// The index is clamped because the loop can move currentHeartIdx down to -1.
 				SniperHeartBinder currHeart = hearts[Mathf.Max(currentHeartIdx,0)];
 
-				if(currentHeartIdx < 0)
+				if(currentHeartIdx < 0 && currHeartAmount < 0)
 				{
 
 					completed = true;
@@ -261,8 +261,8 @@ public class SniperHealth : MonoBehaviour {
 			}
 		}
 		
-		// This counter is reset to zero later in the same frame, so it never builds up across
-		// frames.
+		// A new flash starts at most once every triggerDamageMaxEvery seconds; damage taken in
+		// between is counted in the next one.
 		untilDamageTrigger += Time.deltaTime;
 		if(bursting)
 		{
@@ -288,7 +288,6 @@ public class SniperHealth : MonoBehaviour {
 				vignette.color = savedColor;
 			}
 		}
-		untilDamageTrigger=0;
 		
 		float dealtDamage = lastHealth-healthBase.CurrentHealth;
 		int intDamage = (int)dealtDamage;
@@ -299,8 +298,9 @@ public class SniperHealth : MonoBehaviour {
 			intDamage = (int)washOut*10;
 		}
 		
-		if(intDamage > 0)
+		if(intDamage > 0 && untilDamageTrigger >= triggerDamageMaxEvery)
 		{
+			untilDamageTrigger=0;
 			// Each new hit restarts the burst from the beginning and lasts the whole length of the
 			// curve.
 			burstingTime = damageColorBurst.AnimationCurveTotalTime ();

@@ -619,6 +619,7 @@ public class SniperTests : GameTest
         Assert.Equal(5, hearts[2].currentState);
         Color rest = s.health.vignette.color;
 
+        Run(50);
         hb.DoDamage(45f);
         Run(2);
         Assert.True(Marked(hearts[2], "Broken"));
@@ -627,7 +628,11 @@ public class SniperTests : GameTest
         Assert.True(s.scope.takingDamage);
         Assert.NotEqual(rest, s.health.vignette.color);
         Assert.True(SniperScope.shake.Shaking);
-        Run(60);
+        Run(20);
+        hb.DoDamage(5f);
+        Run(2);
+        Assert.False(SniperScope.shake.Shaking);
+        Run(120);
         Assert.False(s.scope.takingDamage);
 
         hb.DoDamage(30f);
@@ -641,5 +646,29 @@ public class SniperTests : GameTest
         Assert.True(Marked(hearts[0], "Broken"));
         Run(20);
         Assert.True(s.look.RotationY < y - 5f);
+    }
+
+    [Fact]
+    public void HeartsRefillWhenHealthComesBackFromZero()
+    {
+        var s = Build();
+        var hb = s.health.healthBase;
+        hb.MaxHealth = hb.CurrentHealth = 90f;
+        s.health.prefabHeart = HeartPrefab();
+        s.health.heartLocation = new GameObject("Hearts");
+        s.health.createHeartsInstant = true;
+        var heal = Add<JEConsumeItem>(new GameObject("Medkit"));
+        heal.healHealth = 40f;
+        Run(3);
+        hb.GetComponent<ActionBase>().OnDeathEventDestroy = go => { };
+        hb.DoDamage(100f);
+        Run(2);
+        Assert.Equal(0f, hb.CurrentHealth);
+        Assert.True(heal.Consume());
+        Run(2);
+        var hearts = s.health.heartLocation.GetComponentsInChildren<SniperHeartBinder>();
+        Assert.True(Marked(hearts[0], "Full"));
+        Assert.True(Marked(hearts[1], "Half"));
+        Assert.Equal(3, hearts[1].currentState);
     }
 }
