@@ -152,11 +152,11 @@ public class SniperFireController : MonoBehaviour {
                     }
                 }
             } else {
-                buttonClicked.gameObject.SetActive(true);
-
                 if (buttonClicked == null) {
                     return;
                 }
+
+                buttonClicked.gameObject.SetActive(true);
 
                 // Arms the one-shot tween reset for the next time fire is disabled.
                 firstReload = true;

@@ -116,6 +116,7 @@ public class SniperTravelBullet : MonoBehaviour
         b.distanceVisible = visibleFromDistance;
         b.detectedHitCount = false;
         b.distanceTraveled = 0;
+        b.lastFrameTime = 0;
         b.damageModifier = damageFactor;
         b.maxDistance = maxDistance;
         b.factorNormalDamage = factorNormalDamage;
@@ -272,6 +273,12 @@ public class SniperTravelBullet : MonoBehaviour
             bullet.distanceTraveled += travellableDistance;
         }
 
+        // check if the bullet is still in the game
+        if (!_owner.OnBulletHit(hits, index, bullet, bullet.damageModifier, out bullet.damageModifier, ref bullet.detectedHitCount, prefabCreateOnImpact) || bullet.distanceTraveled > bullet.maxDistance)
+        {
+            return false;
+        }
+
         // if we have travelled all the distance for this frame, save that and break out
         if (travelledDistance <= 0f)
         {
@@ -285,12 +292,6 @@ public class SniperTravelBullet : MonoBehaviour
         if (bullet.distanceTraveled > bullet.distanceVisible && bullet.projectile.transform.childCount > 0)
         {
             bullet.projectile.transform.GetChild(0).gameObject.SetActive(true);
-        }
-
-        // check if the bullet is still in the game
-        if (!_owner.OnBulletHit(hits, index, bullet, bullet.damageModifier, out bullet.damageModifier, ref bullet.detectedHitCount, prefabCreateOnImpact) || bullet.distanceTraveled > bullet.maxDistance)
-        {
-            return false;
         }
 
         return true;

@@ -220,8 +220,7 @@ public class Weapon : MonoBehaviour {
     {
         this.objectToAnimate = objectToAnimate;
         turnSpeed = turnspeed;
-        // The flag is always set to true here, whatever value is passed in.
-        this.onlyRotationAroundYAxis = true;
+        this.onlyRotationAroundYAxis = onlyRotationAroundYAxis;
 
         // Animation speeds are the inverse of the times, so each clip plays once in its configured
         // time.

@@ -671,4 +671,89 @@ public class SniperTests : GameTest
         Assert.True(Marked(hearts[1], "Half"));
         Assert.Equal(3, hearts[1].currentState);
     }
+
+    static GameObject Projectile() { return GameObject.Find("Projectile(Clone)"); }
+
+    [Fact]
+    public void BulletHitAtTheEndOfItsStepCountsAndTheNextShotStartsFresh()
+    {
+        var s = Build();
+        s.scope.liftFactor = 0f;
+        s.weapon.spreadAmount = 0f;
+        s.sniperWeapon.spreadOnCharge = new AnimationCurve(new Keyframe(0, 0));
+        s.sniperWeapon.damageDistanceFallOff = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
+        var target = Target("Zombie", new Vector3(0, 0, 0.3f + 10f - 0.005f + 0.5f));
+        Run(3);
+        Click();
+        Run(2);
+        Assert.Equal(50f, target.CurrentHealth, 3);
+        Assert.Single(GlobalStatistics.HitDescriptors);
+        target.gameObject.SetActive(false);
+        Run(15);
+        Click();
+        Assert.Equal(10.3f, Projectile().transform.position.z, 2);
+    }
+
+    [Fact]
+    public void BulletPiercesScaledByMaterialAndCountsOneHitPerShot()
+    {
+        var s = Build(damage: 50f);
+        s.weapon.PiercingAbility = 1f;
+        s.sniperWeapon.damageDistanceFallOff = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
+        var wood = Inactive("WoodMaterial");
+        var manager = Add<Assets.Scripts.Base.JEMaterialManager>(wood);
+        manager.material = Assets.Scripts.Base.JEMaterialManager.MaterialType.Wood;
+        manager.stoppingPower = 50f;
+        wood.SetActive(true);
+        var door = Target("Door", new Vector3(0, 0, 20), 1000f, go =>
+        {
+            Add<Assets.Scripts.Base.JEMaterial>(go).material = Assets.Scripts.Base.JEMaterialManager.MaterialType.Wood;
+            Add<SniperCountHit>(go);
+        });
+        var zombie = Target("Zombie", new Vector3(0, 0, 25), 1000f, go => Add<SniperCountHit>(go));
+        Run(3);
+        Click();
+        Run(5);
+        Assert.Equal(950f, door.CurrentHealth, 3);
+        Assert.Equal(975f, zombie.CurrentHealth, 3);
+        Assert.Equal(1, GlobalStatistics.TotalHits);
+        Assert.Equal(2, GlobalStatistics.HitDescriptors.Count);
+
+        int criticals = 0;
+        s.scope.OnCriticalHit += () => criticals++;
+        s.scope.nextHitCritical = s.scope.killShot = true;
+        s.scope.criticalStrikeMin = s.scope.criticalStrikeMax = 2f;
+        Run(15);
+        Click();
+        Run(5);
+        Assert.Equal(550f, door.CurrentHealth, 3);
+        Assert.Equal(775f, zombie.CurrentHealth, 3);
+        Assert.Equal(2, criticals);
+        Assert.Equal(2, GlobalStatistics.TotalHits);
+    }
+
+    [Fact]
+    public void ConnectedWeaponAimsAroundAllAxesUnlessLimitedToYaw()
+    {
+        var owner = new GameObject("Turret");
+        var anim = Add<Animation>(owner);
+        var w = Add<Weapon>(owner);
+        foreach (string clip in new[] { "fire", "aim", "idle" })
+            anim.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
+        w.fire = anim["fire"].clip;
+        w.aim = anim["aim"].clip;
+        w.idle = anim["idle"].clip;
+        w.muzzlePosition = owner.transform;
+        w.spreadAmount = 0f;
+        var target = Target("Zombie", new Vector3(0, 10, 10));
+        w.ConnectWithOwner(owner, 1000f, false);
+        w.SetTarget(owner.transform, target);
+        Run(1);
+        w.Aim();
+        Assert.True(owner.transform.forward.y > 0.5f);
+        w.ConnectWithOwner(owner, 1000f, true);
+        owner.transform.rotation = Quaternion.identity;
+        w.Aim();
+        Assert.Equal(0f, owner.transform.forward.y, 3);
+    }
 }
