@@ -756,4 +756,137 @@ public class SniperTests : GameTest
         w.Aim();
         Assert.Equal(0f, owner.transform.forward.y, 3);
     }
+
+    static AnimationClip Clip(Animation anim, string name, float length = 0.5f)
+    {
+        var clip = new AnimationClip { name = name, length = length };
+        anim.AddClip(clip, name);
+        return clip;
+    }
+
+    static OnTriggerInteraction Marker(string name, out GameObject mark)
+    {
+        var go = new GameObject(name);
+        mark = new GameObject(name + "Mark");
+        mark.transform.parent = go.transform;
+        mark.SetActive(false);
+        var t = Add<OnTriggerInteraction>(go);
+        t.activate = new Object[] { mark };
+        t.deactivate = new Object[0];
+        return t;
+    }
+
+    [Fact]
+    public void HandgunAimsRecoilsTurnsCylinderAndPlaysReloadClips()
+    {
+        var s = Build(mag: 2);
+        s.weapon.reloadTime = 0.2f;
+        var go = s.weapon.gameObject;
+        var anim = Add<Animation>(go);
+        var hg = Add<JEWeaponHandgunTriggers>(go);
+        hg.idle = Clip(anim, "idle");
+        hg.idleAim = Clip(anim, "idleAim");
+        hg.fire = Clip(anim, "fire");
+        hg.fireAim = Clip(anim, "fireAim");
+        hg.reload = Clip(anim, "reload");
+        hg.reloadEnded = Clip(anim, "reloadEnded");
+        hg.reloadAim = Clip(anim, "reloadAim");
+        hg.reloadAimEnded = Clip(anim, "reloadAimEnded");
+        hg.animationAimUp = Clip(anim, "aimUp");
+        hg.animationAimDown = Clip(anim, "aimDown");
+        GameObject upMark, downMark;
+        hg.aimWeaponUp = Marker("AimUp", out upMark);
+        hg.aimWeaponDown = Marker("AimDown", out downMark);
+        var aimRoot = new GameObject("AimRoot");
+        var aimButton = new GameObject("AimButton");
+        aimButton.transform.parent = aimRoot.transform;
+        hg.aimUpDown = Add<ButtonClicked>(aimButton);
+        hg.rotationObject = new GameObject("Cylinder");
+        hg.rotationPerBulletFired = new Vector3(0, 0, 60);
+        hg.trigger = new GameObject("Trigger");
+        hg.triggerRotation = new Vector3(30, 0, 0);
+        hg.fireTranslationPart = new GameObject("Slide");
+        hg.fireTranslationDirection = new Vector3(0, 0, -1);
+        hg.fireTranslationDistance = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.1f, 0.05f), new Keyframe(0.2f, 0));
+        var shot = Add<JESoundClip>(new GameObject("ShellSound"));
+        shot.clip = new AudioClip { length = 1f };
+        hg.commonFireEffects = new[] { new JEWeaponHandgunTriggers.Effects { sound = shot, delay = 0.1f } };
+        s.sniperWeapon.extraTrigger = new SniperWeapon.AWeaponTrigger[] { hg };
+        var zoomStick = new GameObject("ZoomStick");
+        zoomStick.transform.parent = s.ui;
+        s.sniperWeapon.touchZoomJoystick = Add<UIJoystick>(zoomStick);
+        Run(3);
+        Assert.Same(s.sniperWeapon, hg.owner);
+        Assert.True(downMark.activeSelf);
+        Assert.True(anim.IsPlaying("idle"));
+
+        Input.SetMouseButton(1, true);
+        Run(1);
+        Input.SetMouseButton(1, false);
+        Run(1);
+        Assert.True(hg.stateAim);
+        Assert.True(upMark.activeSelf);
+        Assert.True(anim.IsPlaying("aimUp"));
+        Assert.False(s.hud.crosshairActive);
+        Assert.Equal(1, s.sniperWeapon.currentZoomLevel);
+        Input.SetAxis("Mouse ScrollWheel", 0.5f);
+        Run(1);
+        Input.SetAxis("Mouse ScrollWheel", 0f);
+        Run(2);
+        Assert.Equal(2, s.sniperWeapon.currentZoomLevel);
+
+        Input.SetMouseButton(0, true);
+        Run(5);
+        Assert.NotEqual(Quaternion.identity, hg.trigger.transform.localRotation);
+        Input.SetMouseButton(0, false);
+        Run(1);
+        Assert.True(anim.IsPlaying("fireAim"));
+        Run(2);
+        Assert.True(hg.fireTranslationPart.transform.localPosition.z < -0.01f);
+        Run(5);
+        Assert.True(shot.Playing);
+        Run(20);
+        Assert.Equal(0f, hg.fireTranslationPart.transform.localPosition.z, 3);
+        Assert.Equal(60f, hg.rotationObject.transform.localEulerAngles.z, 1);
+        Assert.Equal(Quaternion.identity, hg.trigger.transform.localRotation);
+
+        Click();
+        Assert.True(UnityHost.RunUntil(() => s.hud.IsReloading, 20));
+        Run(1);
+        Assert.True(anim.IsPlaying("reloadAim"));
+        Assert.False(aimRoot.activeSelf);
+        Assert.Equal(120f, hg.rotationObject.transform.localEulerAngles.z, 1);
+        Assert.True(UnityHost.RunUntil(() => !s.hud.IsReloading, 100));
+        Run(2);
+        Assert.True(anim.IsPlaying("reloadAimEnded"));
+        Assert.True(aimRoot.activeSelf);
+    }
+
+    [Fact]
+    public void MeleeWeaponChargesWhileHeldReleasesRecoilsAndIdles()
+    {
+        var s = Build(mag: 1);
+        s.weapon.attackType = Globals.AttackType.Melee;
+        s.weapon.reloadTime = 0.2f;
+        var anim = Add<Animation>(s.weapon.gameObject);
+        var melee = Add<JEWeaponMeleeTriggers>(s.weapon.gameObject);
+        melee.weaponReady = Clip(anim, "ready", 0.1f);
+        melee.weaponCharging = Clip(anim, "charge");
+        melee.weaponReleaseCharging = Clip(anim, "release", 0.1f);
+        melee.idle = Clip(anim, "idle");
+        melee.fire = Clip(anim, "swing");
+        s.sniperWeapon.extraTrigger = new SniperWeapon.AWeaponTrigger[] { melee };
+        Run(3);
+        float pitch = s.look.RotationY;
+        Input.SetMouseButton(0, true);
+        Run(3);
+        Assert.True(anim.IsPlaying("charge"));
+        Input.SetMouseButton(0, false);
+        Run(1);
+        Assert.True(anim.IsPlaying("swing"));
+        Assert.True(s.look.RotationY < pitch - 1f);
+        Assert.True(UnityHost.RunUntil(() => anim.IsPlaying("ready"), 40));
+        Run(2);
+        Assert.True(anim.IsPlaying("idle"));
+    }
 }
