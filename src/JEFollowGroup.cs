@@ -72,10 +72,9 @@ public class JEFollowGroup : MonoBehaviour
         var enemies = GridManager.Enemies;
         if (createMarkers)
         {
-            // Marker i belongs to enemy i. The pool grows until it matches the enemy count.
-            // Because the test is <= markerLimit, it can hold markerLimit + 1 markers, e.g. 11
-            // with the default limit of 10.
-            while (enemies.size > createdAutoFollowTargets.Count && createdAutoFollowTargets.Count <= markerLimit)
+            // Marker i belongs to enemy i. The pool grows until it matches the enemy count, at most
+            // markerLimit markers.
+            while (enemies.size > createdAutoFollowTargets.Count && createdAutoFollowTargets.Count < markerLimit)
             {
                 var instance = Instantiate(autoAimGraphics.gameObject) as GameObject;
                 instance.transform.parent = autoAimAnchor.transform;
@@ -87,6 +86,7 @@ public class JEFollowGroup : MonoBehaviour
         }
 
         var foundOne = false;
+        Transform lockTarget = null;
 
         var appliedPosition = Vector2.zero;
         // The best difference is seeded at (365, 365). A candidate whose squared difference
@@ -114,10 +114,9 @@ public class JEFollowGroup : MonoBehaviour
             if (createMarkers && i < createdAutoFollowTargets.Count)
             {
                 createdAutoFollowTargets[i].target = target;
+                createdAutoFollowTargets[i].enabled = true;
+                createdAutoFollowTargets[i].gameObject.SetActive(true);
             }
-
-            // After a lock is found, the remaining enemies only get their markers updated.
-            if (foundOne) continue;
 
             var finalDestination = Quaternion.LookRotation(target.position - SniperMouse.Singleton.transform.position, Vector3.up);
 
@@ -144,21 +143,7 @@ public class JEFollowGroup : MonoBehaviour
 
 				appliedPosition.x = signedX * accomodationPercentage.x * autoAimStrength * Time.deltaTime *.5f;
 				appliedPosition.y = signedY * accomodationPercentage.y * autoAimStrength * Time.deltaTime * .5f;
-                autoAimTargetLockedGraphics.gameObject.SetActive(true);
-                var lockedTarget = autoAimTargetLockedGraphics.GetComponent<UIFollowTarget>();
-
-                // Tweens restart only when the lock moves to a new target, so the lock animation
-                // replays once per new target.
-                if (lockedTarget.target != target)
-                {
-                    var sprites = autoAimTargetLockedGraphics.GetComponentsInChildren<UITweener>(true);
-                    for (int j = 0; j < sprites.Length; j++)
-                    {
-                        sprites[j].Reset();
-						sprites[j].enabled = true;
-                    }
-                    lockedTarget.target = target;
-                }
+                lockTarget = target;
             }
         }
 
@@ -177,6 +162,24 @@ public class JEFollowGroup : MonoBehaviour
                 t.Reset();
             }
 		}
+        else
+        {
+            autoAimTargetLockedGraphics.gameObject.SetActive(true);
+            var lockedTarget = autoAimTargetLockedGraphics.GetComponent<UIFollowTarget>();
+
+            // Tweens restart only when the lock moves to a new target, so the lock animation
+            // replays once per new target.
+            if (lockedTarget.target != lockTarget)
+            {
+                var sprites = autoAimTargetLockedGraphics.GetComponentsInChildren<UITweener>(true);
+                for (int j = 0; j < sprites.Length; j++)
+                {
+                    sprites[j].Reset();
+                    sprites[j].enabled = true;
+                }
+                lockedTarget.target = lockTarget;
+            }
+        }
 
         // Markers beyond the current enemy count are hidden.
         for (int i = enemies.size; i < createdAutoFollowTargets.Count; i++)

@@ -889,4 +889,156 @@ public class SniperTests : GameTest
         Run(2);
         Assert.True(anim.IsPlaying("idle"));
     }
+
+    // A skill button as the HUD's skill set holds it; JEHUDSkillSlot moves the chosen ones into slots.
+    static JEGUISkillBinder Skill(Transform set, GlobalStatistics.JESkill.Skills skill, GlobalStatistics.JESkill.UsageForm usage, float duration, float cooldown = 1f)
+    {
+        var go = Inactive(skill + "Skill", set);
+        var b = Add<JEGUISkillBinder>(go);
+        b.skill = skill;
+        b.usage = usage;
+        b.duration = duration;
+        b.cooldownDuration = cooldown;
+        b.fireTriggerNbrBullets = 1;
+        b.buttonClicked = Add<ButtonClicked>(go);
+        b.durationSlider = Add<UISlider>(new GameObject("Slider"));
+        b.valueLabel = Add<UILabel>(new GameObject("Value"));
+        go.SetActive(true);
+        return b;
+    }
+
+    static void SkillSlots(params GlobalStatistics.JESkill.Skills[] chosen)
+    {
+        Add<JEDebugSelectedSkills>(new GameObject("DebugSkills")).skill = chosen;
+        for (int i = 0; i < 3; i++)
+            Add<JEHUDSkillSlot>(new GameObject("SkillSlot" + i)).skillSlot = i;
+    }
+
+    [Fact]
+    public void SkillKeysStartShotLimitedAndTimedSkillsThatEndAndCoolDown()
+    {
+        var s = Build();
+        var set = Add<JEHUDSkillCompleteBinder>(new GameObject("Skills"));
+        var dbl = Skill(set.transform, GlobalStatistics.JESkill.Skills.DoubleShot, GlobalStatistics.JESkill.UsageForm.Scope, 1f);
+        var focus = Skill(set.transform, GlobalStatistics.JESkill.Skills.Focus, GlobalStatistics.JESkill.UsageForm.Duration, 1f, 2f);
+        var crit = Skill(set.transform, GlobalStatistics.JESkill.Skills.CriticalHit, GlobalStatistics.JESkill.UsageForm.Scope, 1f);
+        set.skills.AddRange(new[] { dbl, focus, crit });
+        SkillSlots(GlobalStatistics.JESkill.Skills.DoubleShot, GlobalStatistics.JESkill.Skills.Focus);
+        Run(3);
+        Assert.Equal("SkillSlot0", dbl.transform.parent.name);
+        Assert.Equal("SkillSlot1", focus.transform.parent.name);
+        Assert.Same(set.transform, crit.transform.parent);
+        Assert.Equal(KeyCode.Alpha1, dbl.buttonClicked.clickTrigger);
+        Assert.Equal(KeyCode.Alpha2, focus.buttonClicked.clickTrigger);
+        Assert.Equal("1", dbl.valueLabel.text);
+
+        Key(KeyCode.Alpha1);
+        Assert.Equal(2, s.scope.repeatFireTimes);
+        Click();
+        Assert.Equal(2, GlobalStatistics.SniperShotsFired);
+        Run(1);
+        Assert.Equal("0", dbl.valueLabel.text);
+        Assert.True(dbl.durationSlider.value > 0.9f);
+        Run(25);
+        Assert.True(dbl.durationSlider.value < 0.6f);
+        Run(30);
+        Assert.Equal("1", dbl.valueLabel.text);
+        Click();
+        Assert.Equal(3, GlobalStatistics.SniperShotsFired);
+
+        Key(KeyCode.Alpha2);
+        Assert.Equal(0.5f, Time.timeScale);
+        Run(60);
+        Assert.Equal(0.5f, Time.timeScale);
+        Assert.True(focus.durationSlider.value > 0.5f);
+        Run(50);
+        Assert.Equal(1f, Time.timeScale);
+        Key(KeyCode.Alpha2);
+        Assert.Equal(1f, Time.timeScale);
+        Run(110);
+        Key(KeyCode.Alpha2);
+        Assert.Equal(0.5f, Time.timeScale);
+    }
+
+    [Fact]
+    public void AutoAimMarksLiveEnemiesAndTurnsTowardTheNearestInItsRadius()
+    {
+        var s = Build();
+        var ui = s.ui.gameObject;
+        var cams = Inactive("Cameras");
+        var manager = Add<JECameraManager>(cams);
+        manager.gameCamera = s.cam;
+        manager.uiCamera = ui.GetComponent<Camera>();
+        manager.guiAnchor = ui;
+        cams.SetActive(true);
+        var lockGo = new GameObject("Lock");
+        var locked = Add<UIFollowTarget>(lockGo);
+        var pulse = new GameObject("Pulse");
+        pulse.transform.parent = lockGo.transform;
+        Add<TweenAlpha>(pulse);
+        var marker = Inactive("Marker");
+        var markerFollow = Add<UIFollowTarget>(marker);
+        markerFollow.gameCamera = s.cam;
+        markerFollow.uiCamera = manager.uiCamera;
+        var group = Add<JEFollowGroup>(new GameObject("AutoAim"));
+        group.connectedSkill = GlobalStatistics.JESkill.Skills.AutoAim1;
+        group.createMarkers = true;
+        group.autoAimAnchor = ui;
+        group.autoAimTargetLockedGraphics = lockGo;
+        group.autoAimGraphics = markerFollow;
+        group.markerLimit = 2;
+        group.autoAimRadius = 5f;
+        group.autoAimStrength = 20f;
+        s.scope.followGroups.Add(group);
+        var set = Add<JEHUDSkillCompleteBinder>(new GameObject("Skills"));
+        set.skills.Add(Skill(set.transform, GlobalStatistics.JESkill.Skills.AutoAim1, GlobalStatistics.JESkill.UsageForm.Duration, 10f));
+        SkillSlots(GlobalStatistics.JESkill.Skills.AutoAim1);
+        Transform Zombie(string name, float yaw)
+        {
+            var hb = Target(name, Quaternion.Euler(0, yaw, 0) * new Vector3(0, 0, 40));
+            var torso = new GameObject("TorsoBox");
+            torso.transform.parent = hb.transform;
+            torso.transform.localPosition = Vector3.zero;
+            GridManager.AddObject(Globals.TargetType.Zombie, hb.gameObject);
+            return torso.transform;
+        }
+        Zombie("Farther", 4f);
+        var nearest = Zombie("Nearest", 2f);
+        Zombie("Outside", 30f);
+        Run(3);
+        Assert.False(lockGo.activeSelf);
+
+        Key(KeyCode.Alpha1);
+        Run(1);
+        Assert.True(s.scope.activateAutoAim);
+        var markers = ui.GetComponentsInChildren<UIFollowTarget>(true).Where(m => m.name == "Marker(Clone)").ToArray();
+        Assert.Equal(2, markers.Length);
+        Assert.All(markers, m => Assert.True(m.gameObject.activeSelf && m.enabled && m.target != null));
+        Assert.True(lockGo.activeSelf);
+        Assert.Same(nearest, locked.target);
+        Run(100);
+        Assert.True(s.look.RotationX > 1f && s.look.RotationX < 2.5f, "yaw " + s.look.RotationX);
+        Assert.Same(nearest, locked.target);
+    }
+
+    [Fact]
+    public void ReferenceManagerGivesIdsAndItsDebugMirrorFiresASecondBullet()
+    {
+        var s = Build();
+        var net = Add<JEMultiplayerReferenceManager>(new GameObject("Net"));
+        net.allWeapons.Add(s.sniperWeapon);
+        net.allBullets.Add(s.bullet);
+        Assert.Equal(0, JEMultiplayerReferenceManager.GetIdByWeapon(s.sniperWeapon));
+        Assert.Equal(0, JEMultiplayerReferenceManager.GetIdByBullet(s.bullet));
+        Assert.Equal(-1, JEMultiplayerReferenceManager.GetIdByWeapon(null));
+        net.debug = true;
+        s.sniperWeapon.damageDistanceFallOff = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
+        var target = Target("Zombie", new Vector3(0, 0, 30));
+        Run(3);
+        Click();
+        Assert.Equal(2, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Projectile(Clone)"));
+        Run(5);
+        Assert.Equal(2, GlobalStatistics.HitDescriptors.Count);
+        Assert.Equal(50f, target.CurrentHealth, 3);
+    }
 }
