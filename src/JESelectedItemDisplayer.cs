@@ -42,16 +42,16 @@ public class JESelectedItemDisplayer : MonoBehaviour
         {
             if (GlobalStatistics.selectedItems[i] == null) continue;
             GlobalStatistics.JEItem selectedItem = GlobalStatistics.selectedItems[i];
-            // Only creates when no object exists yet at this index. A null entry adds nothing, so
-            // later items can land at a lower index in itemsCreated than their slot index.
-            if (itemsCreated.Count <= i)
+            // Only creates when no object exists yet for this slot; itemsCreated is indexed by slot.
+            if (itemsCreated.Count <= i || itemsCreated[i] == null)
             {
                 // Skipped without creating, so this slot is tried again next frame.
                 if (selectedItem.autoBindPrefab == null) continue;
 
                 var rotation = Quaternion.Euler(Vector3.zero);
                 var sObj = JERecyclePool.Create(selectedItem.autoBindPrefab.gameObject, Vector3.zero, rotation);
-                itemsCreated.Add(sObj);
+                while (itemsCreated.Count <= i) itemsCreated.Add(null);
+                itemsCreated[i] = sObj;
 
                 sObj.transform.parent = selectedPositions[i].transform;
                 sObj.transform.localScale = Vector3.one;
@@ -110,8 +110,8 @@ public class JESelectedItemDisplayer : MonoBehaviour
             SniperItemThrower.currentThrower.ConnectSelected();
         }
         // The displayer disables itself only once every selected entry has an object. If any entry
-        // is null or lacks a prefab, this count never matches and Update keeps running.
-        if (itemsCreated.Count == GlobalStatistics.selectedItems.Length)
+        // is null or lacks a prefab, this never holds and Update keeps running.
+        if (itemsCreated.Count == GlobalStatistics.selectedItems.Length && !itemsCreated.Contains(null))
         {
             SniperItemThrower.currentThrower.ConnectSelected();
             enabled = false;

@@ -1041,4 +1041,122 @@ public class SniperTests : GameTest
         Assert.Equal(2, GlobalStatistics.HitDescriptors.Count);
         Assert.Equal(50f, target.CurrentHealth, 3);
     }
+
+    // One item of the level (registered by JEItemBase) with the HUD button prefab of its usage.
+    static GlobalStatistics.JEItem Item(GlobalStatistics.JEItem.UsageForm usage, GameObject use, SniperTravelBullet bullet, out JEGUIItemBinder button)
+    {
+        var prefab = Inactive("ItemButton");
+        button = Add<JEGUIItemBinder>(prefab);
+        button.usage = usage;
+        button.itemNbrLabel = Add<UILabel>(new GameObject("Count"));
+        button.itemNbrLabel.transform.parent = prefab.transform;
+        button.itemButtonSelection = Add<ButtonClicked>(prefab);
+        GameObject mark;
+        button.onEmpty = Marker("Empty", out mark);
+        button.onEmpty.transform.parent = prefab.transform;
+        prefab.SetActive(true);
+
+        var itemGo = Inactive("Grenades");
+        var item = Add<Assets.Scripts.Items.JEItemBase>(itemGo).item;
+        item.itemType = GlobalStatistics.JEItem.UsableItems.Grenade;
+        item.usage = usage;
+        item.throwItem = use;
+        item.bulletCode = bullet;
+        itemGo.SetActive(true);
+        return item;
+    }
+
+    static JESelectedItemDisplayer ItemHud(Scene s, int count)
+    {
+        var debug = Add<JEDebugSelectedItems>(new GameObject("DebugItems"));
+        debug.selectItem = new[] { GlobalStatistics.JEItem.UsableItems.None, GlobalStatistics.JEItem.UsableItems.Grenade, GlobalStatistics.JEItem.UsableItems.None };
+        debug.itemNbr = new[] { -1, count, -1 };
+        debug.itemCountDoesAffectDisc = new[] { true, false, true };
+        Add<SniperItemThrower>(new GameObject("Thrower"));
+        var hud = Add<JESelectedItemDisplayer>(new GameObject("ItemHud"));
+        hud.selectedPositions = new System.Collections.Generic.List<GameObject>();
+        for (int i = 0; i < 3; i++)
+        {
+            var at = new GameObject("ItemSlot" + i);
+            at.transform.parent = s.ui;
+            hud.selectedPositions.Add(at);
+        }
+        return hud;
+    }
+
+    [Fact]
+    public void SelectedConsumableBecomesKeyedButtonThatHealsAndIsUsedUp()
+    {
+        var s = Build();
+        var medkit = new GameObject("Medkit");
+        Add<JEConsumeItem>(medkit).healHealth = 30f;
+        JEGUIItemBinder prefab;
+        var item = Item(GlobalStatistics.JEItem.UsageForm.Consume, medkit, null, out prefab);
+        var hud = ItemHud(s, 2);
+        s.health.healthBase.CurrentHealth = 50f;
+        Run(5);
+        Assert.Equal(0, hud.selectedPositions[0].transform.childCount);
+        Assert.Equal(1, hud.selectedPositions[1].transform.childCount);
+        Assert.Single(s.scope.itemsBound);
+        var button = hud.selectedPositions[1].GetComponentInChildren<JEGUIItemBinder>();
+        Assert.Equal(KeyCode.X, button.itemButtonSelection.clickTrigger);
+        Assert.Equal("2", button.itemNbrLabel.text);
+
+        Key(KeyCode.X);
+        Assert.Equal(80f, s.health.healthBase.CurrentHealth);
+        Assert.Equal(1, item.itemsOnLevel);
+        Run(1);
+        Assert.Equal("1", button.itemNbrLabel.text);
+        Key(KeyCode.X);
+        Assert.Equal(100f, s.health.healthBase.CurrentHealth);
+        Assert.Equal(0, item.itemsOnLevel);
+        Assert.True(button.transform.Find("Empty/EmptyMark").gameObject.activeSelf);
+        Key(KeyCode.X);
+        Assert.Equal(0, item.itemsOnLevel);
+    }
+
+    [Fact]
+    public void SelectedBulletItemReplacesTheBulletUntilUsedUp()
+    {
+        var s = Build(damage: 10f);
+        s.sniperWeapon.damageDistanceFallOff = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
+        var heavy = Add<SniperTravelBullet>(new GameObject("HeavyRounds"));
+        heavy.projectile = s.bullet.projectile;
+        heavy.bulletSpeed = 500f;
+        heavy.factorNormalDamage = 3f;
+        JEGUIItemBinder prefab;
+        var item = Item(GlobalStatistics.JEItem.UsageForm.None, null, heavy, out prefab);
+        ItemHud(s, 1);
+        var target = Target("Zombie", new Vector3(0, 0, 30));
+        Run(5);
+        Key(KeyCode.X);
+        Click();
+        Run(3);
+        Assert.Equal(70f, target.CurrentHealth, 3);
+        Assert.Equal(0, item.itemsOnLevel);
+        Run(15);
+        Click();
+        Run(3);
+        Assert.Equal(60f, target.CurrentHealth, 3);
+    }
+
+    [Fact]
+    public void SelectedThrowableIsAimedThenThrownOntoTheAimPoint()
+    {
+        var s = Build();
+        var grenade = Inactive("Grenade");
+        Add<Rigidbody>(grenade);
+        JEGUIItemBinder prefab;
+        var item = Item(GlobalStatistics.JEItem.UsageForm.ThrowItem, grenade, null, out prefab);
+        ItemHud(s, 2);
+        Run(5);
+        Key(KeyCode.X);
+        Assert.True(s.scope.throwItem);
+        Key(KeyCode.X);
+        Assert.False(s.scope.throwItem);
+        Assert.Equal(1, item.itemsOnLevel);
+        var thrown = GameObject.Find("Grenade(Clone)");
+        Assert.NotNull(thrown);
+        Assert.True(thrown.GetComponent<Rigidbody>().velocity.z > 1f);
+    }
 }
