@@ -1159,4 +1159,53 @@ public class SniperTests : GameTest
         Assert.NotNull(thrown);
         Assert.True(thrown.GetComponent<Rigidbody>().velocity.z > 1f);
     }
+
+    [Fact]
+    public void AutomaticWeaponFiresWhileHeldAtItsPause()
+    {
+        var s = Build(mag: 10, mode: Weapon.FireType.Automatic);
+        Run(3);
+        Input.SetMouseButton(0, true);
+        Run(50);
+        Input.SetMouseButton(0, false);
+        Run(20);
+        Assert.Equal(4, GlobalStatistics.SniperShotsFired);
+        Assert.Equal(6, s.weapon.bulletsInMag);
+    }
+
+    static Touch Finger(Vector2 at, TouchPhase phase) { return new Touch { fingerId = 1, position = at, phase = phase }; }
+
+    [Fact]
+    public void TouchedFireButtonFiresOnReleaseAndDraggingOutCancels()
+    {
+        var s = Build();
+        s.scope.useTouch = true;
+        s.fireButton.transform.parent.localPosition = new Vector3(3, -2, 10);
+        Add<SphereCollider>(s.fireButton.gameObject);
+        s.fire.collisionButton.radius = 60f;
+        s.fire.collisionLimit.radius = 150f;
+        Run(3);
+        Vector2 at = UICamera.currentCamera.WorldToScreenPoint(s.fireButton.transform.position);
+        Input.SetTouches(Finger(at, TouchPhase.Began));
+        Run(1);
+        Assert.True(s.fire.isPushed);
+        Assert.True(s.scope.holdBreath);
+        Input.SetTouches(Finger(at + new Vector2(30, 0), TouchPhase.Moved));
+        Run(1);
+        Input.SetTouches(Finger(at + new Vector2(30, 0), TouchPhase.Ended));
+        Run(2);
+        Assert.Equal(1, GlobalStatistics.SniperShotsFired);
+
+        Run(15);
+        Input.SetTouches(Finger(at, TouchPhase.Began));
+        Run(1);
+        Input.SetTouches(Finger(at + new Vector2(200, 0), TouchPhase.Moved));
+        Run(1);
+        Input.SetTouches(Finger(at + new Vector2(200, 0), TouchPhase.Stationary));
+        Run(1);
+        Input.SetTouches(Finger(at + new Vector2(200, 0), TouchPhase.Ended));
+        Run(2);
+        Assert.Equal(1, GlobalStatistics.SniperShotsFired);
+        Assert.False(s.scope.holdBreath);
+    }
 }
