@@ -1208,4 +1208,43 @@ public class SniperTests : GameTest
         Assert.Equal(1, GlobalStatistics.SniperShotsFired);
         Assert.False(s.scope.holdBreath);
     }
+
+    [Fact]
+    public void ScatterFrenzyAndGrenadeRainSkillsApplyAndRestoreTheirEffects()
+    {
+        var s = Build(mag: 10);
+        var grenade = Inactive("Grenade");
+        Add<Rigidbody>(grenade);
+        JEGUIItemBinder prefab;
+        Item(GlobalStatistics.JEItem.UsageForm.ThrowItem, grenade, null, out prefab);
+        Add<SniperItemThrower>(new GameObject("Thrower"));
+        var set = Add<JEHUDSkillCompleteBinder>(new GameObject("Skills"));
+        set.skills.Add(Skill(set.transform, GlobalStatistics.JESkill.Skills.Scattershot, GlobalStatistics.JESkill.UsageForm.Scope, 1f));
+        set.skills.Add(Skill(set.transform, GlobalStatistics.JESkill.Skills.GangsterFrenzy, GlobalStatistics.JESkill.UsageForm.Duration, 1f));
+        set.skills.Add(Skill(set.transform, GlobalStatistics.JESkill.Skills.GrenadeRain, GlobalStatistics.JESkill.UsageForm.Duration, 2f));
+        SkillSlots(GlobalStatistics.JESkill.Skills.Scattershot, GlobalStatistics.JESkill.Skills.GangsterFrenzy, GlobalStatistics.JESkill.Skills.GrenadeRain);
+        Run(3);
+
+        Key(KeyCode.Alpha1);
+        Click();
+        Assert.Equal(5, GlobalStatistics.SniperShotsFired);
+        Assert.Equal(9, s.weapon.bulletsInMag);
+        Assert.Equal(5, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Projectile(Clone)"));
+
+        Key(KeyCode.Alpha2);
+        Assert.Equal(0.75f, Time.timeScale);
+        Assert.Equal(0.75f, s.weapon.WeaponRecoveryFactor);
+        Run(30);
+        Click();
+        Assert.Equal(6, GlobalStatistics.SniperShotsFired);
+        Assert.Equal(9, s.weapon.bulletsInMag);
+        Run(70);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(1f, s.weapon.WeaponRecoveryFactor);
+        Assert.True(s.scope.consumeAmmo);
+
+        Key(KeyCode.Alpha3);
+        Run(110);
+        Assert.Equal(2, Object.FindObjectsOfType<Rigidbody>().Count(b => b.name == "Grenade(Clone)"));
+    }
 }
