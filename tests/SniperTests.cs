@@ -1,7 +1,4 @@
-using System;
 using System.Linq;
-using System.Reflection;
-using System.Reflection.Emit;
 using Assets.Scripts.Health;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -9,23 +6,6 @@ using Xunit;
 
 public class SniperTests : GameTest
 {
-    // GameTest's TypeInitializer.Invoke does not run an initializer twice on this runtime, so the
-    // statics it nulled stay null; this calls each initializer's body again.
-    public SniperTests()
-    {
-        foreach (Type t in typeof(JEStartFirst).Assembly.GetTypes().Concat(typeof(AdMobPlugin).Assembly.GetTypes()))
-        {
-            if (t.IsGenericTypeDefinition || t.TypeInitializer == null) continue;
-            var dm = new DynamicMethod("cctor", typeof(void), Type.EmptyTypes, typeof(SniperTests).Module, true);
-            var il = dm.GetILGenerator();
-            il.Emit(OpCodes.Ldc_I8, (long)t.TypeInitializer.MethodHandle.GetFunctionPointer());
-            il.Emit(OpCodes.Conv_I);
-            il.EmitCalli(OpCodes.Calli, CallingConventions.Standard, typeof(void), Type.EmptyTypes, null);
-            il.Emit(OpCodes.Ret);
-            ((Action)dm.CreateDelegate(typeof(Action)))();
-        }
-    }
-
     // A small sniper level as a scene holds it: the pools, a UI camera, the main camera with the
     // look script, the scope with its fire button, the player's health with a vignette, one
     // weapon with its HUD, bullet and slot binder, three HUD weapon slots and the switcher.
@@ -711,6 +691,7 @@ public class SniperTests : GameTest
             Add<SniperCountHit>(go);
         });
         var zombie = Target("Zombie", new Vector3(0, 0, 25), 1000f, go => Add<SniperCountHit>(go));
+        door.transform.localScale = zombie.transform.localScale = new Vector3(8, 8, 1);
         Run(3);
         Click();
         Run(5);
@@ -1128,6 +1109,7 @@ public class SniperTests : GameTest
         var item = Item(GlobalStatistics.JEItem.UsageForm.None, null, heavy, out prefab);
         ItemHud(s, 1);
         var target = Target("Zombie", new Vector3(0, 0, 30));
+        target.transform.localScale = new Vector3(8, 8, 1);
         Run(5);
         Key(KeyCode.X);
         Click();
