@@ -128,7 +128,7 @@ public class EnemyAttack : AttackBase
             // door sends the enemy a short random walk of up to 2 squares before trying again.
             if (!(GridManager.AreLocationsOnSameGridSquare(transform.position, location.Position)))
             {
-                SetPath(transform.position, location.Position, null, false, false, false);
+                SearchPath(transform.position, location.Position, null, false, false);
             }
             else if (!location.InUse)
             {
@@ -353,7 +353,7 @@ public class EnemyAttack : AttackBase
             if (!rushing && !IsAttacking &&
                 targetHealth != null && targetActions != null &&
                 (targetActions.TargetType & rushTargetTypes) > 0 &&
-                targetLocation.AttackerDistanceSqr < rushDistance &&
+                targetLocation.AttackerDistanceSqr < rushDistance * rushDistance &&
                 cRushTimeOut <= 0)
             {
                 // A rush needs a clear line between the two positions; without it the enemy keeps
