@@ -679,7 +679,7 @@ public class SniperTests : GameTest
     {
         var s = Build(damage: 50f);
         s.weapon.PiercingAbility = 1f;
-        s.sniperWeapon.damageDistanceFallOff = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
+        s.sniperWeapon.damageDistanceFallOff = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 0.5f));
         var wood = Inactive("WoodMaterial");
         var manager = Add<Assets.Scripts.Base.JEMaterialManager>(wood);
         manager.material = Assets.Scripts.Base.JEMaterialManager.MaterialType.Wood;
@@ -692,11 +692,13 @@ public class SniperTests : GameTest
         });
         var zombie = Target("Zombie", new Vector3(0, 0, 25), 1000f, go => Add<SniperCountHit>(go));
         door.transform.localScale = zombie.transform.localScale = new Vector3(8, 8, 1);
+        // The bullet moves 10 a frame: the door is hit at the end of 20, the zombie at 30.
+        float near = s.sniperWeapon.damageDistanceFallOff.Evaluate(20f), far = s.sniperWeapon.damageDistanceFallOff.Evaluate(30f);
         Run(3);
         Click();
         Run(5);
-        Assert.Equal(950f, door.CurrentHealth, 3);
-        Assert.Equal(975f, zombie.CurrentHealth, 3);
+        Assert.Equal(1000f - 50f * near, door.CurrentHealth, 3);
+        Assert.Equal(1000f - 50f * 0.5f * far, zombie.CurrentHealth, 3);
         Assert.Equal(1, GlobalStatistics.TotalHits);
         Assert.Equal(2, GlobalStatistics.HitDescriptors.Count);
 
@@ -707,8 +709,8 @@ public class SniperTests : GameTest
         Run(15);
         Click();
         Run(5);
-        Assert.Equal(550f, door.CurrentHealth, 3);
-        Assert.Equal(775f, zombie.CurrentHealth, 3);
+        Assert.Equal(1000f - 50f * near * 9f, door.CurrentHealth, 3);
+        Assert.Equal(1000f - 50f * 0.5f * far * 9f, zombie.CurrentHealth, 3);
         Assert.Equal(2, criticals);
         Assert.Equal(2, GlobalStatistics.TotalHits);
     }
@@ -1228,5 +1230,30 @@ public class SniperTests : GameTest
         Key(KeyCode.Alpha3);
         Run(110);
         Assert.Equal(2, Object.FindObjectsOfType<Rigidbody>().Count(b => b.name == "Grenade(Clone)"));
+    }
+
+    [Fact]
+    public void TouchJoystickDragTurnsTheView()
+    {
+        var s = Build();
+        s.scope.useTouch = true;
+        var stick = s.scope.joystickControl;
+        stick.transform.localPosition = new Vector3(-3, -2, 10);
+        Add<SphereCollider>(stick);
+        Run(3);
+        Vector2 at = UICamera.currentCamera.WorldToScreenPoint(stick.transform.position);
+        Input.SetTouches(Finger(at, TouchPhase.Began));
+        Run(1);
+        for (int i = 1; i <= 20; i++)
+        {
+            Input.SetTouches(Finger(at + new Vector2(20 * i, 0), TouchPhase.Moved));
+            Run(1);
+        }
+        Assert.True(s.look.RotationX > 0.1f);
+        Input.SetTouches(Finger(at + new Vector2(400, 0), TouchPhase.Ended));
+        Run(1);
+        float yaw = s.look.RotationX;
+        Run(10);
+        Assert.Equal(yaw, s.look.RotationX, 3);
     }
 }
