@@ -362,7 +362,6 @@ public class SniperTests : GameTest
     public void HeldBreathChargesShotByCurveAndGlowsScope()
     {
         var s = Build(damage: 10f, mag: 5);
-        GlobalStatistics.level = 1;
         var reached = Add<OnTriggerInteraction>(new GameObject("Reached"));
         var ended = Add<OnTriggerInteraction>(new GameObject("Ended"));
         var reachedMark = new GameObject("ReachedMark");
@@ -387,7 +386,10 @@ public class SniperTests : GameTest
         Assert.Same(power, s.sniperWeapon.powerUpScope);
 
         Input.SetMouseButton(0, true);
-        Run(50);
+        Run(20);
+        Assert.Equal(0f, s.scope.shakeStart);
+        GlobalStatistics.level = s.scope.levelReqPowerCharge;
+        Run(30);
         Assert.True(s.scope.shakeStart > 0f && s.scope.shakeStart < 1f);
         Assert.True(power.lastPower > 0f);
         Run(300);
@@ -1206,7 +1208,12 @@ public class SniperTests : GameTest
         set.skills.Add(Skill(set.transform, GlobalStatistics.JESkill.Skills.Scattershot, GlobalStatistics.JESkill.UsageForm.Scope, 1f));
         set.skills.Add(Skill(set.transform, GlobalStatistics.JESkill.Skills.GangsterFrenzy, GlobalStatistics.JESkill.UsageForm.Duration, 1f));
         set.skills.Add(Skill(set.transform, GlobalStatistics.JESkill.Skills.GrenadeRain, GlobalStatistics.JESkill.UsageForm.Duration, 2f));
-        SkillSlots(GlobalStatistics.JESkill.Skills.Scattershot, GlobalStatistics.JESkill.Skills.GangsterFrenzy, GlobalStatistics.JESkill.Skills.GrenadeRain);
+        string[] saved = { "Scattershot", "GangsterFrenzy", "GrenadeRain" };
+        for (int i = 0; i < 3; i++)
+        {
+            Assets.Scripts.System.Security.JEDataAccess.SetString("selectSkillSlot" + i, saved[i]);
+            Add<JEHUDSkillSlot>(new GameObject("SkillSlot" + i)).skillSlot = i;
+        }
         Run(3);
 
         Key(KeyCode.Alpha1);
