@@ -24,7 +24,7 @@ static class Program
     {
         defence = args.Contains("defence");
         UnityHost.RegisterScene(0, "JEStart", BuildBoot);
-        UnityHost.RegisterScene(1, "Level1", () => new GameObject("Level 1"));
+        UnityHost.RegisterScene(1, "Level1", SniperLevel.Build);
         Application.LoadLevel(0);
         UnityHost.RegisterScene(2, "Defence", DefenceLevel.Build);
         UnityHost.RunUntil(() => Application.loadedLevel > 0, 500);
@@ -33,6 +33,8 @@ static class Program
             // The path searches run on the grid's worker thread in real time: each frame gives it a moment.
             for (int i = 0; i < 1500; i++) { UnityHost.Step(); System.Threading.Thread.Sleep(1); }
         }
+        else
+            SniperLevel.Play();
 
         Console.WriteLine();
         Console.WriteLine("== Summary ==");
@@ -45,6 +47,14 @@ static class Program
             Console.WriteLine("zombies spawned: " + DefenceLevel.spawner.spawned + ", alive: " + SpawnSystem.totalAlive);
             Console.WriteLine("house health: " + DefenceLevel.house.CurrentHealth + "/" + DefenceLevel.house.MaxHealth
                 + ", survivor health: " + DefenceLevel.survivor.CurrentHealth);
+        }
+        else
+        {
+            Console.WriteLine("shots: " + GlobalStatistics.SniperShotsFired + ", hits: " + GlobalStatistics.HitDescriptors.Count
+                + ", counted hits: " + GlobalStatistics.TotalHits + ", kills: " + GlobalStatistics.AllDeathDescriptors.Count
+                + ", reloads: " + GlobalStatistics.Reloads + ", coins: " + GlobalStatistics.AllaMynt);
+            Console.WriteLine("zombies alive: " + SniperLevel.zombies.Count(z => !z.IsDead) + "/" + SniperLevel.zombies.Length
+                + ", player health: " + SniperLevel.player.CurrentHealth);
         }
         Console.WriteLine("errors logged: " + UnityHost.Errors + ", exceptions: " + UnityHost.Exceptions);
         return UnityHost.Exceptions == 0 ? 0 : 1;

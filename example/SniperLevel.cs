@@ -1,0 +1,221 @@
+// The sniper level of the start (level 1): the pools, a UI camera, the main camera with the look script,
+// the scope with its fire button, the player's health, one weapon in a slot with its HUD, bullet and
+// button, three HUD weapon slots and the switcher; on a board, zombies walk in at the player.
+// Play() aims and fires as a player would, with the mouse.
+using System;
+using Assets.Scripts.Base;
+using UnityEngine;
+
+static class SniperLevel
+{
+    public static Camera cam;
+    public static SniperWeapon weapon;
+    public static HealthBase player;
+    public static HealthBase[] zombies;
+
+    static GameObject Inactive(string name, Transform parent = null)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        if (parent != null) go.transform.parent = parent;
+        return go;
+    }
+
+    static AnimationClip Clip(Animation anim, string name)
+    {
+        var clip = new AnimationClip { name = name, length = 1f };
+        anim.AddClip(clip, name);
+        return clip;
+    }
+
+    public static void Build()
+    {
+        var board = new GameObject("Board");
+        board.AddComponent<JERecyclePoolManager>();
+        board.AddComponent<TileSelector>();
+        RVO.Simulator.Create();
+        RVO.Simulator.Instance.setTimeStep(0.25f);
+        RVO.Simulator.Instance.setAgentDefaults(15f, 10, 10f, 10f, 1.5f, 2f, new RVO.Vector2(0f, 0f));
+
+        var ui = new GameObject("UI Camera");
+        ui.transform.position = new Vector3(0, -1000, 0);
+        ui.AddComponent<Camera>();
+        ui.AddComponent<UICamera>();
+
+        var camGo = Inactive("Main Camera");
+        camGo.transform.position = new Vector3(0f, 1.5f, 0f);
+        cam = camGo.AddComponent<Camera>();
+        camGo.AddComponent<SniperMouse>();
+        camGo.SetActive(true);
+        var joystick = new GameObject("Joystick");
+        joystick.transform.parent = ui.transform;
+        joystick.AddComponent<UIJoystick>();
+
+        var fireGo = Inactive("FireControl", ui.transform);
+        var buttonRoot = new GameObject("FireButtonRoot");
+        buttonRoot.transform.parent = ui.transform;
+        var button = new GameObject("FireButton");
+        button.transform.parent = buttonRoot.transform;
+        var fire = fireGo.AddComponent<SniperFireController>();
+        fire.buttonClicked = button.AddComponent<ButtonClicked>();
+        fire.collisionButton = Inactive("ButtonRadius", ui.transform).AddComponent<SphereCollider>();
+        fire.collisionLimit = Inactive("LimitRadius", ui.transform).AddComponent<SphereCollider>();
+        fire.collisionLimit.radius = 3f;
+
+        var scopeGo = Inactive("Scope");
+        var scope = scopeGo.AddComponent<SniperScope>();
+        scope.mainCamera = scope.scopeCamera = cam;
+        scope.joystickControl = joystick;
+        scope.guiFireButton = fire;
+        fire.sniperScope = scope;
+        scopeGo.SetActive(true);
+        fireGo.SetActive(true);
+
+        // The player stands on the board as a human, so the zombies come for it.
+        var playerGo = Inactive("Player");
+        playerGo.AddComponent<Animation>();
+        playerGo.AddComponent<HumanActions>();
+        player = playerGo.AddComponent<HealthBase>();
+        playerGo.AddComponent<SniperHealth>().vignette = new GameObject("Vignette").AddComponent<UISprite>();
+        playerGo.AddComponent<GridObject>().ObjectType = Globals.TargetType.Human;
+        playerGo.SetActive(true);
+
+        var type = GlobalStatistics.JEWeapon.Weapons.AWPMagnum;
+        var hudGo = Inactive(type + "HUD", ui.transform);
+        var hud = hudGo.AddComponent<SniperGUIInteraction>();
+        hud.sniperScope = scope;
+        var reload = new GameObject("Reload");
+        reload.transform.parent = hudGo.transform;
+        reload.AddComponent<UISlider>();
+        hud.reloadAnimation = reload;
+        hud.bulletAnchor = new GameObject("Bullets");
+        hud.bulletAnchor.transform.parent = hudGo.transform;
+        hud.bulletSprite = new GameObject("Bullet");
+        hud.emptyBulletSprite = new GameObject("EmptyBullet");
+        hud.bulletSprite.transform.parent = hud.emptyBulletSprite.transform.parent = hudGo.transform;
+        hudGo.SetActive(true);
+
+        var projectile = Inactive("Projectile");
+        new GameObject("Tracer").transform.parent = projectile.transform;
+        var weaponGo = Inactive(type.ToString());
+        var w = weaponGo.AddComponent<Weapon>();
+        w.damage = 100f;
+        w.maxBulletsInMag = w.bulletsInMag = 4;
+        w.reloadTime = 1f;
+        weapon = weaponGo.AddComponent<SniperWeapon>();
+        weapon.weaponType = type;
+        weapon.guiInteraction = hud;
+        weapon.zoomCamera = new GameObject("ZoomCamera");
+        weapon.zoomObject = new GameObject(type + "Scope");
+        weapon.ZoomLevels = new[] { 40f, 20f, 10f };
+        weapon.zoomLevels = 3;
+        weapon.sensitivity = new[] { 1f, 0.5f, 0.25f };
+        weapon.vignetteZoomAlpha = new[] { 0.5f, 0.7f, 0.9f };
+        weapon.springMovementFactorZoom = new[] { 1f, 1f, 1f };
+        weapon.damageDistanceFallOff = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
+        weapon.bulletCode = weaponGo.AddComponent<SniperTravelBullet>();
+        weapon.bulletCode.projectile = projectile;
+        weapon.bulletCode.bulletSpeed = 500f;
+        weaponGo.SetActive(true);
+
+        var binderGo = Inactive(type + "Button", ui.transform);
+        var binder = binderGo.AddComponent<JEGUIWeaponBinder>();
+        binder.weaponType = type;
+        binder.buttonClicked = binderGo.AddComponent<ButtonClicked>();
+        binderGo.AddComponent<BoxCollider>();
+        binderGo.SetActive(true);
+
+        for (int i = 0; i < 3; i++)
+        {
+            var slot = Inactive("WeaponSlot" + i, ui.transform);
+            slot.transform.localPosition = new Vector3(i * 2f - 2f, -2f, 10f);
+            slot.AddComponent<JEHUDWeaponSlot>().weaponSlot = i;
+            slot.SetActive(true);
+        }
+        new GameObject("Switcher").AddComponent<SniperWeaponSwitcher>();
+
+        // Zombies ahead of the player; each is a body (box and kinematic body) that counts its hits.
+        var starts = new[] { new Vector3(-6f, 0f, 30f), new Vector3(5f, 0f, 36f), new Vector3(-2f, 0f, 42f), new Vector3(9f, 0f, 48f), new Vector3(-9f, 0f, 54f) };
+        zombies = new HealthBase[starts.Length];
+        for (int i = 0; i < starts.Length; i++)
+        {
+            var z = Inactive("Zombie" + i);
+            z.transform.position = starts[i];
+            var anim = z.AddComponent<Animation>();
+            z.AddComponent<ActionBase>();
+            zombies[i] = z.AddComponent<HealthBase>();
+            var attack = z.AddComponent<EnemyAttack>();
+            attack.TargetTypes = new[] { Globals.TargetType.Human };
+            attack.AttackTypes = new[] { Globals.AttackType.Melee };
+            attack.sightRange = 100f;
+            attack.animationTypes.Add(new AttackBase.AnimationClipTime { transition = AnimationTransition.Transitions.Idle, clip = Clip(anim, "idle"), time = 1f });
+            attack.animationTypes.Add(new AttackBase.AnimationClipTime { transition = AnimationTransition.Transitions.Running, clip = Clip(anim, "run"), time = 1f });
+            attack.walkClip = Clip(anim, "walk");
+            attack.attackClip = Clip(anim, "attack");
+            attack.attackClipEating = Clip(anim, "eat");
+            var body = z.AddComponent<BoxCollider>();
+            body.center = new Vector3(0f, 1f, 0f);
+            body.size = new Vector3(1f, 2f, 1f);
+            z.AddComponent<Rigidbody>().isKinematic = true;
+            z.AddComponent<SniperCountHit>();
+            z.SetActive(true);
+        }
+    }
+
+    // The path searches run on the grid's worker thread in real time: each frame gives it a moment.
+    static void Step(int frames)
+    {
+        for (int i = 0; i < frames; i++) { UnityHost.Step(); System.Threading.Thread.Sleep(1); }
+    }
+
+    // The turn (yaw, pitch) from the view to the middle of the body.
+    static Vector2 Error(HealthBase target)
+    {
+        Vector3 to = target.transform.position + new Vector3(0f, 1f, 0f) - cam.transform.position;
+        Vector3 forward = cam.transform.forward;
+        float yaw = Mathf.DeltaAngle(Mathf.Atan2(forward.x, forward.z) * Mathf.Rad2Deg, Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg);
+        float pitch = Mathf.Atan2(to.y, new Vector2(to.x, to.z).magnitude) * Mathf.Rad2Deg
+            - Mathf.Atan2(forward.y, new Vector2(forward.x, forward.z).magnitude) * Mathf.Rad2Deg;
+        return new Vector2(yaw, pitch);
+    }
+
+    // Moves the mouse for a frame by the turn still needed, lets the view settle, until on target.
+    static void Aim(HealthBase target)
+    {
+        for (int i = 0; i < 8; i++)
+        {
+            Vector2 error = Error(target);
+            if (Mathf.Abs(error.x) < 0.2f && Mathf.Abs(error.y) < 0.2f)
+                return;
+            Input.SetAxis("Mouse X", error.x * 3f);
+            Input.SetAxis("Mouse Y", error.y * 3f);
+            Step(1);
+            Input.SetAxis("Mouse X", 0f);
+            Input.SetAxis("Mouse Y", 0f);
+            Step(12);
+        }
+    }
+
+    public static void Play()
+    {
+        Step(10);
+        for (int shot = 0; shot < 12; shot++)
+        {
+            HealthBase target = null;
+            foreach (var z in zombies)
+                if (!z.IsDead && z.gameObject.activeInHierarchy && (target == null || z.transform.position.z < target.transform.position.z))
+                    target = z;
+            if (target == null)
+                break;
+            while (weapon.guiInteraction.IsReloading)
+                Step(1);
+            Aim(target);
+            Input.SetMouseButton(0, true);
+            Step(5);
+            Input.SetMouseButton(0, false);
+            Step(15);
+            Console.WriteLine("shot " + (shot + 1) + " at " + target.name + " (" + target.transform.position.z.ToString("0.0") + " m ahead): health " + target.CurrentHealth);
+        }
+        Step(20);
+    }
+}
