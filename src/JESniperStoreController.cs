@@ -32,18 +32,12 @@ public static class JESniperStoreController
         return startPos;
     }
 
-    // A purchase owned here stays owned when the loaded data lacks it; flags past the known
-    // products are skipped.
+    // Ownership comes from the store alone: a loaded save's flags are read past and grant nothing.
     public static int DeserializePurchases(byte[] data, int startPos)
     {
-        List<string> ids = ProductIds();
         int count = JEDataSerialization.DeserializeInt(data, ref startPos);
-        for (int i = 0; i < count && data != null && startPos < data.Length; i++)
-        {
-            bool owned = JEDataSerialization.DeserializeBool(data, ref startPos);
-            if (i < ids.Count && owned)
-                JEDataAccess.SetBool(Key(ids[i]), true);
-        }
+        for (int i = 0; i < count; i++)
+            JEDataSerialization.DeserializeBool(data, ref startPos);
         return startPos;
     }
 }

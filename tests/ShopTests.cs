@@ -585,8 +585,7 @@ public class ShopTests : GameTest
         Assert.Equal(2, JEDataAccess.GetInt("HeadShotNoneZombie"));
         Assert.Equal(("None", "Focus"), (JEDataAccess.GetString("selectSkillSlot0"), JEDataAccess.GetString("selectSkillSlot1")));
         Assert.Equal(2, JEDataAccess.GetInt("talentDoubleShot"));
-        Assert.True(JEDataAccess.GetBool("purchasedall_levels_unlock"));
-        Assert.False(JEDataAccess.GetBool("fullGameUnlocked"));
+        Assert.False(JEDataAccess.GetBool("purchasedall_levels_unlock") || JEDataAccess.GetBool("fullGameUnlocked"));
         Assert.True(JEAppRate.HasRated);
         Assert.Equal(0, UnityHost.Exceptions);
     }
