@@ -17,7 +17,7 @@ static class DefenceLevel
         return go;
     }
 
-    static AnimationClip Clip(Animation anim, string name)
+    internal static AnimationClip Clip(Animation anim, string name)
     {
         var clip = new AnimationClip { name = name, length = 1f };
         anim.AddClip(clip, name);
@@ -31,16 +31,45 @@ static class DefenceLevel
         return bullet;
     }
 
-    public static void Build()
+    // The board as a level holds it: the tile grid, the recycle pools and the crowd simulator.
+    internal static void Board()
     {
-        prefabs = new GameObject("Prefabs");
-        prefabs.SetActive(false);
         var board = new GameObject("Board");
         board.AddComponent<JERecyclePoolManager>();
         board.AddComponent<TileSelector>();
         RVO.Simulator.Create();
         RVO.Simulator.Instance.setTimeStep(0.25f);
         RVO.Simulator.Instance.setAgentDefaults(15f, 10, 10f, 10f, 1.5f, 2f, new RVO.Vector2(0f, 0f));
+    }
+
+    // A zombie on the object: animation, actions, health and a melee attack on the given targets.
+    internal static EnemyAttack Zombie(GameObject zombie, Globals.TargetType target)
+    {
+        var zanim = zombie.AddComponent<Animation>();
+        zombie.AddComponent<ActionBase>();
+        zombie.AddComponent<HealthBase>();
+        var attack = zombie.AddComponent<EnemyAttack>();
+        attack.TargetTypes = new[] { target };
+        attack.AttackTypes = new[] { Globals.AttackType.Melee };
+        attack.animationTypes.Add(new AttackBase.AnimationClipTime { transition = AnimationTransition.Transitions.Idle, clip = Clip(zanim, "idle"), time = 1f });
+        attack.animationTypes.Add(new AttackBase.AnimationClipTime { transition = AnimationTransition.Transitions.Running, clip = Clip(zanim, "run"), time = 1f });
+        attack.walkClip = Clip(zanim, "walk");
+        attack.attackClip = Clip(zanim, "attack");
+        attack.attackClipEating = Clip(zanim, "eat");
+        return attack;
+    }
+
+    // The path searches run on the grid's worker thread in real time: each frame gives it a moment.
+    internal static void Step(int frames)
+    {
+        for (int i = 0; i < frames; i++) { UnityHost.Step(); System.Threading.Thread.Sleep(1); }
+    }
+
+    public static void Build()
+    {
+        prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        Board();
 
         var houseObject = new GameObject("House");
         houseObject.SetActive(false);
@@ -86,18 +115,7 @@ static class DefenceLevel
         gun.turretBall = gun.muzzlePosition = man.transform;
 
         var zombie = Prefab("Zombie");
-        var zanim = zombie.AddComponent<Animation>();
-        zombie.AddComponent<ActionBase>();
-        zombie.AddComponent<HealthBase>();
-        var attack = zombie.AddComponent<EnemyAttack>();
-        attack.TargetTypes = new[] { Globals.TargetType.Building };
-        attack.AttackTypes = new[] { Globals.AttackType.Melee };
-        attack.animationTypes.Add(new AttackBase.AnimationClipTime { transition = AnimationTransition.Transitions.Idle, clip = Clip(zanim, "idle"), time = 1f });
-        attack.animationTypes.Add(new AttackBase.AnimationClipTime { transition = AnimationTransition.Transitions.Running, clip = Clip(zanim, "run"), time = 1f });
-        attack.walkClip = Clip(zanim, "walk");
-        attack.attackClip = Clip(zanim, "attack");
-        attack.attackClipEating = Clip(zanim, "eat");
-        attack.damage = 15f;
+        Zombie(zombie, Globals.TargetType.Building).damage = 15f;
 
         spawner = new GameObject("Spawner").AddComponent<SpawnSystem>();
         spawner.transform.position = new Vector3(12f, 0f, 0f);

@@ -30,8 +30,7 @@ static class Program
         UnityHost.RunUntil(() => Application.loadedLevel > 0, 500);
         if (defence)
         {
-            // The path searches run on the grid's worker thread in real time: each frame gives it a moment.
-            for (int i = 0; i < 1500; i++) { UnityHost.Step(); System.Threading.Thread.Sleep(1); }
+            DefenceLevel.Step(1500);
         }
         else
             SniperLevel.Play();

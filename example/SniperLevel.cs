@@ -3,7 +3,6 @@
 // button, three HUD weapon slots and the switcher; on a board, zombies walk in at the player.
 // Play() aims and fires as a player would, with the mouse.
 using System;
-using Assets.Scripts.Base;
 using UnityEngine;
 
 static class SniperLevel
@@ -21,21 +20,9 @@ static class SniperLevel
         return go;
     }
 
-    static AnimationClip Clip(Animation anim, string name)
-    {
-        var clip = new AnimationClip { name = name, length = 1f };
-        anim.AddClip(clip, name);
-        return clip;
-    }
-
     public static void Build()
     {
-        var board = new GameObject("Board");
-        board.AddComponent<JERecyclePoolManager>();
-        board.AddComponent<TileSelector>();
-        RVO.Simulator.Create();
-        RVO.Simulator.Instance.setTimeStep(0.25f);
-        RVO.Simulator.Instance.setAgentDefaults(15f, 10, 10f, 10f, 1.5f, 2f, new RVO.Vector2(0f, 0f));
+        DefenceLevel.Board();
 
         var ui = new GameObject("UI Camera");
         ui.transform.position = new Vector3(0, -1000, 0);
@@ -141,18 +128,8 @@ static class SniperLevel
         {
             var z = Inactive("Zombie" + i);
             z.transform.position = starts[i];
-            var anim = z.AddComponent<Animation>();
-            z.AddComponent<ActionBase>();
-            zombies[i] = z.AddComponent<HealthBase>();
-            var attack = z.AddComponent<EnemyAttack>();
-            attack.TargetTypes = new[] { Globals.TargetType.Human };
-            attack.AttackTypes = new[] { Globals.AttackType.Melee };
-            attack.sightRange = 100f;
-            attack.animationTypes.Add(new AttackBase.AnimationClipTime { transition = AnimationTransition.Transitions.Idle, clip = Clip(anim, "idle"), time = 1f });
-            attack.animationTypes.Add(new AttackBase.AnimationClipTime { transition = AnimationTransition.Transitions.Running, clip = Clip(anim, "run"), time = 1f });
-            attack.walkClip = Clip(anim, "walk");
-            attack.attackClip = Clip(anim, "attack");
-            attack.attackClipEating = Clip(anim, "eat");
+            DefenceLevel.Zombie(z, Globals.TargetType.Human).sightRange = 100f;
+            zombies[i] = z.GetComponent<HealthBase>();
             var body = z.AddComponent<BoxCollider>();
             body.center = new Vector3(0f, 1f, 0f);
             body.size = new Vector3(1f, 2f, 1f);
@@ -160,12 +137,6 @@ static class SniperLevel
             z.AddComponent<SniperCountHit>();
             z.SetActive(true);
         }
-    }
-
-    // The path searches run on the grid's worker thread in real time: each frame gives it a moment.
-    static void Step(int frames)
-    {
-        for (int i = 0; i < frames; i++) { UnityHost.Step(); System.Threading.Thread.Sleep(1); }
     }
 
     // The turn (yaw, pitch) from the view to the middle of the body.
@@ -189,16 +160,16 @@ static class SniperLevel
                 return;
             Input.SetAxis("Mouse X", error.x * 3f);
             Input.SetAxis("Mouse Y", error.y * 3f);
-            Step(1);
+            DefenceLevel.Step(1);
             Input.SetAxis("Mouse X", 0f);
             Input.SetAxis("Mouse Y", 0f);
-            Step(12);
+            DefenceLevel.Step(12);
         }
     }
 
     public static void Play()
     {
-        Step(10);
+        DefenceLevel.Step(10);
         for (int shot = 0; shot < 12; shot++)
         {
             HealthBase target = null;
@@ -208,14 +179,14 @@ static class SniperLevel
             if (target == null)
                 break;
             while (weapon.guiInteraction.IsReloading)
-                Step(1);
+                DefenceLevel.Step(1);
             Aim(target);
             Input.SetMouseButton(0, true);
-            Step(5);
+            DefenceLevel.Step(5);
             Input.SetMouseButton(0, false);
-            Step(15);
+            DefenceLevel.Step(15);
             Console.WriteLine("shot " + (shot + 1) + " at " + target.name + " (" + target.transform.position.z.ToString("0.0") + " m ahead): health " + target.CurrentHealth);
         }
-        Step(20);
+        DefenceLevel.Step(20);
     }
 }
