@@ -65,6 +65,7 @@ public class GameThrowableFoodCan : JERecyclePool.JEResetableMonoObject {
 				if (direction == 0){
 					// Direction 0 runs along the near z edge; 1 and 2 walk the other sides; 3
 					// closes the ring and moves out one square.
+					if (zDir != -lvl) { xDir = -lvl; } // a new ring starts its edge from its corner
 					zDir = -lvl; xDir++;
 					if (xDir == lvl) { direction++; }
 				}else if(direction == 1){
@@ -75,7 +76,7 @@ public class GameThrowableFoodCan : JERecyclePool.JEResetableMonoObject {
 					if(xDir== -lvl) {direction++;}
 				}else if(direction == 3){
 					xDir = -lvl;zDir--;
-					if(zDir==-lvl){ lvl++; xDir = -lvl; direction = 0; }
+					if(zDir==-lvl){ lvl++; direction = 0; }
 				}
 
 				// create our new vector3 from the increment

@@ -830,6 +830,9 @@ public class GridTests : GameTest
         Assert.NotNull(GameObject.Find("Landed"));
         Assert.Null(GameObject.Find("Returned"));
         Assert.Equal(new Vector3(-1.5f, 0, -3), TileSelector.SnapPositionToGridCenter(can.transform.position));
+        // Each square of ring 1 was tried once, then ring 2 from the square beside its corner.
+        Assert.Equal(new[] { "0, -1", "1, -1", "1, 0", "1, 1", "0, 1", "-1, 1", "-1, 0", "-1, -1", "-1, -2" },
+            UnityHost.Log.Where(l => l.Contains("trying offset")).Select(l => l.Substring(l.IndexOf("offset: ") + 8)));
         Assert.Equal(25, WallSquares());
         Assert.True(can.buildingAction.gameObject.activeSelf);
         Assert.Same(can.buildingAction.gameObject, GridManager.Buildings[0].gameObject);
