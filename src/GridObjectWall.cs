@@ -7,7 +7,7 @@ public class GridObjectWall : GridObject
     public List<BuildingWall> Walls { get { return walls; } }
 
     /// <summary>
-    /// Removes each recorded wall tile by its identifier before the base removal.
+    /// Removes each recorded wall tile by its identifier and frees its square before the base removal.
     /// </summary>
     public override void RemoveFromGrid()
     {
@@ -16,6 +16,7 @@ public class GridObjectWall : GridObject
             for (int y = 0; y < Walls[x].locations.Count; y++)
             {
                 GridManager.Singleton.RemoveWall(Walls[x].locations[y], Walls[x].identifier);
+                GridManager.Singleton.UnBlockLocation(new ActionBase.BlockedLocation(Walls[x].locations[y], Walls[x].height));
             }
         }
         base.RemoveFromGrid();

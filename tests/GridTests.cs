@@ -384,7 +384,7 @@ public class GridTests : GameTest
     }
 
     [Fact]
-    public void WallRecordsItsSquaresAndTakesItsWallsAwayWhenDisabled()
+    public void WallRecordsItsSquaresAndFreesThemWhenDisabled()
     {
         Board();
         var fence = new GameObject("Fence");
@@ -401,13 +401,12 @@ public class GridTests : GameTest
         Assert.True(GridManager.Singleton.grid[11, 10].Destructable);
         Assert.False(GridManager.Singleton.grid[11, 10].LinkPassable(GridManager.Singleton.grid[11, 11]));
         Assert.Equal(12, actions.attackLocations.Count);
-        foreach (Vector3 square in wall.locations)
-            GridManager.Singleton.PlaceWall(square, square + new Vector3(0, 0, 1.5f), fence);
-        Assert.True(GridManager.IsWalledBetween(new Vector3(3, 0, 1.5f), new Vector3(3, 0, 0)));
+        Vector3 from = new Vector3(1.5f, 0, -3), to = new Vector3(1.5f, 0, 3);
+        Assert.Equal(7, GridManager.Singleton.FindPath(from, to, true, false).Count());
 
         fence.SetActive(false);
-        Assert.False(GridManager.IsWalledBetween(new Vector3(3, 0, 1.5f), new Vector3(3, 0, 0)));
-        Assert.DoesNotContain(GridManager.Singleton.grid.Cast<GridSquare>(), s => s.HasSquareWall);
+        Assert.DoesNotContain(GridManager.Singleton.grid.Cast<GridSquare>(), s => s.Destructable || s.HasSquareWall);
+        Assert.Equal(5, GridManager.Singleton.FindPath(from, to, true, false).Count());
         Assert.Equal(0, GridManager.Walls.size);
     }
 
