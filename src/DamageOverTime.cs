@@ -16,7 +16,7 @@ public class DamageOverTime : MonoBehaviour {
     float startActiveTime;
     float startDamagePerTick;
 
-    // A pooled instance starts each use with its configured time and damage.
+    // A pooled instance starts each use with its configured time and damage, and no tick counted.
     void Awake()
     {
         startActiveTime = activeTime;
@@ -27,6 +27,8 @@ public class DamageOverTime : MonoBehaviour {
     {
         activeTime = startActiveTime;
         damagePerTick = startDamagePerTick;
+        cCurrentTimeChange = 0.0f;
+        cDelayTickDamage = 0.0f;
     }
 
     // Use this for initialization

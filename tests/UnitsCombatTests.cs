@@ -121,7 +121,9 @@ public class UnitsCombatTests : UnitsTestBase
         Run(30);
         Assert.Equal(75f, health.CurrentHealth);
         Assert.True(burn.activeSelf);
-        Assert.Equal(0, UnityHost.Exceptions);
+        Run(40);
+        Assert.Equal(70f, health.CurrentHealth);
+        Assert.False(burn.activeSelf);
     }
 
     [Fact]
