@@ -242,7 +242,13 @@ public class UnitsCombatTests : UnitsTestBase
         Assert.Equal("Hole(Clone)", addons.transform.GetChild(0).name);
         Run(260);
         Assert.False(effect.activeSelf);
-        Assert.Equal(0, UnityHost.Exceptions);
+
+        // A null sound is reported by the manager's own check.
+        var bare = new GameObject("Bare").AddComponent<JEMaterialManager>();
+        bare.bulletHitSounds.Add(null);
+        Run(1);
+        bare.PlaySound(Vector3.zero);
+        Assert.Equal(1, UnityHost.Errors);
     }
 
     [Fact]

@@ -105,8 +105,6 @@ namespace Assets.Scripts.Base
 
             List<GameObject> _soundsToStore = new List<GameObject>();
             
-            // Null sounds are skipped, so sound pools shift index against bulletHitSounds when a
-            // null is present, and the index can go past the end of the pool list.
             foreach (JESoundClip sound in bulletHitSounds)
             {
                 if (sound != null)
@@ -119,6 +117,9 @@ namespace Assets.Scripts.Base
             }
 
             _instantiatedSounds = JERecyclePool.CreateRecyclePools(_soundsToStore, 2);
+            // A null sound keeps a null slot, so pool indexes follow bulletHitSounds.
+            for (int i = 0; i < bulletHitSounds.Count; i++)
+                if (bulletHitSounds[i] == null) _instantiatedSounds.Insert(i, null);
         }
 
         /// <summary>
