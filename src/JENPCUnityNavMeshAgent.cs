@@ -126,6 +126,7 @@ public class JENPCUnityNavMeshAgent : IJEMovement
                 GoalNotReachedEvent();
             OnArrival();
             hasPath = false;
+            hasTriggeredFinished = true;
         }
     }
 

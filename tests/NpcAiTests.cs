@@ -351,6 +351,15 @@ public class NpcAiTests : GameTest
         Assert.Equal(0, failed);
         Assert.True(!agent.enabled && obstacle.enabled && !mover.IsMoving());
         Assert.Equal(0f, mover.CurrentSpeed());
+
+        // A goal the agent refuses (it is switched off) is reported once, not again on the next frames.
+        walker.SetActive(false);
+        mover.SetGoal(new Vector3(-5f, 0f, 0f));
+        Assert.Equal(1, failed);
+        walker.SetActive(true);
+        Run(5);
+        Assert.Equal(1, failed);
+        Assert.Equal(1, reached);
     }
 
     static JEHealthPart Part(JENPCBase npc, Globals.HitZones zone, float modifier)
