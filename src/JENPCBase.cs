@@ -103,8 +103,9 @@ public class JENPCBase : JEResetableMonoObject
                         currentAction.ActionRemoved();
                         currentAction = null;
                     }
-                    // Stops at the first newly queued reaction, so later holders skip their info
-                    // update this frame.
+                    // Stops at the first newly queued reaction, which gets its info first; later
+                    // holders skip their info update this frame.
+                    reaction.reaction.ReactionInfoUpdated(this, reaction.combinedInfo);
                     break;
                 }
             }

@@ -311,7 +311,14 @@ public class NpcAiTests : GameTest
         health.defaultPart.damageModifierRange = new Vector2(1f, 1f);
         human.health = health;
 
-        Assert.True(UnityHost.RunUntil(() => health.currentHealth == 20f, 50));
+        var seen = new List<JENPCAction>();
+        Assert.True(UnityHost.RunUntil(() =>
+        {
+            if (seen.Count == 0 || seen[seen.Count - 1] != zombie.currentAction) seen.Add(zombie.currentAction);
+            return health.currentHealth == 20f;
+        }, 50));
+        // The queued attack starts with its targets and runs on: no default runs in between.
+        Assert.Equal(new JENPCAction[] { null, attack }, seen);
         for (int i = 0; i < 20; i++)
         {
             Run(1);
