@@ -190,9 +190,7 @@ public class SniperHUDTargets : JEWaveManager.WaveGoalBehaviour {
             for(int i=0;i<targetSprites.Count;i++) {
                 // Indexes visibleTarget by sprite index, so it relies on both lists staying
                 // aligned.
-                if(visibleTarget[i]) {
-                    targetSprites[i].SetActive(true);
-                }
+                targetSprites[i].SetActive(visibleTarget[i]);
             }
 
             if(combineTextGraphics != null) {

@@ -171,7 +171,7 @@ public class LevelsTests : GameTest
         var done = new GameObject("Done");
         done.SetActive(false);
         targets.onComplete = Trigger("TargetsDone", null, done);
-        var zombies = new HealthBase[3];
+        var zombies = new HealthBase[4];
         for (int i = 0; i < zombies.Length; i++)
         {
             zombies[i] = Zombie("Zombie" + i);
@@ -180,22 +180,26 @@ public class LevelsTests : GameTest
         Run(2);
         Assert.Equal(1, ActiveIcons(anchor));
         Assert.True(targets.combineText.enabled);
-        Assert.Equal("3", targets.combineText.text);
+        Assert.Equal("4", targets.combineText.text);
 
+        // The first target dies while the count still shows; then below combineCount each live target has its icon.
+        zombies[0].DoDamage(50f);
+        Run(2);
+        Assert.Equal("3", targets.combineText.text);
         zombies[1].DoDamage(50f);
         Run(2);
         Assert.Equal(2, ActiveIcons(anchor));
-        Assert.False(anchor.transform.GetChild(1).gameObject.activeSelf);
+        Assert.False(anchor.transform.GetChild(0).gameObject.activeSelf);
         Assert.False(targets.combineText.enabled);
         Assert.False(targets.IsComplete);
 
-        zombies[0].DoDamage(50f);
         zombies[2].DoDamage(50f);
+        zombies[3].DoDamage(50f);
         Run(2);
         Assert.Equal(0, ActiveIcons(anchor));
         Assert.True(targets.IsComplete);
         Assert.True(done.activeSelf);
-        Assert.Equal(3, GlobalStatistics.AllDeathDescriptors.Count);
+        Assert.Equal(4, GlobalStatistics.AllDeathDescriptors.Count);
     }
 
     [Fact]
