@@ -21,11 +21,11 @@ public class JERecordButton : ButtonClicked
 		}
 
 		Debug.Log("RecordedClickActions");
-		JEGUIButtonManager.Step(onClick, true);
 		if (onClick == null)
 		{
 			throw new UnityException("Do not use recordbutton if there are no actions");
 		}
+		JEGUIButtonManager.Step(onClick, true);
 		return false;
 	}
 }

@@ -487,6 +487,17 @@ public class CoreTriggerTests : GameTest
         Assert.True(main.activeSelf);
         Assert.False(levels.activeSelf);
         Assert.Empty(Object.FindObjectOfType<JEGUIButtonManager>().onTriggers);
+
+        // A record button without actions says so and queues nothing: the next record click still steps.
+        var empty = Widget<JERecordButton>("Empty", 9f);
+        Press(empty);
+        Input.SetMouseButton(0, false);
+        UnityHost.Step(1);
+        Assert.Equal(1, UnityHost.Exceptions);
+        Assert.Contains(UnityHost.Log, l => l.Contains("Do not use recordbutton if there are no actions"));
+        UnityHost.Exceptions = 0;
+        Click(play);
+        Assert.True(levels.activeSelf);
     }
 
     // A closed dialog whose close button and panel are its children; onClose switches it off.
