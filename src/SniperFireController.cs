@@ -60,6 +60,10 @@ public class SniperFireController : MonoBehaviour {
     }
 
     void Update () {
+        if (buttonClicked == null) {
+            return;
+        }
+
         // Mouse input is emulated only when touch is off and no finger is down; it feeds the same
         // ButtonClicked fields a touch would.
         if (!SniperScope.instance.useTouch && Input.touchCount == 0) {
@@ -152,10 +156,6 @@ public class SniperFireController : MonoBehaviour {
                     }
                 }
             } else {
-                if (buttonClicked == null) {
-                    return;
-                }
-
                 buttonClicked.gameObject.SetActive(true);
 
                 // Arms the one-shot tween reset for the next time fire is disabled.

@@ -206,6 +206,11 @@ public class SniperTests : GameTest
         Assert.Equal(50f, target.CurrentHealth, 3);
         Assert.Single(GlobalStatistics.HitDescriptors);
         Assert.Equal(1, GlobalStatistics.TotalHits);
+
+        // A fire control without its button takes no input.
+        s.fire.buttonClicked = null;
+        Click();
+        Assert.Equal(1, GlobalStatistics.SniperShotsFired);
     }
 
     static int ActiveChildren(Transform t)
