@@ -76,8 +76,7 @@ public class SniperWeaponSwitcher : MonoBehaviour
         for (int i = 0; i < weaponButtonSelection.Length; i++)
         {
             SniperWeapon sw;
-            // A null entry in weaponSlotsUsed throws here, because it is not checked.
-            if (!GlobalStatistics.guiBinderWeapons.TryGetValue(weaponSlotsUsed[i].autoBoundWeapon, out sw))
+            if (weaponSlotsUsed[i] == null || !GlobalStatistics.guiBinderWeapons.TryGetValue(weaponSlotsUsed[i].autoBoundWeapon, out sw))
                 continue;
 
             if (sw.guiInteraction.IsReloading)

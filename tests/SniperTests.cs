@@ -90,7 +90,7 @@ public class SniperTests : GameTest
     }
 
     static Scene Build(float damage = 50f, int mag = 5, Weapon.FireType mode = Weapon.FireType.SingleBullet,
-        GlobalStatistics.JEWeapon.Weapons[] slots = null, params GlobalStatistics.JEWeapon.Weapons[] weapons)
+        GlobalStatistics.JEWeapon.Weapons[] slots = null, int hudSlots = 3, params GlobalStatistics.JEWeapon.Weapons[] weapons)
     {
         var s = new Scene();
         Add<JERecyclePoolManager>(new GameObject("Pools"));
@@ -149,7 +149,7 @@ public class SniperTests : GameTest
         if (slots != null)
             Add<JEDebugSelectedWeapons>(new GameObject("DebugWeapons")).weapons = slots;
 
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < hudSlots; i++)
         {
             var slot = Inactive("WeaponSlot" + i, ui.transform);
             slot.transform.localPosition = new Vector3(i * 2f - 2f, -2f, 10f);
@@ -185,7 +185,8 @@ public class SniperTests : GameTest
     [Fact]
     public void FireButtonShootsTravellingBulletThatDamagesTarget()
     {
-        var s = Build();
+        // A HUD may hold fewer slots than the switcher has room for.
+        var s = Build(hudSlots: 2);
         var target = Target("Zombie", new Vector3(0, 0, 30));
         target.gameObject.AddComponent<SniperCountHit>();
         s.sniperWeapon.damageDistanceFallOff = new AnimationCurve(new Keyframe(0, 1), new Keyframe(100, 1));
