@@ -174,8 +174,8 @@ public static class Globals
         return affected != null && System.Array.IndexOf(affected, material) >= 0;
     }
 
-    // The stand-in's mesh colliders carry no mesh data, so the surface normal of the hit is the
-    // mesh normal; any other collider gives false and the caller uses the raycast normal.
+    // A hit on a mesh collider gives the normal of the mesh surface that was hit; any other
+    // collider gives false and the caller uses the raycast normal.
     public static bool GetMeshColliderNormal(RaycastHit hit, out Vector3 normal)
     {
         bool isMesh = hit.collider is MeshCollider;

@@ -28,7 +28,7 @@ public class BootTests : GameTest
         Run(3);
         var slider = Object.FindObjectOfType<UISlider>();
         Assert.True(slider.value > 0f && slider.value < 1f);
-        Assert.False(Screen.autorotateToPortrait);
+        Assert.False(Screen.autorotateToPortrait || Screen.autorotateToPortraitUpsideDown);
         Assert.True(Screen.autorotateToLandscapeLeft && Screen.autorotateToLandscapeRight);
         Assert.Equal(new[] { "13" }, Adunion4Unity.Instance.FullScreenAdsShown);
         Assert.True(AdmobInterstital.allowAds);

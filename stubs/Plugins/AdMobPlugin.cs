@@ -59,15 +59,4 @@ public static class AdMobPlugin
         InterstitialShowCount++;
         Calls.Add("ShowInterstitialView");
     }
-
-    public static void ResetRecord()
-    {
-        debugMode = false;
-        showAds = true;
-        Calls.Clear();
-        BannerId = InterstitialId = null;
-        BannerCreateCount = BannerRequestCount = BannerShowCount = BannerHideCount = 0;
-        InterstitialCreateCount = InterstitialShowCount = 0;
-        BannerShown = false;
-    }
 }

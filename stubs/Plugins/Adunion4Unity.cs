@@ -13,9 +13,4 @@ public class Adunion4Unity
     {
         FullScreenAdsShown.Add(slot);
     }
-
-    public static void ResetRecord()
-    {
-        sInstance = null;
-    }
 }

@@ -44,6 +44,9 @@ namespace UnityEngine
             Time.Reset();
             FrameTime = 0.02f;
             Screen.SetResolution(1280, 720, true);
+            Screen.lockCursor = false;
+            Screen.autorotateToPortrait = Screen.autorotateToPortraitUpsideDown = true;
+            Screen.autorotateToLandscapeLeft = Screen.autorotateToLandscapeRight = true;
             Cursor.visible = true;
             RenderSettings.fog = false;
             QualitySettings.lodBias = 1f;
