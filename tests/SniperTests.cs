@@ -1262,7 +1262,8 @@ public class SniperTests : GameTest
             Input.SetTouches(Finger(at + new Vector2(20 * i, 0), TouchPhase.Moved));
             Run(1);
         }
-        Assert.True(s.look.RotationX > 0.1f);
+        // The stick holds its offset while pressed, so the view keeps turning with it.
+        Assert.True(s.look.RotationX > 1f);
         Input.SetTouches(Finger(at + new Vector2(400, 0), TouchPhase.Ended));
         Run(1);
         float yaw = s.look.RotationX;

@@ -1,23 +1,19 @@
-// Stand-in for the game's NGUI touch joystick (UIJoystick): NGUI presses and drags move it; deltaMove is in screen heights.
+// Stand-in for the game's NGUI touch joystick (UIJoystick): NGUI presses and drags move it; while it is pressed,
+// deltaMove holds the stick's offset since the press, in screen heights.
 using UnityEngine;
 
 public class UIJoystick : MonoBehaviour
 {
-    // With accumulatedDelta the offset since the press, otherwise the drag of the latest frame.
     public Vector2 deltaMove;
+    // Set by callers that read the offset; the stick holds its offset either way.
     public bool accumulatedDelta;
 
     bool mPressed;
-    Vector2 mOffset;
-    Vector2 mFrameDelta;
-    int mDragFrame = -1;
 
     public bool IsFingerDown() { return mPressed; }
 
     public void ResetPosition()
     {
-        mOffset = Vector2.zero;
-        mFrameDelta = Vector2.zero;
         deltaMove = Vector2.zero;
     }
 
@@ -29,23 +25,8 @@ public class UIJoystick : MonoBehaviour
 
     void OnDrag(Vector2 delta)
     {
-        if (!mPressed)
-            return;
-        Vector2 d = delta / Mathf.Max(1, Screen.height);
-        if (mDragFrame != Time.frameCount)
-        {
-            mDragFrame = Time.frameCount;
-            mFrameDelta = Vector2.zero;
-        }
-        mFrameDelta += d;
-        mOffset += d;
-        deltaMove = accumulatedDelta ? mOffset : mFrameDelta;
-    }
-
-    void LateUpdate()
-    {
-        if (mPressed && !accumulatedDelta && mDragFrame != Time.frameCount)
-            deltaMove = Vector2.zero;
+        if (mPressed)
+            deltaMove += delta / Mathf.Max(1, Screen.height);
     }
 
     void OnDisable()
