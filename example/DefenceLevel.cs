@@ -31,15 +31,12 @@ static class DefenceLevel
         return bullet;
     }
 
-    // The board as a level holds it: the tile grid, the recycle pools and the crowd simulator.
+    // The board as a level holds it: the tile grid and the recycle pools.
     internal static void Board()
     {
         var board = new GameObject("Board");
         board.AddComponent<JERecyclePoolManager>();
         board.AddComponent<TileSelector>();
-        RVO.Simulator.Create();
-        RVO.Simulator.Instance.setTimeStep(0.25f);
-        RVO.Simulator.Instance.setAgentDefaults(15f, 10, 10f, 10f, 1.5f, 2f, new RVO.Vector2(0f, 0f));
     }
 
     // A zombie on the object: animation, actions, health and a melee attack on the given targets.
@@ -70,6 +67,10 @@ static class DefenceLevel
         prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
         Board();
+        // The crowd simulator the zombies walk in.
+        RVO.Simulator.Create();
+        RVO.Simulator.Instance.setTimeStep(0.25f);
+        RVO.Simulator.Instance.setAgentDefaults(15f, 10, 10f, 10f, 1.5f, 2f, new RVO.Vector2(0f, 0f));
 
         var houseObject = new GameObject("House");
         houseObject.SetActive(false);

@@ -25,8 +25,10 @@ static class Program
         defence = args.Contains("defence");
         UnityHost.RegisterScene(0, "JEStart", BuildBoot);
         UnityHost.RegisterScene(1, "Level1", SniperLevel.Build);
-        Application.LoadLevel(0);
         UnityHost.RegisterScene(2, "Defence", DefenceLevel.Build);
+        UnityHost.RegisterScene(3, SniperLevel.ControlScene, SniperLevel.BuildControl);
+        UnityHost.RegisterScene(4, SniperLevel.MenusScene, SniperLevel.BuildMenus);
+        Application.LoadLevel(0);
         UnityHost.RunUntil(() => Application.loadedLevel > 0, 500);
         if (defence)
         {
@@ -49,6 +51,7 @@ static class Program
         }
         else
         {
+            Console.WriteLine("level record: " + GlobalStatistics.CurrentLevel.name + ", play time: " + GlobalStatistics.CurrentLevel.currentPlayTime.ToString("0.00") + " s");
             Console.WriteLine("shots: " + GlobalStatistics.SniperShotsFired + ", hits: " + GlobalStatistics.HitDescriptors.Count
                 + ", counted hits: " + GlobalStatistics.TotalHits + ", kills: " + GlobalStatistics.AllDeathDescriptors.Count
                 + ", reloads: " + GlobalStatistics.Reloads + ", coins: " + GlobalStatistics.AllaMynt);

@@ -1,12 +1,15 @@
-// The sniper level of the start (level 1): the pools, a UI camera, the main camera with the look script,
-// the scope with its fire button, the player's health, one weapon in a slot with its HUD, bullet and
-// button, three HUD weapon slots and the switcher; on a board, zombies walk in at the player.
-// Play() aims and fires as a player would, with the mouse.
+// The sniper level of the start (level 1) as the game holds it. Its mission scene holds the level loader
+// (JESniperAdditiveGameLoading), the player's spot on the board with its health placement, and zombies that walk in
+// at it. The loader loads the two scenes it names: the control scene (SceneGameLogic: the UI camera, the main camera
+// with the look script, the scope with its fire button, the player's health, one weapon in a slot with its HUD,
+// bullet and button, three HUD weapon slots, the switcher, the pause button and the level list) and the menus scene
+// (pause, game over, victory). Play() aims and fires as a player would, with the mouse.
 using System;
 using UnityEngine;
 
 static class SniperLevel
 {
+    public const string ControlScene = "SceneGameLogic", MenusScene = "SceneGameLogic_Menus";
     public static Camera cam;
     public static SniperWeapon weapon;
     public static HealthBase player;
@@ -20,17 +23,67 @@ static class SniperLevel
         return go;
     }
 
+    // The mission scene: the loader first, as it sits at the top of the scene, then the board, the player's spot and
+    // the zombies.
     public static void Build()
     {
+        var loaderGo = Inactive("LevelLoader");
+        var loader = loaderGo.AddComponent<JESniperAdditiveGameLoading>();
+        loader.controlScene = ControlScene;
+        loader.menusScene = MenusScene;
+        loader.extraDataScene = string.Empty;
+        loader.sniperCameraLocation = new GameObject("SniperCameraLocation");
+        loader.sniperCameraLocation.transform.position = new Vector3(0f, 1.5f, 0f);
+        loader.pauseTrigger = new GameObject("PauseTrigger").AddComponent<OnTriggerInteraction>();
+        loader.gameoverTrigger = new GameObject("GameOverTrigger").AddComponent<OnTriggerInteraction>();
+        loader.victoryTrigger = new GameObject("VictoryTrigger").AddComponent<OnTriggerInteraction>();
+        loaderGo.SetActive(true);
+
         DefenceLevel.Board();
 
-        var ui = new GameObject("UI Camera");
+        // The player stands on the board as a human, so the zombies come for it; its health comes with the control
+        // scene and is placed here by the loader.
+        var spot = Inactive("PlayerHealthPlacement");
+        spot.AddComponent<Animation>();
+        spot.AddComponent<HumanActions>();
+        spot.AddComponent<GridObject>().ObjectType = Globals.TargetType.Human;
+        spot.AddComponent<SniperPlayerHealthPlacer>();
+        var reference = new GameObject("Reference");
+        reference.transform.parent = spot.transform;
+        reference.AddComponent<ReferenceBase>().actionHolder = spot;
+        spot.SetActive(true);
+
+        // Zombies ahead of the player; each is a body (box and kinematic body) that counts its hits.
+        var starts = new[] { new Vector3(-6f, 0f, 30f), new Vector3(5f, 0f, 36f), new Vector3(-2f, 0f, 42f), new Vector3(9f, 0f, 48f), new Vector3(-9f, 0f, 54f) };
+        zombies = new HealthBase[starts.Length];
+        for (int i = 0; i < starts.Length; i++)
+        {
+            var z = Inactive("Zombie" + i);
+            z.transform.position = starts[i];
+            DefenceLevel.Zombie(z, Globals.TargetType.Human).sightRange = 100f;
+            zombies[i] = z.GetComponent<HealthBase>();
+            var body = z.AddComponent<BoxCollider>();
+            body.center = new Vector3(0f, 1f, 0f);
+            body.size = new Vector3(1f, 2f, 1f);
+            z.AddComponent<Rigidbody>().isKinematic = true;
+            z.AddComponent<SniperCountHit>();
+            z.SetActive(true);
+        }
+    }
+
+    // The control scene: what the loader looks up under SceneGameLogic, and the sniper's scope, weapon and HUD.
+    public static void BuildControl()
+    {
+        var logic = new GameObject(ControlScene);
+        var ui = new GameObject("UI_Camera");
+        ui.transform.parent = logic.transform;
         ui.transform.position = new Vector3(0, -1000, 0);
         ui.AddComponent<Camera>();
         ui.AddComponent<UICamera>();
 
-        var camGo = Inactive("Main Camera");
-        camGo.transform.position = new Vector3(0f, 1.5f, 0f);
+        new GameObject("JEGUICamera").transform.parent = logic.transform;
+
+        var camGo = Inactive("Main Camera", logic.transform);
         cam = camGo.AddComponent<Camera>();
         camGo.AddComponent<SniperMouse>();
         camGo.SetActive(true);
@@ -58,13 +111,10 @@ static class SniperLevel
         scopeGo.SetActive(true);
         fireGo.SetActive(true);
 
-        // The player stands on the board as a human, so the zombies come for it.
-        var playerGo = Inactive("Player");
+        var playerGo = Inactive("SniperHealth", logic.transform);
         playerGo.AddComponent<Animation>();
-        playerGo.AddComponent<HumanActions>();
         player = playerGo.AddComponent<HealthBase>();
         playerGo.AddComponent<SniperHealth>().vignette = new GameObject("Vignette").AddComponent<UISprite>();
-        playerGo.AddComponent<GridObject>().ObjectType = Globals.TargetType.Human;
         playerGo.SetActive(true);
 
         var type = GlobalStatistics.JEWeapon.Weapons.AWPMagnum;
@@ -121,21 +171,21 @@ static class SniperLevel
         }
         new GameObject("Switcher").AddComponent<SniperWeaponSwitcher>();
 
-        // Zombies ahead of the player; each is a body (box and kinematic body) that counts its hits.
-        var starts = new[] { new Vector3(-6f, 0f, 30f), new Vector3(5f, 0f, 36f), new Vector3(-2f, 0f, 42f), new Vector3(9f, 0f, 48f), new Vector3(-9f, 0f, 54f) };
-        zombies = new HealthBase[starts.Length];
-        for (int i = 0; i < starts.Length; i++)
+        logic.AddComponent<JEMenuConnector>().connectPauseWithButtonOnClick = Inactive("#Pause_Button", ui.transform).AddComponent<ButtonClicked>();
+        var levels = new GameObject("LevelList");
+        levels.transform.parent = logic.transform;
+        levels.AddComponent<JELevelListManager>().levelRelations.Add(new Assets.Scripts.System.Level.JELevelData.JELevelRelationData { levelName = "Level1", nextLevelNbr = 1 });
+    }
+
+    // The menus scene: pause, game over and victory, each with the trigger that shows it.
+    public static void BuildMenus()
+    {
+        var menus = new GameObject(MenusScene);
+        foreach (string name in new[] { "01 Prefab_Pause", "02 Prefab_GameOver", "03 Prefab_Victory" })
         {
-            var z = Inactive("Zombie" + i);
-            z.transform.position = starts[i];
-            DefenceLevel.Zombie(z, Globals.TargetType.Human).sightRange = 100f;
-            zombies[i] = z.GetComponent<HealthBase>();
-            var body = z.AddComponent<BoxCollider>();
-            body.center = new Vector3(0f, 1f, 0f);
-            body.size = new Vector3(1f, 2f, 1f);
-            z.AddComponent<Rigidbody>().isKinematic = true;
-            z.AddComponent<SniperCountHit>();
-            z.SetActive(true);
+            var show = new GameObject("Show");
+            show.transform.parent = Inactive(name, menus.transform).transform;
+            show.AddComponent<OnTriggerInteraction>();
         }
     }
 
