@@ -74,7 +74,11 @@ public class JENPCFindTargetAction : JENPCAction
                 }
             }
 
-            // Throws when no target other than itself exists.
+            // With no target other than itself, it looks again on the next run.
+            if (currentTargets.Count == 0)
+            {
+                return false;
+            }
             currentTarget = currentTargets[0];
             currentTarget.OnRemoval += TargetRemoved;
             if (info.targets.size <= 0 || info.targets[0].gameObject != currentTarget.gameObject)
