@@ -35,6 +35,8 @@ public class JENPCBase : JEResetableMonoObject
         get { return health != null; }
     }
 
+    private bool started;
+
     void Start()
     {
         if (health != null)
@@ -45,8 +47,17 @@ public class JENPCBase : JEResetableMonoObject
         movementSystem.GoalReachedEvent += OnGoalReached;
         movementSystem.GoalNotReachedEvent += OnGoalNotReached;
 
-        // Registers with the grid so others can find it; OnDisable removes it.
+        // Registers with the grid so others can find it; OnDisable removes it and OnEnable adds it back.
         GridManager.AddObject(this.typeOfObject, gameObject);
+        started = true;
+    }
+
+    void OnEnable()
+    {
+        if (started)
+        {
+            GridManager.AddObject(this.typeOfObject, gameObject);
+        }
     }
 
     void OnDisable()
