@@ -21,7 +21,7 @@ public class JENPCIdleAction : JENPCAction
 
     public override bool Execute(JENPCBase npc)
     {
-        // Stops movement on first run only, not on later ActionSets.
+        // Stops movement on the first run after each ActionSet.
         if (!initalized)
         {
             npc.movementSystem.SetGoal(npc.transform.position);
@@ -64,6 +64,7 @@ public class JENPCIdleAction : JENPCAction
     }
     public override void ActionSet()
     {
+        initalized = false;
         started = false;
         completed = false;
     }

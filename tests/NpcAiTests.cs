@@ -196,6 +196,10 @@ public class NpcAiTests : GameTest
         Assert.True(UnityHost.RunUntil(() => zombie.currentAction != alarm, 20));
         Run(1);
         Assert.Contains(zombie.currentAction, new JENPCAction[] { idleA, idleB });
+        // Switched on again, as a pool does, the human is back on the grid.
+        human.gameObject.SetActive(true);
+        Assert.Equal(1, GridManager.Human.size);
+        Assert.Equal(human.gameObject, GridManager.Human[0].gameObject);
     }
 
     static JENPCBase Standing(string name, Vector3 at, Globals.TargetType type)
@@ -271,6 +275,17 @@ public class NpcAiTests : GameTest
         while (npc.currentAction == wait && frames < 100) { Run(1); frames++; }
         Assert.InRange(frames, 16, 19);
         Assert.Same(pass, npc.currentAction);
+
+        // Made to wait again while it roams far off, it stops where it is.
+        roam.roamArea[1].transform.position = new Vector3(10f, 0f, 40f);
+        Assert.True(UnityHost.RunUntil(() => npc.currentAction == roam, 5));
+        Run(10);
+        React(npc, wait, Within(npc, Globals.TargetType.Human, 100f, Globals.OperatorSize.Larger, 0));
+        Standing("Human", Vector3.zero, Globals.TargetType.Human);
+        Assert.True(UnityHost.RunUntil(() => npc.currentAction == wait, 5));
+        Vector3 stop = npc.transform.position;
+        Run(10);
+        Assert.True(Distance(npc, stop) < 0.1f);
     }
 
     [Fact]
@@ -282,6 +297,8 @@ public class NpcAiTests : GameTest
         find.followTarget = zombie.gameObject.AddComponent<JENPCFollowTargetAction>();
         find.followTarget.acceptanceDistance = 0.5f;
         zombie.defaultAction.Add(find);
+        // With no human on the grid yet, it keeps looking.
+        Run(3);
         var near = Standing("Near", new Vector3(3f, 0f, 0f), Globals.TargetType.Human);
         Standing("Far", new Vector3(-8f, 0f, 0f), Globals.TargetType.Human);
 
