@@ -236,8 +236,9 @@ public class JEGridAreaCalculator
 
     /// <summary>
     /// Bounding box in x and z, with z kept in the Vector2's y. It is widened by one grid spacing
-    /// on each side so the int casts still reach the edges. It needs at least one point. Two points
-    /// make a line. Otherwise the outline uses the first four points as a quad in order 0-1-2-3.
+    /// on each side so the int casts still reach the edges. It needs at least one point. One point
+    /// has no outline. Two points make a line. Otherwise the outline uses the first four points as
+    /// a quad in order 0-1-2-3.
     /// </summary>
     void FindMaximaAndMinima()
     {
@@ -266,7 +267,7 @@ public class JEGridAreaCalculator
         }
         else
         {
-            if (!_noEdges)
+            if (!_noEdges && _points.Length > 1)
             {
                 _linePositions.AddRange(GridManager.GetLinePositions(_points[0], _points[1], 50));
                 _linePositions.AddRange(GridManager.GetLinePositions(_points[1], _points[2], 50));
