@@ -522,6 +522,9 @@ public class GridManager
 		// We need to get the square in both grid positions
 		GridSquare square1 = GetGridData ( (int)grid1.x, (int)grid1.y ) ;
 		GridSquare square2 = GetGridData ( (int)grid2.x, (int)grid2.y ) ;
+		if ( square1 == null || square2 == null ) {
+			return false ;
+		}
 		return square1.PlaceWall ( square2, wall ) ;
 	}
 

@@ -236,6 +236,8 @@ public class GridTests : GameTest
         Assert.Equal(9, path.Count);
         Assert.Contains(grid.FindPath(from, to, false, false), s => s.pos == new Vector2(13, 10));
         Assert.Null(grid.FindPath(from, new Vector3(0, 0, 0), true, false));
+        // A wall reaching off the map is refused.
+        Assert.False(grid.PlaceWall(new Vector2(-1, 10), new Vector2(0, 10), fence));
 
         var first = grid.SearchPath(from, to, true, false);
         var second = grid.SearchPath(to, new Vector3(-6, 0, -3), true, false);
@@ -366,6 +368,18 @@ public class GridTests : GameTest
         Assert.True(GridManager.IsLocationBlocked(new Vector3(1.5f, 0, -4.5f)));
         Assert.False(GridManager.IsLocationBlocked(new Vector3(0, 0, -6)));
         Assert.Equal(new[] { ActionBase.AttackLocation.RequireAttackType.Normal }, shed.GetComponent<PlacementBase>().attackType);
+
+        // A single marker, edges included, places its own square.
+        var post = new GameObject("Post");
+        post.SetActive(false);
+        Building(post, Vector2.zero);
+        var spot = post.AddComponent<PlacementByObjects>();
+        spot.insideOnly = false;
+        spot.positions = new[] { Child(post, "Spot", new Vector3(-6, 0, 6)) };
+        post.SetActive(true);
+        Run(1);
+        Assert.Equal(33, WallSquares());
+        Assert.True(GridManager.IsLocationBlocked(new Vector3(-6, 0, 6)));
     }
 
     [Fact]
