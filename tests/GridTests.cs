@@ -161,6 +161,11 @@ public class GridTests : GameTest
         Assert.True(removed);
         Assert.Equal(new[] { far }, GridManager.Human.Select(s => s.gameObject));
         Assert.Equal(0, GridManager.Walls.size);
+        // Switched on again, as a pool does, they are back on their lists.
+        near.SetActive(true);
+        wall.GetComponent<GridObject>().enabled = true;
+        Assert.Equal(new[] { far, near }, GridManager.Human.Select(s => s.gameObject));
+        Assert.Equal(1, GridManager.Walls.size);
         Assert.Equal(0, UnityHost.Exceptions);
     }
 
