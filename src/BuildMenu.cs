@@ -62,7 +62,7 @@ public class BuildMenu : MonoBehaviour {
 			            	Screen.height - Input.mousePosition.y,
 			            	1));
 			Rect screenRect = new Rect(10, Screen.height-20-10, width, 20);
-			if (screenRect.Contains(new Vector2(mp.x, mp.y)))
+			if (screenRect.Contains(new Vector2(mp.x, mp.y)) || new Rect(10, Screen.height-20-30-10, 60, 20).Contains(new Vector2(mp.x, mp.y)))
 			{
 				GUIManager.Active = true;
 			}

@@ -576,6 +576,16 @@ public class GridTests : GameTest
         Assert.False(placer.IsPlacing);
         Assert.Equal(4, WallSquares());
         Assert.Single(GameObject.FindObjectsOfType<PlacementBase>());
+
+        // Nor does a click on Close, above the bar: it only closes the menu.
+        Click(hutButton);
+        MoveMouse(close);
+        Assert.True(GridManager.MouseOnTerrainPosition(out underMenu));
+        Light(underMenu, 5);
+        MoveMouse(close + Vector3.right);
+        Click(close + Vector3.right);
+        Assert.False(GridManager.TileSelector.tilesActive);
+        Assert.Equal(4, WallSquares());
     }
 
     // A survivor as its prefab holds it: clips, walker, actions and a body.
