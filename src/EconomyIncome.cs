@@ -18,6 +18,7 @@ public class EconomyIncome : EconomyModifier
     float executionTime = 0.0f;
     float executionTimeFullTime = 0.0f;
     float invExecutionTotalTime = 0.0f;
+    int advancedFrame = -1;
 
     public Vector3 intialOffset = new Vector3(0, 2.3f, 0);
     public List<Vector3> offsets = new List<Vector3>();
@@ -139,10 +140,13 @@ public class EconomyIncome : EconomyModifier
             GUI.Label(new Rect(screenPos.x + scaledTextOffset.x, screenPos.y + scaledTextOffset.y, scaledText.x, scaledText.y), text, GUIStyle.none);
 
         GUI.color = Color.white;
-        // Advanced per OnGUI call, and Unity can call OnGUI several times a frame, so time may
-        // advance faster than real time.
-        executionTime += Time.deltaTime * invExecutionTotalTime;
-        executionTimeFullTime += Time.deltaTime;
+        // Advanced once a frame, though Unity can call OnGUI several times a frame.
+        if (advancedFrame != Time.frameCount)
+        {
+            executionTime += Time.deltaTime * invExecutionTotalTime;
+            executionTimeFullTime += Time.deltaTime;
+            advancedFrame = Time.frameCount;
+        }
         GUI.depth = tmpDepth;
     }
 }

@@ -797,6 +797,13 @@ public class GridTests : GameTest
         Assert.False(EconomyManager.Add(1, -1) || EconomyManager.Deduct(2, 3) || EconomyManager.Deduct(2, -1));
         Assert.True(EconomyManager.Deduct(0, 100) && EconomyManager.Add(2, 4));
         Assert.Equal(new[] { 5, 3, 6 }, EconomyManager.Manager.resourceAmount);
+        // Unity calls OnGUI more than once a frame (layout, then repaint): the popup keeps to frame time.
+        for (int i = 0; i < 40; i++)
+        {
+            Run(1);
+            popup.SendMessage("OnGUI");
+        }
+        Assert.Equal(new[] { 5, 4, 6 }, EconomyManager.Manager.resourceAmount);
     }
 
     static IEnumerable<string> Labels()
