@@ -135,7 +135,8 @@ public class JEDragDropItem : MonoBehaviour
 		}
 		
 		UpdateTable();
-		NGUITools.MarkParentAsChanged(currentOwner.gameObject);
+		if (currentOwner != null)
+			NGUITools.MarkParentAsChanged(currentOwner.gameObject);
 	}
 
 	/// <summary>

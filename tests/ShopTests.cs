@@ -525,6 +525,12 @@ public class ShopTests : GameTest
         var mine = surface.transform.GetChild(0);
         Assert.Equal("mine(Clone)", mine.name);
         Assert.True(mine.position == new Vector3(6.5f, 0.5f, -0.05f));
+
+        // An item with no container of its own, let go over nothing, goes back where it was.
+        var loose = Item("loose", null);
+        loose.transform.position = new Vector3(0f, 4f, 0f);
+        Drag(cam, loose.transform.position, new Vector3(0f, 8f, 0f));
+        Assert.Equal(scene.transform, loose.transform.parent);
     }
 
     static JELevelListManager Levels()
