@@ -22,8 +22,8 @@ public class JEWeaponAssign : MonoBehaviour
     public OnTriggerInteraction onUnAssignment;
 
     /// <summary>
-    /// Keyed by the slot number as a string and static, so entries persist across scene loads and
-    /// are never removed here.
+    /// Keyed by the slot number as a string and static, so the lists persist across scene loads;
+    /// an assigner leaves its list when it is destroyed.
     /// </summary>
     public static Dictionary<string, List<JEWeaponAssign>> weaponAssigners = new Dictionary<string, List<JEWeaponAssign>>();
 
@@ -50,6 +50,11 @@ public class JEWeaponAssign : MonoBehaviour
         }
         list.Add(this);
         localAssignRef = list;
+    }
+
+    private void OnDestroy()
+    {
+        localAssignRef.Remove(this);
     }
 
     private void Start()

@@ -35,6 +35,11 @@ public class JEWeaponSet : MonoBehaviour
 		sets.Add(this);
 	}
 
+	void OnDestroy()
+	{
+		sets.Remove(this);
+	}
+
 	public virtual void FullCheck()
 	{
 		CheckSet();

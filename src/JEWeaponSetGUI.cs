@@ -4,7 +4,7 @@ using Assets.Scripts.System.Security;
 public class JEWeaponSetGUI : JEWeaponSet 
 {
 	/// <summary>
-	/// Registers in the static list that ValidateSets walks. Entries are never removed.
+	/// Registers in the static list that ValidateSets walks; JEWeaponSet.OnDestroy removes it.
 	/// </summary>
 	void Awake()
 	{

@@ -309,6 +309,28 @@ public class ShopTests : GameTest
         Assert.Equal(slots[0].transform, GameObject.Find("AWPMagnum visual").transform.parent);
     }
 
+    [Fact]
+    public void ReloadedLoadoutMenuForgetsTheOldSetsAndAssigners()
+    {
+        GameObject reward = null;
+        for (int visit = 0; visit < 2; visit++)
+        {
+            scene = new GameObject("Loadout");
+            scene.SetActive(false);
+            var gui = Make<JEWeaponSetGUI>("set gui");
+            gui.slotSets = new List<JEWeaponSet.SlotSet> { Set(Weapons.AWPMagnum), Set(Weapons.None), Set(Weapons.None) };
+            gui.firstTimeActivated = Shows(out reward);
+            Assigner(Weapons.AWPMagnum);
+            Open();
+            Run(1);
+            if (visit == 0) Object.Destroy(scene);
+        }
+        Run(1);
+        Assert.Single(JEWeaponAssign.weaponAssigners["0"]);
+        JEGUISelectWeaponSlot.AssignWeaponOnSlot(Weapons.AWPMagnum, 0);
+        Assert.True(reward.activeSelf);
+    }
+
     static JEBuyItem Buyer()
     {
         var buy = Make<JEBuyItem>("buy grenades");
