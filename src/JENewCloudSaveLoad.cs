@@ -392,7 +392,8 @@ public class JENewCloudSaveLoad : MonoBehaviour
     public Texture2D getScreenshot()
     {
         Texture2D image = new Texture2D(1024, 700);
-        image.ReadPixels(new Rect(0, 0, Screen.width, (Screen.width / 1024) * 700), 0, 0);
+        // Reads the screen's lower left corner, as much of it as fits the 1024 x 700 texture.
+        image.ReadPixels(new Rect(0, 0, Mathf.Min(Screen.width, 1024), Mathf.Min(Screen.height, 700)), 0, 0);
         return image;
     }
 
