@@ -79,7 +79,8 @@ public class JEGUISelectWeaponSlot : MonoBehaviour
 				placing = true;
 			}
 			else if (container.OccupiedBy == item) placing = false;
-			findContainerAndPlace = true;
+			// Once the item is in place the slot stops placing it, so it can be dragged out.
+			findContainerAndPlace = placing;
 		}
 	}
 	// Update is called once per frame

@@ -291,6 +291,8 @@ public class ShopTests : GameTest
         Assert.Equal(rifleVisual, slots[1].OccupiedBy);
         Assert.Equal(Weapons.HuntingRifle_LVL1, JEGUISelectWeaponSlot.GetWeaponSlot(1));
         Assert.True(setMade.activeSelf && reward.activeSelf);
+        Drag(cam, rifleVisual.transform.position, rifleVisual.owner.transform.position);
+        Assert.Equal((rifleVisual.owner, (JEDragDropItem)null), (rifleVisual.currentOwner, slots[1].OccupiedBy));
 
         reward.SetActive(false);
         Run(1);
