@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using Assets.Scripts.System.Security;
+using GooglePlayGames;
 
 public class JEGamePlayServices : MonoBehaviour
 {
@@ -17,6 +18,7 @@ public class JEGamePlayServices : MonoBehaviour
 	public ButtonClicked signOutButton;
 
 	void SignOut(ButtonClicked sender, bool Clicked){
+		PlayGamesPlatform.Instance.SignOut();
 		JEDataAccess.SetBool("signedIn", false);
 		hasSignedIn = false;
 	}

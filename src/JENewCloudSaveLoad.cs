@@ -296,6 +296,7 @@ public class JENewCloudSaveLoad : MonoBehaviour
     /// </summary>
     public void SignOut()
     {
+        PlayGamesPlatform.Instance.SignOut();
         AutoSignIn = false;
         mAuthenticating = false;
         OnTriggerExtensions.Trigger(isSignedOut);

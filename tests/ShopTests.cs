@@ -695,7 +695,10 @@ public class ShopTests : GameTest
         Click(cloud.signInButton);
         Assert.True(Social.localUser.authenticated && JENewCloudSaveLoad.AutoSignIn && Fired(cloud.isSignedIn));
         Click(cloud.signOutButton);
-        Assert.False(JENewCloudSaveLoad.AutoSignIn);
+        Assert.False(JENewCloudSaveLoad.AutoSignIn || Social.localUser.authenticated);
+        JENewCloudSaveLoad.SetSaveDate(-61 * 60);
+        Run(1);
+        Assert.False(Fired(cloud.dataSavedTrigger));
     }
 
     [Fact]
@@ -722,6 +725,8 @@ public class ShopTests : GameTest
 
         Click(services.signOutButton);
         Assert.False(JEGamePlayServices.hasSignedIn || JEDataAccess.GetBool("signedIn"));
+        Run(1);
+        Assert.True(services.signInButtonGraphics.activeSelf && !services.signOutButtonGraphics.activeSelf);
     }
 
     [Fact]

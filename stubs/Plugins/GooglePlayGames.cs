@@ -1,5 +1,6 @@
-// Stand-in for the Google Play Games plug-in's saved games (PlayGamesPlatform.Instance.SavedGame, GooglePlayGames.BasicApi.SavedGame):
-// saved games kept in memory by name; open, read, commit and fetch-all answer through their callbacks at once.
+// Stand-in for the Google Play Games plug-in's saved games (PlayGamesPlatform.Instance.SavedGame, GooglePlayGames.BasicApi.SavedGame)
+// and its sign-out: saved games kept in memory by name; open, read, commit and fetch-all answer through their callbacks at once;
+// SignOut ends the Social local user's session.
 using System;
 using System.Collections.Generic;
 using GooglePlayGames.BasicApi;
@@ -17,6 +18,12 @@ namespace GooglePlayGames
         }
 
         public ISavedGameClient SavedGame { get; } = new MemorySavedGameClient();
+
+        public void SignOut()
+        {
+            var user = UnityEngine.Social.localUser as UnityEngine.SocialPlatforms.LocalUser;
+            if (user != null) user.SetAuthenticated(false);
+        }
     }
 
     // Committed games by file name. An opened game may be read and committed; what open and commit hand back is a

@@ -124,6 +124,9 @@ namespace UnityEngine.SocialPlatforms
             authenticated = true;
             if (callback != null) callback(true);
         }
+
+        // As on Unity's own local user (SocialPlatforms.Impl.LocalUser): the platform signs the user in or out.
+        public void SetAuthenticated(bool value) { authenticated = value; }
     }
 
     public class Achievement : IAchievement
