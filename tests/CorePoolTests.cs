@@ -43,6 +43,7 @@ public class CorePoolTests : GameTest
         Assert.Same(spark, third);
         Assert.Equal(Vector3.right, third.transform.position);
         Assert.True(second.activeSelf);
+        Assert.Same(second, JERecyclePool.Create(prefab, Vector3.zero, Quaternion.identity));
         Assert.Equal(1, manager.registeredPools);
 
         new GameObject("Pool 2").AddComponent<JERecyclePoolManager>();

@@ -90,7 +90,8 @@ namespace Assets.Scripts.System.Common
                 _globalPools.Add(obj, pool);
             }
 
-            if (pool != null)
+            // A limit of zero, as the static Create passes, keeps the pool's own limit.
+            if (pool != null && limit > 0)
                 pool.objectLimit = limit;
 
             return pool;
