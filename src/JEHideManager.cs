@@ -6,7 +6,7 @@ public class JEHideManager : MonoBehaviour
     public GameObject[] objectsToHide;
     private bool currentState;
 	
-    void Start()
+    void OnEnable()
     {
         // currentState starts as the opposite of the shared state, so the equality check does not
         // skip the next call and the objects get the current state.

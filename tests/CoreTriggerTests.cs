@@ -595,9 +595,14 @@ public class CoreTriggerTests : GameTest
 
         // A manager that starts while the scene is hidden hides its objects at once.
         var radar = new GameObject("Radar");
-        Build<JEHideManager>("Radar Manager", m => m.objectsToHide = new[] { radar });
+        var radarManager = Build<JEHideManager>("Radar Manager", m => m.objectsToHide = new[] { radar });
         Run(1);
         Assert.False(radar.activeSelf);
+        radarManager.enabled = false;
+        radarManager.enabled = true;
+        Run(1);
+        closeMenu.OnTrigger();
+        Assert.True(radar.activeSelf);
 
         Build<JEHideHealth>("Hide Health", h => h.visible = false);
         var bar = new GameObject("Zombie").AddComponent<Healthbar>();
