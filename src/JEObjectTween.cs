@@ -72,7 +72,7 @@ public class JEObjectTween : JEResetableMonoObject {
     {
         firstTime = true;
         mDuration = 0;
-        mAmountPerDelta = 0.1f;
+        mAmountPerDelta = 1000.0f;
         mFactor = 0;
         if(this.resetDirection)
         this.fadeDirection = intialFade;

@@ -486,6 +486,11 @@ public class CoreServicesTests : GameTest
         Assert.Equal(0f, skin.sharedMaterial.color.a);
         corpse.enabled = true;
         Assert.Equal(1f, skin.sharedMaterial.color.a);
+        corpse.duration = 0f;
+        corpse.enabled = false;
+        corpse.enabled = true;
+        Run(1);
+        Assert.Equal((0f, false), (skin.sharedMaterial.color.a, corpse.enabled));
         Assert.Equal(0, UnityHost.Exceptions);
     }
 
