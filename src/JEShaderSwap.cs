@@ -193,7 +193,12 @@ public class JEShaderSwap : MonoBehaviour
         {
             this.ShaderSwap();
         }
-        UpdateColorsForMeshes(color, this.meshRenderers, this.swapShader);
+        // With swapMaterial or swapWithoutTween ShaderSwap keeps no renderers, so they are found
+        // again here, as ShaderSwap finds them.
+        Renderer[] renderers = this.meshRenderers;
+        if (renderers == null && !SetMeshRenderers(this.gameObject, out renderers) && this.gameObject.transform.parent != null)
+            SetMeshRenderers(this.gameObject.transform.parent.gameObject, out renderers);
+        UpdateColorsForMeshes(color, renderers, this.swapShader);
 
 
 

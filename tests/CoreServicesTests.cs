@@ -491,6 +491,21 @@ public class CoreServicesTests : GameTest
         corpse.enabled = true;
         Run(1);
         Assert.Equal((0f, false), (skin.sharedMaterial.color.a, corpse.enabled));
+
+        // A swap that keeps no renderers still has the fade coloured in.
+        var shade = new GameObject("Shade");
+        shade.SetActive(false);
+        var cloth = shade.AddComponent<MeshRenderer>();
+        cloth.sharedMaterial = new Material(Shader.Find("Diffuse"));
+        var swapNow = shade.AddComponent<JEShaderSwap>();
+        swapNow.swapShader = new Material(Shader.Find("Transparent/Diffuse"));
+        swapNow.swapWithoutTween = true;
+        var fadeNow = shade.AddComponent<JEObjectTween>();
+        fadeNow.swapShader = swapNow;
+        fadeNow.duration = 1f;
+        shade.SetActive(true);
+        UnityHost.RunFor(0.5f);
+        Assert.InRange(cloth.sharedMaterial.color.a, 0.45f, 0.55f);
         Assert.Equal(0, UnityHost.Exceptions);
     }
 
