@@ -28,7 +28,7 @@ public class JEPlatformTrigger : MonoBehaviour
         setActive = (platform == Platform.Windows8AndWindowsPhone && platform != Platform.Windows8Only);
 #endif
 #if UNITY_METRO
-        setActive = (platform == Platform.Windows8Only);
+        setActive = setActive || (platform == Platform.Windows8Only);
 #endif
 #if UNITY_WP8
         setActive = (platform == Platform.WP8);
