@@ -43,8 +43,8 @@ namespace Assets.Scripts.Items
 			string[] objectTypes = Enum.GetNames(typeof(GlobalStatistics.JEItem.UsableItems));
 			int nbrOfNames = 0;
 			JEDataSerialization.DeserializeTo(data, ref startPos, ref nbrOfNames);
-			// The stored name count drives the loop, so data with more entries than enum names
-			// reads past objectTypes.
+			// The stored name count drives the loop; entries past the enum's names are read and
+			// skipped.
 			for (int i = 0; i < nbrOfNames; i++)
 			{
 				int amount = 0;
@@ -53,7 +53,8 @@ namespace Assets.Scripts.Items
 					amount = 0;
 				if(amount > 100000)
 					amount = 0;
-				JEDataAccess.SetInt("totItems" + objectTypes[i], amount);
+				if(i < objectTypes.Length)
+					JEDataAccess.SetInt("totItems" + objectTypes[i], amount);
 			}
 			//selected items
 			GlobalStatistics.JEItem.UsableItems[] itemSl = new GlobalStatistics.JEItem.UsableItems[3];
