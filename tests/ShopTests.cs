@@ -291,6 +291,8 @@ public class ShopTests : GameTest
         Assert.Equal(rifleVisual, slots[1].OccupiedBy);
         Assert.Equal(Weapons.HuntingRifle_LVL1, JEGUISelectWeaponSlot.GetWeaponSlot(1));
         Assert.True(setMade.activeSelf && reward.activeSelf);
+        Drag(cam, rifleVisual.transform.position, rifleVisual.owner.transform.position);
+        Assert.Equal((rifleVisual.owner, (JEDragDropItem)null), (rifleVisual.currentOwner, slots[1].OccupiedBy));
 
         reward.SetActive(false);
         Run(1);
@@ -307,6 +309,28 @@ public class ShopTests : GameTest
         Open();
         Run(60);
         Assert.Equal(slots[0].transform, GameObject.Find("AWPMagnum visual").transform.parent);
+    }
+
+    [Fact]
+    public void ReloadedLoadoutMenuForgetsTheOldSetsAndAssigners()
+    {
+        GameObject reward = null;
+        for (int visit = 0; visit < 2; visit++)
+        {
+            scene = new GameObject("Loadout");
+            scene.SetActive(false);
+            var gui = Make<JEWeaponSetGUI>("set gui");
+            gui.slotSets = new List<JEWeaponSet.SlotSet> { Set(Weapons.AWPMagnum), Set(Weapons.None), Set(Weapons.None) };
+            gui.firstTimeActivated = Shows(out reward);
+            Assigner(Weapons.AWPMagnum);
+            Open();
+            Run(1);
+            if (visit == 0) Object.Destroy(scene);
+        }
+        Run(1);
+        Assert.Single(JEWeaponAssign.weaponAssigners["0"]);
+        JEGUISelectWeaponSlot.AssignWeaponOnSlot(Weapons.AWPMagnum, 0);
+        Assert.True(reward.activeSelf);
     }
 
     static JEBuyItem Buyer()
@@ -525,6 +549,12 @@ public class ShopTests : GameTest
         var mine = surface.transform.GetChild(0);
         Assert.Equal("mine(Clone)", mine.name);
         Assert.True(mine.position == new Vector3(6.5f, 0.5f, -0.05f));
+
+        // An item with no container of its own, let go over nothing, goes back where it was.
+        var loose = Item("loose", null);
+        loose.transform.position = new Vector3(0f, 4f, 0f);
+        Drag(cam, loose.transform.position, new Vector3(0f, 8f, 0f));
+        Assert.Equal(scene.transform, loose.transform.parent);
     }
 
     static JELevelListManager Levels()
@@ -665,7 +695,10 @@ public class ShopTests : GameTest
         Click(cloud.signInButton);
         Assert.True(Social.localUser.authenticated && JENewCloudSaveLoad.AutoSignIn && Fired(cloud.isSignedIn));
         Click(cloud.signOutButton);
-        Assert.False(JENewCloudSaveLoad.AutoSignIn);
+        Assert.False(JENewCloudSaveLoad.AutoSignIn || Social.localUser.authenticated);
+        JENewCloudSaveLoad.SetSaveDate(-61 * 60);
+        Run(1);
+        Assert.False(Fired(cloud.dataSavedTrigger));
     }
 
     [Fact]
@@ -692,6 +725,8 @@ public class ShopTests : GameTest
 
         Click(services.signOutButton);
         Assert.False(JEGamePlayServices.hasSignedIn || JEDataAccess.GetBool("signedIn"));
+        Run(1);
+        Assert.True(services.signInButtonGraphics.activeSelf && !services.signOutButtonGraphics.activeSelf);
     }
 
     [Fact]
