@@ -109,14 +109,16 @@ public class HealthBase : JEResetableMonoObject, IHealth
 			cDamage.SetCurrentActiveState(actionBase.activeState, hZScript);
 
 		//wait for the death anim to end and call the turret that the animation has ended
-		if (cDamage.DeathClip != null && damageClipTimer > GetComponent<Animation>()[cDamage.DeathClip.name].length && !GetComponent<Animation>().IsPlaying(cDamage.DeathClip.name))
+		// A record without a death clip has nothing to wait for and completes at once.
+		if (cDamage.DeathClip == null || damageClipTimer > GetComponent<Animation>()[cDamage.DeathClip.name].length && !GetComponent<Animation>().IsPlaying(cDamage.DeathClip.name))
 		{
 			if (actionBase != null)
 				actionBase.OnDeathComplete();
-			// Both records are cleared together so Update moves on to the default record or the
-			// no-animation branch.
+			// Both records are cleared together, and disabling stops Update from completing the
+			// death again through the default record or the no-animation branch.
 			lastDamage = currentDamage = null;
 			damageClipTimer = 0;
+			enabled = false;
 		}
 		else
 		{
@@ -184,8 +186,8 @@ public class HealthBase : JEResetableMonoObject, IHealth
 
 	}
 	/// <summary>
-	/// Needs hZScript and actionBase set and zoneId inside hitzones, healthZone and healthZones;
-	/// the other arrays are only read when present.
+	/// Needs hZScript set and zoneId inside hitzones, healthZone and healthZones; the other arrays
+	/// are only read when present, and the state clips only when there is an actionBase.
 	/// </summary>
 	public HealthZoneDamage GetHealthDamageZone(int zoneId)
 	{
@@ -221,7 +223,7 @@ public class HealthBase : JEResetableMonoObject, IHealth
 			dModifier = hZScript.damageFactor[zoneId];		
 
 		//sets the extra animations to play given current state
-		if (actionBase.activeState != ActionBase.ActiveState.None)
+		if (actionBase != null && actionBase.activeState != ActionBase.ActiveState.None)
 		{
 			// A list of damage/death animations for specified states, such as "Iskneeling Damage"			
 			List< AnimationClip > DeathList = hZScript.stateSpecificDeath[(int)actionBase.activeState];

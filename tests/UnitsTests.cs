@@ -324,7 +324,45 @@ public class UnitsTests : UnitsTestBase
         Assert.Equal(0, completed);
         Run(40);
         Assert.Equal(1, completed);
+        Run(40);
+        Assert.Equal(1, completed);
+        Assert.False(health.enabled);
         Assert.Single(GlobalStatistics.AllDeathDescriptors);
         Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    // A neutral record has no death clip, so the death completes at once; zones work on a body
+    // without any actions.
+    [Fact]
+    public void DeathWithoutAClipCompletesOnceAndZonesWorkWithoutActions()
+    {
+        var unit = new GameObject("Unit");
+        var holder = new GameObject("Actions");
+        holder.transform.parent = unit.transform;
+        var actions = holder.AddComponent<ActionBase>();
+        int completed = 0;
+        actions.OnDeathCompleteEvent += () => completed++;
+        var health = unit.AddComponent<HealthBase>();
+        health.actionHolder = holder;
+        var body = new GameObject("Body");
+        var zones = body.AddComponent<HumanHealthZones>();
+        for (int i = 0; i < 6; i++)
+        {
+            zones.healthZone[i] = new GameObject("Zone" + i);
+            zones.damageFactor[i] = 1f;
+        }
+        var zoned = body.AddComponent<HealthBase>();
+        zoned.healthZoneScriptObject = body;
+        Run(1);
+        var hit = health.GetHealthDamageZone();
+        hit.Damage = 200f;
+        health.DoDamage(hit);
+        var shot = zoned.GetHealthDamageZone(zones.healthZone[0]);
+        shot.Damage = 10f;
+        zoned.DoDamage(shot);
+        Run(3);
+        Assert.Equal(1, completed);
+        Assert.False(health.enabled);
+        Assert.Equal(90f, zoned.CurrentHealth);
     }
 }
