@@ -379,9 +379,8 @@ public class AttackBase : WalkBase, IAttacker
             targetActions = actions;
 
             ActionBase.AttackLocation location = forcedAttackSquare;
-            // When a HealthBase is found but there is no ActionBase, actions is null. This line is
-            // only reached without a forced square.
-            if (forcedAttackSquare == null && !actions.FindClosestAttackSpace(gameObject.transform.position, out location))
+            // Without a forced square a target needs an ActionBase to offer a free attack space.
+            if (forcedAttackSquare == null && (actions == null || !actions.FindClosestAttackSpace(gameObject.transform.position, out location)))
             {
                 InvalidateTarget();
                 return false; ;

@@ -155,6 +155,21 @@ public class UnitsTests : UnitsTestBase
         Assert.Equal(0, UnityHost.Exceptions + UnityHost.Errors);
     }
 
+    // A target whose reference gives health but no actions offers no attack space: it is passed over.
+    [Fact]
+    public void ZombiePassesOverATargetWithHealthButNoActions()
+    {
+        Board();
+        var survivor = Survivor(new Vector3(9f, 0f, 0f));
+        var reference = new GameObject("Reference").AddComponent<ReferenceBase>();
+        reference.transform.parent = survivor.transform;
+        reference.actionHolder = new GameObject("NoActions");
+        reference.healthHolder = survivor.gameObject;
+        var zombie = Zombie(Vector3.zero, Globals.TargetType.Human);
+        Run(60);
+        Assert.False(zombie.IsAttacking);
+    }
+
     [Fact]
     public void ZombieRushesFromItsRushDistanceAndPushesTheSurvivorOver()
     {
