@@ -134,6 +134,15 @@ public class JEZoneTrigger : JEWaveManager.WaveGoalBehaviour
         addedOn.Clear();
 	}
 
+    /// <summary>
+    /// The first subscription is made by Start; a zone enabled again after OnDisable subscribes anew.
+    /// </summary>
+    void OnEnable()
+    {
+        if (size != null)
+            Start();
+    }
+
 	public enum State
     {
         Entered,
@@ -188,7 +197,7 @@ public class JEZoneTrigger : JEWaveManager.WaveGoalBehaviour
     }
 
     /// <summary>
-    /// Drops all square subscriptions and counts. Only Start subscribes again.
+    /// Drops all square subscriptions and counts, and an active zone subscribes again.
     /// </summary>
     public override void Reset()
     {
@@ -198,5 +207,7 @@ public class JEZoneTrigger : JEWaveManager.WaveGoalBehaviour
         {
             jt.matches.Clear();
         }
+        if (isActiveAndEnabled)
+            OnEnable();
     }
 }

@@ -158,6 +158,16 @@ public class UnitsActionTests : UnitsTestBase
         Assert.Empty(GlobalStatistics.AllDeathDescriptors);
         Run(2);
         Assert.Equal("1", hud.combineText.text);
+
+        zone.Reset();
+        Assert.False(zone.IsComplete);
+        Zombie(new Vector3(9f, 0f, 0f));
+        Assert.True(RunUntil(() => zone.IsComplete, 50));
+        zone.Reset();
+        zoneObject.SetActive(false);
+        zoneObject.SetActive(true);
+        Zombie(new Vector3(9f, 0f, 0f));
+        Assert.True(RunUntil(() => zone.IsComplete, 50));
         Assert.Equal(0, UnityHost.Exceptions);
     }
 
