@@ -36,9 +36,9 @@ public class JEThrowAction : MonoBehaviour {
 			trajectory.start.transform.rotation);
 		
 		Rigidbody physics = targetObj.GetCachedComponentInChildren<Rigidbody>();
-		// Mass is scaled by 0.5/drag; mass 2 and drag 0.5 give 2. Zero drag makes the factor
-		// infinite.
-		float mass = physics.mass * ((1 / physics.drag) * 0.5f);
+		// Mass is scaled by 0.5/drag; mass 2 and drag 0.5 give 2. Without drag the force gives the
+		// launch velocity in one fixed step.
+		float mass = physics.drag > 0 ? physics.mass * ((1 / physics.drag) * 0.5f) : physics.mass / Time.fixedDeltaTime;
 		physics.AddForce(trajectory.ForcedRequired * mass, ForceMode.Force);
 		// Random spin on each axis, between -1 and 1.
 		physics.AddTorque(new Vector3(Random.Range(minTorque, maxTorque),

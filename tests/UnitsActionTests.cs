@@ -81,6 +81,25 @@ public class UnitsActionTests : UnitsTestBase
     }
 
     [Fact]
+    public void ThrowOfAnItemWithoutDragGivesItTheLaunchVelocity()
+    {
+        new GameObject("Pools").AddComponent<JERecyclePoolManager>();
+        var can = Prefab("Can");
+        can.AddComponent<Rigidbody>();
+        var thrower = new GameObject("Thrower");
+        thrower.SetActive(false);
+        var toss = thrower.AddComponent<JEThrowAction>();
+        toss.GetComponent<TrajectoryRenderer>().start = new GameObject("Hand");
+        toss.targetLocation = new GameObject("Target");
+        toss.targetLocation.transform.position = new Vector3(10f, 0f, 0f);
+        toss.throwItem = can;
+        thrower.SetActive(true);
+        var item = Object.FindObjectsOfType<Rigidbody>().Single();
+        Run(1);
+        Assert.True(Vector3.Distance(item.velocity, toss.trajectory.ForcedRequired) < 0.25f);
+    }
+
+    [Fact]
     public void FireAreaSetsUnitsInItsRadiusBurningWithItsSoundWhileEnabled()
     {
         Board();
