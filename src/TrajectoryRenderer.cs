@@ -26,7 +26,8 @@ public class TrajectoryRenderer : MonoBehaviour {
     {
         Vector3 diff = target - start.position;
         float distToTarget = diff.magnitude;
-        if (distToTarget < minimumMagnitude)
+        // A target on the start itself has no direction to stretch along and stays where it is.
+        if (distToTarget < minimumMagnitude && distToTarget > 0)
         {
             target = start.position + diff * (minimumMagnitude / distToTarget);
         }

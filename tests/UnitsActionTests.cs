@@ -81,7 +81,7 @@ public class UnitsActionTests : UnitsTestBase
     }
 
     [Fact]
-    public void ThrowOfAnItemWithoutDragGivesItTheLaunchVelocity()
+    public void ThrowOfAnItemWithoutDragGivesItTheLaunchVelocityAndOneOntoTheHandNone()
     {
         new GameObject("Pools").AddComponent<JERecyclePoolManager>();
         var can = Prefab("Can");
@@ -97,6 +97,9 @@ public class UnitsActionTests : UnitsTestBase
         var item = Object.FindObjectsOfType<Rigidbody>().Single();
         Run(1);
         Assert.True(Vector3.Distance(item.velocity, toss.trajectory.ForcedRequired) < 0.25f);
+        toss.trajectory.target = Vector3.zero;
+        toss.trajectory.Calculate();
+        Assert.Equal(Vector3.zero, toss.trajectory.ForcedRequired);
     }
 
     [Fact]
