@@ -206,7 +206,7 @@ public class Turret : MonoBehaviour
                     //if the bullets hits a valid target
                     //randomly select the victim health zone
                     HealthZoneDamage hzd = null;
-                    if (otherHealth.hZScript != null)
+                    if (otherHealth.hZScript != null && otherHealth.hZScript.healthZone.Length > 0)
                     {
                         int numZones = otherHealth.hZScript.healthZone.Length;
                         // The integer Random.Range excludes its maximum, so the index stays inside
