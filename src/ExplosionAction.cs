@@ -60,8 +60,9 @@ public class ExplosionAction : MonoBehaviour
 			List<OnTriggerInteraction> onInts = new List<OnTriggerInteraction>();
 			onInts.AddRange(validParent.GetComponentsInChildren<OnTriggerInteraction>(false));
 			onInts.AddRange(validParent.GetComponents<OnTriggerInteraction>());
+			// The parent's own components come in both lists; only the first of each is triggered.
 			for (int j = 0; j < onInts.Count; j++)
-				if (onInts[j].actionTrigger.Contains(triggerActionOnInteraction))
+				if (onInts[j].actionTrigger.Contains(triggerActionOnInteraction) && onInts.IndexOf(onInts[j]) == j)
 					onInts[j].OnTrigger(false);
 			
 			// Skips colliders whose rigidbody is the owner's own, so the explosion does not hit

@@ -19,6 +19,13 @@ public class UnitsCombatTests : UnitsTestBase
         return go.AddComponent<HealthBase>();
     }
 
+    // The requests a sync group holds, one for each trigger sent through it.
+    static System.Collections.IList Queued(OnTriggerSyncGroup group)
+    {
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        return (System.Collections.IList)typeof(OnTriggerSyncGroup).GetField("enqueuedTrigger", flags).GetValue(group);
+    }
+
     [Fact]
     public void HealthBarFollowsItsUnitShowsHealthAndDamageAndGoesOnDeath()
     {
@@ -136,7 +143,13 @@ public class UnitsCombatTests : UnitsTestBase
         flames.SetActive(false);
         look.effects = new System.Collections.Generic.List<JEMaterial.ActionEffect> { new JEMaterial.ActionEffect { actionTrigger = Globals.AffectingAction.Fire, gameObjectToActivate = flames } };
         var fire = new JEDamageOverTime(Globals.AffectingAction.Fire, new[] { JEMaterialManager.MaterialType.Flesh }, 1f, 20f, 0.25f);
+        var queue = health.gameObject.AddComponent<OnTriggerSyncGroup>();
+        queue.enabled = false;
+        var own = health.gameObject.AddComponent<OnTriggerInteraction>();
+        own.actionTrigger.Add(Globals.AffectingAction.Fire);
+        own.syncGroup = queue;
         fire.ActivateGraphics(health, health.gameObject);
+        Assert.Single(Queued(queue));
         fire.ActivateGraphics(health, health.gameObject);
         Assert.Single(health.damageOverTime);
         Assert.True(flames.activeSelf);
@@ -172,6 +185,11 @@ public class UnitsCombatTests : UnitsTestBase
         var trigger = reaction.AddComponent<OnTriggerInteraction>();
         trigger.actionTrigger.Add(Globals.AffectingAction.Explosion);
         trigger.activate = new Object[] { shown };
+        var queue = hit.gameObject.AddComponent<OnTriggerSyncGroup>();
+        queue.enabled = false;
+        var own = hit.gameObject.AddComponent<OnTriggerInteraction>();
+        own.actionTrigger.Add(Globals.AffectingAction.Explosion);
+        own.syncGroup = queue;
         var outside = Target("Outside", new Vector3(0f, 0f, 12f));
         var friend = new GameObject("Friend");
         friend.transform.position = new Vector3(-7.5f, 0f, 0f);
@@ -195,6 +213,7 @@ public class UnitsCombatTests : UnitsTestBase
         Assert.Equal(50f, hit.CurrentHealth);
         Assert.True(body.velocity.x > 0f);
         Assert.True(shown.activeSelf);
+        Assert.Single(Queued(queue));
         Assert.True(scorch.activeSelf);
         Assert.Equal(100f, outside.CurrentHealth);
         Assert.Equal(100f, friendHealth.CurrentHealth);

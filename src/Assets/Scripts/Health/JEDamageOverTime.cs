@@ -58,8 +58,8 @@ namespace Assets.Scripts.Health
 
 			var ontrigger = new global::System.Collections.Generic.List<OnTriggerInteraction>();
 
-			// Components on the top object are returned by both calls, so they may get OnTrigger
-			// twice.
+			// Components on the top object are returned by both calls; only the first of each gets
+			// OnTrigger.
 			ontrigger.AddRange(obj.GetComponentsInChildren<OnTriggerInteraction>());
 			ontrigger.AddRange(obj.GetComponents<OnTriggerInteraction>());
 
@@ -67,7 +67,7 @@ namespace Assets.Scripts.Health
 			for (int i = 0; i < ontrigger.Count; i++)
 			{
 				//run the particlevariations that needs running, no messages took place such as a trigger would
-				if (ontrigger[i].actionTrigger.Contains(action))
+				if (ontrigger[i].actionTrigger.Contains(action) && ontrigger.IndexOf(ontrigger[i]) == i)
 				{
 					//run the onTrigger method
 					ontrigger[i].OnTrigger(false);
