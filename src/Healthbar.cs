@@ -56,12 +56,11 @@ public class Healthbar : MonoBehaviour
 		OnTriggerExtensions.ResetTrigger(prefabTrigger);
 
 		damageText = GetComponent<JETextDisplay>();
-		// Returning here skips the HealthBase hookup, so the bar never links to its health and
-		// Update disables itself.
+		// Without a text display only the text feature is turned off; the bar still links to its
+		// health below.
 		if (useTextTrigger && damageText == null)
 		{
 			useTextTrigger = false;
-			return;
 		}
 
 		healthBase = (HealthBase)gameObject.GetComponent(typeof(HealthBase));
@@ -182,7 +181,7 @@ public class Healthbar : MonoBehaviour
 			return;
 		}
 		//pretty useless code, only run or not run the gameobject dependening on whether the healthvisibility is on or off
-		if (!JEHideHealth.HealthVisible && !hiddenHealth)
+		if (!JEHideHealth.HealthVisible)
 		{
 			if (cPrefab != null)
 				cPrefab.SetActive(false);

@@ -69,6 +69,8 @@ public class UnitsCombatTests : UnitsTestBase
         JEHideHealth.HealthVisible = false;
         Run(1);
         Assert.False(shown.gameObject.activeSelf);
+        Run(1);
+        Assert.False(shown.gameObject.activeSelf);
         JEHideHealth.HealthVisible = true;
         Run(1);
         Assert.True(shown.gameObject.activeSelf);
@@ -76,6 +78,24 @@ public class UnitsCombatTests : UnitsTestBase
         Run(1);
         Assert.False(shown.gameObject.activeSelf);
         Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    // Without a text display only the damage numbers are off; the bar still shows the health.
+    [Fact]
+    public void HealthBarWithoutATextDisplayStillShowsHealth()
+    {
+        var bar = Prefab("Bar");
+        bar.AddComponent<UISlider>();
+        var health = Target("Unit", Vector3.zero);
+        var healthbar = health.gameObject.AddComponent<Healthbar>();
+        healthbar.prefab = bar;
+        healthbar.createNewPrefab = false;
+        healthbar.useTextTrigger = true;
+        Run(1);
+        health.DoDamage(30f);
+        Run(2);
+        Assert.Equal(0.7f, bar.GetComponent<UISlider>().value, 3);
+        Assert.False(healthbar.useTextTrigger);
     }
 
     [Fact]
