@@ -85,6 +85,7 @@ public class SpawnSystem : JEResetableMonoObject
 		{
 			spawned = 0;
 			timePassed = initalTimePassed;
+			hasCompleted = false;
 		}
 		
 		/// <summary>

@@ -341,6 +341,24 @@ public class UnitsCombatTests : UnitsTestBase
     }
 
     [Fact]
+    public void SpawnOptionSpawnsInItsTimeWindowAgainAfterTheSpawnerIsReset()
+    {
+        Board();
+        var zombiePrefab = Prefab("ZombiePrefab");
+        Zombie(zombiePrefab);
+        var spawner = new GameObject("Spawner").AddComponent<SpawnSystem>();
+        spawner.maxAlive = 0;
+        var option = new SpawnSystem.SpawnOptions { spawnObject = zombiePrefab, timeEnd = 0.5f, spawnFrequency = 0.3f, spawnRadius = 4f };
+        spawner.spawnOptions.Add(option);
+        Run(40);
+        Assert.Equal(1, option.spawned);
+        Assert.True(option.hasCompleted);
+        spawner.Reset();
+        Run(20);
+        Assert.Equal(1, option.spawned);
+    }
+
+    [Fact]
     public void SpawnedZombieFollowsItsPatrolPathAndWaitsAtItsNodes()
     {
         Board();
