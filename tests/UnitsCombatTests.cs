@@ -177,7 +177,7 @@ public class UnitsCombatTests : UnitsTestBase
         Assert.Equal(90f, health.CurrentHealth);
         Assert.True(flames.activeSelf);
         Run(30);
-        Assert.Equal(85f, health.CurrentHealth);
+        Assert.Equal(80f, health.CurrentHealth);
         Assert.False(flames.activeSelf);
         Assert.Empty(health.damageOverTime);
         Assert.Equal(0, UnityHost.Exceptions);

@@ -91,9 +91,11 @@ namespace Assets.Scripts.Health
 			cDTime += deltaTime;
 			if (ctTime >= TotalTime)
 				Completed = true;
-			if (cDTime > TickDamage)
+			// The overshoot past a tick is kept, so ticks stay on their interval and all of them
+			// land within TotalTime.
+			if (cDTime >= TickDamage)
 			{
-				cDTime = 0;
+				cDTime -= TickDamage;
 				// Each tick gives an equal share, e.g. 30 damage over 3 s with 0.5 s ticks deals 5
 				// per tick.
 				return TotalDamage * (TickDamage / TotalTime);
