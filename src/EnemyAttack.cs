@@ -54,6 +54,9 @@ public class EnemyAttack : AttackBase
     public override void Reset()
     {
         base.Reset();
+        // A door this enemy holds is freed for the others.
+        if (location != null && location.User == gameObject)
+            location.User = null;
         location = null;
         poiStatus = Globals.POIStatus.NotStarted;
         cPrepRushTimeOut = 0;

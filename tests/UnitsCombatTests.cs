@@ -489,7 +489,7 @@ public class UnitsCombatTests : UnitsTestBase
     }
 
     [Fact]
-    public void ZombieGoesInThroughTheDoorOfTheHouseItBroke()
+    public void ZombieGoesInThroughTheDoorOfTheHouseItBrokeAndAResetFreesTheDoor()
     {
         Board();
         var house = new GameObject("House");
@@ -511,6 +511,9 @@ public class UnitsCombatTests : UnitsTestBase
         Assert.True(RunUntil(() => !house.activeSelf, 1000));
         Assert.True(RunUntil(() => Flat(zombie.transform.position, Vector3.zero) < 0.1f, 1000));
         Assert.True(RunUntil(() => Flat(zombie.transform.position, new Vector3(-1.5f, 0f, 0f)) < 0.1f, 200));
+        var entrance = house.GetComponent<BuildingActions>().poiLocations.Single(p => p.User != null);
+        zombie.Reset();
+        Assert.Null(entrance.User);
         Assert.Equal(0, UnityHost.Exceptions);
     }
 }
