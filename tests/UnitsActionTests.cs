@@ -81,6 +81,28 @@ public class UnitsActionTests : UnitsTestBase
     }
 
     [Fact]
+    public void ThrowOfAnItemWithoutDragGivesItTheLaunchVelocityAndOneOntoTheHandNone()
+    {
+        new GameObject("Pools").AddComponent<JERecyclePoolManager>();
+        var can = Prefab("Can");
+        can.AddComponent<Rigidbody>();
+        var thrower = new GameObject("Thrower");
+        thrower.SetActive(false);
+        var toss = thrower.AddComponent<JEThrowAction>();
+        toss.GetComponent<TrajectoryRenderer>().start = new GameObject("Hand");
+        toss.targetLocation = new GameObject("Target");
+        toss.targetLocation.transform.position = new Vector3(10f, 0f, 0f);
+        toss.throwItem = can;
+        thrower.SetActive(true);
+        var item = Object.FindObjectsOfType<Rigidbody>().Single();
+        Run(1);
+        Assert.True(Vector3.Distance(item.velocity, toss.trajectory.ForcedRequired) < 0.25f);
+        toss.trajectory.target = Vector3.zero;
+        toss.trajectory.Calculate();
+        Assert.Equal(Vector3.zero, toss.trajectory.ForcedRequired);
+    }
+
+    [Fact]
     public void FireAreaSetsUnitsInItsRadiusBurningWithItsSoundWhileEnabled()
     {
         Board();
@@ -158,6 +180,16 @@ public class UnitsActionTests : UnitsTestBase
         Assert.Empty(GlobalStatistics.AllDeathDescriptors);
         Run(2);
         Assert.Equal("1", hud.combineText.text);
+
+        zone.Reset();
+        Assert.False(zone.IsComplete);
+        Zombie(new Vector3(9f, 0f, 0f));
+        Assert.True(RunUntil(() => zone.IsComplete, 50));
+        zone.Reset();
+        zoneObject.SetActive(false);
+        zoneObject.SetActive(true);
+        Zombie(new Vector3(9f, 0f, 0f));
+        Assert.True(RunUntil(() => zone.IsComplete, 50));
         Assert.Equal(0, UnityHost.Exceptions);
     }
 

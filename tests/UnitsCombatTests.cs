@@ -19,6 +19,13 @@ public class UnitsCombatTests : UnitsTestBase
         return go.AddComponent<HealthBase>();
     }
 
+    // The requests a sync group holds, one for each trigger sent through it.
+    static System.Collections.IList Queued(OnTriggerSyncGroup group)
+    {
+        var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+        return (System.Collections.IList)typeof(OnTriggerSyncGroup).GetField("enqueuedTrigger", flags).GetValue(group);
+    }
+
     [Fact]
     public void HealthBarFollowsItsUnitShowsHealthAndDamageAndGoesOnDeath()
     {
@@ -62,6 +69,8 @@ public class UnitsCombatTests : UnitsTestBase
         JEHideHealth.HealthVisible = false;
         Run(1);
         Assert.False(shown.gameObject.activeSelf);
+        Run(1);
+        Assert.False(shown.gameObject.activeSelf);
         JEHideHealth.HealthVisible = true;
         Run(1);
         Assert.True(shown.gameObject.activeSelf);
@@ -69,6 +78,24 @@ public class UnitsCombatTests : UnitsTestBase
         Run(1);
         Assert.False(shown.gameObject.activeSelf);
         Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    // Without a text display only the damage numbers are off; the bar still shows the health.
+    [Fact]
+    public void HealthBarWithoutATextDisplayStillShowsHealth()
+    {
+        var bar = Prefab("Bar");
+        bar.AddComponent<UISlider>();
+        var health = Target("Unit", Vector3.zero);
+        var healthbar = health.gameObject.AddComponent<Healthbar>();
+        healthbar.prefab = bar;
+        healthbar.createNewPrefab = false;
+        healthbar.useTextTrigger = true;
+        Run(1);
+        health.DoDamage(30f);
+        Run(2);
+        Assert.Equal(0.7f, bar.GetComponent<UISlider>().value, 3);
+        Assert.False(healthbar.useTextTrigger);
     }
 
     [Fact]
@@ -136,7 +163,13 @@ public class UnitsCombatTests : UnitsTestBase
         flames.SetActive(false);
         look.effects = new System.Collections.Generic.List<JEMaterial.ActionEffect> { new JEMaterial.ActionEffect { actionTrigger = Globals.AffectingAction.Fire, gameObjectToActivate = flames } };
         var fire = new JEDamageOverTime(Globals.AffectingAction.Fire, new[] { JEMaterialManager.MaterialType.Flesh }, 1f, 20f, 0.25f);
+        var queue = health.gameObject.AddComponent<OnTriggerSyncGroup>();
+        queue.enabled = false;
+        var own = health.gameObject.AddComponent<OnTriggerInteraction>();
+        own.actionTrigger.Add(Globals.AffectingAction.Fire);
+        own.syncGroup = queue;
         fire.ActivateGraphics(health, health.gameObject);
+        Assert.Single(Queued(queue));
         fire.ActivateGraphics(health, health.gameObject);
         Assert.Single(health.damageOverTime);
         Assert.True(flames.activeSelf);
@@ -144,7 +177,7 @@ public class UnitsCombatTests : UnitsTestBase
         Assert.Equal(90f, health.CurrentHealth);
         Assert.True(flames.activeSelf);
         Run(30);
-        Assert.Equal(85f, health.CurrentHealth);
+        Assert.Equal(80f, health.CurrentHealth);
         Assert.False(flames.activeSelf);
         Assert.Empty(health.damageOverTime);
         Assert.Equal(0, UnityHost.Exceptions);
@@ -172,6 +205,11 @@ public class UnitsCombatTests : UnitsTestBase
         var trigger = reaction.AddComponent<OnTriggerInteraction>();
         trigger.actionTrigger.Add(Globals.AffectingAction.Explosion);
         trigger.activate = new Object[] { shown };
+        var queue = hit.gameObject.AddComponent<OnTriggerSyncGroup>();
+        queue.enabled = false;
+        var own = hit.gameObject.AddComponent<OnTriggerInteraction>();
+        own.actionTrigger.Add(Globals.AffectingAction.Explosion);
+        own.syncGroup = queue;
         var outside = Target("Outside", new Vector3(0f, 0f, 12f));
         var friend = new GameObject("Friend");
         friend.transform.position = new Vector3(-7.5f, 0f, 0f);
@@ -195,6 +233,7 @@ public class UnitsCombatTests : UnitsTestBase
         Assert.Equal(50f, hit.CurrentHealth);
         Assert.True(body.velocity.x > 0f);
         Assert.True(shown.activeSelf);
+        Assert.Single(Queued(queue));
         Assert.True(scorch.activeSelf);
         Assert.Equal(100f, outside.CurrentHealth);
         Assert.Equal(100f, friendHealth.CurrentHealth);
@@ -299,6 +338,24 @@ public class UnitsCombatTests : UnitsTestBase
         Assert.Equal(3, spawner.spawned);
         Assert.False(spawner.enabled);
         Assert.Equal(0, UnityHost.Exceptions);
+    }
+
+    [Fact]
+    public void SpawnOptionSpawnsInItsTimeWindowAgainAfterTheSpawnerIsReset()
+    {
+        Board();
+        var zombiePrefab = Prefab("ZombiePrefab");
+        Zombie(zombiePrefab);
+        var spawner = new GameObject("Spawner").AddComponent<SpawnSystem>();
+        spawner.maxAlive = 0;
+        var option = new SpawnSystem.SpawnOptions { spawnObject = zombiePrefab, timeEnd = 0.5f, spawnFrequency = 0.3f, spawnRadius = 4f };
+        spawner.spawnOptions.Add(option);
+        Run(40);
+        Assert.Equal(1, option.spawned);
+        Assert.True(option.hasCompleted);
+        spawner.Reset();
+        Run(20);
+        Assert.Equal(1, option.spawned);
     }
 
     [Fact]
@@ -432,7 +489,7 @@ public class UnitsCombatTests : UnitsTestBase
     }
 
     [Fact]
-    public void ZombieGoesInThroughTheDoorOfTheHouseItBroke()
+    public void ZombieGoesInThroughTheDoorOfTheHouseItBrokeAndAResetFreesTheDoor()
     {
         Board();
         var house = new GameObject("House");
@@ -454,6 +511,9 @@ public class UnitsCombatTests : UnitsTestBase
         Assert.True(RunUntil(() => !house.activeSelf, 1000));
         Assert.True(RunUntil(() => Flat(zombie.transform.position, Vector3.zero) < 0.1f, 1000));
         Assert.True(RunUntil(() => Flat(zombie.transform.position, new Vector3(-1.5f, 0f, 0f)) < 0.1f, 200));
+        var entrance = house.GetComponent<BuildingActions>().poiLocations.Single(p => p.User != null);
+        zombie.Reset();
+        Assert.Null(entrance.User);
         Assert.Equal(0, UnityHost.Exceptions);
     }
 }
