@@ -140,8 +140,8 @@ public class SniperHealth : MonoBehaviour {
 		if(hearts != null && hearts.Count > 0) {
 			// Heart index of the last heart that should still hold health, from 0 to
 			// hearts.Count-1. Example: 45 of 90 health with 3 hearts gives ceil(0.5*3-1) = 1. At
-			// zero health it gives -1.
-			int currHeartAmount = (int) Mathf.Ceil(healthBase.CurrentHealth/healthBase.MaxHealth * hearts.Count-1);
+			// zero health or below it gives -1.
+			int currHeartAmount = Mathf.Max((int) Mathf.Ceil(healthBase.CurrentHealth/healthBase.MaxHealth * hearts.Count-1), -1);
 			bool completed=false;
 			// Steps currentHeartIdx one heart per pass toward currHeartAmount and sets each heart
 			// it passes. It runs at least once so the current heart gets updated even when the

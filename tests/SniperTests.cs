@@ -658,6 +658,11 @@ public class SniperTests : GameTest
         Assert.True(Marked(hearts[0], "Full"));
         Assert.True(Marked(hearts[1], "Half"));
         Assert.Equal(3, hearts[1].currentState);
+
+        // Health driven more than a heart below zero still ends the hearts' update (here: within 5 s).
+        hb.AddHealth(-130f);
+        Assert.True(System.Threading.Tasks.Task.Run(() => UnityHost.Step(2)).Wait(5000));
+        Assert.Equal(0, UnityHost.Exceptions);
     }
 
     static GameObject Projectile() { return GameObject.Find("Projectile(Clone)"); }
