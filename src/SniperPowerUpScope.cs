@@ -32,9 +32,11 @@ public class SniperPowerUpScope : MonoBehaviour {
         foreach (GlobalStatistics.JEWeapon.Weapons weapon in weaponsToAutoBindOn)
         {
             SniperWeapon sniperWeapon;
-            GlobalStatistics.guiBinderWeapons.TryGetValue(weapon, out sniperWeapon);
-            sniperWeapon.powerUpScope = this;
-            enabled = false;
+            if (GlobalStatistics.guiBinderWeapons.TryGetValue(weapon, out sniperWeapon))
+            {
+                sniperWeapon.powerUpScope = this;
+                enabled = false;
+            }
         }
 
 

@@ -409,6 +409,14 @@ public class SniperTests : GameTest
         Assert.False(power.glow.activeSelf);
         Run(5);
         Assert.True(target.CurrentHealth <= 980f && target.CurrentHealth >= 955f, "health " + target.CurrentHealth);
+
+        // A scope listed for a weapon that is not there yet binds to it once it comes.
+        var late = Add<SniperPowerUpScope>(new GameObject("OldGunScope"));
+        late.weaponsToAutoBindOn = new[] { GlobalStatistics.JEWeapon.Weapons.OldGun };
+        Run(2);
+        var oldGun = AddWeapon(s, GlobalStatistics.JEWeapon.Weapons.OldGun, 10f, 5);
+        Run(2);
+        Assert.Same(late, oldGun.powerUpScope);
     }
 
     [Fact]
