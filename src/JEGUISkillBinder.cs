@@ -89,8 +89,8 @@ public class JEGUISkillBinder : MonoBehaviour
             throw new UnityException("Please check the variables on the JEGUISkillBinder-script on " + gameObject.name);
         JEGUISkillBinder alreadyExisting;
         // Only one binder per skill is kept in the global map; an older one is hidden and
-        // replaced.
-        if (GlobalStatistics.guiBinderSkills.TryGetValue(skill, out alreadyExisting))
+        // replaced (one destroyed with its scene is only replaced).
+        if (GlobalStatistics.guiBinderSkills.TryGetValue(skill, out alreadyExisting) && alreadyExisting != null)
         {
             alreadyExisting.gameObject.SetActive(false);
         }
