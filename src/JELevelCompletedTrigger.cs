@@ -11,8 +11,7 @@ public class JELevelCompletedTrigger : MonoBehaviour {
 	public static void ReRunAllChecks() {
 		
 		foreach (JELevelCompletedTrigger tg in levelCompleteChecks) {
-			// Runs every trigger ever registered; entries are never removed, so destroyed triggers
-			// stay in the list.
+			// Runs every registered trigger; a trigger leaves the list when it is destroyed.
 			tg.TriggerCheck();
 		}
 	}
@@ -21,6 +20,10 @@ public class JELevelCompletedTrigger : MonoBehaviour {
 		
 		this.TriggerCheck();
 		levelCompleteChecks.Add(this);
+	}
+	
+	void OnDestroy() {
+		levelCompleteChecks.Remove(this);
 	}
 	
 	public void TriggerCheck() {

@@ -184,6 +184,11 @@ public class LevelsProgressTests : GameTest
         Run(1);
         Assert.True(unlocked.activeSelf);
         Assert.Single(Cloud.scores);
+
+        // The lock goes with its scene, and with it its check.
+        Object.Destroy(lockGo);
+        Run(1);
+        Assert.Empty(JELevelCompletedTrigger.levelCompleteChecks);
     }
 
     static GameObject Shown(string name)
