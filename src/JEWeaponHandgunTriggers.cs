@@ -424,7 +424,7 @@ public class JEWeaponHandgunTriggers : AWeaponTrigger
         }
         if ((this.fireEffectComplete == false) && (this.bulletFiredEffect != null))
         {
-            if (this.fireEffectTime < 0f)
+            if (this.fireEffectTime <= 0f)
             {
                 this.fireEffectComplete = true;
                 // Spawned at the template's own transform, which is copied after creation so the
@@ -441,7 +441,7 @@ public class JEWeaponHandgunTriggers : AWeaponTrigger
             {
                 continue;
             }
-            if (effect.effectTime < 0f)
+            if (effect.effectTime <= 0f)
             {
                 effect.effectComplete = true;
                 if (effect.effect != null)

@@ -814,7 +814,10 @@ public class SniperTests : GameTest
         hg.fireTranslationDistance = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.1f, 0.05f), new Keyframe(0.2f, 0));
         var shot = Add<JESoundClip>(new GameObject("ShellSound"));
         shot.clip = new AudioClip { length = 1f };
-        hg.commonFireEffects = new[] { new JEWeaponHandgunTriggers.Effects { sound = shot, delay = 0.1f } };
+        var click = Add<JESoundClip>(new GameObject("ClickSound"));
+        click.clip = new AudioClip { length = 1f };
+        hg.commonFireEffects = new[] { new JEWeaponHandgunTriggers.Effects { sound = shot, delay = 0.1f }, new JEWeaponHandgunTriggers.Effects { sound = click } };
+        hg.bulletZoomFiredEffects = new[] { new JEWeaponHandgunTriggers.BulletFiredEffect { effect = new GameObject("Smoke") } };
         s.sniperWeapon.extraTrigger = new SniperWeapon.AWeaponTrigger[] { hg };
         var zoomStick = new GameObject("ZoomStick");
         zoomStick.transform.parent = s.ui;
@@ -846,6 +849,9 @@ public class SniperTests : GameTest
         Run(1);
         Assert.True(anim.IsPlaying("fireAim"));
         Run(2);
+        // Effects without a delay come with the shot.
+        Assert.True(click.Playing);
+        Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name == "Smoke(Clone)");
         Assert.True(hg.fireTranslationPart.transform.localPosition.z < -0.01f);
         Run(5);
         Assert.True(shot.Playing);
