@@ -134,8 +134,10 @@ public class SniperFireController : MonoBehaviour {
         } else {
             if(!canFire) {
                 // Setting firstTouch false rather than true means no new shot can start until a
-                // release branch runs after fire is re-enabled.
+                // release branch runs after fire is re-enabled; lastFactor 1 makes that release a
+                // cancel, so it fires no shot that was not asked for.
                 firstTouch = false;
+                lastFactor = 1;
 
                 buttonClicked.isClicked = false;
                 buttonClicked.isPushed = false;
