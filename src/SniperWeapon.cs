@@ -608,9 +608,9 @@ public class SniperWeapon : MonoBehaviour
 
         if (SniperScope.instance.holdBreath)
         {
-            // Holding breath blends the factor toward breathInOutModifier; a modifier of 0.5 gives
-            // 0.5 + 0.5*0.5 = 0.75.
-            factor = SniperScope.instance.breathInOutModifier + (factor * (1.0f - SniperScope.instance.breathInOutModifier));
+            // Holding breath lowers the factor with breathInOutModifier, down to half at a full
+            // breath; a modifier of 0.5 gives 0.5*0.5 + 0.5 = 0.75.
+            factor = SniperScope.instance.breathInOutModifier * 0.5f + (factor * (1.0f - SniperScope.instance.breathInOutModifier));
         }
 
         // A level outside the sensitivity array leaves the mouse sensitivity unchanged.

@@ -357,11 +357,26 @@ public class SniperTests : GameTest
         Run(20);
         Assert.True(s.scope.breathInComplete.Playing);
         Assert.Equal(1f, s.scope.breathInOutModifier);
+        // A full breath halves the zoom level's sensitivity.
+        Assert.Equal(0.25f, s.look.sensitivty, 3);
         Input.SetMouseButton(0, false);
         Run(2);
         Assert.True(s.scope.breathInOutModifier < 1f);
         Run(20);
         Assert.True(s.scope.breathOutComplete.Playing);
+
+        // A press let go while aim was taken away fires nothing when aim comes back.
+        int shots = GlobalStatistics.SniperShotsFired;
+        Input.SetMouseButton(0, true);
+        Run(5);
+        s.scope.enableAimClick = true;
+        Run(3);
+        Input.SetMouseButton(0, false);
+        Run(3);
+        s.scope.enableAimClick = true;
+        Run(5);
+        Assert.True(s.scope.enableAim);
+        Assert.Equal(shots, GlobalStatistics.SniperShotsFired);
     }
 
     [Fact]
