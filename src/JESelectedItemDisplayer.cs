@@ -32,6 +32,7 @@ public class JESelectedItemDisplayer : MonoBehaviour
         SniperScope.instance.bulletCodes.Clear();
         SniperScope.instance.itemNbrLabel.Clear();
         SniperScope.instance.itemButtonSelection.Clear();
+        SniperScope.instance.guiItemBinder.Clear();
     }
 
     private void Update()

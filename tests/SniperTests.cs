@@ -1138,6 +1138,12 @@ public class SniperTests : GameTest
         Assert.True(button.transform.Find("Empty/EmptyMark").gameObject.activeSelf);
         Key(KeyCode.X);
         Assert.Equal(0, item.itemsOnLevel);
+
+        // A displayer that starts again binds the item afresh.
+        var again = Add<JESelectedItemDisplayer>(new GameObject("ItemHudAgain"));
+        again.selectedPositions = hud.selectedPositions;
+        Run(2);
+        Assert.Single(s.scope.guiItemBinder);
     }
 
     [Fact]
