@@ -306,6 +306,9 @@ public class SniperTravelBullet : MonoBehaviour
             {
                 JERecyclePool.IncludeInRecycle(activeBullets[i].projectile);
                 activeBullets[i].projectile.SetActive(false);
+                // Its resetables, activated again this frame, go to the common list for LateUpdate.
+                commonResetables.AddRange(activeBullets[i]._resetables);
+                activeBullets[i]._resetables.Clear();
 
                 freeBullets.Add(activeBullets[i]);
                 activeBullets.RemoveAt(i);

@@ -705,9 +705,18 @@ public class SniperTests : GameTest
         Assert.Equal(50f, target.CurrentHealth, 3);
         Assert.Single(GlobalStatistics.HitDescriptors);
         target.gameObject.SetActive(false);
+        // A bush the bullet passes swaps to its shot look only while the bullet flies.
+        var bush = new GameObject("Bush");
+        bush.transform.position = new Vector3(0, 0, 20);
+        Add<BoxCollider>(bush);
+        var swap = Add<JECollisionInteractionActivation>(bush);
+        swap.sphere = bush;
+        swap.activate = new GameObject[0];
         Run(15);
         Click();
         Assert.Equal(10.3f, Projectile().transform.position.z, 2);
+        Run(15);
+        Assert.True(bush.activeSelf);
     }
 
     [Fact]
