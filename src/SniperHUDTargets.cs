@@ -211,6 +211,10 @@ public class SniperHUDTargets : JEWaveManager.WaveGoalBehaviour {
                 }
             }
 
+            if(combineTextGraphics != null) {
+                combineTextGraphics.SetActive(true);
+            }
+
             if (combineText != null) {
                 combineText.enabled = true;
             }

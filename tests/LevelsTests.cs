@@ -168,6 +168,7 @@ public class LevelsTests : GameTest
         GameObject anchor;
         var targets = Targets(out anchor);
         targets.combineCount = 3;
+        targets.combineTextGraphics = new GameObject("CountBack");
         var done = new GameObject("Done");
         done.SetActive(false);
         targets.onComplete = Trigger("TargetsDone", null, done);
@@ -191,15 +192,24 @@ public class LevelsTests : GameTest
         Assert.Equal(2, ActiveIcons(anchor));
         Assert.False(anchor.transform.GetChild(0).gameObject.activeSelf);
         Assert.False(targets.combineText.enabled);
+        Assert.False(targets.combineTextGraphics.activeSelf);
         Assert.False(targets.IsComplete);
+
+        // A new target brings the count back to combineCount: the count shows again with its graphics.
+        var late = Zombie("Zombie4");
+        late.gameObject.AddComponent<SniperHUDTargetObject>().owner = targets;
+        Run(2);
+        Assert.Equal("3", targets.combineText.text);
+        Assert.True(targets.combineTextGraphics.activeSelf);
 
         zombies[2].DoDamage(50f);
         zombies[3].DoDamage(50f);
+        late.DoDamage(50f);
         Run(2);
         Assert.Equal(0, ActiveIcons(anchor));
         Assert.True(targets.IsComplete);
         Assert.True(done.activeSelf);
-        Assert.Equal(4, GlobalStatistics.AllDeathDescriptors.Count);
+        Assert.Equal(5, GlobalStatistics.AllDeathDescriptors.Count);
     }
 
     [Fact]
