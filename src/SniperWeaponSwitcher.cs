@@ -109,8 +109,8 @@ public class SniperWeaponSwitcher : MonoBehaviour
             }
         }
 
-		// set automatically the first selected button
-		if (!firstEnabled) {
+		// set automatically the first selected button, when the first slot has one
+		if (!firstEnabled && weaponButtonSelection[0] != null) {
 		    ClickStatus(weaponButtonSelection[0], true);
 		}
 		

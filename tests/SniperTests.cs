@@ -542,6 +542,22 @@ public class SniperTests : GameTest
     }
 
     [Fact]
+    public void AnEmptyFirstSlotLeavesTheOtherWeaponsAloneUntilOneIsTapped()
+    {
+        var rifleType = GlobalStatistics.JEWeapon.Weapons.HuntingRifle_LVL1;
+        var s = Build(slots: new[] { GlobalStatistics.JEWeapon.Weapons.None, rifleType, GlobalStatistics.JEWeapon.Weapons.None }, weapons: rifleType);
+        var rifle = GlobalStatistics.guiBinderWeapons[rifleType];
+        GameObject offMark;
+        rifle.weaponBinder.DeActivate = Marker("RifleOff", out offMark);
+        Run(3);
+        offMark.SetActive(false);
+        Run(2);
+        Assert.False(offMark.activeSelf);
+        Tap(rifle.weaponBinder.gameObject);
+        Assert.Same(rifle, s.scope.CurrentWeapon);
+    }
+
+    [Fact]
     public void WeaponModelSwaysOnItsSpringWithTheLookAndSettles()
     {
         var s = Build();
