@@ -357,11 +357,26 @@ public class SniperTests : GameTest
         Run(20);
         Assert.True(s.scope.breathInComplete.Playing);
         Assert.Equal(1f, s.scope.breathInOutModifier);
+        // A full breath halves the zoom level's sensitivity.
+        Assert.Equal(0.25f, s.look.sensitivty, 3);
         Input.SetMouseButton(0, false);
         Run(2);
         Assert.True(s.scope.breathInOutModifier < 1f);
         Run(20);
         Assert.True(s.scope.breathOutComplete.Playing);
+
+        // A press let go while aim was taken away fires nothing when aim comes back.
+        int shots = GlobalStatistics.SniperShotsFired;
+        Input.SetMouseButton(0, true);
+        Run(5);
+        s.scope.enableAimClick = true;
+        Run(3);
+        Input.SetMouseButton(0, false);
+        Run(3);
+        s.scope.enableAimClick = true;
+        Run(5);
+        Assert.True(s.scope.enableAim);
+        Assert.Equal(shots, GlobalStatistics.SniperShotsFired);
     }
 
     [Fact]
@@ -409,6 +424,14 @@ public class SniperTests : GameTest
         Assert.False(power.glow.activeSelf);
         Run(5);
         Assert.True(target.CurrentHealth <= 980f && target.CurrentHealth >= 955f, "health " + target.CurrentHealth);
+
+        // A scope listed for a weapon that is not there yet binds to it once it comes.
+        var late = Add<SniperPowerUpScope>(new GameObject("OldGunScope"));
+        late.weaponsToAutoBindOn = new[] { GlobalStatistics.JEWeapon.Weapons.OldGun };
+        Run(2);
+        var oldGun = AddWeapon(s, GlobalStatistics.JEWeapon.Weapons.OldGun, 10f, 5);
+        Run(2);
+        Assert.Same(late, oldGun.powerUpScope);
     }
 
     [Fact]
@@ -516,6 +539,22 @@ public class SniperTests : GameTest
         Assert.Equal(3, rifle.weapon.bulletsInMag);
         Key(KeyCode.S);
         Assert.Same(s.sniperWeapon, s.scope.CurrentWeapon);
+    }
+
+    [Fact]
+    public void AnEmptyFirstSlotLeavesTheOtherWeaponsAloneUntilOneIsTapped()
+    {
+        var rifleType = GlobalStatistics.JEWeapon.Weapons.HuntingRifle_LVL1;
+        var s = Build(slots: new[] { GlobalStatistics.JEWeapon.Weapons.None, rifleType, GlobalStatistics.JEWeapon.Weapons.None }, weapons: rifleType);
+        var rifle = GlobalStatistics.guiBinderWeapons[rifleType];
+        GameObject offMark;
+        rifle.weaponBinder.DeActivate = Marker("RifleOff", out offMark);
+        Run(3);
+        offMark.SetActive(false);
+        Run(2);
+        Assert.False(offMark.activeSelf);
+        Tap(rifle.weaponBinder.gameObject);
+        Assert.Same(rifle, s.scope.CurrentWeapon);
     }
 
     [Fact]
@@ -658,6 +697,11 @@ public class SniperTests : GameTest
         Assert.True(Marked(hearts[0], "Full"));
         Assert.True(Marked(hearts[1], "Half"));
         Assert.Equal(3, hearts[1].currentState);
+
+        // Health driven more than a heart below zero still ends the hearts' update (here: within 5 s).
+        hb.AddHealth(-130f);
+        Assert.True(System.Threading.Tasks.Task.Run(() => UnityHost.Step(2)).Wait(5000));
+        Assert.Equal(0, UnityHost.Exceptions);
     }
 
     static GameObject Projectile() { return GameObject.Find("Projectile(Clone)"); }
@@ -677,9 +721,18 @@ public class SniperTests : GameTest
         Assert.Equal(50f, target.CurrentHealth, 3);
         Assert.Single(GlobalStatistics.HitDescriptors);
         target.gameObject.SetActive(false);
+        // A bush the bullet passes swaps to its shot look only while the bullet flies.
+        var bush = new GameObject("Bush");
+        bush.transform.position = new Vector3(0, 0, 20);
+        Add<BoxCollider>(bush);
+        var swap = Add<JECollisionInteractionActivation>(bush);
+        swap.sphere = bush;
+        swap.activate = new GameObject[0];
         Run(15);
         Click();
         Assert.Equal(10.3f, Projectile().transform.position.z, 2);
+        Run(15);
+        Assert.True(bush.activeSelf);
     }
 
     [Fact]
@@ -801,7 +854,10 @@ public class SniperTests : GameTest
         hg.fireTranslationDistance = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.1f, 0.05f), new Keyframe(0.2f, 0));
         var shot = Add<JESoundClip>(new GameObject("ShellSound"));
         shot.clip = new AudioClip { length = 1f };
-        hg.commonFireEffects = new[] { new JEWeaponHandgunTriggers.Effects { sound = shot, delay = 0.1f } };
+        var click = Add<JESoundClip>(new GameObject("ClickSound"));
+        click.clip = new AudioClip { length = 1f };
+        hg.commonFireEffects = new[] { new JEWeaponHandgunTriggers.Effects { sound = shot, delay = 0.1f }, new JEWeaponHandgunTriggers.Effects { sound = click } };
+        hg.bulletZoomFiredEffects = new[] { new JEWeaponHandgunTriggers.BulletFiredEffect { effect = new GameObject("Smoke") } };
         s.sniperWeapon.extraTrigger = new SniperWeapon.AWeaponTrigger[] { hg };
         var zoomStick = new GameObject("ZoomStick");
         zoomStick.transform.parent = s.ui;
@@ -833,6 +889,9 @@ public class SniperTests : GameTest
         Run(1);
         Assert.True(anim.IsPlaying("fireAim"));
         Run(2);
+        // Effects without a delay come with the shot.
+        Assert.True(click.Playing);
+        Assert.Contains(Object.FindObjectsOfType<Transform>(), t => t.name == "Smoke(Clone)");
         Assert.True(hg.fireTranslationPart.transform.localPosition.z < -0.01f);
         Run(5);
         Assert.True(shot.Playing);
@@ -1104,6 +1163,12 @@ public class SniperTests : GameTest
         Assert.True(button.transform.Find("Empty/EmptyMark").gameObject.activeSelf);
         Key(KeyCode.X);
         Assert.Equal(0, item.itemsOnLevel);
+
+        // A displayer that starts again binds the item afresh.
+        var again = Add<JESelectedItemDisplayer>(new GameObject("ItemHudAgain"));
+        again.selectedPositions = hud.selectedPositions;
+        Run(2);
+        Assert.Single(s.scope.guiItemBinder);
     }
 
     [Fact]
