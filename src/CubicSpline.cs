@@ -110,62 +110,62 @@ public class CubicSpline
 		public Vector3 PointOnSpline(float distance)
 		{
 			this.distances[this.CurrentStep] -= distance;
-			float num = this.distances[this.CurrentStep];
-			num = Mathf.Max(Mathf.Min(1f, 1f - num), 0f);
-			return this.Points[this.CurrentStep].GetPointOnSpline(num);
+			float s = this.distances[this.CurrentStep];
+			s = Mathf.Max(Mathf.Min(1f, 1f - s), 0f);
+			return this.Points[this.CurrentStep].GetPointOnSpline(s);
 		}
 	}
 
 	/// <summary>
-	/// Natural cubic spline solved per axis as a tridiagonal system. array holds the reduced
-	/// diagonal factors, array2 the forward-swept right side, and array3 the first derivative at
+	/// Natural cubic spline solved per axis as a tridiagonal system. gamma holds the reduced
+	/// diagonal factors, delta the forward-swept right side, and derivatives the first derivative at
 	/// each knot.
 	/// </summary>
 	public static CubicSpline.Cubic[] Calculate(int n, Vector3[] v)
 	{
-		Vector3[] array = new Vector3[n + 1];
-		Vector3[] array2 = new Vector3[n + 1];
-		Vector3[] array3 = new Vector3[n + 1];
-		array[0] = Vector3.zero;
-		array[0].x = 0.5f;
-		array[0].y = 0.5f;
-		array[0].z = 0.5f;
+		Vector3[] gamma = new Vector3[n + 1];
+		Vector3[] delta = new Vector3[n + 1];
+		Vector3[] derivatives = new Vector3[n + 1];
+		gamma[0] = Vector3.zero;
+		gamma[0].x = 0.5f;
+		gamma[0].y = 0.5f;
+		gamma[0].z = 0.5f;
 		for (int i = 1; i < n; i++)
 		{
-			array[i].x = 1f / (4f - array[i - 1].x);
-			array[i].y = 1f / (4f - array[i - 1].y);
-			array[i].z = 1f / (4f - array[i - 1].z);
+			gamma[i].x = 1f / (4f - gamma[i - 1].x);
+			gamma[i].y = 1f / (4f - gamma[i - 1].y);
+			gamma[i].z = 1f / (4f - gamma[i - 1].z);
 		}
-		array[n].x = 1f / (2f - array[n - 1].x);
-		array[n].y = 1f / (2f - array[n - 1].y);
-		array[n].z = 1f / (2f - array[n - 1].z);
-		array2[0].x = 3f * (v[1] - v[0]).x * array[0].x;
-		array2[0].y = 3f * (v[1] - v[0]).y * array[0].y;
-		array2[0].z = 3f * (v[1] - v[0]).z * array[0].z;
+		gamma[n].x = 1f / (2f - gamma[n - 1].x);
+		gamma[n].y = 1f / (2f - gamma[n - 1].y);
+		gamma[n].z = 1f / (2f - gamma[n - 1].z);
+		delta[0].x = 3f * (v[1] - v[0]).x * gamma[0].x;
+		delta[0].y = 3f * (v[1] - v[0]).y * gamma[0].y;
+		delta[0].z = 3f * (v[1] - v[0]).z * gamma[0].z;
 		for (int j = 1; j < n; j++)
 		{
-			array2[j].x = (3f * (v[j + 1] - v[j - 1]) - array2[j - 1]).x * array[j].x;
-			array2[j].y = (3f * (v[j + 1] - v[j - 1]) - array2[j - 1]).y * array[j].y;
-			array2[j].z = (3f * (v[j + 1] - v[j - 1]) - array2[j - 1]).z * array[j].z;
+			delta[j].x = (3f * (v[j + 1] - v[j - 1]) - delta[j - 1]).x * gamma[j].x;
+			delta[j].y = (3f * (v[j + 1] - v[j - 1]) - delta[j - 1]).y * gamma[j].y;
+			delta[j].z = (3f * (v[j + 1] - v[j - 1]) - delta[j - 1]).z * gamma[j].z;
 		}
-		array2[n].x = (3f * (v[n] - v[n - 1]) - array2[n - 1]).x * array[n].x;
-		array2[n].y = (3f * (v[n] - v[n - 1]) - array2[n - 1]).y * array[n].y;
-		array2[n].z = (3f * (v[n] - v[n - 1]) - array2[n - 1]).z * array[n].z;
-		array3[n] = array2[n];
+		delta[n].x = (3f * (v[n] - v[n - 1]) - delta[n - 1]).x * gamma[n].x;
+		delta[n].y = (3f * (v[n] - v[n - 1]) - delta[n - 1]).y * gamma[n].y;
+		delta[n].z = (3f * (v[n] - v[n - 1]) - delta[n - 1]).z * gamma[n].z;
+		derivatives[n] = delta[n];
 		// Back substitution runs from the last knot down to 0.
 		for (int k = n - 1; k >= 0; k--)
 		{
-			array3[k].x = array2[k].x - array[k].x * array3[k + 1].x;
-			array3[k].y = array2[k].y - array[k].y * array3[k + 1].y;
-			array3[k].z = array2[k].z - array[k].z * array3[k + 1].z;
+			derivatives[k].x = delta[k].x - gamma[k].x * derivatives[k + 1].x;
+			derivatives[k].y = delta[k].y - gamma[k].y * derivatives[k + 1].y;
+			derivatives[k].z = delta[k].z - gamma[k].z * derivatives[k + 1].z;
 		}
-		CubicSpline.Cubic[] array4 = new CubicSpline.Cubic[n];
+		CubicSpline.Cubic[] cubics = new CubicSpline.Cubic[n];
 		for (int l = 0; l < n; l++)
 		{
 			// With D as the derivatives: c = 3(p1-p0) - 2D0 - D1 and d = 2(p0-p1) + D0 + D1, so
 			// each segment meets its endpoints with matching slopes.
-			array4[l] = new CubicSpline.Cubic(v[l], array3[l], 3f * (v[l + 1] - v[l]) - 2f * array3[l] - array3[l + 1], 2f * (v[l] - v[l + 1]) + array3[l] + array3[l + 1]);
+			cubics[l] = new CubicSpline.Cubic(v[l], derivatives[l], 3f * (v[l + 1] - v[l]) - 2f * derivatives[l] - derivatives[l + 1], 2f * (v[l] - v[l + 1]) + derivatives[l] + derivatives[l + 1]);
 		}
-		return array4;
+		return cubics;
 	}
 }
