@@ -36,7 +36,7 @@ public class JEPreSpawnManager : MonoBehaviour
         {
             if (item != null && item.prefab != null)
             {
-                var recyclePool = JERecyclePool.CreateRecyclePool(item.prefab, false, item.nbrToPreSpawn, 0);
+                JERecyclePool.CreateRecyclePool(item.prefab, false, item.nbrToPreSpawn, 0);
             }
         }
     }
