@@ -66,7 +66,7 @@ public static class JESearchExtension
         {
             script = obj.AddComponent<JESearchCache>();
         }
-        return (T)script.InternalGetCachedComponentInChildren<T>();
+        return script.InternalGetCachedComponentInChildren<T>();
     }
 
     public static T[] GetCachedComponentsInChildren<T>(this GameObject obj, bool all = false) where T : Component
