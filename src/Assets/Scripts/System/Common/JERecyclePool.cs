@@ -245,14 +245,14 @@ namespace Assets.Scripts.System.Common
 
             if (freeList.size == 0)
             {
-                JERecycledObject newObject = new JERecycledObject((GameObject)GameObject.Instantiate(original), destroyTimer);
+                JERecycledObject newObject = new JERecycledObject(GameObject.Instantiate(original), destroyTimer);
                 freeList.Add(newObject);
             }
             else if (freeList[0].GameObject == null)
             {
                 UnityEngine.Debug.Log(_name + " has an object that has been incorrectly destroyed");
                 freeList.RemoveAt(0);
-                JERecycledObject newObject = new JERecycledObject((GameObject)GameObject.Instantiate(original), destroyTimer);
+                JERecycledObject newObject = new JERecycledObject(GameObject.Instantiate(original), destroyTimer);
                 freeList.Add(newObject);
             }
 
@@ -305,7 +305,7 @@ namespace Assets.Scripts.System.Common
                 JEResetableMonoObject[] resetObjs = obj.GetComponents<JEResetableMonoObject>();
                 ResetList(resetObjs);
 
-                resetObjs = (JEResetableMonoObject[])obj.GetComponentsInChildren<JEResetableMonoObject>(true);
+                resetObjs = obj.GetComponentsInChildren<JEResetableMonoObject>(true);
                 ResetList(resetObjs);
             }
         }
