@@ -24,7 +24,7 @@ public class JESystemMenu : MonoBehaviour
 
         // The slider runs from Low to Ultra: a stored Medium (2) with 4 steps gives (3-2)/3, about
         // 0.33.
-        graphicsSetting.value = (3f - (float) ((int) JELevelOfDetailManager.GetSetLODLevel(defaultLOD))) / ((float) (graphicsSetting.numberOfSteps - 1));
+        graphicsSetting.value = (3f - (int) JELevelOfDetailManager.GetSetLODLevel(defaultLOD)) / (graphicsSetting.numberOfSteps - 1);
         EventDelegate.Add(graphicsSetting.onChange, OnValueChangeGraphics);
 
         musicSlider.value = NGUITools.musicVolume;
@@ -41,7 +41,7 @@ public class JESystemMenu : MonoBehaviour
             // One step per resolution level, so the value maps directly to the enum.
             screenSize.numberOfSteps = allValues.Length;
 
-            screenSize.value = (float) ((int) JESystemSettings.currentScreenRes) / ((float)(screenSize.numberOfSteps - 1));
+            screenSize.value = (float) (int) JESystemSettings.currentScreenRes / (screenSize.numberOfSteps - 1);
             EventDelegate.Add(screenSize.onChange, OnValueChangeScreenResolution);
         }
 
