@@ -28,12 +28,12 @@ public class JESystemTriggerReceiver : MonoBehaviour
 		}
 		r.Add(this);
 
-        bool temp = false;
+        bool persistent = false;
         // A trigger sent before this receiver existed is replayed now. Persistent entries stay for
         // later receivers; others are consumed.
-        if (unansweredReactions.TryGetValue(triggerReaction.ToString(), out temp))
+        if (unansweredReactions.TryGetValue(triggerReaction.ToString(), out persistent))
         {
-            if (!temp)
+            if (!persistent)
                 unansweredReactions.Remove(triggerReaction.ToString());
             TriggerAll();
         }
