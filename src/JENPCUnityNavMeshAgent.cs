@@ -108,11 +108,11 @@ public class JENPCUnityNavMeshAgent : IJEMovement
         OnMoving();
         hasTriggeredFinished = false;
         hasPath = true;
-        NavMeshHit test;
+        NavMeshHit hit;
 
         //Samples the goal to find ground point(under or above the goal) that we can use
-        bool valid = NavMesh.SamplePosition(goal, out test, 1000f, int.MaxValue);
-        goal.y = test.position.y; //sets the height value so the navigation still works
+        bool valid = NavMesh.SamplePosition(goal, out hit, 1000f, int.MaxValue);
+        goal.y = hit.position.y; //sets the height value so the navigation still works
         target = goal;
         // Both the sample and the path request must succeed; otherwise the goal is reported as not
         // reached and the character stays stationary.
