@@ -85,7 +85,7 @@ public class JENPCBase : JEResetableMonoObject
     /// <summary>
     /// Cycles through defaultAction in order; an empty list throws.
     /// </summary>
-    private JENPCAction SetNextDefaultAction()
+    private JENPCAction NextDefaultAction()
     {
         if (currentDefault >= defaultAction.Count)
         {
@@ -152,7 +152,7 @@ public class JENPCBase : JEResetableMonoObject
         }
         else
         {
-            currentAction = SetNextDefaultAction();
+            currentAction = NextDefaultAction();
         }
 
         currentAction.ActionSet();
