@@ -100,15 +100,15 @@ public class JENPCBase : JEResetableMonoObject
     {
 
 
-        foreach (JEConditionHolder reaction in conditions)
+        foreach (JEConditionHolder condition in conditions)
         {
-            if (reaction.Evaluate(this))
+            if (condition.Evaluate(this))
             {
                 // A reaction already queued or running is not added twice.
-                if (!_actions.Contains(reaction.reaction) && currentAction != reaction.reaction)
+                if (!_actions.Contains(condition.reaction) && currentAction != condition.reaction)
                 {
                     // Newest reaction goes to the front of the queue.
-                    _actions.Insert(0, reaction.reaction);
+                    _actions.Insert(0, condition.reaction);
                     if (currentAction != null && currentAction.RequestChangeAction(this))
                     {
                         currentAction.ActionRemoved();
@@ -116,13 +116,13 @@ public class JENPCBase : JEResetableMonoObject
                     }
                     // Stops at the first newly queued reaction, which gets its info first; later
                     // holders skip their info update this frame.
-                    reaction.reaction.ReactionInfoUpdated(this, reaction.combinedInfo);
+                    condition.reaction.ReactionInfoUpdated(this, condition.combinedInfo);
                     break;
                 }
             }
-            if (reaction.reaction != null)
+            if (condition.reaction != null)
             {
-                reaction.reaction.ReactionInfoUpdated(this, reaction.combinedInfo);
+                condition.reaction.ReactionInfoUpdated(this, condition.combinedInfo);
             }
         }
 
