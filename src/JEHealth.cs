@@ -74,7 +74,7 @@ public class JEHealth : MonoBehaviour
         }
 
         // Sums of all hits this frame are applied together; tiny totals are ignored.
-        if (frameDamage.calculatedDamage > 0.001f)
+        if (frameDamage.calculatedDamage > Globals.EPSILON)
         {
             // Damage done
             currentHealth -= frameDamage.calculatedDamage;
