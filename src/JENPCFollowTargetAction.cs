@@ -47,7 +47,7 @@ public class JENPCFollowTargetAction : JENPCTargetAction
         {
             Vector3 goal = targets[0].transform.position;
             // Scatters the goal on the ground plane up to randomDistanceFromTarget away.
-            if (randomDistanceFromTarget > 0.001f)
+            if (randomDistanceFromTarget > Globals.EPSILON)
             {
                 float distance = UnityEngine.Random.RandomRange(0.0f, randomDistanceFromTarget);
                 Vector2 p = UnityEngine.Random.insideUnitCircle * distance;
