@@ -89,10 +89,10 @@ public class JEGUIButtonManager : MonoBehaviour
             {
                 if(waitingStep.onTrigger.IsRunning)
                 {
-                    string sn = "null";
+                    string completedName = "null";
                     if (completed != null)
-                        sn = completed.gameObject.name;
-                    Debug.Log("Still waiting for " + waitingStep.onTrigger.gameObject.name + " but recieved " + sn);
+                        completedName = completed.gameObject.name;
+                    Debug.Log("Still waiting for " + waitingStep.onTrigger.gameObject.name + " but recieved " + completedName);
                     return;
                 }
             }
