@@ -253,7 +253,7 @@ public class WalkBase : JEResetableMonoObject
 		Globals.CleanEmpty(targets);
 		// The start value is float.MaxValue, so any finite distance replaces it. For an empty list
 		// the result is null.
-		float num = 3.40282347E+38f;
+		float num = float.MaxValue;
 		GameObject result = null;
 		for (int i = 0; i < targets.Count; i++)
 		{
