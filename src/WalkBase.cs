@@ -253,14 +253,14 @@ public class WalkBase : JEResetableMonoObject
 		Globals.CleanEmpty(targets);
 		// The start value is float.MaxValue, so any finite distance replaces it. For an empty list
 		// the result is null.
-		float num = float.MaxValue;
+		float closestDistanceSqr = float.MaxValue;
 		GameObject result = null;
 		for (int i = 0; i < targets.Count; i++)
 		{
-			float num2 = Vector3.SqrMagnitude(targets[i].transform.position - transform.position);
-			if (num > num2)
+			float distanceSqr = Vector3.SqrMagnitude(targets[i].transform.position - transform.position);
+			if (closestDistanceSqr > distanceSqr)
 			{
-				num = num2;
+				closestDistanceSqr = distanceSqr;
 				result = targets[i];
 			}
 		}
