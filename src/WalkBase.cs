@@ -312,63 +312,63 @@ public class WalkBase : JEResetableMonoObject
 		}
 		// Each interior path square adds two funnel edge points at the side it leaves by, offset
 		// by half a grid spacing. Beside a wall the offset is a quarter, and that narrower offset
-		// also carries over to the next square through flag.
+		// also carries over to the next square through besideWall.
 		this.pathPositions = new Vector3[this.path.Count];
 		this.funnelVertices.Clear();
-		bool flag = false;
+		bool besideWall = false;
 		for (int i = 0; i < this.path.Count; i++)
 		{
 			ref Vector3 ptr = ref this.pathPositions[i];
 			ptr = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
 			if (i != this.path.Count - 1 && i != 0)
 			{
-				float num = 0.5f;
+				float edgeOffset = 0.5f;
 				Vector2 a = new Vector2((float)this.path[i].X, (float)this.path[i].Y);
-				if (flag)
+				if (besideWall)
 				{
-					num = 0.25f;
-					flag = false;
+					edgeOffset = 0.25f;
+					besideWall = false;
 				}
 				GridSquare gridSquare;
 				if (GridManager.TryGetSquare(a + Vector2.right, out gridSquare) && gridSquare.IsWall)
 				{
-					num = 0.25f;
-					flag = true;
+					edgeOffset = 0.25f;
+					besideWall = true;
 				}
 				if (GridManager.TryGetSquare(a - Vector2.right, out gridSquare) && gridSquare.IsWall)
 				{
-					num = 0.25f;
-					flag = true;
+					edgeOffset = 0.25f;
+					besideWall = true;
 				}
 				if (GridManager.TryGetSquare(a - Vector2.up, out gridSquare) && gridSquare.IsWall)
 				{
-					num = 0.25f;
-					flag = true;
+					edgeOffset = 0.25f;
+					besideWall = true;
 				}
 				if (GridManager.TryGetSquare(a + Vector2.up, out gridSquare) && gridSquare.IsWall)
 				{
-					num = 0.25f;
-					flag = true;
+					edgeOffset = 0.25f;
+					besideWall = true;
 				}
 				if (this.path[i + 1].X > this.path[i].X)
 				{
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * num, 0f, this.pathPositions[i].z + Globals.GridSpacing * num));
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * num, 0f, this.pathPositions[i].z - Globals.GridSpacing * num));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z + Globals.GridSpacing * edgeOffset));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z - Globals.GridSpacing * edgeOffset));
 				}
 				else if (this.path[i + 1].X < this.path[i].X)
 				{
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * num, 0f, this.pathPositions[i].z - Globals.GridSpacing * num));
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * num, 0f, this.pathPositions[i].z + Globals.GridSpacing * num));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z - Globals.GridSpacing * edgeOffset));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z + Globals.GridSpacing * edgeOffset));
 				}
 				if (this.path[i + 1].Y > this.path[i].Y)
 				{
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * num, 0f, this.pathPositions[i].z + Globals.GridSpacing * num));
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * num, 0f, this.pathPositions[i].z + Globals.GridSpacing * num));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z + Globals.GridSpacing * edgeOffset));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z + Globals.GridSpacing * edgeOffset));
 				}
 				else if (this.path[i + 1].Y < this.path[i].Y)
 				{
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * num, 0f, this.pathPositions[i].z - Globals.GridSpacing * num));
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * num, 0f, this.pathPositions[i].z - Globals.GridSpacing * num));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z - Globals.GridSpacing * edgeOffset));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z - Globals.GridSpacing * edgeOffset));
 				}
 			}
 		}
