@@ -410,17 +410,17 @@ public class WalkBase : JEResetableMonoObject
 		{
 			actions.UnBlockSpace();
 		}
-		IEnumerable<GridSquare> enumerable = GridManager.Singleton.FindPath(from, to, this.respectWalls, linearPath);
+		IEnumerable<GridSquare> foundPath = GridManager.Singleton.FindPath(from, to, this.respectWalls, linearPath);
 		if (actions != null && unblock)
 		{
 			actions.BlockSpace();
 		}
-		if (enumerable == null)
+		if (foundPath == null)
 		{
 			this.currentlyActive = false;
 			return false;
 		}
-		foreach (GridSquare item in enumerable)
+		foreach (GridSquare item in foundPath)
 		{
 			this.path.Add(item);
 		}
@@ -429,13 +429,13 @@ public class WalkBase : JEResetableMonoObject
 			this.currentlyActive = false;
 			return false;
 		}
-		Vector3[] array = new Vector3[this.path.Count];
+		Vector3[] squarePositions = new Vector3[this.path.Count];
 		for (int i = 0; i < this.path.Count; i++)
 		{
-			ref Vector3 ptr = ref array[i];
-			ptr = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
+			ref Vector3 squarePosition = ref squarePositions[i];
+			squarePosition = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
 		}
-		this.GoalLocation = array[this.path.Count - 1];
+		this.GoalLocation = squarePositions[this.path.Count - 1];
 		this.currentStep = 0;
 		this.currentlyActive = true;
 		return true;
