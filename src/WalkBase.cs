@@ -289,19 +289,19 @@ public class WalkBase : JEResetableMonoObject
 		{
 			return false;
 		}
-		IEnumerable<GridSquare> sp = null;
-		if (!GridManager.Singleton.SearchCompleted(this.currentSearch, out sp))
+		IEnumerable<GridSquare> foundPath = null;
+		if (!GridManager.Singleton.SearchCompleted(this.currentSearch, out foundPath))
 		{
 			return false;
 		}
 		this.currentSearch = null;
 		this.path.Clear();
-		if (sp == null)
+		if (foundPath == null)
 		{
 			this.currentlyActive = false;
 			return false;
 		}
-		foreach (GridSquare item in sp)
+		foreach (GridSquare item in foundPath)
 		{
 			this.path.Add(item);
 		}
@@ -318,34 +318,34 @@ public class WalkBase : JEResetableMonoObject
 		bool besideWall = false;
 		for (int i = 0; i < this.path.Count; i++)
 		{
-			ref Vector3 ptr = ref this.pathPositions[i];
-			ptr = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
+			ref Vector3 squarePosition = ref this.pathPositions[i];
+			squarePosition = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
 			if (i != this.path.Count - 1 && i != 0)
 			{
 				float edgeOffset = 0.5f;
-				Vector2 a = new Vector2((float)this.path[i].X, (float)this.path[i].Y);
+				Vector2 gridPosition = new Vector2((float)this.path[i].X, (float)this.path[i].Y);
 				if (besideWall)
 				{
 					edgeOffset = 0.25f;
 					besideWall = false;
 				}
 				GridSquare gridSquare;
-				if (GridManager.TryGetSquare(a + Vector2.right, out gridSquare) && gridSquare.IsWall)
+				if (GridManager.TryGetSquare(gridPosition + Vector2.right, out gridSquare) && gridSquare.IsWall)
 				{
 					edgeOffset = 0.25f;
 					besideWall = true;
 				}
-				if (GridManager.TryGetSquare(a - Vector2.right, out gridSquare) && gridSquare.IsWall)
+				if (GridManager.TryGetSquare(gridPosition - Vector2.right, out gridSquare) && gridSquare.IsWall)
 				{
 					edgeOffset = 0.25f;
 					besideWall = true;
 				}
-				if (GridManager.TryGetSquare(a - Vector2.up, out gridSquare) && gridSquare.IsWall)
+				if (GridManager.TryGetSquare(gridPosition - Vector2.up, out gridSquare) && gridSquare.IsWall)
 				{
 					edgeOffset = 0.25f;
 					besideWall = true;
 				}
-				if (GridManager.TryGetSquare(a + Vector2.up, out gridSquare) && gridSquare.IsWall)
+				if (GridManager.TryGetSquare(gridPosition + Vector2.up, out gridSquare) && gridSquare.IsWall)
 				{
 					edgeOffset = 0.25f;
 					besideWall = true;
