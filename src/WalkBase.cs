@@ -461,8 +461,8 @@ public class WalkBase : JEResetableMonoObject
 
 	public float UpdateDirect(Transform transformBase, float walkSpeed, Vector3 targetLocation)
 	{
-		Vector3 vector = targetLocation - transformBase.position;
-		float magnitude = vector.magnitude;
+		Vector3 direction = targetLocation - transformBase.position;
+		float magnitude = direction.magnitude;
 		// Within 0.75 grid spacing the unit coasts for the rest of coolDownMove (0.5 s) before the
 		// goal is reported. During that time the returned speed ratio shrinks linearly: at 0.25 s
 		// left it is lastActiveWalkSpeed times 0.5 divided by walkSpeed.
@@ -484,39 +484,39 @@ public class WalkBase : JEResetableMonoObject
 			return this.lastActiveWalkSpeed * this.coolDownMove * 2f / walkSpeed;
 		}
 		this.coolDownMove = 0.5f;
-		float num = walkSpeed;
+		float fullWalkSpeed = walkSpeed;
 		// Speed scales down over the last third of a grid spacing. At 0.2 spacings away the factor
 		// is 0.6.
 		walkSpeed *= Mathf.Min(1f, magnitude / Globals.GridSpacing * 3f);
-		float result = walkSpeed / num;
+		float result = walkSpeed / fullWalkSpeed;
 		this.lastActiveWalkSpeed = walkSpeed;
 		this.SoundAndShake(walkSpeed);
 		GridManager.Singleton.RemoveGameObjectOnLocation(transformBase.position, transformBase.gameObject);
-		float num2 = walkSpeed * Time.deltaTime;
-		vector.y = 0f;
-		vector.Normalize();
-		Vector3 from = targetLocation - transformBase.position;
-		if (from == Vector3.zero)
+		float step = walkSpeed * Time.deltaTime;
+		direction.y = 0f;
+		direction.Normalize();
+		Vector3 lookDirection = targetLocation - transformBase.position;
+		if (lookDirection == Vector3.zero)
 		{
-			from = transformBase.forward + transformBase.position;
+			lookDirection = transformBase.forward + transformBase.position;
 		}
-		Quaternion quaternion = Quaternion.LookRotation(from);
-		quaternion = Quaternion.Euler(transformBase.rotation.eulerAngles.x, quaternion.eulerAngles.y, transformBase.rotation.eulerAngles.z);
-		transformBase.rotation = Quaternion.Slerp(transformBase.rotation, quaternion, Time.deltaTime * this.TurnSpeed);
-		float num3 = Mathf.Abs(Globals.RotationDifference(transformBase.rotation, quaternion));
-		float num4 = this.AllowedWalkTargetAngle;
-		float num5 = 1f;
+		Quaternion targetRotation = Quaternion.LookRotation(lookDirection);
+		targetRotation = Quaternion.Euler(transformBase.rotation.eulerAngles.x, targetRotation.eulerAngles.y, transformBase.rotation.eulerAngles.z);
+		transformBase.rotation = Quaternion.Slerp(transformBase.rotation, targetRotation, Time.deltaTime * this.TurnSpeed);
+		float angleToTarget = Mathf.Abs(Globals.RotationDifference(transformBase.rotation, targetRotation));
+		float allowedAngle = this.AllowedWalkTargetAngle;
+		float stepFactor = 1f;
 		// When the target is farther than one frame's step, the unit moves along its current
 		// facing, not straight at the target.
-		if (magnitude > num2)
+		if (magnitude > step)
 		{
-			if (num3 < num4)
+			if (angleToTarget < allowedAngle)
 			{
-				num5 -= num3 / num4;
+				stepFactor -= angleToTarget / allowedAngle;
 			}
-			vector = transformBase.forward;
+			direction = transformBase.forward;
 		}
-		Vector3 position = transformBase.position + vector * num2 * num5;
+		Vector3 position = transformBase.position + direction * step * stepFactor;
 		if (!GridManager.IsLocationBlocked(position))
 		{
 			this.currentlyActive = true;
@@ -529,10 +529,10 @@ public class WalkBase : JEResetableMonoObject
 		transformBase.position = position;
 		if (this.updateHeight)
 		{
-			Vector3 position2 = transformBase.position;
+			Vector3 heightPosition = transformBase.position;
 			float y = Globals.SampleHeight(transformBase.position) + this.offsetHeight;
-			position2.y = y;
-			transformBase.position = position2;
+			heightPosition.y = y;
+			transformBase.position = heightPosition;
 		}
 		GridManager.Singleton.AddGameObjectToLocation(transformBase.position, transformBase.gameObject);
 		return result;
