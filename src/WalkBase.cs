@@ -589,9 +589,9 @@ public class WalkBase : JEResetableMonoObject
 		}
 		RVO.Vector2 agentPosition = RVO.Simulator.Instance.getAgentPosition(this.simulatorId);
 		Vector3 position = new Vector3(agentPosition.x(), 0f, agentPosition.y());
-		bool flag = false;
-		Vector3 zero = Vector3.zero;
-		float num = 0f;
+		bool pushedFromWall = false;
+		Vector3 moveDirection = Vector3.zero;
+		float step = 0f;
 		try
 		{
 			// funnelPath comes from CompletedSearch. An empty funnel, or an index past its end,
@@ -607,99 +607,99 @@ public class WalkBase : JEResetableMonoObject
 			else
 			{
 				this.currentlyActive = true;
-				Vector3 vector = this.funnelPath[this.vPos];
-				vector.y = 0f;
+				Vector3 waypoint = this.funnelPath[this.vPos];
+				waypoint.y = 0f;
 				// internalSpeed ramps from 0 to 1 over about one second of walking, so the unit
 				// starts moving gradually. The turn penalties further down pull it back toward 0.
 				this.internalSpeed += Time.deltaTime;
 				this.internalSpeed = Mathf.Clamp01(this.internalSpeed);
-				num = walkSpeed * Time.deltaTime * this.internalSpeed;
-				float num2 = num * num;
+				step = walkSpeed * Time.deltaTime * this.internalSpeed;
+				float stepSqr = step * step;
 				position.y = 0f;
-				float num3 = 0f;
-				Vector3 vector3 = vector;
-				vector3.y = 0f;
-				Vector3 vector4 = vector3 - position;
-				float sqrMagnitude = vector4.sqrMagnitude;
-				if (vector4 == Vector3.zero)
+				float turnAngle = 0f;
+				Vector3 flatWaypoint = waypoint;
+				flatWaypoint.y = 0f;
+				Vector3 toWaypoint = flatWaypoint - position;
+				float sqrMagnitude = toWaypoint.sqrMagnitude;
+				if (toWaypoint == Vector3.zero)
 				{
 					if (target != null)
 					{
-						vector4 = target.transform.position - transformBase.position;
+						toWaypoint = target.transform.position - transformBase.position;
 					}
 					else
 					{
-						vector4 = transformBase.forward + transformBase.position;
+						toWaypoint = transformBase.forward + transformBase.position;
 					}
 				}
-				if (Vector3.SqrMagnitude(transformBase.forward - vector4.normalized) > 0.01f)
+				if (Vector3.SqrMagnitude(transformBase.forward - toWaypoint.normalized) > 0.01f)
 				{
-					Quaternion quaternion = Quaternion.LookRotation(vector4);
-					quaternion = Quaternion.Euler(transformBase.rotation.eulerAngles.x, quaternion.eulerAngles.y, transformBase.rotation.eulerAngles.z);
-					transformBase.rotation = Quaternion.Slerp(transformBase.rotation, quaternion, Time.deltaTime * this.TurnSpeed);
-					num3 = Mathf.Abs(Globals.RotationDifference(transformBase.rotation, quaternion));
+					Quaternion targetRotation = Quaternion.LookRotation(toWaypoint);
+					targetRotation = Quaternion.Euler(transformBase.rotation.eulerAngles.x, targetRotation.eulerAngles.y, transformBase.rotation.eulerAngles.z);
+					transformBase.rotation = Quaternion.Slerp(transformBase.rotation, targetRotation, Time.deltaTime * this.TurnSpeed);
+					turnAngle = Mathf.Abs(Globals.RotationDifference(transformBase.rotation, targetRotation));
 				}
-				zero = transformBase.forward;
-				zero.y = 0f;
+				moveDirection = transformBase.forward;
+				moveDirection.y = 0f;
 				if (this.allowedDiffInv < 0f)
 				{
 					this.allowedDiffInv = 1f / this.AllowedWalkTargetAngle;
 				}
-				float num4 = 1f;
+				float stepFactor = 1f;
 				// The slowdown for facing away from the waypoint applies only when the waypoint is
 				// farther than this frame's step. At AllowedWalkTargetAngle 35, a 17.5 degree
 				// error halves the step, and 35 degrees or more stops the unit.
-				if (sqrMagnitude > num2)
+				if (sqrMagnitude > stepSqr)
 				{
-					if (num3 < this.AllowedWalkTargetAngle)
+					if (turnAngle < this.AllowedWalkTargetAngle)
 					{
-						num4 -= num3 * this.allowedDiffInv;
+						stepFactor -= turnAngle * this.allowedDiffInv;
 					}
 					else
 					{
 						this.internalSpeed = 0f;
 					}
 				}
-				// Below 95% of the step, the ramp-up is also pushed back: at num4 0.5 the speed
-				// loses 1.5 times deltaTime, which beats the gain of 1 times deltaTime from line
-				// 574.
-				if (num4 < 0.95f)
+				// Below 95% of the step, the ramp-up is also pushed back: at stepFactor 0.5 the speed
+				// loses 1.5 times deltaTime, which beats the gain of 1 times deltaTime from the
+				// ramp-up above.
+				if (stepFactor < 0.95f)
 				{
-					this.internalSpeed -= Time.deltaTime * (1f + (1f - num4));
+					this.internalSpeed -= Time.deltaTime * (1f + (1f - stepFactor));
 				}
-				if (sqrMagnitude >= num2)
+				if (sqrMagnitude >= stepSqr)
 				{
-					num *= num4;
+					step *= stepFactor;
 					position.y = 0f;
 				}
 				position.y = 0f;
 				GridSquare gridSquare;
 				if (GridManager.GetSquare(position, out gridSquare))
 				{
-					GridSquare gridSquare2;
+					GridSquare probeSquare;
 					// The probe square lies 0.75 grid spacing ahead along the facing, so a wall or
 					// breakable block is found before the unit steps onto it.
-					GridManager.GetSquare(position + zero * Globals.GridSpacing * 0.75f, out gridSquare2);
+					GridManager.GetSquare(position + moveDirection * Globals.GridSpacing * 0.75f, out probeSquare);
 					// Wall crossing is checked only when walls are not respected and a previous
 					// square is known. On a unit's first step after Reset, lastSquare is null, so
 					// this check is skipped.
-					if (this.lastSquare != null && gridSquare2 != null && !this.respectWalls && (gridSquare.Destructable || gridSquare.HasSquareWall || gridSquare2.Destructable || gridSquare2.HasSquareWall))
+					if (this.lastSquare != null && probeSquare != null && !this.respectWalls && (gridSquare.Destructable || gridSquare.HasSquareWall || probeSquare.Destructable || probeSquare.HasSquareWall))
 					{
 						ActionBase.AttackLocation attackLocation = null;
 						if (gridSquare.HasSquareWall && gridSquare.HasWallTo(this.lastSquare))
 						{
 							attackLocation = this.lastSquare.GetWallAttackLocation(gridSquare);
 						}
-						else if (gridSquare.HasSquareWall && gridSquare2.HasWallTo(gridSquare))
+						else if (gridSquare.HasSquareWall && probeSquare.HasWallTo(gridSquare))
 						{
-							attackLocation = gridSquare.GetWallAttackLocation(gridSquare2);
+							attackLocation = gridSquare.GetWallAttackLocation(probeSquare);
 						}
-						else if (gridSquare2.Destructable)
+						else if (probeSquare.Destructable)
 						{
 							attackLocation = gridSquare.GetWallAttackLocationFromBlockedPosition();
 							if (attackLocation == null)
 							{
-								attackLocation = gridSquare2.GetWallAttackLocationFromBlockedPosition();
+								attackLocation = probeSquare.GetWallAttackLocationFromBlockedPosition();
 							}
 							// An attack spot already claimed by another attacker is dropped, so
 							// two units do not take the same breach point.
@@ -739,7 +739,7 @@ public class WalkBase : JEResetableMonoObject
 						// checks.
 						GridManager.GetSquare(this.lastPosition, out this.lastSquare);
 					}
-					Vector2 vector5 = default(Vector2);
+					Vector2 wallGridPosition = default(Vector2);
 					// Every wall in the 3x3 block around the current square pushes the position
 					// out to 0.75 grid spacing from its centre. The RVO agent is moved too, so the
 					// next simulation step does not pull the unit back inside.
@@ -750,18 +750,18 @@ public class WalkBase : JEResetableMonoObject
 							GridSquare gridData = GridManager.Singleton.GetGridData(gridSquare.X + i, gridSquare.Y + j);
 							if (gridData != null && gridData.IsWall)
 							{
-								vector5.x = (float)(gridSquare.X + i);
-								vector5.y = (float)(gridSquare.Y + j);
-								Vector3 b = GridManager.GridPositionToWorldPosition(ref vector5);
-								b.y = 0f;
-								float num5 = Vector3.SqrMagnitude(position - b);
-								if (num5 < Globals.GridSpacing * 0.75f * (Globals.GridSpacing * 0.75f))
+								wallGridPosition.x = (float)(gridSquare.X + i);
+								wallGridPosition.y = (float)(gridSquare.Y + j);
+								Vector3 wallPosition = GridManager.GridPositionToWorldPosition(ref wallGridPosition);
+								wallPosition.y = 0f;
+								float wallDistanceSqr = Vector3.SqrMagnitude(position - wallPosition);
+								if (wallDistanceSqr < Globals.GridSpacing * 0.75f * (Globals.GridSpacing * 0.75f))
 								{
-									Vector3 vector6 = position - b;
-									vector6.Normalize();
-									Vector3 vector7 = vector6 * (Globals.GridSpacing * 0.75f) + b;
-									position = vector7;
-									flag = true;
+									Vector3 awayFromWall = position - wallPosition;
+									awayFromWall.Normalize();
+									Vector3 pushedPosition = awayFromWall * (Globals.GridSpacing * 0.75f) + wallPosition;
+									position = pushedPosition;
+									pushedFromWall = true;
 									RVO.Simulator.Instance.setAgentPosition(this.simulatorId, new RVO.Vector2(position.x, position.z));
 								}
 							}
@@ -776,7 +776,7 @@ public class WalkBase : JEResetableMonoObject
 					this.internalSpeed = 0f;
 					position = this.lastPosition;
 					RVO.Simulator.Instance.setAgentPosition(this.simulatorId, new RVO.Vector2(position.x, position.z));
-					if (GridManager.IsLocationBlocked(this.lastPosition + (vector - this.lastPosition).normalized * num))
+					if (GridManager.IsLocationBlocked(this.lastPosition + (waypoint - this.lastPosition).normalized * step))
 					{
 						this.FailedToReachGoal();
 						return;
@@ -784,7 +784,7 @@ public class WalkBase : JEResetableMonoObject
 				}
 				// The next funnel point is taken once the unit comes within half a grid spacing of
 				// the current one.
-				if (Vector3.Distance(position, vector3) < Globals.GridSpacing * 0.5f)
+				if (Vector3.Distance(position, flatWaypoint) < Globals.GridSpacing * 0.5f)
 				{
 					this.vPos++;
 				}
@@ -793,19 +793,19 @@ public class WalkBase : JEResetableMonoObject
 		finally
 		{
 			// This sits in finally so the RVO agent gets a preferred velocity on every exit,
-			// including the early returns for wall crossing and failure. On those returns zero and
-			// num may still be zero, which leaves the agent at rest.
-			RVO.Simulator.Instance.setAgentPrefVelocity(this.simulatorId, new RVO.Vector2(zero.x * (num * 4f) * this.internalSpeed, zero.z * (num * 4f) * this.internalSpeed));
+			// including the early returns for wall crossing and failure. On those returns
+			// moveDirection and step may still be zero, which leaves the agent at rest.
+			RVO.Simulator.Instance.setAgentPrefVelocity(this.simulatorId, new RVO.Vector2(moveDirection.x * (step * 4f) * this.internalSpeed, moveDirection.z * (step * 4f) * this.internalSpeed));
 			this.lastPosition.y = 0f;
-			Vector3 b2 = position;
-			b2.y = 0f;
+			Vector3 flatPosition = position;
+			flatPosition.y = 0f;
 			// The measured speed is capped at walkSpeed, so a wall push-out or an RVO correction
 			// can never report more than the requested speed. A 0.1 world-unit move in a 0.02 s
 			// frame with walkSpeed 3 gives min(3, 5) = 3.
-			this.lastUpdateActualSpeed = Mathf.Min(walkSpeed, Vector3.Distance(this.lastPosition, b2) / Time.deltaTime);
+			this.lastUpdateActualSpeed = Mathf.Min(walkSpeed, Vector3.Distance(this.lastPosition, flatPosition) / Time.deltaTime);
 			// A push-out from a wall that leaves the unit nearly still (below 0.1 units per
 			// second) counts as being stuck, so the goal is reported as not reached.
-			if (flag && this.lastUpdateActualSpeed < 0.1f)
+			if (pushedFromWall && this.lastUpdateActualSpeed < 0.1f)
 			{
 				this.FailedToReachGoal();
 			}
@@ -833,20 +833,20 @@ public class WalkBase : JEResetableMonoObject
 				// height is reused.
 				if (!this.hasSampled || Vector3.SqrMagnitude(this.lastSamplePosition - position) > 2.25f)
 				{
-					float num6 = Globals.SampleHeight(position) + this.offsetHeight;
+					float sampledHeight = Globals.SampleHeight(position) + this.offsetHeight;
 					if (!this.hasSampled)
 					{
-						this.lastHeight = (position.y = num6);
+						this.lastHeight = (position.y = sampledHeight);
 					}
 					this.lastSamplePosition = position;
-					this.lastSamplePosition.y = num6;
+					this.lastSamplePosition.y = sampledHeight;
 					this.hasSampled = true;
 				}
-				float num7 = this.lastSamplePosition.y - transformBase.position.y;
+				float heightGap = this.lastSamplePosition.y - transformBase.position.y;
 				// The unit eases toward the sampled height instead of snapping to it. At 60 fps
 				// the factor is 10/60, about 0.17 of the gap each frame, and it is clamped to 1
 				// once a frame lasts 0.1 s or more.
-				position.y = transformBase.position.y + num7 * Mathf.Clamp01(Time.deltaTime * 10f);
+				position.y = transformBase.position.y + heightGap * Mathf.Clamp01(Time.deltaTime * 10f);
 				transformBase.position = position;
 			}
 			else
