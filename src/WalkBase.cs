@@ -867,7 +867,7 @@ public class WalkBase : JEResetableMonoObject
 				walkSpeed *= 0.5f;
 			}
 			this.SoundAndShake(walkSpeed);
-			bool flag = false;
+			bool sideStepTried = false;
 			// i is the index of the square being walked to. When the next two squares form a clear
 			// diagonal, the middle square is skipped.
 			int i = this.currentStep + 1;
@@ -888,33 +888,33 @@ public class WalkBase : JEResetableMonoObject
 				}
 				this.internalSpeed += Time.deltaTime;
 				this.internalSpeed = Mathf.Clamp01(this.internalSpeed);
-				float num = walkSpeed * Time.deltaTime * this.internalSpeed;
-				while (num > 0f && i < this.path.Count)
+				float travelLeft = walkSpeed * Time.deltaTime * this.internalSpeed;
+				while (travelLeft > 0f && i < this.path.Count)
 				{
-					Vector3 a = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
-					Vector3 vector = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
-					Vector3 b = a;
+					Vector3 nextPosition = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
+					Vector3 currentPosition = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
+					Vector3 lookAheadPosition = nextPosition;
 					// currentStep is moved forward for a moment so that isDiagonalMoveOk looks
 					// ahead of i, and it is restored right after.
 					if (i + 1 < this.path.Count)
 					{
-						int num2 = this.currentStep;
+						int savedStep = this.currentStep;
 						this.currentStep = i;
 						i++;
 						if (this.isDiagonalMoveOk())
 						{
-							b = TileSelector.GridPositionToWorldPosition(this.path[i + 1].X, this.path[i + 1].Y);
+							lookAheadPosition = TileSelector.GridPositionToWorldPosition(this.path[i + 1].X, this.path[i + 1].Y);
 						}
 						else
 						{
-							b = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
+							lookAheadPosition = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
 						}
-						this.currentStep = num2;
+						this.currentStep = savedStep;
 						i--;
 					}
-					Vector3 vector2 = a - transformBase.position;
-					vector2.y = 0f;
-					a.y = 0f;
+					Vector3 toNext = nextPosition - transformBase.position;
+					toNext.y = 0f;
+					nextPosition.y = 0f;
 					GridSquare gridData = GridManager.Singleton.GetGridData(this.path[i].X, this.path[i].Y);
 					if (!this.respectWalls && (gridData.Destructable || gridData.HasSquareWall))
 					{
@@ -942,11 +942,11 @@ public class WalkBase : JEResetableMonoObject
 						if (attackLocation != null)
 						{
 							this.WantToCrossWall(attackLocation);
-							a = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
-							vector2 = a - transformBase.position;
-							if (Vector3.Distance(a, transformBase.position) > 0.01f)
+							nextPosition = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
+							toNext = nextPosition - transformBase.position;
+							if (Vector3.Distance(nextPosition, transformBase.position) > 0.01f)
 							{
-								this.MoveTowardsGridCenter(transformBase, target, vector, a, a, num, ref vector2);
+								this.MoveTowardsGridCenter(transformBase, target, currentPosition, nextPosition, nextPosition, travelLeft, ref toNext);
 							}
 							GridManager.Singleton.AddGameObjectToLocation(transformBase.position, transformBase.gameObject);
 							return;
@@ -967,66 +967,66 @@ public class WalkBase : JEResetableMonoObject
 					else
 					{
 						GridSquare gridSquare;
-						GridManager.GetSquare(a, out gridSquare);
+						GridManager.GetSquare(nextPosition, out gridSquare);
 						if (gridSquare.IsWall)
 						{
-							a = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
-							vector2 = a - transformBase.position;
-							this.MoveTowardsGridCenter(transformBase, target, vector, a, a, num, ref vector2);
+							nextPosition = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
+							toNext = nextPosition - transformBase.position;
+							this.MoveTowardsGridCenter(transformBase, target, currentPosition, nextPosition, nextPosition, travelLeft, ref toNext);
 							this.FailedToReachGoal();
 							GridManager.Singleton.AddGameObjectToLocation(transformBase.position, transformBase.gameObject);
 							return;
 						}
 						else
 						{
-							if (!flag)
+							if (!sideStepTried)
 							{
 								if (gridSquare.IsOccupied)
 								{
-									flag = true;
+									sideStepTried = true;
 									GridSquare cSquare;
-									GridManager.GetSquare(vector, out cSquare);
-									GridManager.GetSquare(a, out gridSquare);
+									GridManager.GetSquare(currentPosition, out cSquare);
+									GridManager.GetSquare(nextPosition, out gridSquare);
 									// On an occupied square, the code tries to insert a side step
 									// on a perpendicular neighbour. A successful insert changes
 									// path at currentStep+1, and the loop then runs again.
 									Vector2 tryPos = new Vector2((float)(gridSquare.X - 1), (float)gridSquare.Y);
-									if (Math.Abs(vector2.x) > Math.Abs(vector2.z))
+									if (Math.Abs(toNext.x) > Math.Abs(toNext.z))
 									{
-										if (vector2.x > 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)gridSquare.X, (float)(gridSquare.Y + 1))))
+										if (toNext.x > 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)gridSquare.X, (float)(gridSquare.Y + 1))))
 										{
 											continue;
 										}
-										if (vector2.x < 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)gridSquare.X, (float)(gridSquare.Y - 1))))
+										if (toNext.x < 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)gridSquare.X, (float)(gridSquare.Y - 1))))
 										{
 											continue;
 										}
 									}
 									else
 									{
-										if (vector2.z > 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)(gridSquare.X + 1), (float)gridSquare.Y)))
+										if (toNext.z > 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)(gridSquare.X + 1), (float)gridSquare.Y)))
 										{
 											continue;
 										}
-										if (vector2.z < 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)(gridSquare.X - 1), (float)gridSquare.Y)))
+										if (toNext.z < 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)(gridSquare.X - 1), (float)gridSquare.Y)))
 										{
 											continue;
 										}
 									}
-									a = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
-									vector2 = a - transformBase.position;
-									this.MoveTowardsGridCenter(transformBase, target, vector, a, a, num, ref vector2);
+									nextPosition = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
+									toNext = nextPosition - transformBase.position;
+									this.MoveTowardsGridCenter(transformBase, target, currentPosition, nextPosition, nextPosition, travelLeft, ref toNext);
 									this.FailedToReachGoal();
 									GridManager.Singleton.AddGameObjectToLocation(transformBase.position, transformBase.gameObject);
 									return;
 								}
 							}
-							if (vector2.magnitude < num)
+							if (toNext.magnitude < travelLeft)
 							{
-								num -= vector2.magnitude;
-								if (!GridManager.IsLocationBlocked(a))
+								travelLeft -= toNext.magnitude;
+								if (!GridManager.IsLocationBlocked(nextPosition))
 								{
-									transformBase.position = a;
+									transformBase.position = nextPosition;
 									if (this.VisitedNodeEvent != null)
 									{
 										this.VisitedNodeEvent(this.path[i]);
@@ -1038,16 +1038,16 @@ public class WalkBase : JEResetableMonoObject
 									this.deltaStep = 0f;
 									continue;
 								}
-								a = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
-								vector2 = a - transformBase.position;
-								this.MoveTowardsGridCenter(transformBase, target, vector, a, a, num, ref vector2);
+								nextPosition = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
+								toNext = nextPosition - transformBase.position;
+								this.MoveTowardsGridCenter(transformBase, target, currentPosition, nextPosition, nextPosition, travelLeft, ref toNext);
 								this.FailedToReachGoal();
 								GridManager.Singleton.AddGameObjectToLocation(transformBase.position, transformBase.gameObject);
 								return;
 							}
 							else
 							{
-								if (this.MoveTowardsGridCenter(transformBase, target, vector, a, a, num, ref vector2))
+								if (this.MoveTowardsGridCenter(transformBase, target, currentPosition, nextPosition, nextPosition, travelLeft, ref toNext))
 								{
 									if (this.VisitedNodeEvent != null)
 									{
@@ -1056,7 +1056,7 @@ public class WalkBase : JEResetableMonoObject
 									this.currentStep += Mathf.Max(i - this.currentStep, 1);
 									i++;
 								}
-								num = 0f;
+								travelLeft = 0f;
 							}
 						}
 					}
@@ -1096,10 +1096,10 @@ public class WalkBase : JEResetableMonoObject
 			}
 			if (this.updateHeight)
 			{
-				Vector3 position2 = transformBase.position;
+				Vector3 heightPosition = transformBase.position;
 				float y = Globals.SampleHeight(transformBase.position) + this.offsetHeight;
-				position2.y = y;
-				transformBase.position = position2;
+				heightPosition.y = y;
+				transformBase.position = heightPosition;
 			}
 		}
 	}
