@@ -1109,15 +1109,15 @@ public class WalkBase : JEResetableMonoObject
 		GridSquare gridSquare;
 		if (GridManager.TryGetSquare(tryPos, out gridSquare))
 		{
-			int num = Mathf.Abs(lastSquare.X - gridSquare.X);
-			int num2 = Mathf.Abs(lastSquare.Y - gridSquare.Y);
+			int dx = Mathf.Abs(lastSquare.X - gridSquare.X);
+			int dy = Mathf.Abs(lastSquare.Y - gridSquare.Y);
 			// The side square must be orthogonally next to the last square: no jumps and no
 			// diagonals.
-			if (num > 1 || num2 > 1)
+			if (dx > 1 || dy > 1)
 			{
 				return false;
 			}
-			if (num > 0 && num2 > 0)
+			if (dx > 0 && dy > 0)
 			{
 				return false;
 			}
