@@ -1143,17 +1143,17 @@ public class WalkBase : JEResetableMonoObject
 		{
 			return false;
 		}
-		bool flag = false;
-		bool flag2 = false;
+		bool changesX = false;
+		bool changesY = false;
 		if (this.path[this.currentStep + 2].X != this.path[this.currentStep].X)
 		{
-			flag = true;
+			changesX = true;
 		}
 		if (this.path[this.currentStep + 2].Y != this.path[this.currentStep].Y)
 		{
-			flag2 = true;
+			changesY = true;
 		}
-		if (!flag || !flag2)
+		if (!changesX || !changesY)
 		{
 			return false;
 		}
