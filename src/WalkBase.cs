@@ -1185,24 +1185,24 @@ public class WalkBase : JEResetableMonoObject
 		{
 			return 0f;
 		}
-		float num = walkSpeed * Time.deltaTime;
+		float step = walkSpeed * Time.deltaTime;
 		GridManager.Singleton.RemoveGameObjectOnLocation(transformBase.position, transformBase.gameObject);
 		Vector3 position = transformBase.position;
-		Vector3 vector = target - position;
-		float magnitude = vector.magnitude;
+		Vector3 direction = target - position;
+		float magnitude = direction.magnitude;
 		transformBase.LookAt(target);
-		vector.Normalize();
-		if (magnitude < num)
+		direction.Normalize();
+		if (magnitude < step)
 		{
 			position = target;
 		}
 		else
 		{
-			position += vector * num;
+			position += direction * step;
 		}
 		transformBase.position = position;
 		// Returns the distance still left after this frame, never less than 0.
-		return Math.Max(magnitude - num, 0f);
+		return Math.Max(magnitude - step, 0f);
 	}
 
 	public bool DistanceAcceptable(Transform transformBase, Vector3 worldTilePositionNext, float travelDistance, Vector3 lastTilePosition)
