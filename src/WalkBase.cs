@@ -1209,9 +1209,9 @@ public class WalkBase : JEResetableMonoObject
 	{
 		Vector3 position = transformBase.position;
 		position.y = 0f;
-		Vector3 vector = worldTilePositionNext - position;
-		vector.y = 0f;
-		float magnitude = vector.magnitude;
+		Vector3 toNext = worldTilePositionNext - position;
+		toNext.y = 0f;
+		float magnitude = toNext.magnitude;
 		return magnitude < Globals.GridSpacing * 1.1f || magnitude < travelDistance;
 	}
 
