@@ -1217,32 +1217,32 @@ public class WalkBase : JEResetableMonoObject
 
 	public bool MoveTowardsGridCenter(Transform transformBase, GameObject target, Vector3 lastTilePosition, Vector3 worldTilePosition, Vector3 worldTilePositionNext, float travelDistance, ref Vector3 direction)
 	{
-		float num = travelDistance * travelDistance;
+		float travelDistanceSqr = travelDistance * travelDistance;
 		Vector3 position = transformBase.position;
 		position.y = 0f;
-		float num2 = 0f;
+		float turnAngle = 0f;
 		// Aims at the midpoint of the two tile positions. Every call shown passes the same tile
 		// twice, so that is the tile's centre.
-		Vector3 rhs = (worldTilePositionNext + worldTilePosition) * 0.5f;
-		Vector3 vector = rhs - position;
-		float sqrMagnitude = vector.sqrMagnitude;
-		if (vector == Vector3.zero)
+		Vector3 midpoint = (worldTilePositionNext + worldTilePosition) * 0.5f;
+		Vector3 toMidpoint = midpoint - position;
+		float sqrMagnitude = toMidpoint.sqrMagnitude;
+		if (toMidpoint == Vector3.zero)
 		{
 			if (target != null)
 			{
-				vector = target.transform.position - transformBase.position;
+				toMidpoint = target.transform.position - transformBase.position;
 			}
 			else
 			{
-				vector = transformBase.forward + transformBase.position;
+				toMidpoint = transformBase.forward + transformBase.position;
 			}
 		}
-		if (Vector3.SqrMagnitude(transformBase.forward - vector.normalized) > 0.01f)
+		if (Vector3.SqrMagnitude(transformBase.forward - toMidpoint.normalized) > 0.01f)
 		{
-			Quaternion quaternion = Quaternion.LookRotation(vector);
-			quaternion = Quaternion.Euler(transformBase.rotation.eulerAngles.x, quaternion.eulerAngles.y, transformBase.rotation.eulerAngles.z);
-			transformBase.rotation = Quaternion.Slerp(transformBase.rotation, quaternion, Time.deltaTime * this.TurnSpeed);
-			num2 = Mathf.Abs(Globals.RotationDifference(transformBase.rotation, quaternion));
+			Quaternion targetRotation = Quaternion.LookRotation(toMidpoint);
+			targetRotation = Quaternion.Euler(transformBase.rotation.eulerAngles.x, targetRotation.eulerAngles.y, transformBase.rotation.eulerAngles.z);
+			transformBase.rotation = Quaternion.Slerp(transformBase.rotation, targetRotation, Time.deltaTime * this.TurnSpeed);
+			turnAngle = Mathf.Abs(Globals.RotationDifference(transformBase.rotation, targetRotation));
 		}
 		direction = transformBase.forward;
 		direction.y = 0f;
@@ -1250,12 +1250,12 @@ public class WalkBase : JEResetableMonoObject
 		{
 			this.allowedDiffInv = 1f / this.AllowedWalkTargetAngle;
 		}
-		float num3 = 1f;
-		if (sqrMagnitude > num)
+		float stepFactor = 1f;
+		if (sqrMagnitude > travelDistanceSqr)
 		{
-			if (num2 < this.AllowedWalkTargetAngle)
+			if (turnAngle < this.AllowedWalkTargetAngle)
 			{
-				num3 -= num2 * this.allowedDiffInv;
+				stepFactor -= turnAngle * this.allowedDiffInv;
 			}
 			else
 			{
@@ -1269,19 +1269,19 @@ public class WalkBase : JEResetableMonoObject
 				return false;
 			}
 		}
-		if (num3 < 0.95f)
+		if (stepFactor < 0.95f)
 		{
-			this.internalSpeed -= Time.deltaTime * (1f + (1f - num3));
+			this.internalSpeed -= Time.deltaTime * (1f + (1f - stepFactor));
 		}
-		if (sqrMagnitude >= num)
+		if (sqrMagnitude >= travelDistanceSqr)
 		{
-			travelDistance *= num3;
+			travelDistance *= stepFactor;
 			position += direction.normalized * travelDistance;
 			position.y = 0f;
 		}
 		else
 		{
-			position = rhs;
+			position = midpoint;
 		}
 		if (!GridManager.IsLocationBlocked(position))
 		{
@@ -1294,12 +1294,12 @@ public class WalkBase : JEResetableMonoObject
 		}
 		// For a single tile, arrival counts once the step could reach the centre. Otherwise the
 		// unit must be within half a grid spacing.
-		if (worldTilePosition == worldTilePositionNext && num > sqrMagnitude)
+		if (worldTilePosition == worldTilePositionNext && travelDistanceSqr > sqrMagnitude)
 		{
 			return true;
 		}
 		position.y = 0f;
-		return Vector3.Distance(position, rhs) < Globals.GridSpacing * 0.5f;
+		return Vector3.Distance(position, midpoint) < Globals.GridSpacing * 0.5f;
 	}
 
 	public delegate void VisitedNode(GridSquare gSquare);
