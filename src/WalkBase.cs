@@ -530,8 +530,7 @@ public class WalkBase : JEResetableMonoObject
 		if (this.updateHeight)
 		{
 			Vector3 heightPosition = transformBase.position;
-			float y = Globals.SampleHeight(transformBase.position) + this.offsetHeight;
-			heightPosition.y = y;
+			heightPosition.y = Globals.SampleHeight(transformBase.position) + this.offsetHeight;
 			transformBase.position = heightPosition;
 		}
 		GridManager.Singleton.AddGameObjectToLocation(transformBase.position, transformBase.gameObject);
@@ -759,8 +758,7 @@ public class WalkBase : JEResetableMonoObject
 								{
 									Vector3 awayFromWall = position - wallPosition;
 									awayFromWall.Normalize();
-									Vector3 pushedPosition = awayFromWall * (Globals.GridSpacing * 0.75f) + wallPosition;
-									position = pushedPosition;
+									position = awayFromWall * (Globals.GridSpacing * 0.75f) + wallPosition;
 									pushedFromWall = true;
 									RVO.Simulator.Instance.setAgentPosition(this.simulatorId, new RVO.Vector2(position.x, position.z));
 								}
@@ -1097,8 +1095,7 @@ public class WalkBase : JEResetableMonoObject
 			if (this.updateHeight)
 			{
 				Vector3 heightPosition = transformBase.position;
-				float y = Globals.SampleHeight(transformBase.position) + this.offsetHeight;
-				heightPosition.y = y;
+				heightPosition.y = Globals.SampleHeight(transformBase.position) + this.offsetHeight;
 				transformBase.position = heightPosition;
 			}
 		}
