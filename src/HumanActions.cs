@@ -18,8 +18,8 @@ public class HumanActions : ActionBase
         interactsWithPOITypes |= (int)Globals.POIType.Health;
 
         // Set our Human Specific Stuff.
-        humanAttack = (HumanAttack)gameObject.GetComponent<HumanAttack>();
-        humanBase = (HumanBase)gameObject.GetComponent<HumanBase>();
+        humanAttack = gameObject.GetComponent<HumanAttack>();
+        humanBase = gameObject.GetComponent<HumanBase>();
 
         // Seeded before the first UpdateAttackLocation so Update sees no move until the human
         // leaves this square.
