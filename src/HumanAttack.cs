@@ -85,7 +85,7 @@ public class HumanAttack : MonoBehaviour
     {
         targetTypes = Globals.SetupBits(TargetTypes);
         attackTypes = Globals.SetupBits(AttackTypes);
-        humanBase = (HumanBase)gameObject.GetComponent<HumanBase>();
+        humanBase = gameObject.GetComponent<HumanBase>();
     }
 
     // Update is called once per frame
