@@ -165,7 +165,7 @@ public class JEZoneTrigger : JEWaveManager.WaveGoalBehaviour
         Vector3 pos = gameObject.transform.position;
         Vector2 gp = GridManager.GetGridPositionFromPosition(ref pos);
 		
-		float max = (float)actualSize * (float)actualSize;
+		float max = actualSize * actualSize;
 
 		// Offsets run from -s to s-1 on each axis. Only offsets with squared length below max
 		// subscribe.
