@@ -520,7 +520,7 @@ public class EnemyAttack : AttackBase
                 GridSquare square;
                 if (GridManager.GetSquare(this.transform.position, out square))
                 {
-                    SearchPathNode node = searchPath.pathPositions[(int)searchPath.cPos];
+                    SearchPathNode node = searchPath.pathPositions[searchPath.cPos];
                     // At a waiting node the enemy stands for waitAndloopAnimationFor seconds,
                     // returning false each frame; the wait animation is chosen only on the first
                     // frame, when waitedTime is zero.
@@ -615,7 +615,7 @@ public class EnemyAttack : AttackBase
             if (searchPath.cPos < searchPath.pathPositions.Count)
             {
                 reached = false;
-                goalPosition = lastSetSearchPathPosition = searchPath.pathPositions[(int)searchPath.cPos].GetBestFreeLocation();
+                goalPosition = lastSetSearchPathPosition = searchPath.pathPositions[searchPath.cPos].GetBestFreeLocation();
             }
             else
             {
