@@ -183,16 +183,14 @@ public class AttackBase : WalkBase, IAttacker
 
         for (int i = 0; i < animationTypes.Count; i++)
         {
-            AnimationClipTime types = animationTypes[i];
-            AddAnimationClipTime(types);
+            AddAnimationClipTime(animationTypes[i]);
         }
 
         // randomBirthClips is read here without a null check, so it must be assigned even when it
         // is empty.
         for (int i = 0; i < randomBirthClips.Length; i++)
         {
-            AnimationClipTime types = randomBirthClips[i];
-            AddAnimationClipTime(types);
+            AddAnimationClipTime(randomBirthClips[i]);
         }
 
         // Picks one birth clip and registers it again as Birth with clearPrev, so only the chosen
