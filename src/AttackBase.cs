@@ -381,7 +381,7 @@ public class AttackBase : WalkBase, IAttacker
             if (forcedAttackSquare == null && (actions == null || !actions.FindClosestAttackSpace(gameObject.transform.position, out location)))
             {
                 InvalidateTarget();
-                return false; ;
+                return false;
             }
 
             targetLocation = location;
