@@ -569,16 +569,16 @@ public class AttackBase : WalkBase, IAttacker
     /// </summary>
     private bool AttackTarget(Vector3 targetPos, bool overrideRange = false)
     {
-        Vector3 position = targetPos;
-        Vector3 position2 = transform.position;
-        position.y = 0f;
-        position2.y = 0f;
+        Vector3 flatTargetPosition = targetPos;
+        Vector3 flatOwnPosition = transform.position;
+        flatTargetPosition.y = 0f;
+        flatOwnPosition.y = 0f;
 
         // When reached through WalkOrAttack, this decrement and the caller's make the cooldown
         // drop twice per frame.
         lastAttackTime -= Time.deltaTime;
 
-        float targetDistanceSqr = (position - position2).sqrMagnitude;
+        float targetDistanceSqr = (flatTargetPosition - flatOwnPosition).sqrMagnitude;
         bool rangeToTarget = targetDistanceSqr <= attackRange * attackRange;
         if (overrideRange)
         {
@@ -587,7 +587,7 @@ public class AttackBase : WalkBase, IAttacker
 
         if (overrideRange || runningAttackSequence || rangeToTarget)
         {
-            Vector3 toPosition = position - position2;
+            Vector3 toPosition = flatTargetPosition - flatOwnPosition;
 
             if (toPosition != Vector3.zero)
             {
