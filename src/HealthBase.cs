@@ -236,8 +236,7 @@ public class HealthBase : JEResetableMonoObject, IHealth
 				deathOnDamage = DeathList[UnityEngine.Random.Range(0, DeathList.Count)];			
 		}
 		//all done, create object and return
-		HealthZoneDamage returnObject = new HealthZoneDamage(hZScript.healthZones[zoneId], hitZone, this, this.gameObject, healthZone, animOnDamage, stunTimeOnDamage, deathOnDamage, dModifier, hZScript.deathByTypeDescription);
-		return returnObject;
+		return new HealthZoneDamage(hZScript.healthZones[zoneId], hitZone, this, this.gameObject, healthZone, animOnDamage, stunTimeOnDamage, deathOnDamage, dModifier, hZScript.deathByTypeDescription);
 	}
 
 	/// <summary>
