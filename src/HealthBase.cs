@@ -285,10 +285,10 @@ public class HealthBase : JEResetableMonoObject, IHealth
 			{					
 				if (materialEffects != null)
 					materialEffects.SetState(damageOverTime[i].action, true);				
-				float ticket = damageOverTime[i].Damage(Time.deltaTime);
+				float tickDamage = damageOverTime[i].Damage(Time.deltaTime);
 				// Hit effects are spawned only for real ticks, not for the zero returned between
 				// ticks.
-				if (ticket > 0.1f)
+				if (tickDamage > 0.1f)
 				{	 
 					if (material == Assets.Scripts.Base.JEMaterialManager.MaterialType.None)
 						material = Globals.GetMaterialType(this.gameObject);
@@ -314,12 +314,12 @@ public class HealthBase : JEResetableMonoObject, IHealth
 						}
 						// The effect faces the scope camera and is nudged 0.01 toward it so it
 						// draws in front of the surface.
-						Quaternion normalVector = Quaternion.LookRotation(SniperScope.instance.scopeCamera.transform.position - healthZone.transform.position, Vector3.up);
-						Vector3 shader = SniperScope.instance.scopeCamera.transform.position - healthZone.transform.position;
-						shader.Normalize();
-						materialManager.InstantiateHitEffect(healthZone.transform.position + shader * 0.01f, normalVector);
+						Quaternion facingCamera = Quaternion.LookRotation(SniperScope.instance.scopeCamera.transform.position - healthZone.transform.position, Vector3.up);
+						Vector3 towardCamera = SniperScope.instance.scopeCamera.transform.position - healthZone.transform.position;
+						towardCamera.Normalize();
+						materialManager.InstantiateHitEffect(healthZone.transform.position + towardCamera * 0.01f, facingCamera);
 					}
-					bonusDamage += ticket;
+					bonusDamage += tickDamage;
 					
 				}
 			}
