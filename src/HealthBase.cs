@@ -293,7 +293,7 @@ public class HealthBase : JEResetableMonoObject, IHealth
 					if (material == Assets.Scripts.Base.JEMaterialManager.MaterialType.None)
 						material = Globals.GetMaterialType(this.gameObject);
 					var materialManager = Globals.MaterialDictionary.GetMaterial(material, damageOverTime[i].action);
-					if (materialManager != null && materialManager != null)
+					if (materialManager != null)
 					{
 						GameObject healthZone = this.gameObject;
 						if (hZScript != null)
