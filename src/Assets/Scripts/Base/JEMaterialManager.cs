@@ -155,8 +155,8 @@ namespace Assets.Scripts.Base
             {
                 int index = Random.Range(0, particleEffects.Count);
 
-                GameObject temp = _instantiatedEffects[index].Create(hitPos, rotation, timeToDestructionOnEffects);
-                temp.transform.position = hitPos;
+                GameObject effect = _instantiatedEffects[index].Create(hitPos, rotation, timeToDestructionOnEffects);
+                effect.transform.position = hitPos;
             }
             else
             {
@@ -176,9 +176,9 @@ namespace Assets.Scripts.Base
                 }
                 // A lifetime of -1 is passed for sounds, where effects and decals use a timed
                 // lifetime.
-                GameObject temp = _instantiatedSounds[index].Create(position, Quaternion.Euler(0.0f, 0.0f, 0.0f), -1.0f);
+                GameObject soundObject = _instantiatedSounds[index].Create(position, Quaternion.Euler(0.0f, 0.0f, 0.0f), -1.0f);
                 
-                JESoundClip clip = temp.GetComponent<JESoundClip>();
+                JESoundClip clip = soundObject.GetComponent<JESoundClip>();
 
                 clip.PlayClip();
             }
@@ -203,10 +203,10 @@ namespace Assets.Scripts.Base
 
             // Decals are parented under an "Addons" child when one exists, otherwise under the hit
             // object.
-            Transform t = hit.transform.FindChild("Addons");
-            if (t == null)
+            Transform decalParent = hit.transform.FindChild("Addons");
+            if (decalParent == null)
             {
-                t = hit.transform;
+                decalParent = hit.transform;
             }
 
             Vector3 normal;
@@ -215,26 +215,26 @@ namespace Assets.Scripts.Base
             if (Globals.GetMeshColliderNormal(hitCast, out normal))
             {
                 // The decal is offset 0.01 along the normal to avoid z-fighting with the surface.
-                GameObject temp = _instantiatedDecals[instId].Create(hitPos + normal * 0.01f, Quaternion.FromToRotation(Vector3.up, normal) * Quaternion.Euler(0f, -180f, 90f), timeBulletDecal);
+                GameObject decal = _instantiatedDecals[instId].Create(hitPos + normal * 0.01f, Quaternion.FromToRotation(Vector3.up, normal) * Quaternion.Euler(0f, -180f, 90f), timeBulletDecal);
 
                 // Unparenting before setting scale keeps the decal at unit world scale, before it
                 // is reattached to a scaled parent.
-                temp.transform.parent = null;
-                temp.transform.localScale = Vector3.one;
-                temp.transform.rotation = Quaternion.LookRotation(normal, Vector3.up) * Quaternion.Euler(-90f, -180f, 90f);
-                temp.transform.position = hitPos + normal * 0.01f;
-                temp.transform.parent = t;
+                decal.transform.parent = null;
+                decal.transform.localScale = Vector3.one;
+                decal.transform.rotation = Quaternion.LookRotation(normal, Vector3.up) * Quaternion.Euler(-90f, -180f, 90f);
+                decal.transform.position = hitPos + normal * 0.01f;
+                decal.transform.parent = decalParent;
             }
             else
             {
                 normal = hitCast.normal;
-                GameObject temp = _instantiatedDecals[instId].Create(hitPos + hitCast.normal * 0.01f, Quaternion.FromToRotation(Vector3.up, hitCast.normal) * Quaternion.Euler(0f, -180f, 90f), timeBulletDecal);
+                GameObject decal = _instantiatedDecals[instId].Create(hitPos + hitCast.normal * 0.01f, Quaternion.FromToRotation(Vector3.up, hitCast.normal) * Quaternion.Euler(0f, -180f, 90f), timeBulletDecal);
 
-                temp.transform.parent = null;
-                temp.transform.localScale = Vector3.one;
-                temp.transform.rotation = Quaternion.LookRotation(normal, Vector3.up) * Quaternion.Euler(-90f, -180f, 90f);
-                temp.transform.position = hitPos + normal * 0.01f;
-                temp.transform.parent = t;
+                decal.transform.parent = null;
+                decal.transform.localScale = Vector3.one;
+                decal.transform.rotation = Quaternion.LookRotation(normal, Vector3.up) * Quaternion.Euler(-90f, -180f, 90f);
+                decal.transform.position = hitPos + normal * 0.01f;
+                decal.transform.parent = decalParent;
             }
         }
     }
