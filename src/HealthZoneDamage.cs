@@ -42,7 +42,7 @@ public class HealthZoneDamage
     public float DamageStunTime;
     public float DamageFactor = 1.0f;
     public Dictionary<string, List<AnimationClip>> deathByTypeDescription;
-    private Globals.DeathType _cD = Globals.DeathType.Normal;
+    private Globals.DeathType _carryDeath = Globals.DeathType.Normal;
     /// <summary>
     /// -1 means no state-specific death clip has been drawn yet.
     /// </summary>
@@ -50,16 +50,16 @@ public class HealthZoneDamage
     
     public Globals.DeathType CarryDeath
     { 
-        get { return _cD;}
+        get { return _carryDeath;}
         set { 
-            _cD = value;
+            _carryDeath = value;
 
             // A null dictionary leaves DeathClip untouched. A key that is present must hold a
             // non-empty list.
             if( this.deathByTypeDescription != null )
             { 
                 List<AnimationClip> list = null;
-                if(deathByTypeDescription.TryGetValue(_cD.ToString(), out list))
+                if(deathByTypeDescription.TryGetValue(_carryDeath.ToString(), out list))
                 {
                     this.DeathClip = list[UnityEngine.Random.Range(0, list.Count)];
                 }else
