@@ -84,7 +84,7 @@ public class Healthbar : MonoBehaviour
 		// Rounds up, e.g. 100 max health at 20 per box gives 5 units, and 101 gives 6.
 		healthUnits = Mathf.CeilToInt(healthBase.MaxHealth / healthPerBox);
 
-		humanBase = (gameObject.GetComponent<HumanBase>());
+		humanBase = gameObject.GetComponent<HumanBase>();
 		if (humanBase == null)
 		{
 			showStamina = false;
@@ -247,7 +247,7 @@ public class Healthbar : MonoBehaviour
 						
 					}
 
-					lastHealth = (healthBase).CurrentHealth;
+					lastHealth = healthBase.CurrentHealth;
 				}
 
 			}
