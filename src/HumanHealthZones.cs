@@ -55,9 +55,9 @@ public class HumanHealthZones : MonoBehaviour
 			throw new UnityException("In " + gameObject.name + " the animations are not set to the same number of hit zones");
 
 		//get a list of possible active states
-		var toItms = System.Enum.GetValues(typeof(ActionBase.ActiveState));
+		var activeStates = System.Enum.GetValues(typeof(ActionBase.ActiveState));
 		//create a list of lists for the extra hits and death lists
-		for (int i = 0; i < toItms.Length; i++)
+		for (int i = 0; i < activeStates.Length; i++)
 		{
 			stateSpecificDamage.Add(new List<AnimationClip>());
 			stateSpecificDeath.Add(new List<AnimationClip>());
@@ -67,9 +67,9 @@ public class HumanHealthZones : MonoBehaviour
 		for (int i = 0; i < hitzones.Length; i++)
 		{
 			//add the damage animation
-			List<AnimationClip> torsoDmg = new List<AnimationClip>();
-			torsoDmg.Add(animationsOnZone[i]);
-			internalAnimationsOnZone.Add(torsoDmg);
+			List<AnimationClip> zoneDamageClips = new List<AnimationClip>();
+			zoneDamageClips.Add(animationsOnZone[i]);
+			internalAnimationsOnZone.Add(zoneDamageClips);
 			//add the death animation
 			deathAnimationsOnZones.Add(new List<AnimationClip>());
 			//are there any leftover death clips that aren't classified
