@@ -183,16 +183,14 @@ public class AttackBase : WalkBase, IAttacker
 
         for (int i = 0; i < animationTypes.Count; i++)
         {
-            AnimationClipTime types = animationTypes[i];
-            AddAnimationClipTime(types);
+            AddAnimationClipTime(animationTypes[i]);
         }
 
         // randomBirthClips is read here without a null check, so it must be assigned even when it
         // is empty.
         for (int i = 0; i < randomBirthClips.Length; i++)
         {
-            AnimationClipTime types = randomBirthClips[i];
-            AddAnimationClipTime(types);
+            AddAnimationClipTime(randomBirthClips[i]);
         }
 
         // Picks one birth clip and registers it again as Birth with clearPrev, so only the chosen
@@ -383,7 +381,7 @@ public class AttackBase : WalkBase, IAttacker
             if (forcedAttackSquare == null && (actions == null || !actions.FindClosestAttackSpace(gameObject.transform.position, out location)))
             {
                 InvalidateTarget();
-                return false; ;
+                return false;
             }
 
             targetLocation = location;
@@ -571,16 +569,16 @@ public class AttackBase : WalkBase, IAttacker
     /// </summary>
     private bool AttackTarget(Vector3 targetPos, bool overrideRange = false)
     {
-        Vector3 position = targetPos;
-        Vector3 position2 = transform.position;
-        position.y = 0f;
-        position2.y = 0f;
+        Vector3 flatTargetPosition = targetPos;
+        Vector3 flatOwnPosition = transform.position;
+        flatTargetPosition.y = 0f;
+        flatOwnPosition.y = 0f;
 
         // When reached through WalkOrAttack, this decrement and the caller's make the cooldown
         // drop twice per frame.
         lastAttackTime -= Time.deltaTime;
 
-        float targetDistanceSqr = (position - position2).sqrMagnitude;
+        float targetDistanceSqr = (flatTargetPosition - flatOwnPosition).sqrMagnitude;
         bool rangeToTarget = targetDistanceSqr <= attackRange * attackRange;
         if (overrideRange)
         {
@@ -589,7 +587,7 @@ public class AttackBase : WalkBase, IAttacker
 
         if (overrideRange || runningAttackSequence || rangeToTarget)
         {
-            Vector3 toPosition = position - position2;
+            Vector3 toPosition = flatTargetPosition - flatOwnPosition;
 
             if (toPosition != Vector3.zero)
             {

@@ -253,14 +253,14 @@ public class WalkBase : JEResetableMonoObject
 		Globals.CleanEmpty(targets);
 		// The start value is float.MaxValue, so any finite distance replaces it. For an empty list
 		// the result is null.
-		float num = 3.40282347E+38f;
+		float closestDistanceSqr = float.MaxValue;
 		GameObject result = null;
 		for (int i = 0; i < targets.Count; i++)
 		{
-			float num2 = Vector3.SqrMagnitude(targets[i].transform.position - transform.position);
-			if (num > num2)
+			float distanceSqr = Vector3.SqrMagnitude(targets[i].transform.position - transform.position);
+			if (closestDistanceSqr > distanceSqr)
 			{
-				num = num2;
+				closestDistanceSqr = distanceSqr;
 				result = targets[i];
 			}
 		}
@@ -289,19 +289,19 @@ public class WalkBase : JEResetableMonoObject
 		{
 			return false;
 		}
-		IEnumerable<GridSquare> sp = null;
-		if (!GridManager.Singleton.SearchCompleted(this.currentSearch, out sp))
+		IEnumerable<GridSquare> foundPath = null;
+		if (!GridManager.Singleton.SearchCompleted(this.currentSearch, out foundPath))
 		{
 			return false;
 		}
 		this.currentSearch = null;
 		this.path.Clear();
-		if (sp == null)
+		if (foundPath == null)
 		{
 			this.currentlyActive = false;
 			return false;
 		}
-		foreach (GridSquare item in sp)
+		foreach (GridSquare item in foundPath)
 		{
 			this.path.Add(item);
 		}
@@ -312,63 +312,63 @@ public class WalkBase : JEResetableMonoObject
 		}
 		// Each interior path square adds two funnel edge points at the side it leaves by, offset
 		// by half a grid spacing. Beside a wall the offset is a quarter, and that narrower offset
-		// also carries over to the next square through flag.
+		// also carries over to the next square through besideWall.
 		this.pathPositions = new Vector3[this.path.Count];
 		this.funnelVertices.Clear();
-		bool flag = false;
+		bool besideWall = false;
 		for (int i = 0; i < this.path.Count; i++)
 		{
-			ref Vector3 ptr = ref this.pathPositions[i];
-			ptr = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
+			ref Vector3 squarePosition = ref this.pathPositions[i];
+			squarePosition = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
 			if (i != this.path.Count - 1 && i != 0)
 			{
-				float num = 0.5f;
-				Vector2 a = new Vector2((float)this.path[i].X, (float)this.path[i].Y);
-				if (flag)
+				float edgeOffset = 0.5f;
+				Vector2 gridPosition = new Vector2((float)this.path[i].X, (float)this.path[i].Y);
+				if (besideWall)
 				{
-					num = 0.25f;
-					flag = false;
+					edgeOffset = 0.25f;
+					besideWall = false;
 				}
 				GridSquare gridSquare;
-				if (GridManager.TryGetSquare(a + Vector2.right, out gridSquare) && gridSquare.IsWall)
+				if (GridManager.TryGetSquare(gridPosition + Vector2.right, out gridSquare) && gridSquare.IsWall)
 				{
-					num = 0.25f;
-					flag = true;
+					edgeOffset = 0.25f;
+					besideWall = true;
 				}
-				if (GridManager.TryGetSquare(a - Vector2.right, out gridSquare) && gridSquare.IsWall)
+				if (GridManager.TryGetSquare(gridPosition - Vector2.right, out gridSquare) && gridSquare.IsWall)
 				{
-					num = 0.25f;
-					flag = true;
+					edgeOffset = 0.25f;
+					besideWall = true;
 				}
-				if (GridManager.TryGetSquare(a - Vector2.up, out gridSquare) && gridSquare.IsWall)
+				if (GridManager.TryGetSquare(gridPosition - Vector2.up, out gridSquare) && gridSquare.IsWall)
 				{
-					num = 0.25f;
-					flag = true;
+					edgeOffset = 0.25f;
+					besideWall = true;
 				}
-				if (GridManager.TryGetSquare(a + Vector2.up, out gridSquare) && gridSquare.IsWall)
+				if (GridManager.TryGetSquare(gridPosition + Vector2.up, out gridSquare) && gridSquare.IsWall)
 				{
-					num = 0.25f;
-					flag = true;
+					edgeOffset = 0.25f;
+					besideWall = true;
 				}
 				if (this.path[i + 1].X > this.path[i].X)
 				{
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * num, 0f, this.pathPositions[i].z + Globals.GridSpacing * num));
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * num, 0f, this.pathPositions[i].z - Globals.GridSpacing * num));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z + Globals.GridSpacing * edgeOffset));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z - Globals.GridSpacing * edgeOffset));
 				}
 				else if (this.path[i + 1].X < this.path[i].X)
 				{
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * num, 0f, this.pathPositions[i].z - Globals.GridSpacing * num));
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * num, 0f, this.pathPositions[i].z + Globals.GridSpacing * num));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z - Globals.GridSpacing * edgeOffset));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z + Globals.GridSpacing * edgeOffset));
 				}
 				if (this.path[i + 1].Y > this.path[i].Y)
 				{
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * num, 0f, this.pathPositions[i].z + Globals.GridSpacing * num));
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * num, 0f, this.pathPositions[i].z + Globals.GridSpacing * num));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z + Globals.GridSpacing * edgeOffset));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z + Globals.GridSpacing * edgeOffset));
 				}
 				else if (this.path[i + 1].Y < this.path[i].Y)
 				{
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * num, 0f, this.pathPositions[i].z - Globals.GridSpacing * num));
-					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * num, 0f, this.pathPositions[i].z - Globals.GridSpacing * num));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x + Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z - Globals.GridSpacing * edgeOffset));
+					this.funnelVertices.Add(new Vector3(this.pathPositions[i].x - Globals.GridSpacing * edgeOffset, 0f, this.pathPositions[i].z - Globals.GridSpacing * edgeOffset));
 				}
 			}
 		}
@@ -410,17 +410,17 @@ public class WalkBase : JEResetableMonoObject
 		{
 			actions.UnBlockSpace();
 		}
-		IEnumerable<GridSquare> enumerable = GridManager.Singleton.FindPath(from, to, this.respectWalls, linearPath);
+		IEnumerable<GridSquare> foundPath = GridManager.Singleton.FindPath(from, to, this.respectWalls, linearPath);
 		if (actions != null && unblock)
 		{
 			actions.BlockSpace();
 		}
-		if (enumerable == null)
+		if (foundPath == null)
 		{
 			this.currentlyActive = false;
 			return false;
 		}
-		foreach (GridSquare item in enumerable)
+		foreach (GridSquare item in foundPath)
 		{
 			this.path.Add(item);
 		}
@@ -429,13 +429,13 @@ public class WalkBase : JEResetableMonoObject
 			this.currentlyActive = false;
 			return false;
 		}
-		Vector3[] array = new Vector3[this.path.Count];
+		Vector3[] squarePositions = new Vector3[this.path.Count];
 		for (int i = 0; i < this.path.Count; i++)
 		{
-			ref Vector3 ptr = ref array[i];
-			ptr = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
+			ref Vector3 squarePosition = ref squarePositions[i];
+			squarePosition = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
 		}
-		this.GoalLocation = array[this.path.Count - 1];
+		this.GoalLocation = squarePositions[this.path.Count - 1];
 		this.currentStep = 0;
 		this.currentlyActive = true;
 		return true;
@@ -461,8 +461,8 @@ public class WalkBase : JEResetableMonoObject
 
 	public float UpdateDirect(Transform transformBase, float walkSpeed, Vector3 targetLocation)
 	{
-		Vector3 vector = targetLocation - transformBase.position;
-		float magnitude = vector.magnitude;
+		Vector3 direction = targetLocation - transformBase.position;
+		float magnitude = direction.magnitude;
 		// Within 0.75 grid spacing the unit coasts for the rest of coolDownMove (0.5 s) before the
 		// goal is reported. During that time the returned speed ratio shrinks linearly: at 0.25 s
 		// left it is lastActiveWalkSpeed times 0.5 divided by walkSpeed.
@@ -484,39 +484,39 @@ public class WalkBase : JEResetableMonoObject
 			return this.lastActiveWalkSpeed * this.coolDownMove * 2f / walkSpeed;
 		}
 		this.coolDownMove = 0.5f;
-		float num = walkSpeed;
+		float fullWalkSpeed = walkSpeed;
 		// Speed scales down over the last third of a grid spacing. At 0.2 spacings away the factor
 		// is 0.6.
 		walkSpeed *= Mathf.Min(1f, magnitude / Globals.GridSpacing * 3f);
-		float result = walkSpeed / num;
+		float result = walkSpeed / fullWalkSpeed;
 		this.lastActiveWalkSpeed = walkSpeed;
 		this.SoundAndShake(walkSpeed);
 		GridManager.Singleton.RemoveGameObjectOnLocation(transformBase.position, transformBase.gameObject);
-		float num2 = walkSpeed * Time.deltaTime;
-		vector.y = 0f;
-		vector.Normalize();
-		Vector3 from = targetLocation - transformBase.position;
-		if (from == Vector3.zero)
+		float step = walkSpeed * Time.deltaTime;
+		direction.y = 0f;
+		direction.Normalize();
+		Vector3 lookDirection = targetLocation - transformBase.position;
+		if (lookDirection == Vector3.zero)
 		{
-			from = transformBase.forward + transformBase.position;
+			lookDirection = transformBase.forward + transformBase.position;
 		}
-		Quaternion quaternion = Quaternion.LookRotation(from);
-		quaternion = Quaternion.Euler(transformBase.rotation.eulerAngles.x, quaternion.eulerAngles.y, transformBase.rotation.eulerAngles.z);
-		transformBase.rotation = Quaternion.Slerp(transformBase.rotation, quaternion, Time.deltaTime * this.TurnSpeed);
-		float num3 = Mathf.Abs(Globals.RotationDifference(transformBase.rotation, quaternion));
-		float num4 = this.AllowedWalkTargetAngle;
-		float num5 = 1f;
+		Quaternion targetRotation = Quaternion.LookRotation(lookDirection);
+		targetRotation = Quaternion.Euler(transformBase.rotation.eulerAngles.x, targetRotation.eulerAngles.y, transformBase.rotation.eulerAngles.z);
+		transformBase.rotation = Quaternion.Slerp(transformBase.rotation, targetRotation, Time.deltaTime * this.TurnSpeed);
+		float angleToTarget = Mathf.Abs(Globals.RotationDifference(transformBase.rotation, targetRotation));
+		float allowedAngle = this.AllowedWalkTargetAngle;
+		float stepFactor = 1f;
 		// When the target is farther than one frame's step, the unit moves along its current
 		// facing, not straight at the target.
-		if (magnitude > num2)
+		if (magnitude > step)
 		{
-			if (num3 < num4)
+			if (angleToTarget < allowedAngle)
 			{
-				num5 -= num3 / num4;
+				stepFactor -= angleToTarget / allowedAngle;
 			}
-			vector = transformBase.forward;
+			direction = transformBase.forward;
 		}
-		Vector3 position = transformBase.position + vector * num2 * num5;
+		Vector3 position = transformBase.position + direction * step * stepFactor;
 		if (!GridManager.IsLocationBlocked(position))
 		{
 			this.currentlyActive = true;
@@ -529,10 +529,9 @@ public class WalkBase : JEResetableMonoObject
 		transformBase.position = position;
 		if (this.updateHeight)
 		{
-			Vector3 position2 = transformBase.position;
-			float y = Globals.SampleHeight(transformBase.position) + this.offsetHeight;
-			position2.y = y;
-			transformBase.position = position2;
+			Vector3 heightPosition = transformBase.position;
+			heightPosition.y = Globals.SampleHeight(transformBase.position) + this.offsetHeight;
+			transformBase.position = heightPosition;
 		}
 		GridManager.Singleton.AddGameObjectToLocation(transformBase.position, transformBase.gameObject);
 		return result;
@@ -589,9 +588,9 @@ public class WalkBase : JEResetableMonoObject
 		}
 		RVO.Vector2 agentPosition = RVO.Simulator.Instance.getAgentPosition(this.simulatorId);
 		Vector3 position = new Vector3(agentPosition.x(), 0f, agentPosition.y());
-		bool flag = false;
-		Vector3 zero = Vector3.zero;
-		float num = 0f;
+		bool pushedFromWall = false;
+		Vector3 moveDirection = Vector3.zero;
+		float step = 0f;
 		try
 		{
 			// funnelPath comes from CompletedSearch. An empty funnel, or an index past its end,
@@ -607,99 +606,99 @@ public class WalkBase : JEResetableMonoObject
 			else
 			{
 				this.currentlyActive = true;
-				Vector3 vector = this.funnelPath[this.vPos];
-				vector.y = 0f;
+				Vector3 waypoint = this.funnelPath[this.vPos];
+				waypoint.y = 0f;
 				// internalSpeed ramps from 0 to 1 over about one second of walking, so the unit
 				// starts moving gradually. The turn penalties further down pull it back toward 0.
 				this.internalSpeed += Time.deltaTime;
 				this.internalSpeed = Mathf.Clamp01(this.internalSpeed);
-				num = walkSpeed * Time.deltaTime * this.internalSpeed;
-				float num2 = num * num;
+				step = walkSpeed * Time.deltaTime * this.internalSpeed;
+				float stepSqr = step * step;
 				position.y = 0f;
-				float num3 = 0f;
-				Vector3 vector3 = vector;
-				vector3.y = 0f;
-				Vector3 vector4 = vector3 - position;
-				float sqrMagnitude = vector4.sqrMagnitude;
-				if (vector4 == Vector3.zero)
+				float turnAngle = 0f;
+				Vector3 flatWaypoint = waypoint;
+				flatWaypoint.y = 0f;
+				Vector3 toWaypoint = flatWaypoint - position;
+				float sqrMagnitude = toWaypoint.sqrMagnitude;
+				if (toWaypoint == Vector3.zero)
 				{
 					if (target != null)
 					{
-						vector4 = target.transform.position - transformBase.position;
+						toWaypoint = target.transform.position - transformBase.position;
 					}
 					else
 					{
-						vector4 = transformBase.forward + transformBase.position;
+						toWaypoint = transformBase.forward + transformBase.position;
 					}
 				}
-				if (Vector3.SqrMagnitude(transformBase.forward - vector4.normalized) > 0.01f)
+				if (Vector3.SqrMagnitude(transformBase.forward - toWaypoint.normalized) > 0.01f)
 				{
-					Quaternion quaternion = Quaternion.LookRotation(vector4);
-					quaternion = Quaternion.Euler(transformBase.rotation.eulerAngles.x, quaternion.eulerAngles.y, transformBase.rotation.eulerAngles.z);
-					transformBase.rotation = Quaternion.Slerp(transformBase.rotation, quaternion, Time.deltaTime * this.TurnSpeed);
-					num3 = Mathf.Abs(Globals.RotationDifference(transformBase.rotation, quaternion));
+					Quaternion targetRotation = Quaternion.LookRotation(toWaypoint);
+					targetRotation = Quaternion.Euler(transformBase.rotation.eulerAngles.x, targetRotation.eulerAngles.y, transformBase.rotation.eulerAngles.z);
+					transformBase.rotation = Quaternion.Slerp(transformBase.rotation, targetRotation, Time.deltaTime * this.TurnSpeed);
+					turnAngle = Mathf.Abs(Globals.RotationDifference(transformBase.rotation, targetRotation));
 				}
-				zero = transformBase.forward;
-				zero.y = 0f;
+				moveDirection = transformBase.forward;
+				moveDirection.y = 0f;
 				if (this.allowedDiffInv < 0f)
 				{
 					this.allowedDiffInv = 1f / this.AllowedWalkTargetAngle;
 				}
-				float num4 = 1f;
+				float stepFactor = 1f;
 				// The slowdown for facing away from the waypoint applies only when the waypoint is
 				// farther than this frame's step. At AllowedWalkTargetAngle 35, a 17.5 degree
 				// error halves the step, and 35 degrees or more stops the unit.
-				if (sqrMagnitude > num2)
+				if (sqrMagnitude > stepSqr)
 				{
-					if (num3 < this.AllowedWalkTargetAngle)
+					if (turnAngle < this.AllowedWalkTargetAngle)
 					{
-						num4 -= num3 * this.allowedDiffInv;
+						stepFactor -= turnAngle * this.allowedDiffInv;
 					}
 					else
 					{
 						this.internalSpeed = 0f;
 					}
 				}
-				// Below 95% of the step, the ramp-up is also pushed back: at num4 0.5 the speed
-				// loses 1.5 times deltaTime, which beats the gain of 1 times deltaTime from line
-				// 574.
-				if (num4 < 0.95f)
+				// Below 95% of the step, the ramp-up is also pushed back: at stepFactor 0.5 the speed
+				// loses 1.5 times deltaTime, which beats the gain of 1 times deltaTime from the
+				// ramp-up above.
+				if (stepFactor < 0.95f)
 				{
-					this.internalSpeed -= Time.deltaTime * (1f + (1f - num4));
+					this.internalSpeed -= Time.deltaTime * (1f + (1f - stepFactor));
 				}
-				if (sqrMagnitude >= num2)
+				if (sqrMagnitude >= stepSqr)
 				{
-					num *= num4;
+					step *= stepFactor;
 					position.y = 0f;
 				}
 				position.y = 0f;
 				GridSquare gridSquare;
 				if (GridManager.GetSquare(position, out gridSquare))
 				{
-					GridSquare gridSquare2;
+					GridSquare probeSquare;
 					// The probe square lies 0.75 grid spacing ahead along the facing, so a wall or
 					// breakable block is found before the unit steps onto it.
-					GridManager.GetSquare(position + zero * Globals.GridSpacing * 0.75f, out gridSquare2);
+					GridManager.GetSquare(position + moveDirection * Globals.GridSpacing * 0.75f, out probeSquare);
 					// Wall crossing is checked only when walls are not respected and a previous
 					// square is known. On a unit's first step after Reset, lastSquare is null, so
 					// this check is skipped.
-					if (this.lastSquare != null && gridSquare2 != null && !this.respectWalls && (gridSquare.Destructable || gridSquare.HasSquareWall || gridSquare2.Destructable || gridSquare2.HasSquareWall))
+					if (this.lastSquare != null && probeSquare != null && !this.respectWalls && (gridSquare.Destructable || gridSquare.HasSquareWall || probeSquare.Destructable || probeSquare.HasSquareWall))
 					{
 						ActionBase.AttackLocation attackLocation = null;
 						if (gridSquare.HasSquareWall && gridSquare.HasWallTo(this.lastSquare))
 						{
 							attackLocation = this.lastSquare.GetWallAttackLocation(gridSquare);
 						}
-						else if (gridSquare.HasSquareWall && gridSquare2.HasWallTo(gridSquare))
+						else if (gridSquare.HasSquareWall && probeSquare.HasWallTo(gridSquare))
 						{
-							attackLocation = gridSquare.GetWallAttackLocation(gridSquare2);
+							attackLocation = gridSquare.GetWallAttackLocation(probeSquare);
 						}
-						else if (gridSquare2.Destructable)
+						else if (probeSquare.Destructable)
 						{
 							attackLocation = gridSquare.GetWallAttackLocationFromBlockedPosition();
 							if (attackLocation == null)
 							{
-								attackLocation = gridSquare2.GetWallAttackLocationFromBlockedPosition();
+								attackLocation = probeSquare.GetWallAttackLocationFromBlockedPosition();
 							}
 							// An attack spot already claimed by another attacker is dropped, so
 							// two units do not take the same breach point.
@@ -739,7 +738,7 @@ public class WalkBase : JEResetableMonoObject
 						// checks.
 						GridManager.GetSquare(this.lastPosition, out this.lastSquare);
 					}
-					Vector2 vector5 = default(Vector2);
+					Vector2 wallGridPosition = default(Vector2);
 					// Every wall in the 3x3 block around the current square pushes the position
 					// out to 0.75 grid spacing from its centre. The RVO agent is moved too, so the
 					// next simulation step does not pull the unit back inside.
@@ -750,18 +749,17 @@ public class WalkBase : JEResetableMonoObject
 							GridSquare gridData = GridManager.Singleton.GetGridData(gridSquare.X + i, gridSquare.Y + j);
 							if (gridData != null && gridData.IsWall)
 							{
-								vector5.x = (float)(gridSquare.X + i);
-								vector5.y = (float)(gridSquare.Y + j);
-								Vector3 b = GridManager.GridPositionToWorldPosition(ref vector5);
-								b.y = 0f;
-								float num5 = Vector3.SqrMagnitude(position - b);
-								if (num5 < Globals.GridSpacing * 0.75f * (Globals.GridSpacing * 0.75f))
+								wallGridPosition.x = (float)(gridSquare.X + i);
+								wallGridPosition.y = (float)(gridSquare.Y + j);
+								Vector3 wallPosition = GridManager.GridPositionToWorldPosition(ref wallGridPosition);
+								wallPosition.y = 0f;
+								float wallDistanceSqr = Vector3.SqrMagnitude(position - wallPosition);
+								if (wallDistanceSqr < Globals.GridSpacing * 0.75f * (Globals.GridSpacing * 0.75f))
 								{
-									Vector3 vector6 = position - b;
-									vector6.Normalize();
-									Vector3 vector7 = vector6 * (Globals.GridSpacing * 0.75f) + b;
-									position = vector7;
-									flag = true;
+									Vector3 awayFromWall = position - wallPosition;
+									awayFromWall.Normalize();
+									position = awayFromWall * (Globals.GridSpacing * 0.75f) + wallPosition;
+									pushedFromWall = true;
 									RVO.Simulator.Instance.setAgentPosition(this.simulatorId, new RVO.Vector2(position.x, position.z));
 								}
 							}
@@ -776,7 +774,7 @@ public class WalkBase : JEResetableMonoObject
 					this.internalSpeed = 0f;
 					position = this.lastPosition;
 					RVO.Simulator.Instance.setAgentPosition(this.simulatorId, new RVO.Vector2(position.x, position.z));
-					if (GridManager.IsLocationBlocked(this.lastPosition + (vector - this.lastPosition).normalized * num))
+					if (GridManager.IsLocationBlocked(this.lastPosition + (waypoint - this.lastPosition).normalized * step))
 					{
 						this.FailedToReachGoal();
 						return;
@@ -784,7 +782,7 @@ public class WalkBase : JEResetableMonoObject
 				}
 				// The next funnel point is taken once the unit comes within half a grid spacing of
 				// the current one.
-				if (Vector3.Distance(position, vector3) < Globals.GridSpacing * 0.5f)
+				if (Vector3.Distance(position, flatWaypoint) < Globals.GridSpacing * 0.5f)
 				{
 					this.vPos++;
 				}
@@ -793,19 +791,19 @@ public class WalkBase : JEResetableMonoObject
 		finally
 		{
 			// This sits in finally so the RVO agent gets a preferred velocity on every exit,
-			// including the early returns for wall crossing and failure. On those returns zero and
-			// num may still be zero, which leaves the agent at rest.
-			RVO.Simulator.Instance.setAgentPrefVelocity(this.simulatorId, new RVO.Vector2(zero.x * (num * 4f) * this.internalSpeed, zero.z * (num * 4f) * this.internalSpeed));
+			// including the early returns for wall crossing and failure. On those returns
+			// moveDirection and step may still be zero, which leaves the agent at rest.
+			RVO.Simulator.Instance.setAgentPrefVelocity(this.simulatorId, new RVO.Vector2(moveDirection.x * (step * 4f) * this.internalSpeed, moveDirection.z * (step * 4f) * this.internalSpeed));
 			this.lastPosition.y = 0f;
-			Vector3 b2 = position;
-			b2.y = 0f;
+			Vector3 flatPosition = position;
+			flatPosition.y = 0f;
 			// The measured speed is capped at walkSpeed, so a wall push-out or an RVO correction
 			// can never report more than the requested speed. A 0.1 world-unit move in a 0.02 s
 			// frame with walkSpeed 3 gives min(3, 5) = 3.
-			this.lastUpdateActualSpeed = Mathf.Min(walkSpeed, Vector3.Distance(this.lastPosition, b2) / Time.deltaTime);
+			this.lastUpdateActualSpeed = Mathf.Min(walkSpeed, Vector3.Distance(this.lastPosition, flatPosition) / Time.deltaTime);
 			// A push-out from a wall that leaves the unit nearly still (below 0.1 units per
 			// second) counts as being stuck, so the goal is reported as not reached.
-			if (flag && this.lastUpdateActualSpeed < 0.1f)
+			if (pushedFromWall && this.lastUpdateActualSpeed < 0.1f)
 			{
 				this.FailedToReachGoal();
 			}
@@ -833,20 +831,20 @@ public class WalkBase : JEResetableMonoObject
 				// height is reused.
 				if (!this.hasSampled || Vector3.SqrMagnitude(this.lastSamplePosition - position) > 2.25f)
 				{
-					float num6 = Globals.SampleHeight(position) + this.offsetHeight;
+					float sampledHeight = Globals.SampleHeight(position) + this.offsetHeight;
 					if (!this.hasSampled)
 					{
-						this.lastHeight = (position.y = num6);
+						this.lastHeight = (position.y = sampledHeight);
 					}
 					this.lastSamplePosition = position;
-					this.lastSamplePosition.y = num6;
+					this.lastSamplePosition.y = sampledHeight;
 					this.hasSampled = true;
 				}
-				float num7 = this.lastSamplePosition.y - transformBase.position.y;
+				float heightGap = this.lastSamplePosition.y - transformBase.position.y;
 				// The unit eases toward the sampled height instead of snapping to it. At 60 fps
 				// the factor is 10/60, about 0.17 of the gap each frame, and it is clamped to 1
 				// once a frame lasts 0.1 s or more.
-				position.y = transformBase.position.y + num7 * Mathf.Clamp01(Time.deltaTime * 10f);
+				position.y = transformBase.position.y + heightGap * Mathf.Clamp01(Time.deltaTime * 10f);
 				transformBase.position = position;
 			}
 			else
@@ -867,7 +865,7 @@ public class WalkBase : JEResetableMonoObject
 				walkSpeed *= 0.5f;
 			}
 			this.SoundAndShake(walkSpeed);
-			bool flag = false;
+			bool sideStepTried = false;
 			// i is the index of the square being walked to. When the next two squares form a clear
 			// diagonal, the middle square is skipped.
 			int i = this.currentStep + 1;
@@ -888,33 +886,33 @@ public class WalkBase : JEResetableMonoObject
 				}
 				this.internalSpeed += Time.deltaTime;
 				this.internalSpeed = Mathf.Clamp01(this.internalSpeed);
-				float num = walkSpeed * Time.deltaTime * this.internalSpeed;
-				while (num > 0f && i < this.path.Count)
+				float travelLeft = walkSpeed * Time.deltaTime * this.internalSpeed;
+				while (travelLeft > 0f && i < this.path.Count)
 				{
-					Vector3 a = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
-					Vector3 vector = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
-					Vector3 b = a;
+					Vector3 nextPosition = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
+					Vector3 currentPosition = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
+					Vector3 lookAheadPosition = nextPosition;
 					// currentStep is moved forward for a moment so that isDiagonalMoveOk looks
 					// ahead of i, and it is restored right after.
 					if (i + 1 < this.path.Count)
 					{
-						int num2 = this.currentStep;
+						int savedStep = this.currentStep;
 						this.currentStep = i;
 						i++;
 						if (this.isDiagonalMoveOk())
 						{
-							b = TileSelector.GridPositionToWorldPosition(this.path[i + 1].X, this.path[i + 1].Y);
+							lookAheadPosition = TileSelector.GridPositionToWorldPosition(this.path[i + 1].X, this.path[i + 1].Y);
 						}
 						else
 						{
-							b = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
+							lookAheadPosition = TileSelector.GridPositionToWorldPosition(this.path[i].X, this.path[i].Y);
 						}
-						this.currentStep = num2;
+						this.currentStep = savedStep;
 						i--;
 					}
-					Vector3 vector2 = a - transformBase.position;
-					vector2.y = 0f;
-					a.y = 0f;
+					Vector3 toNext = nextPosition - transformBase.position;
+					toNext.y = 0f;
+					nextPosition.y = 0f;
 					GridSquare gridData = GridManager.Singleton.GetGridData(this.path[i].X, this.path[i].Y);
 					if (!this.respectWalls && (gridData.Destructable || gridData.HasSquareWall))
 					{
@@ -942,11 +940,11 @@ public class WalkBase : JEResetableMonoObject
 						if (attackLocation != null)
 						{
 							this.WantToCrossWall(attackLocation);
-							a = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
-							vector2 = a - transformBase.position;
-							if (Vector3.Distance(a, transformBase.position) > 0.01f)
+							nextPosition = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
+							toNext = nextPosition - transformBase.position;
+							if (Vector3.Distance(nextPosition, transformBase.position) > 0.01f)
 							{
-								this.MoveTowardsGridCenter(transformBase, target, vector, a, a, num, ref vector2);
+								this.MoveTowardsGridCenter(transformBase, target, currentPosition, nextPosition, nextPosition, travelLeft, ref toNext);
 							}
 							GridManager.Singleton.AddGameObjectToLocation(transformBase.position, transformBase.gameObject);
 							return;
@@ -967,66 +965,66 @@ public class WalkBase : JEResetableMonoObject
 					else
 					{
 						GridSquare gridSquare;
-						GridManager.GetSquare(a, out gridSquare);
+						GridManager.GetSquare(nextPosition, out gridSquare);
 						if (gridSquare.IsWall)
 						{
-							a = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
-							vector2 = a - transformBase.position;
-							this.MoveTowardsGridCenter(transformBase, target, vector, a, a, num, ref vector2);
+							nextPosition = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
+							toNext = nextPosition - transformBase.position;
+							this.MoveTowardsGridCenter(transformBase, target, currentPosition, nextPosition, nextPosition, travelLeft, ref toNext);
 							this.FailedToReachGoal();
 							GridManager.Singleton.AddGameObjectToLocation(transformBase.position, transformBase.gameObject);
 							return;
 						}
 						else
 						{
-							if (!flag)
+							if (!sideStepTried)
 							{
 								if (gridSquare.IsOccupied)
 								{
-									flag = true;
+									sideStepTried = true;
 									GridSquare cSquare;
-									GridManager.GetSquare(vector, out cSquare);
-									GridManager.GetSquare(a, out gridSquare);
+									GridManager.GetSquare(currentPosition, out cSquare);
+									GridManager.GetSquare(nextPosition, out gridSquare);
 									// On an occupied square, the code tries to insert a side step
 									// on a perpendicular neighbour. A successful insert changes
 									// path at currentStep+1, and the loop then runs again.
 									Vector2 tryPos = new Vector2((float)(gridSquare.X - 1), (float)gridSquare.Y);
-									if (Math.Abs(vector2.x) > Math.Abs(vector2.z))
+									if (Math.Abs(toNext.x) > Math.Abs(toNext.z))
 									{
-										if (vector2.x > 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)gridSquare.X, (float)(gridSquare.Y + 1))))
+										if (toNext.x > 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)gridSquare.X, (float)(gridSquare.Y + 1))))
 										{
 											continue;
 										}
-										if (vector2.x < 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)gridSquare.X, (float)(gridSquare.Y - 1))))
+										if (toNext.x < 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)gridSquare.X, (float)(gridSquare.Y - 1))))
 										{
 											continue;
 										}
 									}
 									else
 									{
-										if (vector2.z > 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)(gridSquare.X + 1), (float)gridSquare.Y)))
+										if (toNext.z > 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)(gridSquare.X + 1), (float)gridSquare.Y)))
 										{
 											continue;
 										}
-										if (vector2.z < 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)(gridSquare.X - 1), (float)gridSquare.Y)))
+										if (toNext.z < 0f && this.IsExtraLocationOk(gridSquare, cSquare, new Vector2((float)(gridSquare.X - 1), (float)gridSquare.Y)))
 										{
 											continue;
 										}
 									}
-									a = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
-									vector2 = a - transformBase.position;
-									this.MoveTowardsGridCenter(transformBase, target, vector, a, a, num, ref vector2);
+									nextPosition = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
+									toNext = nextPosition - transformBase.position;
+									this.MoveTowardsGridCenter(transformBase, target, currentPosition, nextPosition, nextPosition, travelLeft, ref toNext);
 									this.FailedToReachGoal();
 									GridManager.Singleton.AddGameObjectToLocation(transformBase.position, transformBase.gameObject);
 									return;
 								}
 							}
-							if (vector2.magnitude < num)
+							if (toNext.magnitude < travelLeft)
 							{
-								num -= vector2.magnitude;
-								if (!GridManager.IsLocationBlocked(a))
+								travelLeft -= toNext.magnitude;
+								if (!GridManager.IsLocationBlocked(nextPosition))
 								{
-									transformBase.position = a;
+									transformBase.position = nextPosition;
 									if (this.VisitedNodeEvent != null)
 									{
 										this.VisitedNodeEvent(this.path[i]);
@@ -1038,16 +1036,16 @@ public class WalkBase : JEResetableMonoObject
 									this.deltaStep = 0f;
 									continue;
 								}
-								a = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
-								vector2 = a - transformBase.position;
-								this.MoveTowardsGridCenter(transformBase, target, vector, a, a, num, ref vector2);
+								nextPosition = TileSelector.GridPositionToWorldPosition(this.path[this.currentStep].X, this.path[this.currentStep].Y);
+								toNext = nextPosition - transformBase.position;
+								this.MoveTowardsGridCenter(transformBase, target, currentPosition, nextPosition, nextPosition, travelLeft, ref toNext);
 								this.FailedToReachGoal();
 								GridManager.Singleton.AddGameObjectToLocation(transformBase.position, transformBase.gameObject);
 								return;
 							}
 							else
 							{
-								if (this.MoveTowardsGridCenter(transformBase, target, vector, a, a, num, ref vector2))
+								if (this.MoveTowardsGridCenter(transformBase, target, currentPosition, nextPosition, nextPosition, travelLeft, ref toNext))
 								{
 									if (this.VisitedNodeEvent != null)
 									{
@@ -1056,7 +1054,7 @@ public class WalkBase : JEResetableMonoObject
 									this.currentStep += Mathf.Max(i - this.currentStep, 1);
 									i++;
 								}
-								num = 0f;
+								travelLeft = 0f;
 							}
 						}
 					}
@@ -1096,10 +1094,9 @@ public class WalkBase : JEResetableMonoObject
 			}
 			if (this.updateHeight)
 			{
-				Vector3 position2 = transformBase.position;
-				float y = Globals.SampleHeight(transformBase.position) + this.offsetHeight;
-				position2.y = y;
-				transformBase.position = position2;
+				Vector3 heightPosition = transformBase.position;
+				heightPosition.y = Globals.SampleHeight(transformBase.position) + this.offsetHeight;
+				transformBase.position = heightPosition;
 			}
 		}
 	}
@@ -1109,15 +1106,15 @@ public class WalkBase : JEResetableMonoObject
 		GridSquare gridSquare;
 		if (GridManager.TryGetSquare(tryPos, out gridSquare))
 		{
-			int num = Mathf.Abs(lastSquare.X - gridSquare.X);
-			int num2 = Mathf.Abs(lastSquare.Y - gridSquare.Y);
+			int dx = Mathf.Abs(lastSquare.X - gridSquare.X);
+			int dy = Mathf.Abs(lastSquare.Y - gridSquare.Y);
 			// The side square must be orthogonally next to the last square: no jumps and no
 			// diagonals.
-			if (num > 1 || num2 > 1)
+			if (dx > 1 || dy > 1)
 			{
 				return false;
 			}
-			if (num > 0 && num2 > 0)
+			if (dx > 0 && dy > 0)
 			{
 				return false;
 			}
@@ -1143,17 +1140,17 @@ public class WalkBase : JEResetableMonoObject
 		{
 			return false;
 		}
-		bool flag = false;
-		bool flag2 = false;
+		bool changesX = false;
+		bool changesY = false;
 		if (this.path[this.currentStep + 2].X != this.path[this.currentStep].X)
 		{
-			flag = true;
+			changesX = true;
 		}
 		if (this.path[this.currentStep + 2].Y != this.path[this.currentStep].Y)
 		{
-			flag2 = true;
+			changesY = true;
 		}
-		if (!flag || !flag2)
+		if (!changesX || !changesY)
 		{
 			return false;
 		}
@@ -1185,64 +1182,64 @@ public class WalkBase : JEResetableMonoObject
 		{
 			return 0f;
 		}
-		float num = walkSpeed * Time.deltaTime;
+		float step = walkSpeed * Time.deltaTime;
 		GridManager.Singleton.RemoveGameObjectOnLocation(transformBase.position, transformBase.gameObject);
 		Vector3 position = transformBase.position;
-		Vector3 vector = target - position;
-		float magnitude = vector.magnitude;
+		Vector3 direction = target - position;
+		float magnitude = direction.magnitude;
 		transformBase.LookAt(target);
-		vector.Normalize();
-		if (magnitude < num)
+		direction.Normalize();
+		if (magnitude < step)
 		{
 			position = target;
 		}
 		else
 		{
-			position += vector * num;
+			position += direction * step;
 		}
 		transformBase.position = position;
 		// Returns the distance still left after this frame, never less than 0.
-		return Math.Max(magnitude - num, 0f);
+		return Math.Max(magnitude - step, 0f);
 	}
 
 	public bool DistanceAcceptable(Transform transformBase, Vector3 worldTilePositionNext, float travelDistance, Vector3 lastTilePosition)
 	{
 		Vector3 position = transformBase.position;
 		position.y = 0f;
-		Vector3 vector = worldTilePositionNext - position;
-		vector.y = 0f;
-		float magnitude = vector.magnitude;
+		Vector3 toNext = worldTilePositionNext - position;
+		toNext.y = 0f;
+		float magnitude = toNext.magnitude;
 		return magnitude < Globals.GridSpacing * 1.1f || magnitude < travelDistance;
 	}
 
 	public bool MoveTowardsGridCenter(Transform transformBase, GameObject target, Vector3 lastTilePosition, Vector3 worldTilePosition, Vector3 worldTilePositionNext, float travelDistance, ref Vector3 direction)
 	{
-		float num = travelDistance * travelDistance;
+		float travelDistanceSqr = travelDistance * travelDistance;
 		Vector3 position = transformBase.position;
 		position.y = 0f;
-		float num2 = 0f;
+		float turnAngle = 0f;
 		// Aims at the midpoint of the two tile positions. Every call shown passes the same tile
 		// twice, so that is the tile's centre.
-		Vector3 rhs = (worldTilePositionNext + worldTilePosition) * 0.5f;
-		Vector3 vector = rhs - position;
-		float sqrMagnitude = vector.sqrMagnitude;
-		if (vector == Vector3.zero)
+		Vector3 midpoint = (worldTilePositionNext + worldTilePosition) * 0.5f;
+		Vector3 toMidpoint = midpoint - position;
+		float sqrMagnitude = toMidpoint.sqrMagnitude;
+		if (toMidpoint == Vector3.zero)
 		{
 			if (target != null)
 			{
-				vector = target.transform.position - transformBase.position;
+				toMidpoint = target.transform.position - transformBase.position;
 			}
 			else
 			{
-				vector = transformBase.forward + transformBase.position;
+				toMidpoint = transformBase.forward + transformBase.position;
 			}
 		}
-		if (Vector3.SqrMagnitude(transformBase.forward - vector.normalized) > 0.01f)
+		if (Vector3.SqrMagnitude(transformBase.forward - toMidpoint.normalized) > 0.01f)
 		{
-			Quaternion quaternion = Quaternion.LookRotation(vector);
-			quaternion = Quaternion.Euler(transformBase.rotation.eulerAngles.x, quaternion.eulerAngles.y, transformBase.rotation.eulerAngles.z);
-			transformBase.rotation = Quaternion.Slerp(transformBase.rotation, quaternion, Time.deltaTime * this.TurnSpeed);
-			num2 = Mathf.Abs(Globals.RotationDifference(transformBase.rotation, quaternion));
+			Quaternion targetRotation = Quaternion.LookRotation(toMidpoint);
+			targetRotation = Quaternion.Euler(transformBase.rotation.eulerAngles.x, targetRotation.eulerAngles.y, transformBase.rotation.eulerAngles.z);
+			transformBase.rotation = Quaternion.Slerp(transformBase.rotation, targetRotation, Time.deltaTime * this.TurnSpeed);
+			turnAngle = Mathf.Abs(Globals.RotationDifference(transformBase.rotation, targetRotation));
 		}
 		direction = transformBase.forward;
 		direction.y = 0f;
@@ -1250,12 +1247,12 @@ public class WalkBase : JEResetableMonoObject
 		{
 			this.allowedDiffInv = 1f / this.AllowedWalkTargetAngle;
 		}
-		float num3 = 1f;
-		if (sqrMagnitude > num)
+		float stepFactor = 1f;
+		if (sqrMagnitude > travelDistanceSqr)
 		{
-			if (num2 < this.AllowedWalkTargetAngle)
+			if (turnAngle < this.AllowedWalkTargetAngle)
 			{
-				num3 -= num2 * this.allowedDiffInv;
+				stepFactor -= turnAngle * this.allowedDiffInv;
 			}
 			else
 			{
@@ -1269,19 +1266,19 @@ public class WalkBase : JEResetableMonoObject
 				return false;
 			}
 		}
-		if (num3 < 0.95f)
+		if (stepFactor < 0.95f)
 		{
-			this.internalSpeed -= Time.deltaTime * (1f + (1f - num3));
+			this.internalSpeed -= Time.deltaTime * (1f + (1f - stepFactor));
 		}
-		if (sqrMagnitude >= num)
+		if (sqrMagnitude >= travelDistanceSqr)
 		{
-			travelDistance *= num3;
+			travelDistance *= stepFactor;
 			position += direction.normalized * travelDistance;
 			position.y = 0f;
 		}
 		else
 		{
-			position = rhs;
+			position = midpoint;
 		}
 		if (!GridManager.IsLocationBlocked(position))
 		{
@@ -1294,12 +1291,12 @@ public class WalkBase : JEResetableMonoObject
 		}
 		// For a single tile, arrival counts once the step could reach the centre. Otherwise the
 		// unit must be within half a grid spacing.
-		if (worldTilePosition == worldTilePositionNext && num > sqrMagnitude)
+		if (worldTilePosition == worldTilePositionNext && travelDistanceSqr > sqrMagnitude)
 		{
 			return true;
 		}
 		position.y = 0f;
-		return Vector3.Distance(position, rhs) < Globals.GridSpacing * 0.5f;
+		return Vector3.Distance(position, midpoint) < Globals.GridSpacing * 0.5f;
 	}
 
 	public delegate void VisitedNode(GridSquare gSquare);
