@@ -11,12 +11,11 @@ namespace Assets.Scripts.Algorithm
         /// </summary>
         public static float TriArea2(Vector3 a, Vector3 b, Vector3 c)
         {
-            float num = b.x - a.x;
-            float num2 = b.z - a.z;
-            float num3 = c.x - a.x;
-            float num4 = c.z - a.z;
-            float num5 = num3 * num2 - num * num4;
-            return num5;
+            float abx = b.x - a.x;
+            float abz = b.z - a.z;
+            float acx = c.x - a.x;
+            float acz = c.z - a.z;
+            return acx * abz - abx * acz;
         }
 
         public static bool vEqual(Vector3 a, Vector3 b)
@@ -41,49 +40,49 @@ namespace Assets.Scripts.Algorithm
             allVerts.Insert(0, start);
             allVerts.Add(end);
             allVerts.Add(end);
-            int num = (int)((float)allVerts.size * 0.5f);
-            int num2 = 0;
-            int num3 = 0;
-            int num4 = 0;
-            Vector3 vector = allVerts[0];
-            Vector3 vector2 = allVerts[0];
-            Vector3 vector3 = allVerts[1];
-            for (int i = 0; i < num; i++)
+            int portalCount = (int)((float)allVerts.size * 0.5f);
+            int apexIndex = 0;
+            int leftIndex = 0;
+            int rightIndex = 0;
+            Vector3 portalApex = allVerts[0];
+            Vector3 portalLeft = allVerts[0];
+            Vector3 portalRight = allVerts[1];
+            for (int i = 0; i < portalCount; i++)
             {
-                Vector3 a = allVerts[i * 2];
-                Vector3 vector4 = allVerts[i * 2 + 1];
+                Vector3 left = allVerts[i * 2];
+                Vector3 right = allVerts[i * 2 + 1];
                 // The odd-index side narrows the funnel. If it would cross the other side, the
                 // other side's point becomes a corner and the scan resumes after that portal.
-                if (JEFunnelCalculator.TriArea2(vector, vector3, vector4) <= 0f)
+                if (JEFunnelCalculator.TriArea2(portalApex, portalRight, right) <= 0f)
                 {
-                    if (JEFunnelCalculator.vEqual(vector, vector3) || JEFunnelCalculator.TriArea2(vector, vector2, vector4) > 0f)
+                    if (JEFunnelCalculator.vEqual(portalApex, portalRight) || JEFunnelCalculator.TriArea2(portalApex, portalLeft, right) > 0f)
                     {
-                        vector3 = vector4;
-                        num4 = i;
+                        portalRight = right;
+                        rightIndex = i;
                     }
                     else
                     {
-                        path.Add(vector2);
-                        vector3 = (vector2 = (vector = vector2));
-                        i = (num3 = (num2 = num3));
-                        num4 = num3;
+                        path.Add(portalLeft);
+                        portalRight = (portalLeft = (portalApex = portalLeft));
+                        i = (leftIndex = (apexIndex = leftIndex));
+                        rightIndex = leftIndex;
                         continue;
                     }
                 }
                 // The same rule applies to the even-index side, with the signs mirrored.
-                if (JEFunnelCalculator.TriArea2(vector, vector2, a) >= 0f)
+                if (JEFunnelCalculator.TriArea2(portalApex, portalLeft, left) >= 0f)
                 {
-                    if (JEFunnelCalculator.vEqual(vector, vector2) || JEFunnelCalculator.TriArea2(vector, vector3, a) < 0f)
+                    if (JEFunnelCalculator.vEqual(portalApex, portalLeft) || JEFunnelCalculator.TriArea2(portalApex, portalRight, left) < 0f)
                     {
-                        vector2 = a;
-                        num3 = i;
+                        portalLeft = left;
+                        leftIndex = i;
                     }
                     else
                     {
-                        path.Add(vector3);
-                        vector3 = (vector2 = (vector = vector3));
-                        i = (num3 = (num2 = num4));
-                        num4 = num2;
+                        path.Add(portalRight);
+                        portalRight = (portalLeft = (portalApex = portalRight));
+                        i = (leftIndex = (apexIndex = rightIndex));
+                        rightIndex = apexIndex;
                     }
                 }
             }
