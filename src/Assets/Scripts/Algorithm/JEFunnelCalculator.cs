@@ -40,7 +40,7 @@ namespace Assets.Scripts.Algorithm
             allVerts.Insert(0, start);
             allVerts.Add(end);
             allVerts.Add(end);
-            int portalCount = (int)((float)allVerts.size * 0.5f);
+            int portalCount = (int)(allVerts.size * 0.5f);
             int apexIndex = 0;
             int leftIndex = 0;
             int rightIndex = 0;
