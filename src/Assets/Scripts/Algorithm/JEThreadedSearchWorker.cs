@@ -77,8 +77,7 @@ namespace Assets.Scripts.Algorithm
 				else
 				{
 					SearchObject searchObject = null;
-					object obj = this.lockItem;
-					lock (obj)
+					lock (this.lockItem)
 					{
 						searchObject = this.waitingTasks[0];
 						this.waitingTasks.RemoveAt(0);
@@ -86,8 +85,7 @@ namespace Assets.Scripts.Algorithm
 					// Runs outside the lock so queuing and polling are not blocked during a
 					// search.
 					searchObject.result = this.FindPath(searchObject.from, searchObject.to, searchObject.respectWalls, searchObject.linearSearch);
-					object obj2 = this.lockItem;
-					lock (obj2)
+					lock (this.lockItem)
 					{
 						searchObject.completed = true;
 						this._completedTasks.Add(searchObject);
@@ -103,8 +101,7 @@ namespace Assets.Scripts.Algorithm
 		/// </summary>
 		public bool IsSearchComplete(SearchObject obj, out IEnumerable<GridSquare> result)
 		{
-			object obj2 = this.lockItem;
-			lock (obj2)
+			lock (this.lockItem)
 			{
 				for (int i = 0; i < this._completedTasks.Count; i++)
 				{
@@ -130,9 +127,7 @@ namespace Assets.Scripts.Algorithm
 		public SearchObject AddSearch(Vector3 from, Vector3 to, bool respectWalls, bool linearSearch)
 		{
 			SearchObject searchObject = null;
-			object obj = this.lockItem;
-			SearchObject result;
-			lock (obj)
+			lock (this.lockItem)
 			{
 				if (this._freeList.Count == 0)
 				{
@@ -151,9 +146,8 @@ namespace Assets.Scripts.Algorithm
 				searchObject.completed = false;
 				this.waitingTasks.Add(searchObject);
 				this._work.Set();
-				result = searchObject;
 			}
-			return result;
+			return searchObject;
 		}
 
 		/// <summary>
@@ -172,8 +166,7 @@ namespace Assets.Scripts.Algorithm
 			{
 				this._aStar = new GridManager.MySolver(GridManager.Singleton.grid);
 			}
-			IEnumerable<GridSquare> result = this._aStar.Search(gridPositionFromPosition, gridPositionFromPosition2, respectWalls, linearSearch);
-			return result;
+			return this._aStar.Search(gridPositionFromPosition, gridPositionFromPosition2, respectWalls, linearSearch);
 		}
 	}
 }
