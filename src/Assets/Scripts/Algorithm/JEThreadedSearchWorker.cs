@@ -99,13 +99,13 @@ namespace Assets.Scripts.Algorithm
 		/// Returns false while the search is queued or running. On success the object goes to the
 		/// free list for reuse, so the caller must drop its reference.
 		/// </summary>
-		public bool IsSearchComplete(SearchObject obj, out IEnumerable<GridSquare> result)
+		public bool IsSearchComplete(SearchObject search, out IEnumerable<GridSquare> result)
 		{
 			lock (this.lockItem)
 			{
 				for (int i = 0; i < this._completedTasks.Count; i++)
 				{
-					if (this._completedTasks[i].Equals(obj))
+					if (this._completedTasks[i].Equals(search))
 					{
 						result = this._completedTasks[i].result;
 						this._completedTasks[i].result = null;
@@ -160,13 +160,13 @@ namespace Assets.Scripts.Algorithm
 			{
 				return null;
 			}
-			Vector2 gridPositionFromPosition = TileSelector.GetGridPositionFromPosition(from);
-			Vector2 gridPositionFromPosition2 = TileSelector.GetGridPositionFromPosition(to);
+			Vector2 fromGridPosition = TileSelector.GetGridPositionFromPosition(from);
+			Vector2 toGridPosition = TileSelector.GetGridPositionFromPosition(to);
 			if (this._aStar == null)
 			{
 				this._aStar = new GridManager.MySolver(GridManager.Singleton.grid);
 			}
-			return this._aStar.Search(gridPositionFromPosition, gridPositionFromPosition2, respectWalls, linearSearch);
+			return this._aStar.Search(fromGridPosition, toGridPosition, respectWalls, linearSearch);
 		}
 	}
 }
