@@ -734,8 +734,7 @@ public class GridManager
 		if ( _aStar == null ) {
 			_aStar = new MySolver( grid ) ;
 		}
-		var path = _aStar.Search ( startPos, endPos, respectWalls, linearSearch ) ;
-		return path;
+		return _aStar.Search ( startPos, endPos, respectWalls, linearSearch ) ;
 	}
 	
 	/// <summary>
@@ -748,8 +747,7 @@ public class GridManager
 			return null;
 		}
 
-		Assets.Scripts.Algorithm.JEThreadedSearchWorker.SearchObject obj = _searchWorker.AddSearch(from, to, respectWalls, linearSearch);
-		return obj;
+		return _searchWorker.AddSearch(from, to, respectWalls, linearSearch);
 	}
 
 	public bool SearchCompleted(Assets.Scripts.Algorithm.JEThreadedSearchWorker.SearchObject obj, out System.Collections.Generic.IEnumerable<GridSquare> path)
