@@ -750,10 +750,10 @@ public class GridManager
 		return _searchWorker.AddSearch(from, to, respectWalls, linearSearch);
 	}
 
-	public bool SearchCompleted(Assets.Scripts.Algorithm.JEThreadedSearchWorker.SearchObject obj, out System.Collections.Generic.IEnumerable<GridSquare> path)
+	public bool SearchCompleted(Assets.Scripts.Algorithm.JEThreadedSearchWorker.SearchObject search, out System.Collections.Generic.IEnumerable<GridSquare> path)
 	{
 		path = null;
-		return _searchWorker.IsSearchComplete(obj, out path);
+		return _searchWorker.IsSearchComplete(search, out path);
 	}
 
 	public static bool IsLocationBlocked ( Vector3 location )
