@@ -70,13 +70,13 @@ public class TileSelector : MonoBehaviour
     {
         // Compares rounded cell indices without the center, which cancels out, and ignores height.
         // Mathf.Round returns the even integer on .5, so points on a cell edge fall to one side.
-        int posit1 = (int)Mathf.Round((pos1.x - GridManager.Singleton._offsetX) / Globals.GridSpacing);
-        int posit2 = (int)Mathf.Round((pos2.x - GridManager.Singleton._offsetX) / Globals.GridSpacing);
-        if ((int)posit1 == (int)posit2)
+        int cellX1 = (int)Mathf.Round((pos1.x - GridManager.Singleton._offsetX) / Globals.GridSpacing);
+        int cellX2 = (int)Mathf.Round((pos2.x - GridManager.Singleton._offsetX) / Globals.GridSpacing);
+        if (cellX1 == cellX2)
         {
-            int post1 = (int)Mathf.Round((pos1.z - GridManager.Singleton._offsetY) / Globals.GridSpacing);
-            int post2 = (int)Mathf.Round((pos2.z - GridManager.Singleton._offsetY) / Globals.GridSpacing);
-            if ((int)post1 == (int)post2)
+            int cellZ1 = (int)Mathf.Round((pos1.z - GridManager.Singleton._offsetY) / Globals.GridSpacing);
+            int cellZ2 = (int)Mathf.Round((pos2.z - GridManager.Singleton._offsetY) / Globals.GridSpacing);
+            if (cellZ1 == cellZ2)
             {
                 return true;
             }
