@@ -77,8 +77,7 @@ public class PlacementBase : MonoBehaviour {
         // snapped.
         if (usePosition != null)
         {
-            Vector3 v = usePosition.Value;
-            usePos = v;
+            usePos = usePosition.Value;
         }
 
         List<PlacementByObjects> placements = new List<PlacementByObjects>(transform.GetComponents<PlacementByObjects>());
