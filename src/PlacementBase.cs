@@ -54,7 +54,7 @@ public class PlacementBase : MonoBehaviour {
     public bool Place(bool requireLight = false, Vector3? usePosition = null)
     {
         poiDoors = GetComponentsInChildren<BuildingDoor>(true);
-        Vector3 attackPosition;
+        Vector3 snappedPosition;
 
         Vector3 usePos = transform.position;
 
@@ -81,7 +81,7 @@ public class PlacementBase : MonoBehaviour {
         }
 
         List<PlacementByObjects> placements = new List<PlacementByObjects>(transform.GetComponents<PlacementByObjects>());
-        bool warnAttack = true;
+        bool placeable = true;
 
         
 
@@ -105,15 +105,15 @@ public class PlacementBase : MonoBehaviour {
 
             JEGridAreaCalculator.CreateLocationsFromPlacements(placements, requireLight, locationsToBlock, attackLocations, attackType, requiredLocations, validateAttackSquares);
             // Placement counts as valid only when no required squares are left unmet.
-            warnAttack = requiredLocations.Count == 0;
+            placeable = requiredLocations.Count == 0;
 
         }
         else
         {
-            warnAttack = ObjectPlacer.CalculateLocationsToBlock(locationsToBlock, attackLocations, usePos, buildingSize, rotated, requireLight, out attackPosition);
+            placeable = ObjectPlacer.CalculateLocationsToBlock(locationsToBlock, attackLocations, usePos, buildingSize, rotated, requireLight, out snappedPosition);
         }
 
-        if (warnAttack || forcePlacement)
+        if (placeable || forcePlacement)
         {
             for (int index = 0; index < scriptsToActivate.Count; index++)
             {
@@ -128,15 +128,15 @@ public class PlacementBase : MonoBehaviour {
             if (poiDoors != null && poiDoors.Length > 0)
             {
 
-                for (int poidindex = 0; poidindex < poiDoors.Length; poidindex++)
+                for (int doorIndex = 0; doorIndex < poiDoors.Length; doorIndex++)
                 {
-                    poiDoors[poidindex].CalculatePOIPositions(this.gameObject);
+                    poiDoors[doorIndex].CalculatePOIPositions(this.gameObject);
 
                     // Iterates backwards so RemoveAt does not skip the next entry; every blocked
                     // square sharing a grid square with a door's POI is freed.
                     for (int index = locationsToBlock.Count - 1; index >= 0; index--)
                     {
-                        if (GridManager.AreLocationsOnSameGridSquare(locationsToBlock[index], poiDoors[poidindex].POIPosition))
+                        if (GridManager.AreLocationsOnSameGridSquare(locationsToBlock[index], poiDoors[doorIndex].POIPosition))
                         {
                             locationsToBlock.RemoveAt(index);
                         }
