@@ -151,7 +151,7 @@ public class BuildingActions : ActionBase {
         // The new object is created at the first blocked tile, so blockedLocations must hold at
         // least one entry. It is moved back to this building's position after placing.
         GameObject newObject = Object.Instantiate(upgradeToObject, blockedLocations[0].Position,
-                                            gameObject.transform.rotation) as GameObject;
+                                            gameObject.transform.rotation);
         newObject.SetActive(true);
         PlacementBase placement = newObject.GetComponent<PlacementBase>();
         placement.placeOnStartUp = false;
