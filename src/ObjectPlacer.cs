@@ -89,7 +89,7 @@ public partial class ObjectPlacer : MonoBehaviour
 		// Destroys any held preview first, so at most one exists.
 		Cancel();
 
-		current = (GameObject)Instantiate(buildings[i], new Vector3(0,0,0), Quaternion.identity);
+		current = Instantiate(buildings[i], new Vector3(0,0,0), Quaternion.identity);
 
 		currentPlacement = current.GetComponent<PlacementBase>();
 		if (currentPlacement != null)
