@@ -54,7 +54,7 @@ public class SniperHighScoreConsecutiveHits : MonoBehaviour
 
 			if (activitateOnTargetReached != null)
 			{
-				newActivation = (GameObject)Instantiate(activitateOnTargetReached);
+				newActivation = Instantiate(activitateOnTargetReached);
 				newActivation.transform.parent = activitateOnTargetReached.transform.parent;
 				newActivation.SetActive(true);
 
