@@ -69,7 +69,7 @@ public class SniperHUDTargetObject : MonoBehaviour {
     }
 
 	private GameObject GenerateSprite(GameObject sprite, GameObject targetAnchor) {
-        GameObject target = GameObject.Instantiate(sprite) as GameObject;
+        GameObject target = GameObject.Instantiate(sprite);
 
         target.transform.parent = targetAnchor.transform;
         target.transform.localScale = sprite.transform.localScale;
