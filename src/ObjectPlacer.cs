@@ -137,15 +137,15 @@ public partial class ObjectPlacer : MonoBehaviour
 
 			GridManager.TileSelector.ClearSelected();
 
-			Vector3 terrainLocation2 = new Vector3();
-			if (TileSelector.MouseOnGridPosition(out terrainLocation2))
+			Vector3 mouseLocation = new Vector3();
+			if (TileSelector.MouseOnGridPosition(out mouseLocation))
 			{
 				okToPlace = true;
 
 				locationsToBlock.Clear();
 				Vector3 terrainLocation;
 				// Fills locationsToBlock and yields the snapped position the preview moves to.
-				okToPlace = CalculateLocationsToBlock(locationsToBlock, currentPlacement.attackLocations, terrainLocation2, currentPlacement.buildingSize, rotated, true, out terrainLocation);
+				okToPlace = CalculateLocationsToBlock(locationsToBlock, currentPlacement.attackLocations, mouseLocation, currentPlacement.buildingSize, rotated, true, out terrainLocation);
 				
 
 				if (okToPlace)
