@@ -64,11 +64,11 @@ public class SearchPathNode : MonoBehaviour
         // markLocationSize is 2, so the corners of the scan square remain included.
         float maxMagnitude = markLocationSize * 2 * (markLocationSize * 2);
 
-        for (int index1 = -amount; index1 < amount; index1++)
+        for (int offsetX = -amount; offsetX < amount; offsetX++)
         {
-            for (int index2 = -amount; index2 < amount; index2++)
+            for (int offsetY = -amount; offsetY < amount; offsetY++)
             {
-                Vector2 testpos = new Vector2(index1, index2);
+                Vector2 testpos = new Vector2(offsetX, offsetY);
                 GridSquare square;
 
                 if (testpos.sqrMagnitude < maxMagnitude && GridManager.TryGetSquare(testpos + startPos, out square) && !square.IsWall)
