@@ -24,9 +24,9 @@ public class Tiles : MonoBehaviour
     [Range(0, 1)]
     public float blockedSquareAlpha = 0.5f;
     [HideInInspector]
-    public float TileWidth = 1.5f;
+    public float TileWidth = Globals.GridSpacing;
     [HideInInspector]
-    public float TileHeight = 1.5f;
+    public float TileHeight = Globals.GridSpacing;
     [Serializable]
     public class Square
     {
