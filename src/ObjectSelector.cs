@@ -172,7 +172,7 @@ public class ObjectSelector : MonoBehaviour {
 				
 				if (actBaseLeft != null)
 				{
-					Vector3 obj;
+					Vector3 terrainPosition;
 					GameObject clicked = SelectObject();
 					ActionBase actBase = null;
 					if (clicked != null)
@@ -184,9 +184,9 @@ public class ObjectSelector : MonoBehaviour {
 					{
 						actBaseLeft.GoToAndUsePOI(closest);
 					}
-					else if (GridManager.MouseOnTerrainPosition(out obj))
+					else if (GridManager.MouseOnTerrainPosition(out terrainPosition))
 					{
-						actBaseLeft.GoToPosition(obj);
+						actBaseLeft.GoToPosition(terrainPosition);
 					}
 				}
 				else
