@@ -22,13 +22,13 @@ public class JELevelListManager : MonoBehaviour {
 			
 			// Each record is loaded from storage here, so unsaved in-memory progress is not
 			// included.
-			JELevelData data1 = new JELevelData(GlobalStatistics.levelList.levelRelations[i].levelName);
+			JELevelData levelData = new JELevelData(GlobalStatistics.levelList.levelRelations[i].levelName);
 			
 			
-			startPos = JEDataSerialization.Serialize(data, startPos, data1.LevelCompleted);
-			startPos = JEDataSerialization.Serialize(data, startPos, data1.starsAchieved);
-			startPos = JEDataSerialization.Serialize(data, startPos, data1.bestHighScore);
-			startPos = JEDataSerialization.Serialize(data, startPos, (int)data1.bestCompletionTime);
+			startPos = JEDataSerialization.Serialize(data, startPos, levelData.LevelCompleted);
+			startPos = JEDataSerialization.Serialize(data, startPos, levelData.starsAchieved);
+			startPos = JEDataSerialization.Serialize(data, startPos, levelData.bestHighScore);
+			startPos = JEDataSerialization.Serialize(data, startPos, (int)levelData.bestCompletionTime);
 			
 		}
 		
@@ -40,15 +40,15 @@ public class JELevelListManager : MonoBehaviour {
 			
 			
 			
-			JELevelData data1 = new JELevelData(GlobalStatistics.levelList.extraLevels[i].levelName);
+			JELevelData levelData = new JELevelData(GlobalStatistics.levelList.extraLevels[i].levelName);
 			
 			
-			startPos = JEDataSerialization.Serialize(data, startPos, data1.LevelCompleted);
+			startPos = JEDataSerialization.Serialize(data, startPos, levelData.LevelCompleted);
 			
 			
-			startPos = JEDataSerialization.Serialize(data, startPos, data1.starsAchieved);
-			startPos = JEDataSerialization.Serialize(data, startPos, data1.bestHighScore);
-			startPos = JEDataSerialization.Serialize(data, startPos, (int)data1.bestCompletionTime);
+			startPos = JEDataSerialization.Serialize(data, startPos, levelData.starsAchieved);
+			startPos = JEDataSerialization.Serialize(data, startPos, levelData.bestHighScore);
+			startPos = JEDataSerialization.Serialize(data, startPos, (int)levelData.bestCompletionTime);
 			
 		}
 		
@@ -76,10 +76,10 @@ public class JELevelListManager : MonoBehaviour {
 		 	// Entries are matched by index, not name; reordering levelRelations maps saved
 		 	// progress onto different levels.
 		 	if (GlobalStatistics.levelList.levelRelations.Count > i) {
-				JELevelData data1 = new JELevelData(GlobalStatistics.levelList.levelRelations[i].levelName);
+				JELevelData levelData = new JELevelData(GlobalStatistics.levelList.levelRelations[i].levelName);
 				// WriteData overwrites stored values directly, so loaded stars do not add to the
 				// global star total.
-				data1.WriteData(starsAchieved, bestHighScore, levelCompleted, bestCompletionTime);
+				levelData.WriteData(starsAchieved, bestHighScore, levelCompleted, bestCompletionTime);
 			}
 			
 		}
@@ -95,8 +95,8 @@ public class JELevelListManager : MonoBehaviour {
 			
 			
 			if (GlobalStatistics.levelList.extraLevels.Count > i) {
-				JELevelData data1 = new JELevelData(GlobalStatistics.levelList.extraLevels[i].levelName);
-				data1.WriteData(starsAchieved, bestHighScore, levelCompleted, bestCompletionTime);
+				JELevelData levelData = new JELevelData(GlobalStatistics.levelList.extraLevels[i].levelName);
+				levelData.WriteData(starsAchieved, bestHighScore, levelCompleted, bestCompletionTime);
 			}
 			
 		}
