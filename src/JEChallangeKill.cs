@@ -80,8 +80,7 @@ public class JEChallangeKill : Assets.Scripts.System.Common.JEChallange
                     // The stats key joins death type, exact target type and target type, in that
                     // order.
                     String key = death.ToString() + target.ToString() + this.killsToCount[i].TargetType.ToString();
-                    int nbr = JEDataAccess.GetInt(key, 0);
-                    total += nbr;
+                    total += JEDataAccess.GetInt(key, 0);
                 }
             }
                 
