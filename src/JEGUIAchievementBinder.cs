@@ -78,7 +78,7 @@ public class JEGUIAchievementBinder : MonoBehaviour
         if (progressSlider != null)
         {
             progressSlider.numberOfSteps = total + 1;
-            progressSlider.sliderValue = ((float)current / (float)total);
+            progressSlider.sliderValue = ((float)current / total);
         }
 	}
 }
