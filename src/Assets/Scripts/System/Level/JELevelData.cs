@@ -169,7 +169,7 @@ namespace Assets.Scripts.System.Level {
 			if (!JEDataAccess.GetBool("levelPosted" + this.name, false)) {
 				try {
 					if (this.highScoreID != string.Empty && Social.localUser.authenticated)
-					Social.ReportScore( (long)this.bestHighScore, this.highScoreID, OnScorePosted );
+					Social.ReportScore( this.bestHighScore, this.highScoreID, OnScorePosted );
 				
 					if (this.achievementID != string.Empty && Social.localUser.authenticated)
 						Social.ReportProgress( this.achievementID, 100.0f, OnUnlockAchievement);
@@ -185,7 +185,7 @@ namespace Assets.Scripts.System.Level {
 
 			try {
 				if (this.highScoreID != string.Empty && Social.localUser.authenticated) {
-				Social.ReportScore( (long)this.currentHighScore, this.highScoreID, OnScorePosted );
+				Social.ReportScore( this.currentHighScore, this.highScoreID, OnScorePosted );
 				}
 				
 				if (this.achievementID != string.Empty && Social.localUser.authenticated) {
