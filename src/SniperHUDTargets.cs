@@ -253,7 +253,7 @@ public class SniperHUDTargets : JEWaveManager.WaveGoalBehaviour {
         //Update Target Sprites
         if(!centerAligned) {
             for(int i=0;i<targetSprites.Count;i++) {
-                targetSprites[i].transform.localPosition = targetSprite.transform.localPosition + new Vector3(-targetSprite.transform.localScale.x * 0.5f * i, 0, 0) + targetDistance * (float)(i + 1);
+                targetSprites[i].transform.localPosition = targetSprite.transform.localPosition + new Vector3(-targetSprite.transform.localScale.x * 0.5f * i, 0, 0) + targetDistance * (i + 1);
 
                 if(backgroundSprites != null && backgroundSprites.Count > i) {
                     backgroundSprites[i].transform.localPosition = targetSprites[i].transform.localPosition;
@@ -262,7 +262,7 @@ public class SniperHUDTargets : JEWaveManager.WaveGoalBehaviour {
                 if(combined && combineTextGraphics != null) {
                     // When combined, the label sits one slot after the first sprite and the loop
                     // exits, so only sprite 0 is laid out that frame.
-                    combineTextGraphics.transform.localPosition = targetSprite.transform.localPosition + new Vector3(-targetSprite.transform.localScale.x * 0.5f * (i + 1), 0, 0) + targetDistance * (float)(i + 1 + 1);
+                    combineTextGraphics.transform.localPosition = targetSprite.transform.localPosition + new Vector3(-targetSprite.transform.localScale.x * 0.5f * (i + 1), 0, 0) + targetDistance * (i + 1 + 1);
                     return;
                 }
             }
@@ -279,14 +279,14 @@ public class SniperHUDTargets : JEWaveManager.WaveGoalBehaviour {
             float offset = -(targetDistance.x * curTargets - targetSprite.transform.localScale.x * 0.5f * (curTargets - 1))*0.5f;
 
             for (int i = 0; i < targetSprites.Count; i++) {
-                targetSprites[i].transform.localPosition = targetSprite.transform.localPosition + new Vector3(offset - targetSprite.transform.localScale.x * 0.5f * i, 0, 0) + targetDistance * (float)(i + 1);
+                targetSprites[i].transform.localPosition = targetSprite.transform.localPosition + new Vector3(offset - targetSprite.transform.localScale.x * 0.5f * i, 0, 0) + targetDistance * (i + 1);
 
                 if(backgroundSprites != null && backgroundSprites.Count > i) {
                     backgroundSprites[i].transform.localPosition = targetSprites[i].transform.localPosition;
                 }
 
                 if(combined && combineTextGraphics != null) {
-                    combineTextGraphics.transform.localPosition = targetSprite.transform.localPosition + new Vector3(offset - targetSprite.transform.localScale.x * 0.5f * (i + 1), 0, 0) + targetDistance * (float)(i + 1 + 1);
+                    combineTextGraphics.transform.localPosition = targetSprite.transform.localPosition + new Vector3(offset - targetSprite.transform.localScale.x * 0.5f * (i + 1), 0, 0) + targetDistance * (i + 1 + 1);
                     return;
                 }
             }
