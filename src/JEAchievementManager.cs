@@ -125,16 +125,16 @@ public class JEAchievementManager : MonoBehaviour {
     public static int Deserialize(string nameOfAchievementManager, byte[] data, int startPos)
     {
         Array values = Enum.GetNames(typeof(JEAchievementManager.Achievements));
-        int filesize = JEDataSerialization.DeserializeInt(data, ref startPos);
+        int storedCount = JEDataSerialization.DeserializeInt(data, ref startPos);
 
-        int value = 0;
+        int index = 0;
         foreach (object val in values)
         {
-            if (value < filesize)
+            if (index < storedCount)
             {
-                JEDataAccess.SetBool(nameOfAchievementManager + value.ToString(), JEDataSerialization.DeserializeBool(data, ref startPos));
+                JEDataAccess.SetBool(nameOfAchievementManager + index.ToString(), JEDataSerialization.DeserializeBool(data, ref startPos));
             }
-            value++;
+            index++;
         }
 
         return startPos;
