@@ -33,15 +33,15 @@ public class JELevelCompletedTrigger : MonoBehaviour {
 		Assets.Scripts.System.Level.JELevelData foundData = new Assets.Scripts.System.Level.JELevelData(requiredlevelName);
 		
 		
-		Assets.Scripts.System.Level.JELevelData.JELevelRelationData ld;
+		Assets.Scripts.System.Level.JELevelData.JELevelRelationData levelRelation;
 		
-		ld = GlobalStatistics.levelList.GetCurrentLevel(this.requiredlevelName);
+		levelRelation = GlobalStatistics.levelList.GetCurrentLevel(this.requiredlevelName);
 		
 		try {
 			// A null result from GetCurrentLevel throws here; the IDs stay empty and publishing
 			// then sends nothing.
-			foundData.highScoreID = ld.GetHighScoreID();
-			foundData.achievementID = ld.GetAchievementID();
+			foundData.highScoreID = levelRelation.GetHighScoreID();
+			foundData.achievementID = levelRelation.GetAchievementID();
 			
 		} catch (System.Exception) {
 			Debug.LogError("LevelListManager has not been added. " + this.requiredlevelName);
