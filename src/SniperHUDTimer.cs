@@ -64,10 +64,10 @@ public class SniperHUDTimer : JEWaveManager.WaveGoalBehaviour
 			if (followScripts != null && followScripts.Length > 0)
 				if (prefabGUITarget != null)
 				{
-					JEFollowTarget followScript1 = followScripts[0];
+					JEFollowTarget followScript = followScripts[0];
 						
-					followScript1.outOfScreenLock = outOfScreenLock;
-					followScript1.target = prefabGUITarget.transform;
+					followScript.outOfScreenLock = outOfScreenLock;
+					followScript.target = prefabGUITarget.transform;
 				}
 		}
 
