@@ -137,10 +137,10 @@ public class SniperHighScore : MonoBehaviour
 		for (int i = 0; i < consecutiveHits.Count; i++)
 		{
 			consecutiveHits[i].AddHit(hit);
-			int turnScore = consecutiveHits[i].GetTurnScore();
+			int bonus = consecutiveHits[i].GetTurnScore();
 
-			hit.score += turnScore;
-			this.turnScore += turnScore;
+			hit.score += bonus;
+			this.turnScore += bonus;
 		}
 	}
 
@@ -149,10 +149,10 @@ public class SniperHighScore : MonoBehaviour
 		for (int i = 0; i < consecutiveKills.Count; i++)
 		{
 			consecutiveKills[i].AddKill(death);
-			int turnScore = consecutiveKills[i].GetTurnScore();
+			int bonus = consecutiveKills[i].GetTurnScore();
 
-			this.turnScore += turnScore;
-			death.score += turnScore;
+			this.turnScore += bonus;
+			death.score += bonus;
 		}
 	}
 }
