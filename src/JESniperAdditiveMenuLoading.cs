@@ -121,7 +121,7 @@ public class JESniperAdditiveMenuLoading : MonoBehaviour
             ActivateMenu(subMenu);
     }
 
-    public void ActivateMenu(SubMenu c)
+    public void ActivateMenu(SubMenu subMenu)
     {
         //deactivate all other menues
         foreach (SubMenu menu in subMenues)
@@ -132,11 +132,11 @@ public class JESniperAdditiveMenuLoading : MonoBehaviour
                 go.SetActive(true);
             }
         }
-        c.scenePlacement.SetActive(true);
+        subMenu.scenePlacement.SetActive(true);
 
         gameModes.SetActive(false);
 
-        foreach (GameObject go in c.sceneActiveHidden)
+        foreach (GameObject go in subMenu.sceneActiveHidden)
         {
             go.SetActive(false);
         }
@@ -154,25 +154,25 @@ public class JESniperAdditiveMenuLoading : MonoBehaviour
             loading.loaded = true;
             // The loaded scene's root is found by name, so two roots with the same name would be
             // ambiguous.
-            GameObject g = GameObject.Find(loading.sceneGameObjectName);
-            loading.loadedScene = g;
-            g.transform.parent = loading.scenePlacement.transform;
-            g.transform.localPosition = Vector3.zero;
-            var scene = g.transform.GetChild(0);
+            GameObject sceneRoot = GameObject.Find(loading.sceneGameObjectName);
+            loading.loadedScene = sceneRoot;
+            sceneRoot.transform.parent = loading.scenePlacement.transform;
+            sceneRoot.transform.localPosition = Vector3.zero;
+            var scene = sceneRoot.transform.GetChild(0);
             // The first child is activated explicitly because the scene's content may be saved
             // inactive.
             scene.transform.gameObject.SetActive(true);
-            ButtonClicked doneb = g.transform.Search(nameOfDoneButtonInMenu).GetComponent<ButtonClicked>();
-            Transform uiroot = g.transform.Search(nameOfUIRootInMenu);
+            ButtonClicked doneButton = sceneRoot.transform.Search(nameOfDoneButtonInMenu).GetComponent<ButtonClicked>();
+            Transform uiroot = sceneRoot.transform.Search(nameOfUIRootInMenu);
             // The menu scene's own UI root is switched off so it doesn't render alongside the main
             // menu's.
             if (uiroot != null)
                 uiroot.gameObject.SetActive(false);
-            g.transform.localScale = Vector3.one;            
-            loading.doneButton = doneb;
+            sceneRoot.transform.localScale = Vector3.one;            
+            loading.doneButton = doneButton;
             // The done button must exist under the loaded root; it is hooked here because it only
             // exists after loading.
-            doneb.OnFullButtonClick += new ButtonClicked.NotificationStatus(DoneButton);
+            doneButton.OnFullButtonClick += new ButtonClicked.NotificationStatus(DoneButton);
             ActivateMenu(loading);
             loading = null;
         }
