@@ -113,12 +113,12 @@ public class GridSquare : IPathNode
     {
         get
         {
-            float hei = 0.0f;
+            float height = 0.0f;
             for (int i = 0; i < blockedLocations.Count; ++i)
             {
-                hei = Mathf.Max(hei, blockedLocations[i].Height);
+                height = Mathf.Max(height, blockedLocations[i].Height);
             }
-            return hei;
+            return height;
         }
     }
 
