@@ -734,8 +734,7 @@ public class GridManager
 		if ( _aStar == null ) {
 			_aStar = new MySolver( grid ) ;
 		}
-		var path = _aStar.Search ( startPos, endPos, respectWalls, linearSearch ) ;
-		return path;
+		return _aStar.Search ( startPos, endPos, respectWalls, linearSearch ) ;
 	}
 	
 	/// <summary>
@@ -748,14 +747,13 @@ public class GridManager
 			return null;
 		}
 
-		Assets.Scripts.Algorithm.JEThreadedSearchWorker.SearchObject obj = _searchWorker.AddSearch(from, to, respectWalls, linearSearch);
-		return obj;
+		return _searchWorker.AddSearch(from, to, respectWalls, linearSearch);
 	}
 
-	public bool SearchCompleted(Assets.Scripts.Algorithm.JEThreadedSearchWorker.SearchObject obj, out System.Collections.Generic.IEnumerable<GridSquare> path)
+	public bool SearchCompleted(Assets.Scripts.Algorithm.JEThreadedSearchWorker.SearchObject search, out System.Collections.Generic.IEnumerable<GridSquare> path)
 	{
 		path = null;
-		return _searchWorker.IsSearchComplete(obj, out path);
+		return _searchWorker.IsSearchComplete(search, out path);
 	}
 
 	public static bool IsLocationBlocked ( Vector3 location )
