@@ -123,13 +123,13 @@ public class JEFollowGroup : MonoBehaviour
             var signedX = Globals.RotationDifferenceSignedX(SniperMouse.Singleton.transform.rotation, finalDestination);
             var signedY = Globals.RotationDifferenceSignedY(SniperMouse.Singleton.transform.rotation, finalDestination);
 
-            var tartgetDiff = new Vector2(signedX, signedY);
-            Debug.Log("Rotation Diff " + tartgetDiff);
+            var targetDiff = new Vector2(signedX, signedY);
+            Debug.Log("Rotation Diff " + targetDiff);
 
             // bestResult is updated before the radius test. So a closer enemy outside the radius
             // still shuts out later, farther enemies.
-            if (bestResult.sqrMagnitude < tartgetDiff.sqrMagnitude) continue;
-            bestResult = tartgetDiff;
+            if (bestResult.sqrMagnitude < targetDiff.sqrMagnitude) continue;
+            bestResult = targetDiff;
 
 			// Both axis differences must lie within autoAimRadius, or this enemy is not locked.
 			if (Mathf.Abs(signedX) > autoAimRadius || Mathf.Abs(signedY) > autoAimRadius) continue;
@@ -156,8 +156,8 @@ public class JEFollowGroup : MonoBehaviour
             autoAimTargetLockedGraphics.gameObject.SetActive(false);
             var lockedTarget = autoAimTargetLockedGraphics.GetComponent<UIFollowTarget>();
             lockedTarget.target = null;
-		    var sprites = autoAimTargetLockedGraphics.GetComponentsInChildren<UITweener>(true);
-            foreach (var t in sprites)
+		    var tweens = autoAimTargetLockedGraphics.GetComponentsInChildren<UITweener>(true);
+            foreach (var t in tweens)
             {
                 t.Reset();
             }
@@ -171,11 +171,11 @@ public class JEFollowGroup : MonoBehaviour
             // replays once per new target.
             if (lockedTarget.target != lockTarget)
             {
-                var sprites = autoAimTargetLockedGraphics.GetComponentsInChildren<UITweener>(true);
-                for (int j = 0; j < sprites.Length; j++)
+                var tweens = autoAimTargetLockedGraphics.GetComponentsInChildren<UITweener>(true);
+                for (int j = 0; j < tweens.Length; j++)
                 {
-                    sprites[j].Reset();
-                    sprites[j].enabled = true;
+                    tweens[j].Reset();
+                    tweens[j].enabled = true;
                 }
                 lockedTarget.target = lockTarget;
             }
