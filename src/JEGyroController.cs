@@ -52,7 +52,7 @@ public class JEGyroController : MonoBehaviour
 		UpdateGyro ();
 	}
 
-	private void temp()
+	private void DrawDebugLabels()
 	{
 		GUILayout.Label ("Gyro Gravity: ");
 		GUILayout.Label ("Gyro Gravity: ");
