@@ -43,12 +43,12 @@ public class JEHUDWeaponSlot : MonoBehaviour
 			return;
 		}
 
-		var tmpWeapon = JEDataAccess.GetString(JEGUISelectWeaponSlot.selectedWeaponSlotString + weaponSlot);
-		if (!string.IsNullOrEmpty(tmpWeapon))
+		var savedWeapon = JEDataAccess.GetString(JEGUISelectWeaponSlot.selectedWeaponSlotString + weaponSlot);
+		if (!string.IsNullOrEmpty(savedWeapon))
 		{
 			try
 			{
-				autoBoundWeapon = itemToMove = (GlobalStatistics.JEWeapon.Weapons)(int)System.Enum.Parse(typeof(GlobalStatistics.JEWeapon.Weapons), tmpWeapon);
+				autoBoundWeapon = itemToMove = (GlobalStatistics.JEWeapon.Weapons)(int)System.Enum.Parse(typeof(GlobalStatistics.JEWeapon.Weapons), savedWeapon);
 				findContainerAndPlace = true;
 			}
 			catch (System.Exception ex)
@@ -66,12 +66,12 @@ public class JEHUDWeaponSlot : MonoBehaviour
 	}
 	public static GlobalStatistics.JEWeapon.Weapons ReadWeaponOnSlotFromDisc(int slotnbr)
 	{
-		var tmpWeapon = JEDataAccess.GetString(JEGUISelectWeaponSlot.selectedWeaponSlotString + slotnbr);
-		if (!string.IsNullOrEmpty(tmpWeapon))
+		var savedWeapon = JEDataAccess.GetString(JEGUISelectWeaponSlot.selectedWeaponSlotString + slotnbr);
+		if (!string.IsNullOrEmpty(savedWeapon))
 		{
 			try
 			{
-				return (GlobalStatistics.JEWeapon.Weapons)(int)System.Enum.Parse(typeof(GlobalStatistics.JEWeapon.Weapons), tmpWeapon);
+				return (GlobalStatistics.JEWeapon.Weapons)(int)System.Enum.Parse(typeof(GlobalStatistics.JEWeapon.Weapons), savedWeapon);
 			}
 			catch (System.Exception ex)
 			{
@@ -83,12 +83,12 @@ public class JEHUDWeaponSlot : MonoBehaviour
 
 	public void WeaponSlotBind()
 	{
-		SniperWeapon guiBinder;
+		SniperWeapon weapon;
 		// Retries every frame until the weapon's binder is registered, then disables itself.
-		if (findContainerAndPlace && GlobalStatistics.guiBinderWeapons.TryGetValue(itemToMove, out guiBinder))
+		if (findContainerAndPlace && GlobalStatistics.guiBinderWeapons.TryGetValue(itemToMove, out weapon))
 		{
 			findContainerAndPlace = false;
-			autoBoundWeaponObject = guiBinder.weaponBinder;
+			autoBoundWeaponObject = weapon.weaponBinder;
 			autoBoundWeaponObject.transform.parent = gameObject.transform;
 			autoBoundWeaponObject.transform.localPosition = Vector3.zero;
 			autoBoundWeaponObject.transform.localScale = Vector3.one;
