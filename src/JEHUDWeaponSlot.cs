@@ -48,7 +48,7 @@ public class JEHUDWeaponSlot : MonoBehaviour
 		{
 			try
 			{
-				autoBoundWeapon = itemToMove = (GlobalStatistics.JEWeapon.Weapons)(int)System.Enum.Parse(typeof(GlobalStatistics.JEWeapon.Weapons), savedWeapon);
+				autoBoundWeapon = itemToMove = (GlobalStatistics.JEWeapon.Weapons)System.Enum.Parse(typeof(GlobalStatistics.JEWeapon.Weapons), savedWeapon);
 				findContainerAndPlace = true;
 			}
 			catch (System.Exception ex)
@@ -71,7 +71,7 @@ public class JEHUDWeaponSlot : MonoBehaviour
 		{
 			try
 			{
-				return (GlobalStatistics.JEWeapon.Weapons)(int)System.Enum.Parse(typeof(GlobalStatistics.JEWeapon.Weapons), savedWeapon);
+				return (GlobalStatistics.JEWeapon.Weapons)System.Enum.Parse(typeof(GlobalStatistics.JEWeapon.Weapons), savedWeapon);
 			}
 			catch (System.Exception ex)
 			{
