@@ -18,19 +18,19 @@ public class JEGUIWeaponBinder : MonoBehaviour
     void Awake()
     {
         if (buttonClicked == null) throw new UnityException("Please check the variables on the SniperWeapon-script on " + gameObject.name);
-        SniperWeapon guiBinder;
-        if (GlobalStatistics.guiBinderWeapons.TryGetValue(weaponType, out guiBinder))
+        SniperWeapon weapon;
+        if (GlobalStatistics.guiBinderWeapons.TryGetValue(weaponType, out weapon))
         {
         }
-        // TryGetValue leaves guiBinder null when the type is missing, so this also covers an
+        // TryGetValue leaves weapon null when the type is missing, so this also covers an
         // absent weapon.
-        if (guiBinder == null)
+        if (weapon == null)
         {
             Debug.LogError("No weapon found for binder " + weaponType.ToString());
         }
         else
         {
-            guiBinder.weaponBinder = this;
+            weapon.weaponBinder = this;
         }
         gameObject.SetActive(false);
     }
