@@ -46,22 +46,22 @@ public class JEHUDSkillSlot : MonoBehaviour
 
     void Start()
     {
-        var plrString = string.Empty;
+        var skillName = string.Empty;
         if (JEDebugSelectedSkills.debugSkills != null && JEDebugSelectedSkills.debugSkills.skill != null)
         {
             if (JEDebugSelectedSkills.debugSkills.skill.Length > skillSlot && JEDebugSelectedSkills.debugSkills.skill[skillSlot] != GlobalStatistics.JESkill.Skills.None)
-                plrString = JEDebugSelectedSkills.debugSkills.skill[skillSlot].ToString();
+                skillName = JEDebugSelectedSkills.debugSkills.skill[skillSlot].ToString();
         }
         else
-            plrString = Assets.Scripts.System.Security.JEDataAccess.GetString("selectSkillSlot" + skillSlot);
-        if (!String.IsNullOrEmpty(plrString))
+            skillName = Assets.Scripts.System.Security.JEDataAccess.GetString("selectSkillSlot" + skillSlot);
+        if (!String.IsNullOrEmpty(skillName))
         {
             try
             {
                 autoBoundSkill =
                     itemToMove =
                         (GlobalStatistics.JESkill.Skills)
-                            Enum.Parse(typeof (GlobalStatistics.JESkill.Skills), plrString);
+                            Enum.Parse(typeof (GlobalStatistics.JESkill.Skills), skillName);
                 // Binding is retried each Update until a matching binder is registered, since
                 // binders may start later.
                 findContainerAndPlace = true;
@@ -78,20 +78,20 @@ public class JEHUDSkillSlot : MonoBehaviour
     {
         if (findContainerAndPlace)
         {
-            var names = JEHUDSkillCompleteBinder.SkillsBound;
-            for (int i = 0; i < names.ToArray().Length; i++)
+            var binders = JEHUDSkillCompleteBinder.SkillsBound;
+            for (int i = 0; i < binders.ToArray().Length; i++)
             {
-                if (names[i].skill == itemToMove)
+                if (binders[i].skill == itemToMove)
                 {
                     findContainerAndPlace = false;
-                    autoBoundSkillObject = names[i];
+                    autoBoundSkillObject = binders[i];
                     autoBoundSkillObject.transform.parent = gameObject.transform;
                     autoBoundSkillObject.transform.localPosition = Vector3.zero;
                     autoBoundSkillObject.transform.localScale = Vector3.one;
                     autoBoundSkillObject.gameObject.SetActive(true);
                     // The shortcut key follows the slot index, overriding the one assigned in
                     // Start.
-                    names[i].localKey = skillSlot;
+                    binders[i].localKey = skillSlot;
                     break;
                 }
             }
