@@ -50,17 +50,17 @@ public class JESelectedItemDisplayer : MonoBehaviour
                 if (selectedItem.autoBindPrefab == null) continue;
 
                 var rotation = Quaternion.Euler(Vector3.zero);
-                var sObj = JERecyclePool.Create(selectedItem.autoBindPrefab.gameObject, Vector3.zero, rotation);
+                var slotObject = JERecyclePool.Create(selectedItem.autoBindPrefab.gameObject, Vector3.zero, rotation);
                 while (itemsCreated.Count <= i) itemsCreated.Add(null);
-                itemsCreated[i] = sObj;
+                itemsCreated[i] = slotObject;
 
-                sObj.transform.parent = selectedPositions[i].transform;
-                sObj.transform.localScale = Vector3.one;
-                sObj.transform.localPosition = Vector3.zero;
-                sObj.SetActive(true);
+                slotObject.transform.parent = selectedPositions[i].transform;
+                slotObject.transform.localScale = Vector3.one;
+                slotObject.transform.localPosition = Vector3.zero;
+                slotObject.SetActive(true);
 
                 //// get the gui items
-                JEGUIItemBinder guiItemBinder = sObj.GetComponent<JEGUIItemBinder>();
+                JEGUIItemBinder guiItemBinder = slotObject.GetComponent<JEGUIItemBinder>();
                 //// read the values, this prevents nullreference exceptions
                 selectedItem.SetupAllValues();
                 //// fill up the right fields. tasty betty!
