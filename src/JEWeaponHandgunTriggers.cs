@@ -300,8 +300,7 @@ public class JEWeaponHandgunTriggers : AWeaponTrigger
         // target at rotationSpeed degrees per second.
         if ((this.bulletRotations > 0) && (this.rotationObject != null))
         {
-            Quaternion rotation = this.targetRotation;
-            this.rotationObject.transform.localRotation = Quaternion.RotateTowards(this.rotationObject.transform.localRotation, rotation, Time.deltaTime * this.rotationSpeed);
+            this.rotationObject.transform.localRotation = Quaternion.RotateTowards(this.rotationObject.transform.localRotation, this.targetRotation, Time.deltaTime * this.rotationSpeed);
         }
         if (this.trigger != null)
         {
@@ -309,13 +308,11 @@ public class JEWeaponHandgunTriggers : AWeaponTrigger
             // the faster release speed.
             if (this.animateToLoaded == true)
             {
-                Quaternion rotation = this.triggeredRotation;
-                this.trigger.transform.localRotation = Quaternion.RotateTowards(this.trigger.transform.localRotation, rotation, Time.deltaTime * this.triggerSpeed);
+                this.trigger.transform.localRotation = Quaternion.RotateTowards(this.trigger.transform.localRotation, this.triggeredRotation, Time.deltaTime * this.triggerSpeed);
             }
             else
             {
-                Quaternion rotation = this.startTriggerRotation;
-                this.trigger.transform.localRotation = Quaternion.RotateTowards(this.trigger.transform.localRotation, rotation, Time.deltaTime * this.triggerReleaseSpeed);
+                this.trigger.transform.localRotation = Quaternion.RotateTowards(this.trigger.transform.localRotation, this.startTriggerRotation, Time.deltaTime * this.triggerReleaseSpeed);
             }
         }
     }
