@@ -159,9 +159,9 @@ public class SniperGUIInteraction : MonoBehaviour {
 
             // Spread is scaled by 10 into spring space and divided by 10 again below, so the
             // spring works in spread units times 10.
-            float calculation = cWeapon.GetCurrentWeaponSpreadAmount();
+            float spreadAmount = cWeapon.GetCurrentWeaponSpreadAmount();
 
-            crosshairSpring.desiredPosition.x = calculation * 10;
+            crosshairSpring.desiredPosition.x = spreadAmount * 10;
 
 
             crosshairPos = crosshairSpring.Update(crosshairPos);
