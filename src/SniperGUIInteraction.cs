@@ -270,11 +270,11 @@ public class SniperGUIInteraction : MonoBehaviour {
             if(current > i) {
                 // Each slot steps by bulletDistance and shifts left by half the sprite width per
                 // index, e.g. width 10 at index 2 gives an extra shift of -10.
-                bulletSprites[i].transform.localPosition = bulletSprite.transform.localPosition + new Vector3(-bulletSprite.transform.localScale.x * 0.5f * i, 0, 0) + bulletDistance * (float)(i + 1);
+                bulletSprites[i].transform.localPosition = bulletSprite.transform.localPosition + new Vector3(-bulletSprite.transform.localScale.x * 0.5f * i, 0, 0) + bulletDistance * (i + 1);
                 bulletSprites[i].SetActive(true);
                 emptyBulletSprites[i].SetActive(false);
             } else {
-                emptyBulletSprites[i].transform.localPosition = emptyBulletSprite.transform.localPosition + new Vector3(-emptyBulletSprite.transform.localScale.x * 0.5f * i, 0, 0) + bulletDistance * (float)(i + 1);
+                emptyBulletSprites[i].transform.localPosition = emptyBulletSprite.transform.localPosition + new Vector3(-emptyBulletSprite.transform.localScale.x * 0.5f * i, 0, 0) + bulletDistance * (i + 1);
                 bulletSprites[i].SetActive(false);
                 emptyBulletSprites[i].SetActive(true);
             }
