@@ -269,8 +269,7 @@ public class SniperHealth : MonoBehaviour {
 			// The curve peaks at 10 and is clamped to 1, so the flash stays at full tint for most
 			// of the burst.
 			float timeScaled = Mathf.Min(damageColorBurst.Evaluate(burstTime),1);
-			Color get =baseColor*(1-timeScaled)+toBurst*timeScaled;
-			Color flash = get;
+			Color flash =baseColor*(1-timeScaled)+toBurst*timeScaled;
 			vignette.color=flash;
 			burstTime+=Time.deltaTime;
 			if(burstTime > burstingTime)
