@@ -141,12 +141,12 @@ public class SniperHealth : MonoBehaviour {
 			// Heart index of the last heart that should still hold health, from 0 to
 			// hearts.Count-1. Example: 45 of 90 health with 3 hearts gives ceil(0.5*3-1) = 1. At
 			// zero health or below it gives -1.
-			int currHeartAmount = Mathf.Max((int) Mathf.Ceil(healthBase.CurrentHealth/healthBase.MaxHealth * hearts.Count-1), -1);
+			int targetHeartIdx = Mathf.Max((int) Mathf.Ceil(healthBase.CurrentHealth/healthBase.MaxHealth * hearts.Count-1), -1);
 			bool completed=false;
-			// Steps currentHeartIdx one heart per pass toward currHeartAmount and sets each heart
+			// Steps currentHeartIdx one heart per pass toward targetHeartIdx and sets each heart
 			// it passes. It runs at least once so the current heart gets updated even when the
 			// index is unchanged.
-			while(currHeartAmount != currentHeartIdx || !completed)
+			while(targetHeartIdx != currentHeartIdx || !completed)
 			{
 				
 			       // Health below which this heart is empty. Example: index 2 with 30 per heart
@@ -163,7 +163,7 @@ public class SniperHealth : MonoBehaviour {
 				// The index is clamped because the loop can move currentHeartIdx down to -1.
 				SniperHeartBinder currHeart = hearts[Mathf.Max(currentHeartIdx,0)];
 
-				if(currentHeartIdx < 0 && currHeartAmount < 0)
+				if(currentHeartIdx < 0 && targetHeartIdx < 0)
 				{
 
 					completed = true;
@@ -173,7 +173,7 @@ public class SniperHealth : MonoBehaviour {
 					// this happens if we have a 0 or negative health value
 
 					// make sure the heart is at the right state
-					if(currHeartAmount <= 0 && Mathf.Max(currentHeartIdx,0) == 0) 
+					if(targetHeartIdx <= 0 && Mathf.Max(currentHeartIdx,0) == 0) 
 					{
 						if(percPer <= 0)
 						{
@@ -236,7 +236,7 @@ public class SniperHealth : MonoBehaviour {
 					}
 					
 					
-					if(currHeartAmount < currentHeartIdx)
+					if(targetHeartIdx < currentHeartIdx)
 					{
 						// A heart that is left behind gets state 0, so its state is triggered
 						// again when the index comes back to it.
@@ -245,7 +245,7 @@ public class SniperHealth : MonoBehaviour {
 						Debug.Log("Trigger reseting negative");	
 						currentState=0;		
 					}
-					else if( currHeartAmount > currentHeartIdx)
+					else if( targetHeartIdx > currentHeartIdx)
 					{
 						currHeart.onFull.Trigger();	
 						currHeart.currentState=0;
