@@ -87,9 +87,9 @@ public class SniperHealth : MonoBehaviour {
 			throw new UnityException("You need to connect the vignette to the sniperhealth!");
 		}
 		
-		Color colors=vignette.color;
-		colors.a=0;
-		vignette.color=colors;
+		Color color=vignette.color;
+		color.a=0;
+		vignette.color=color;
 		
 		SniperScope.instance.baseVignetteColor = SniperScope.instance.vignetteColor = vignette.color;
 		savedColor=vignette.color;
