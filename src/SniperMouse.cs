@@ -430,15 +430,15 @@ void Awake() {
 		accelerometerControls = gyroActive > 0;
 	}
 		#region Gyro work
-	int val;
+	int gyroSetting;
 	// Any nonzero stored GyroSetting turns the gyro on.
 	if(JEDataAccess.GetInt("GyroSetting",0) == 0) {
-		val = 0;
+		gyroSetting = 0;
 	}else{
-		val = 1;
+		gyroSetting = 1;
 	}
 
-	SetGyro(val == 1);
+	SetGyro(gyroSetting == 1);
 		#endregion
 }
 static int gyroActive = -1;
@@ -453,13 +453,13 @@ value = JEDataAccess.GetInt("SniperMouseSensitivity",50) / 100.0f;
 	return value;
 }
 
-public static void SetGyro(bool val) {
+public static void SetGyro(bool active) {
 	if (singleton != null) {
-		Input.gyro.enabled = val;
-		singleton.accelerometerControls = val;
+		Input.gyro.enabled = active;
+		singleton.accelerometerControls = active;
 	}
 	// Stored even with no instance, so that Awake can pick it up later.
-	gyroActive = val ? 1 : 0;;
+	gyroActive = active ? 1 : 0;;
 }
 
 public static void SetSensitivity(float value) {
