@@ -236,10 +236,10 @@ public class SniperScope : MonoBehaviour
 
     void ResetStatus(int i)
     {
-        OnTriggerInteraction[] oarray = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
-        foreach (OnTriggerInteraction oitem in oarray)
+        OnTriggerInteraction[] triggers = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
+        foreach (OnTriggerInteraction trigger in triggers)
         {
-            oitem.ResetInstant();
+            trigger.ResetInstant();
         }
     }
 
@@ -281,10 +281,10 @@ public class SniperScope : MonoBehaviour
                     if (selectedItem != i)
                     {
                         selectedItem = i;
-                        OnTriggerInteraction[] oarray = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
-                        foreach (OnTriggerInteraction oitem in oarray)
+                        OnTriggerInteraction[] triggers = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
+                        foreach (OnTriggerInteraction trigger in triggers)
                         {
-                            oitem.Trigger();
+                            trigger.Trigger();
                         }
                     }
                     else
@@ -973,10 +973,10 @@ public class SniperScope : MonoBehaviour
                 }
             }
 
-            OnTriggerInteraction[] oarray = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
-            foreach (OnTriggerInteraction oitem in oarray)
+            OnTriggerInteraction[] triggers = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
+            foreach (OnTriggerInteraction trigger in triggers)
             {
-                oitem.ResetInstant();
+                trigger.ResetInstant();
             }
         }
     }
