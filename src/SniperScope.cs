@@ -404,8 +404,8 @@ public class SniperScope : MonoBehaviour
             // A round is ready only when the weapon can fire and the magazine is not empty. Pause
             // start and end triggers fire only on a change of this state, tracked by
             // buttonStatePause.
-            bool currentBullet = cWeapon.weapon.PeakFireBullet() && cWeapon.weapon.bulletsInMag > 0;
-            if (CurrentWeapon.hasBeenFired == true && currentBullet == true)
+            bool bulletReady = cWeapon.weapon.PeakFireBullet() && cWeapon.weapon.bulletsInMag > 0;
+            if (CurrentWeapon.hasBeenFired == true && bulletReady == true)
             {
                 TriggerFireCompleted();
                 CurrentWeapon.hasBeenFired = false;
@@ -414,7 +414,7 @@ public class SniperScope : MonoBehaviour
             {
                 if (holdBreath == false)
                 {
-                    if (currentBullet == true)
+                    if (bulletReady == true)
                     {
                         TriggerFireCompleted();
                     }
@@ -422,7 +422,7 @@ public class SniperScope : MonoBehaviour
             }
             CurrentWeapon.WeaponReloadEnded();
 
-            if (currentBullet == true)
+            if (bulletReady == true)
             {
                 if (buttonStatePause == true)
                 {
