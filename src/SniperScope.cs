@@ -704,11 +704,11 @@ public class SniperScope : MonoBehaviour
                 continue;
             }
 
-            HealthBase obj;
-            if (Globals.GetHealthOnObject(hitColliders[i].gameObject, out obj))
+            HealthBase health;
+            if (Globals.GetHealthOnObject(hitColliders[i].gameObject, out health))
             {
                 HealthZoneDamage hzd;
-                hzd = obj.GetHealthDamageZone(null);
+                hzd = health.GetHealthDamageZone(null);
                 JEMaterialManager.MaterialType materialType = Globals.GetMaterialType(topParent);
                 JEMaterialManager material = CurrentWeapon.weapon.MaterialDictionary.GetMaterial(materialType, Globals.AffectingAction.Bullet);
                 if (material == null)
@@ -756,13 +756,13 @@ public class SniperScope : MonoBehaviour
 
                 if (hzd == null)
                 {
-                    obj.DoDamage(cDamage);
+                    health.DoDamage(cDamage);
                 }
                 else
                 {
                     hzd.CarryDeath = Globals.DeathType.Normal;
                     hzd.Damage = cDamage;
-                    obj.DoDamage(hzd);
+                    health.DoDamage(hzd);
                     GlobalStatistics.SniperHit(topParent, hzd);
                 }
             }
