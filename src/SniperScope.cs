@@ -752,16 +752,15 @@ public class SniperScope : MonoBehaviour
                         attack.walkSpeedAffectDuration = Mathf.Max(CurrentWeapon.bulletCode.stunTime, attack.walkSpeedAffectDuration);
                     }
                 }
-                float cDamage = damage;
 
                 if (hzd == null)
                 {
-                    health.DoDamage(cDamage);
+                    health.DoDamage(damage);
                 }
                 else
                 {
                     hzd.CarryDeath = Globals.DeathType.Normal;
-                    hzd.Damage = cDamage;
+                    hzd.Damage = damage;
                     health.DoDamage(hzd);
                     GlobalStatistics.SniperHit(topParent, hzd);
                 }
