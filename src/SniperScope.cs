@@ -1166,8 +1166,8 @@ public class SniperScope : MonoBehaviour
                                         // pick is the target just hit, the index shifts by one.
                                         // Needs more than one target in range so the shifted index
                                         // stays inside the list.
-                                        int targetIndex = objectsInRange.size;
-                                        int randomTarget = UnityEngine.Random.Range(0, targetIndex);
+                                        int targetCount = objectsInRange.size;
+                                        int randomTarget = UnityEngine.Random.Range(0, targetCount);
                                         HealthBase hBase;
                                         Globals.GetHealthOnObject(objectsInRange[randomTarget].gameObject, out hBase);
                                         if (hBase == hb)
