@@ -508,40 +508,40 @@ public class SniperScope : MonoBehaviour
 
         if (takingDamage == false)
         {
-            float cVT = 0f;
-            float tVT = 0f;
-            Vector3 cVC = Vector3.zero;
-            cVC = (new Vector3(vignetteColor.r, vignetteColor.g, vignetteColor.b) - new Vector3(SniperHealth.Current.vignette.color.r, SniperHealth.Current.vignette.color.g, SniperHealth.Current.vignette.color.b));
+            float alphaDiff = 0f;
+            float targetAlpha = 0f;
+            Vector3 colorDiff = Vector3.zero;
+            colorDiff = (new Vector3(vignetteColor.r, vignetteColor.g, vignetteColor.b) - new Vector3(SniperHealth.Current.vignette.color.r, SniperHealth.Current.vignette.color.g, SniperHealth.Current.vignette.color.b));
 
             if (enableAim == true && showScope == true && throwItem == false)
             {
-                cVT = Mathf.Max(vignetteColor.a, CurrentWeapon.vignetteAlpha) - SniperHealth.Current.vignette.alpha;
-                tVT = Mathf.Max(vignetteColor.a, CurrentWeapon.vignetteAlpha);
+                alphaDiff = Mathf.Max(vignetteColor.a, CurrentWeapon.vignetteAlpha) - SniperHealth.Current.vignette.alpha;
+                targetAlpha = Mathf.Max(vignetteColor.a, CurrentWeapon.vignetteAlpha);
             }
             else
             {
-                cVT = Mathf.Max(vignetteColor.a, baseVignette) - SniperHealth.Current.vignette.alpha;
-                tVT = Mathf.Max(vignetteColor.a, baseVignette);
+                alphaDiff = Mathf.Max(vignetteColor.a, baseVignette) - SniperHealth.Current.vignette.alpha;
+                targetAlpha = Mathf.Max(vignetteColor.a, baseVignette);
             }
             // The vignette alpha closes the gap at a rate proportional to the difference, then
             // snaps to the target once within 0.01 so it doesn't creep forever.
-            if (Mathf.Abs(cVT) > 0.01f)
+            if (Mathf.Abs(alphaDiff) > 0.01f)
             {
-                SniperHealth.Current.vignette.alpha += cVT * tweenVignetteSpeed * Time.deltaTime;
+                SniperHealth.Current.vignette.alpha += alphaDiff * tweenVignetteSpeed * Time.deltaTime;
             }
             else
             {
-                SniperHealth.Current.vignette.alpha = tVT;
+                SniperHealth.Current.vignette.alpha = targetAlpha;
             }
 
             // The colour is compared by squared RGB distance, so it snaps once the channel
             // difference drops below about 0.32 in total length.
-            if (cVC.sqrMagnitude > 0.1f)
+            if (colorDiff.sqrMagnitude > 0.1f)
             {
                 Color tColor = SniperHealth.Current.vignette.color;
-                tColor.r += cVC.x * tweenVignetteSpeed * Time.deltaTime;
-                tColor.g += cVC.y * tweenVignetteSpeed * Time.deltaTime;
-                tColor.b += cVC.z * tweenVignetteSpeed * Time.deltaTime;
+                tColor.r += colorDiff.x * tweenVignetteSpeed * Time.deltaTime;
+                tColor.g += colorDiff.y * tweenVignetteSpeed * Time.deltaTime;
+                tColor.b += colorDiff.z * tweenVignetteSpeed * Time.deltaTime;
                 tColor.a = SniperHealth.Current.vignette.alpha;
                 SniperHealth.Current.vignette.color = tColor;
             }
