@@ -243,7 +243,7 @@ public class SniperWeapon : MonoBehaviour
 	{
 		enableTouchZoom = false;
 
-		weapon = gameObject.GetComponent<Weapon>() as Weapon;
+		weapon = gameObject.GetComponent<Weapon>();
 		
 		guiInteraction.enabled = false;
 
