@@ -495,11 +495,11 @@ public class SniperWeapon : MonoBehaviour
 
         if (bulletFiredEffect != null)
         {
-            GameObject g = JERecyclePool.Create(bulletFiredEffect, bulletFiredEffect.transform.position, Quaternion.identity);
+            GameObject firedEffect = JERecyclePool.Create(bulletFiredEffect, bulletFiredEffect.transform.position, Quaternion.identity);
             // The spawned copy is placed and rotated exactly like the prefab's own transform.
-            g.transform.position = bulletFiredEffect.transform.position;
-            g.transform.rotation = bulletFiredEffect.transform.rotation;
-            lastFireEffect = g;
+            firedEffect.transform.position = bulletFiredEffect.transform.position;
+            firedEffect.transform.rotation = bulletFiredEffect.transform.rotation;
+            lastFireEffect = firedEffect;
         }
 		
 		foreach( AWeaponTrigger trigger in extraTrigger )
@@ -562,8 +562,8 @@ public class SniperWeapon : MonoBehaviour
                 // turns 90 degrees per level.
                 float turn = (maxZoomRotation / (MaxZoomLevels - 1)) * level;
                 Quaternion rot = zoomObject.transform.rotation;
-                Vector3 v3 = rot.eulerAngles;
-                rot.eulerAngles = new Vector3(v3.x, rot.eulerAngles.y, turn);
+                Vector3 euler = rot.eulerAngles;
+                rot.eulerAngles = new Vector3(euler.x, rot.eulerAngles.y, turn);
 
                 zoomObject.transform.rotation = Quaternion.Slerp(zoomObject.transform.rotation, rot, Time.deltaTime * zoomTurnSpeed);
             }
