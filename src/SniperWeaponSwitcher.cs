@@ -75,13 +75,13 @@ public class SniperWeaponSwitcher : MonoBehaviour
         // A slot that has no bound weapon is skipped.
         for (int i = 0; i < weaponButtonSelection.Length; i++)
         {
-            SniperWeapon sw;
-            if (weaponSlotsUsed[i] == null || !GlobalStatistics.guiBinderWeapons.TryGetValue(weaponSlotsUsed[i].autoBoundWeapon, out sw))
+            SniperWeapon weapon;
+            if (weaponSlotsUsed[i] == null || !GlobalStatistics.guiBinderWeapons.TryGetValue(weaponSlotsUsed[i].autoBoundWeapon, out weapon))
                 continue;
 
-            if (sw.guiInteraction.IsReloading)
+            if (weapon.guiInteraction.IsReloading)
             {
-                sw.weapon.ReloadBullets(Time.deltaTime);
+                weapon.weapon.ReloadBullets(Time.deltaTime);
             }
         }
     }
