@@ -154,16 +154,16 @@ public class SniperWeaponSwitcher : MonoBehaviour
             myWeapon.ShowVisuals();
         myWeapon.WeaponActive();
 
-        Weapon tempWeapon = SniperScope.instance.CurrentWeapon.weapon;
+        Weapon currentWeapon = SniperScope.instance.CurrentWeapon.weapon;
         // Scales ammo only when the mag plus ammoLevel is more than internalMaxBullets. Example:
         // mag 10 with ammoLevel 5 gives a modifier of 1.5.
-        if (tempWeapon.internalMaxBullets < tempWeapon.maxBulletsInMag + ammoLevel)
+        if (currentWeapon.internalMaxBullets < currentWeapon.maxBulletsInMag + ammoLevel)
         {
-            float tempAmmoModifier = (tempWeapon.maxBulletsInMag + ammoLevel) / (float)tempWeapon.maxBulletsInMag;
-            tempWeapon.ammoModifier = tempAmmoModifier;
+            float tempAmmoModifier = (currentWeapon.maxBulletsInMag + ammoLevel) / (float)currentWeapon.maxBulletsInMag;
+            currentWeapon.ammoModifier = tempAmmoModifier;
         }
 
-        UpdateWeaponFactors(tempWeapon);
+        UpdateWeaponFactors(currentWeapon);
         firstEnabled = true;
     }
 
