@@ -159,8 +159,7 @@ public class SniperWeaponSwitcher : MonoBehaviour
         // mag 10 with ammoLevel 5 gives a modifier of 1.5.
         if (currentWeapon.internalMaxBullets < currentWeapon.maxBulletsInMag + ammoLevel)
         {
-            float tempAmmoModifier = (currentWeapon.maxBulletsInMag + ammoLevel) / (float)currentWeapon.maxBulletsInMag;
-            currentWeapon.ammoModifier = tempAmmoModifier;
+            currentWeapon.ammoModifier = (currentWeapon.maxBulletsInMag + ammoLevel) / (float)currentWeapon.maxBulletsInMag;
         }
 
         UpdateWeaponFactors(currentWeapon);
