@@ -128,9 +128,9 @@ public class Weapon : MonoBehaviour {
         if (magazineReload)
             return localReload;
 
-        float numBulletsLeft = (internalMaxBullets - bulletsInMag);
+        float bulletsToReload = (internalMaxBullets - bulletsInMag);
 
-        return (numBulletsLeft) * localReload;
+        return (bulletsToReload) * localReload;
     }
 
     public float ReloadTimeLeft()
