@@ -287,7 +287,6 @@ public class JEGUISkillBinder : MonoBehaviour
 
     public void ActivateInstant()
     {
-        GlobalStatistics.JESkill.Skills skill = this.skill;
         switch (skill)
         {
                 
@@ -296,7 +295,6 @@ public class JEGUISkillBinder : MonoBehaviour
 
     public void DeActivateInstant()
     {
-        GlobalStatistics.JESkill.Skills skill = this.skill;
         switch (skill)
         {
             case GlobalStatistics.JESkill.Skills.GrenadeRain:
@@ -485,8 +483,7 @@ public class JEGUISkillBinder : MonoBehaviour
 
                 // Slider shows the remaining charge as fraction of duration, e.g. 5 of 10 seconds
                 // gives 0.5.
-                float val = (activeTime/duration);
-                durationSlider.sliderValue = val;
+                durationSlider.sliderValue = (activeTime/duration);
                 break;
 
             case GlobalStatistics.JESkill.Skills.DoubleShot:
