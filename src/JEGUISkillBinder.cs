@@ -386,9 +386,9 @@ public class JEGUISkillBinder : MonoBehaviour
             case GlobalStatistics.JESkill.Skills.WoundingShot:
                 if (damageOverTimeSkill == null)
                 {
-                    JEMaterialManager.MaterialType[] type = new JEMaterialManager.MaterialType[1];
-                    type[0] = JEMaterialManager.MaterialType.Flesh;
-                    damageOverTimeSkill = new JEDamageOverTime(Globals.AffectingAction.Bullet, type, damageTime/*Time in sec*/, damage, 1);
+                    JEMaterialManager.MaterialType[] affectedMaterials = new JEMaterialManager.MaterialType[1];
+                    affectedMaterials[0] = JEMaterialManager.MaterialType.Flesh;
+                    damageOverTimeSkill = new JEDamageOverTime(Globals.AffectingAction.Bullet, affectedMaterials, damageTime/*Time in sec*/, damage, 1);
                  
                 }
                 SniperScope.instance.damageOverTime = damageOverTimeSkill;                
