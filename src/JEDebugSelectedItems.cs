@@ -30,18 +30,18 @@ public class JEDebugSelectedItems : MonoBehaviour {
 	/// </summary>
 	public static GlobalStatistics.JEItem.UsableItems[] GetAllSelectedItems()
 	{
-		GlobalStatistics.JEItem.UsableItems[] itemSl = new GlobalStatistics.JEItem.UsableItems[3];
+		GlobalStatistics.JEItem.UsableItems[] slotItems = new GlobalStatistics.JEItem.UsableItems[3];
 		for (int i = 0; i < 3; i++) {
 			try{
-				var comp = JEDataAccess.GetString("selectItemSlot" + i);
-				if(!string.IsNullOrEmpty(comp))
-					itemSl[i] = (GlobalStatistics.JEItem.UsableItems)Enum.Parse(typeof(GlobalStatistics.JEItem.UsableItems), comp);
+				var savedItem = JEDataAccess.GetString("selectItemSlot" + i);
+				if(!string.IsNullOrEmpty(savedItem))
+					slotItems[i] = (GlobalStatistics.JEItem.UsableItems)Enum.Parse(typeof(GlobalStatistics.JEItem.UsableItems), savedItem);
 				else
-					itemSl[i] = GlobalStatistics.JEItem.UsableItems.None;
+					slotItems[i] = GlobalStatistics.JEItem.UsableItems.None;
 			}catch(System.Exception) {
 			}
 		}
-		return itemSl;
+		return slotItems;
 	}
 	
 	/// <summary>
