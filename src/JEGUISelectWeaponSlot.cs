@@ -25,10 +25,10 @@ public class JEGUISelectWeaponSlot : MonoBehaviour
 	// Use this for initialization
 	void Start()
 	{
-		var result = GetWeaponSlot(weaponSlot);
-		if (result != GlobalStatistics.JEWeapon.Weapons.None)
+		var savedWeapon = GetWeaponSlot(weaponSlot);
+		if (savedWeapon != GlobalStatistics.JEWeapon.Weapons.None)
 		{
-			itemToMove = result;
+			itemToMove = savedWeapon;
 			findContainerAndPlace = true;
 		}
 	}
@@ -38,12 +38,12 @@ public class JEGUISelectWeaponSlot : MonoBehaviour
 	{
 		// The stored value is the weapon enum name, under the key "selectedWeaponSlot" plus the
 		// slot number. An empty or unparsable value gives None.
-		var tmpWeapon = Assets.Scripts.System.Security.JEDataAccess.GetString(selectedWeaponSlotString + weaponSlot);
-		if (!string.IsNullOrEmpty(tmpWeapon))
+		var savedWeapon = Assets.Scripts.System.Security.JEDataAccess.GetString(selectedWeaponSlotString + weaponSlot);
+		if (!string.IsNullOrEmpty(savedWeapon))
 		{
 			try
 			{
-				return (GlobalStatistics.JEWeapon.Weapons)(int)System.Enum.Parse(typeof(GlobalStatistics.JEWeapon.Weapons), tmpWeapon);
+				return (GlobalStatistics.JEWeapon.Weapons)(int)System.Enum.Parse(typeof(GlobalStatistics.JEWeapon.Weapons), savedWeapon);
 			}
 			catch (System.Exception ex)
 			{
@@ -69,8 +69,8 @@ public class JEGUISelectWeaponSlot : MonoBehaviour
 					// Returns the current occupant to its owner, keeping its z position, before
 					// the new item is dropped in.
 					container.OccupiedBy.gameObject.transform.parent = container.OccupiedBy.owner.transform;
-					var tmpZ = container.OccupiedBy.gameObject.transform.localPosition.z;
-					container.OccupiedBy.gameObject.transform.localPosition = new Vector3(0, 0, tmpZ);
+					var occupantZ = container.OccupiedBy.gameObject.transform.localPosition.z;
+					container.OccupiedBy.gameObject.transform.localPosition = new Vector3(0, 0, occupantZ);
 					container.OccupiedBy.currentOwner = container.OccupiedBy.owner;
 					container.OccupiedBy = null;
 				}
