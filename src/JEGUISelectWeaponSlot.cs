@@ -43,7 +43,7 @@ public class JEGUISelectWeaponSlot : MonoBehaviour
 		{
 			try
 			{
-				return (GlobalStatistics.JEWeapon.Weapons)(int)System.Enum.Parse(typeof(GlobalStatistics.JEWeapon.Weapons), savedWeapon);
+				return (GlobalStatistics.JEWeapon.Weapons)System.Enum.Parse(typeof(GlobalStatistics.JEWeapon.Weapons), savedWeapon);
 			}
 			catch (System.Exception ex)
 			{
