@@ -88,12 +88,10 @@ public class JEGUISelectWeaponSlot : MonoBehaviour
 	{
 		PlaceVisuals();
 		var weapon = gameObject.GetComponentInChildren<JEGUISelectWeapon>();
-		var tmpWeaponType = GlobalStatistics.JEWeapon.Weapons.None;
 		// Saves the weapon only when the item in this slot differs from the one already recorded.
 		if (weapon != null && weapon.weaponType != itemToMove)
 		{
-			tmpWeaponType = weapon.weaponType;
-			AssignWeaponOnSlot(tmpWeaponType, weaponSlot);
+			AssignWeaponOnSlot(weapon.weaponType, weaponSlot);
 		}
 	}
 	public static void AssignWeaponOnSlot(GlobalStatistics.JEWeapon.Weapons weapon, int weaponSlot)
