@@ -51,14 +51,14 @@ public class JEWeaponFrontMenu : MonoBehaviour
 
     public void UpdateAssignedWeapon()
     {
-        bool flag = false;
+        bool slotHoldsFamily = false;
         // Only records whether the slot currently holds any weapon of this family; iteration order
         // does not matter here.
         for (int i = this.weapons.Count - 1; i >= 0; i--)
         {
             if (JEGUISelectWeaponSlot.GetWeaponSlot(this.autoAssignment.slotNbr) == this.weapons[i])
             {
-                flag = true;
+                slotHoldsFamily = true;
             }
         }
         // Walking backwards picks the highest bought entry; j == 0 makes the first weapon the
@@ -70,7 +70,7 @@ public class JEWeaponFrontMenu : MonoBehaviour
                 this.autoAssignment.weapon = this.weapons[j];
                 // Re-assigns only when the slot already held this family, so buying an upgrade
                 // swaps the slotted weapon without taking over a slot used by another family.
-                if (flag)
+                if (slotHoldsFamily)
                 {
                     this.autoAssignment.AssignNotificationStatus(null, true);
                 }
