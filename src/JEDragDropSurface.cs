@@ -20,8 +20,8 @@ public class JEDragDropSurface : MonoBehaviour
 		
 		if (item != null)
 		{
-			GameObject go2 = NGUITools.AddChild(gameObject, item.prefab);
-			Transform t = go2.transform;
+			GameObject child = NGUITools.AddChild(gameObject, item.prefab);
+			Transform t = child.transform;
 			t.position = UICamera.lastHit.point;
 			// LookRotation points forward along the hit normal. The extra 90° about X turns the
 			// prefab's up axis onto the normal.
