@@ -52,7 +52,7 @@ public class JEWeaponSet : MonoBehaviour
 	/// </summary>
 	public bool CheckSet()
 	{
-		int count = 0;
+		int slot = 0;
 
 		foreach (var set in slotSets) 
 		{
@@ -70,7 +70,7 @@ public class JEWeaponSet : MonoBehaviour
 			
 			for (i = 0; i < set.slotSet.Length; i++) 
 			{
-				if(JEHUDWeaponSlot.ReadWeaponOnSlotFromDisc(count) == set.slotSet[i] || set.slotSet[i] == JEWeapon.Weapons.None)
+				if(JEHUDWeaponSlot.ReadWeaponOnSlotFromDisc(slot) == set.slotSet[i] || set.slotSet[i] == JEWeapon.Weapons.None)
 				{
 					isValid = true;
 					break;
@@ -83,7 +83,7 @@ public class JEWeaponSet : MonoBehaviour
 				return false;
 			}
 
-			count++;
+			slot++;
 		}
 		
 		activateOnSetAchieved.Trigger();
