@@ -19,16 +19,16 @@ public class JEWeaponSetGUI : JEWeaponSet
 	{
 		// The "first time" flag is keyed on the first weapon of each of the first three slot sets,
 		// so it needs at least three sets with one entry each.
-		var strToUse = slotSets[0].slotSet[0].ToString()+slotSets[1].slotSet[0].ToString()+slotSets[2].slotSet[0].ToString();
+		var firstTimeKey = slotSets[0].slotSet[0].ToString()+slotSets[1].slotSet[0].ToString()+slotSets[2].slotSet[0].ToString();
 
 		if(CheckSet())
 		{
 			// The reward trigger fires only the first time the set is made, unless
 			// debugTriggerAlways is set.
-			if(JEDataAccess.GetInt(strToUse, 0) == 0 || debugTriggerAlways)
+			if(JEDataAccess.GetInt(firstTimeKey, 0) == 0 || debugTriggerAlways)
 			{
 				this.firstTimeActivated.Trigger();
-				JEDataAccess.SetInt(strToUse, 1);
+				JEDataAccess.SetInt(firstTimeKey, 1);
 			}
 		}
 		
