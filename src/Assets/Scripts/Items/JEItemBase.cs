@@ -28,9 +28,9 @@ namespace Assets.Scripts.Items
 				startPos = JEDataSerialization.Serialize(data, startPos, amount);
 			}
 			// store the selected items
-			GlobalStatistics.JEItem.UsableItems[] itemSl = JEDebugSelectedItems.GetAllSelectedItems();
+			GlobalStatistics.JEItem.UsableItems[] slotItems = JEDebugSelectedItems.GetAllSelectedItems();
 			for (int i = 0; i < 3; i++) {
-				startPos = JEDataSerialization.Serialize(data, startPos, (int)itemSl[i]);
+				startPos = JEDataSerialization.Serialize(data, startPos, (int)slotItems[i]);
 			}
 			return startPos;
 		}
@@ -57,20 +57,20 @@ namespace Assets.Scripts.Items
 					JEDataAccess.SetInt("totItems" + objectTypes[i], amount);
 			}
 			//selected items
-			GlobalStatistics.JEItem.UsableItems[] itemSl = new GlobalStatistics.JEItem.UsableItems[3];
+			GlobalStatistics.JEItem.UsableItems[] slotItems = new GlobalStatistics.JEItem.UsableItems[3];
 			for (int i = 0; i < 3; i++) {
 				int itemSlot = 0;
 				JEDataSerialization.DeserializeTo(data, ref startPos, ref itemSlot);
 				try{
 					// An enum cast does not throw on unknown numbers, so unknown values pass
 					// through unchanged.
-					itemSl[i] = (GlobalStatistics.JEItem.UsableItems)itemSlot;
+					slotItems[i] = (GlobalStatistics.JEItem.UsableItems)itemSlot;
 				}catch(Exception) {
-					itemSl[i] = GlobalStatistics.JEItem.UsableItems.None;
+					slotItems[i] = GlobalStatistics.JEItem.UsableItems.None;
 				}
 			}
 			// This also saves the slots and applies them through GlobalStatistics.
-			JEDebugSelectedItems.SetAllSelectedItems(itemSl);
+			JEDebugSelectedItems.SetAllSelectedItems(slotItems);
 			return startPos;
 			
 		}
