@@ -92,8 +92,8 @@ public class JENewCloudSaveLoad : MonoBehaviour
         }
 
 
-        // Signs in on the very first run, and afterwards only while AutoSignIn is set. adt sets
-        // AutoSignIn after a successful login, and SignOut clears it.
+        // Signs in on the very first run, and afterwards only while AutoSignIn is set.
+        // OnAuthenticated sets AutoSignIn after a successful login, and SignOut clears it.
         if (!TriedToSignIn || AutoSignIn)
         {
             // On the first run, stamps a save date so the hourly check counts from now and not
@@ -310,7 +310,7 @@ public class JENewCloudSaveLoad : MonoBehaviour
     public void Authenticate()
     {
         mAuthenticating = true;
-        UnityEngine.Social.localUser.Authenticate(adt);
+        UnityEngine.Social.localUser.Authenticate(OnAuthenticated);
     }
 
     public void Init()
@@ -483,7 +483,7 @@ public class JENewCloudSaveLoad : MonoBehaviour
     #endregion
 
 
-    void adt(bool success)
+    void OnAuthenticated(bool success)
     {
         // Both success and failure end the authenticating state before the sign-in triggers fire.
         mAuthenticating = false;
