@@ -72,7 +72,7 @@ public class JENewCloudSaveLoad : MonoBehaviour
     [System.NonSerialized]
     bool working=false;
     static string LastCloudData;
-    static string clouDataToWrite;
+    static string cloudDataToWrite;
     #endregion
     #region Method
     void Awake()
@@ -234,7 +234,7 @@ public class JENewCloudSaveLoad : MonoBehaviour
         JEGameDataSerializer.CloudSaveLoadHolder startData = new JEGameDataSerializer.CloudSaveLoadHolder();
         // DataLoaded reloads scene 0 once deserialization completes.
         startData.completed = DataLoaded;
-        JEGameDataSerializer.DeserializeData(startData, GetBytes(clouDataToWrite));
+        JEGameDataSerializer.DeserializeData(startData, GetBytes(cloudDataToWrite));
         JEDataAccess.Save();
         GlobalStatistics.ReadLevelFile();
         // Clears the notice and restarts the hourly timer, so the save just loaded is not offered
@@ -250,7 +250,7 @@ public class JENewCloudSaveLoad : MonoBehaviour
 
     public bool LoadLatest(string data)
     {
-        clouDataToWrite = data;
+        cloudDataToWrite = data;
         WriteData();
         return true;
     }
