@@ -25,18 +25,18 @@ public class JEGamePlayServices : MonoBehaviour
 
 	public void SignIn(ButtonClicked sender, bool Clicked)
 	{
-		Social.localUser.Authenticate(OnAuthCB);
+		Social.localUser.Authenticate(OnAuthenticated);
 	}
 
 	// Callback method for authentication of GooglePlayGames. This method is passed into GooglePlayGames Authenticate call.
-	public void OnAuthCB(bool result)
+	public void OnAuthenticated(bool result)
 	{	
 		Debug.Log("GPGUI: Got Login Response: " + result.ToString());
 		hasSignedIn = result;
 		// A failed login also clears the stored flag.
 		JEDataAccess.SetBool("signedIn", result);
 		if(result){
-			Social.LoadAchievements(OnLoadAC);
+			Social.LoadAchievements(OnAchievementsLoaded);
 		}
 	}
 
@@ -45,7 +45,7 @@ public class JEGamePlayServices : MonoBehaviour
 		Debug.Log("JELevelData: OnUnlockAchievement " + result.ToString());
 	}
 
-	public void OnLoadAC(IAchievement[] achievements)
+	public void OnAchievementsLoaded(IAchievement[] achievements)
 	{	
 		Debug.Log("GPGUI: Loaded Achievements: " + achievements.Length);
 		
