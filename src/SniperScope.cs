@@ -991,7 +991,7 @@ public class SniperScope : MonoBehaviour
         
         for (int i = 0; i < hitcount; i++)
         {
-            RaycastHit? raycastHit = hits[i];
+            RaycastHit raycastHit = hits[i];
 
             GameObject hitObj = hits[i].collider.gameObject;
             Vector3 contact = hits[i].point;
@@ -1058,7 +1058,7 @@ public class SniperScope : MonoBehaviour
                     if (material != null)
                     {
                         material.InstantiateHitEffect(contact, q2);
-                        material.InstantiateBulletDecal(hitObj, contact, raycastHit.Value, q2);
+                        material.InstantiateBulletDecal(hitObj, contact, raycastHit, q2);
                         material.PlaySound(contact);
                     }
 
