@@ -1017,7 +1017,7 @@ public class SniperScope : MonoBehaviour
             // Rigidbody. The material and piercing reduction below still apply to every hit.
             if (hitObj != null && hitObj.GetComponent<Rigidbody>() != null)
             {
-                Quaternion q2 = Quaternion.LookRotation(scopeCamera.transform.position - contact, Vector3.up);
+                Quaternion hitRotation = Quaternion.LookRotation(scopeCamera.transform.position - contact, Vector3.up);
 
                 if ((hitObj.gameObject) != null)
                 {
@@ -1057,8 +1057,8 @@ public class SniperScope : MonoBehaviour
 
                     if (material != null)
                     {
-                        material.InstantiateHitEffect(contact, q2);
-                        material.InstantiateBulletDecal(hitObj, contact, raycastHit, q2);
+                        material.InstantiateHitEffect(contact, hitRotation);
+                        material.InstantiateBulletDecal(hitObj, contact, raycastHit, hitRotation);
                         material.PlaySound(contact);
                     }
 
