@@ -1043,14 +1043,14 @@ public class SniperScope : MonoBehaviour
 
                     HealthBase hb = gameObjectParent.GetCachedComponentInChildren<HealthBase>();
                     EnemyAttack ea = gameObjectParent.GetCachedComponentInChildren<EnemyAttack>();
-                    OnTriggerInteraction[] otis = gameObjectParent.GetCachedComponentsInChildren<OnTriggerInteraction>(true);
-                    if (otis.Length > 0)
+                    OnTriggerInteraction[] hitTriggers = gameObjectParent.GetCachedComponentsInChildren<OnTriggerInteraction>(true);
+                    if (hitTriggers.Length > 0)
                     {
-                        for (int q = 0; q < otis.Length; q++)
+                        for (int q = 0; q < hitTriggers.Length; q++)
                         {
-                            if (otis[q].actionTrigger.Contains(bullet.action))
+                            if (hitTriggers[q].actionTrigger.Contains(bullet.action))
                             {
-                                otis[q].OnTrigger();
+                                hitTriggers[q].OnTrigger();
                             }
                         }
                     }
