@@ -159,9 +159,9 @@ public class SniperGUIInteraction : MonoBehaviour {
 
             // Spread is scaled by 10 into spring space and divided by 10 again below, so the
             // spring works in spread units times 10.
-            float calculation = cWeapon.GetCurrentWeaponSpreadAmount();
+            float spreadAmount = cWeapon.GetCurrentWeaponSpreadAmount();
 
-            crosshairSpring.desiredPosition.x = calculation * 10;
+            crosshairSpring.desiredPosition.x = spreadAmount * 10;
 
 
             crosshairPos = crosshairSpring.Update(crosshairPos);
@@ -270,11 +270,11 @@ public class SniperGUIInteraction : MonoBehaviour {
             if(current > i) {
                 // Each slot steps by bulletDistance and shifts left by half the sprite width per
                 // index, e.g. width 10 at index 2 gives an extra shift of -10.
-                bulletSprites[i].transform.localPosition = bulletSprite.transform.localPosition + new Vector3(-bulletSprite.transform.localScale.x * 0.5f * i, 0, 0) + bulletDistance * (float)(i + 1);
+                bulletSprites[i].transform.localPosition = bulletSprite.transform.localPosition + new Vector3(-bulletSprite.transform.localScale.x * 0.5f * i, 0, 0) + bulletDistance * (i + 1);
                 bulletSprites[i].SetActive(true);
                 emptyBulletSprites[i].SetActive(false);
             } else {
-                emptyBulletSprites[i].transform.localPosition = emptyBulletSprite.transform.localPosition + new Vector3(-emptyBulletSprite.transform.localScale.x * 0.5f * i, 0, 0) + bulletDistance * (float)(i + 1);
+                emptyBulletSprites[i].transform.localPosition = emptyBulletSprite.transform.localPosition + new Vector3(-emptyBulletSprite.transform.localScale.x * 0.5f * i, 0, 0) + bulletDistance * (i + 1);
                 bulletSprites[i].SetActive(false);
                 emptyBulletSprites[i].SetActive(true);
             }

@@ -236,10 +236,10 @@ public class SniperScope : MonoBehaviour
 
     void ResetStatus(int i)
     {
-        OnTriggerInteraction[] oarray = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
-        foreach (OnTriggerInteraction oitem in oarray)
+        OnTriggerInteraction[] triggers = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
+        foreach (OnTriggerInteraction trigger in triggers)
         {
-            oitem.ResetInstant();
+            trigger.ResetInstant();
         }
     }
 
@@ -281,10 +281,10 @@ public class SniperScope : MonoBehaviour
                     if (selectedItem != i)
                     {
                         selectedItem = i;
-                        OnTriggerInteraction[] oarray = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
-                        foreach (OnTriggerInteraction oitem in oarray)
+                        OnTriggerInteraction[] triggers = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
+                        foreach (OnTriggerInteraction trigger in triggers)
                         {
-                            oitem.Trigger();
+                            trigger.Trigger();
                         }
                     }
                     else
@@ -404,8 +404,8 @@ public class SniperScope : MonoBehaviour
             // A round is ready only when the weapon can fire and the magazine is not empty. Pause
             // start and end triggers fire only on a change of this state, tracked by
             // buttonStatePause.
-            bool currentBullet = cWeapon.weapon.PeakFireBullet() && cWeapon.weapon.bulletsInMag > 0;
-            if (CurrentWeapon.hasBeenFired == true && currentBullet == true)
+            bool bulletReady = cWeapon.weapon.PeakFireBullet() && cWeapon.weapon.bulletsInMag > 0;
+            if (CurrentWeapon.hasBeenFired == true && bulletReady == true)
             {
                 TriggerFireCompleted();
                 CurrentWeapon.hasBeenFired = false;
@@ -414,7 +414,7 @@ public class SniperScope : MonoBehaviour
             {
                 if (holdBreath == false)
                 {
-                    if (currentBullet == true)
+                    if (bulletReady == true)
                     {
                         TriggerFireCompleted();
                     }
@@ -422,7 +422,7 @@ public class SniperScope : MonoBehaviour
             }
             CurrentWeapon.WeaponReloadEnded();
 
-            if (currentBullet == true)
+            if (bulletReady == true)
             {
                 if (buttonStatePause == true)
                 {
@@ -508,40 +508,40 @@ public class SniperScope : MonoBehaviour
 
         if (takingDamage == false)
         {
-            float cVT = 0f;
-            float tVT = 0f;
-            Vector3 cVC = Vector3.zero;
-            cVC = (new Vector3(vignetteColor.r, vignetteColor.g, vignetteColor.b) - new Vector3(SniperHealth.Current.vignette.color.r, SniperHealth.Current.vignette.color.g, SniperHealth.Current.vignette.color.b));
+            float alphaDiff = 0f;
+            float targetAlpha = 0f;
+            Vector3 colorDiff = Vector3.zero;
+            colorDiff = (new Vector3(vignetteColor.r, vignetteColor.g, vignetteColor.b) - new Vector3(SniperHealth.Current.vignette.color.r, SniperHealth.Current.vignette.color.g, SniperHealth.Current.vignette.color.b));
 
             if (enableAim == true && showScope == true && throwItem == false)
             {
-                cVT = Mathf.Max(vignetteColor.a, CurrentWeapon.vignetteAlpha) - SniperHealth.Current.vignette.alpha;
-                tVT = Mathf.Max(vignetteColor.a, CurrentWeapon.vignetteAlpha);
+                alphaDiff = Mathf.Max(vignetteColor.a, CurrentWeapon.vignetteAlpha) - SniperHealth.Current.vignette.alpha;
+                targetAlpha = Mathf.Max(vignetteColor.a, CurrentWeapon.vignetteAlpha);
             }
             else
             {
-                cVT = Mathf.Max(vignetteColor.a, baseVignette) - SniperHealth.Current.vignette.alpha;
-                tVT = Mathf.Max(vignetteColor.a, baseVignette);
+                alphaDiff = Mathf.Max(vignetteColor.a, baseVignette) - SniperHealth.Current.vignette.alpha;
+                targetAlpha = Mathf.Max(vignetteColor.a, baseVignette);
             }
             // The vignette alpha closes the gap at a rate proportional to the difference, then
             // snaps to the target once within 0.01 so it doesn't creep forever.
-            if (Mathf.Abs(cVT) > 0.01f)
+            if (Mathf.Abs(alphaDiff) > 0.01f)
             {
-                SniperHealth.Current.vignette.alpha += cVT * tweenVignetteSpeed * Time.deltaTime;
+                SniperHealth.Current.vignette.alpha += alphaDiff * tweenVignetteSpeed * Time.deltaTime;
             }
             else
             {
-                SniperHealth.Current.vignette.alpha = tVT;
+                SniperHealth.Current.vignette.alpha = targetAlpha;
             }
 
             // The colour is compared by squared RGB distance, so it snaps once the channel
             // difference drops below about 0.32 in total length.
-            if (cVC.sqrMagnitude > 0.1f)
+            if (colorDiff.sqrMagnitude > 0.1f)
             {
                 Color tColor = SniperHealth.Current.vignette.color;
-                tColor.r += cVC.x * tweenVignetteSpeed * Time.deltaTime;
-                tColor.g += cVC.y * tweenVignetteSpeed * Time.deltaTime;
-                tColor.b += cVC.z * tweenVignetteSpeed * Time.deltaTime;
+                tColor.r += colorDiff.x * tweenVignetteSpeed * Time.deltaTime;
+                tColor.g += colorDiff.y * tweenVignetteSpeed * Time.deltaTime;
+                tColor.b += colorDiff.z * tweenVignetteSpeed * Time.deltaTime;
                 tColor.a = SniperHealth.Current.vignette.alpha;
                 SniperHealth.Current.vignette.color = tColor;
             }
@@ -704,11 +704,11 @@ public class SniperScope : MonoBehaviour
                 continue;
             }
 
-            HealthBase obj;
-            if (Globals.GetHealthOnObject(hitColliders[i].gameObject, out obj))
+            HealthBase health;
+            if (Globals.GetHealthOnObject(hitColliders[i].gameObject, out health))
             {
                 HealthZoneDamage hzd;
-                hzd = obj.GetHealthDamageZone(null);
+                hzd = health.GetHealthDamageZone(null);
                 JEMaterialManager.MaterialType materialType = Globals.GetMaterialType(topParent);
                 JEMaterialManager material = CurrentWeapon.weapon.MaterialDictionary.GetMaterial(materialType, Globals.AffectingAction.Bullet);
                 if (material == null)
@@ -752,17 +752,16 @@ public class SniperScope : MonoBehaviour
                         attack.walkSpeedAffectDuration = Mathf.Max(CurrentWeapon.bulletCode.stunTime, attack.walkSpeedAffectDuration);
                     }
                 }
-                float cDamage = damage;
 
                 if (hzd == null)
                 {
-                    obj.DoDamage(cDamage);
+                    health.DoDamage(damage);
                 }
                 else
                 {
                     hzd.CarryDeath = Globals.DeathType.Normal;
-                    hzd.Damage = cDamage;
-                    obj.DoDamage(hzd);
+                    hzd.Damage = damage;
+                    health.DoDamage(hzd);
                     GlobalStatistics.SniperHit(topParent, hzd);
                 }
             }
@@ -973,10 +972,10 @@ public class SniperScope : MonoBehaviour
                 }
             }
 
-            OnTriggerInteraction[] oarray = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
-            foreach (OnTriggerInteraction oitem in oarray)
+            OnTriggerInteraction[] triggers = itemButtonSelection[i].gameObject.GetComponents<OnTriggerInteraction>();
+            foreach (OnTriggerInteraction trigger in triggers)
             {
-                oitem.ResetInstant();
+                trigger.ResetInstant();
             }
         }
     }
@@ -992,7 +991,7 @@ public class SniperScope : MonoBehaviour
         
         for (int i = 0; i < hitcount; i++)
         {
-            RaycastHit? raycastHit = hits[i];
+            RaycastHit raycastHit = hits[i];
 
             GameObject hitObj = hits[i].collider.gameObject;
             Vector3 contact = hits[i].point;
@@ -1018,7 +1017,7 @@ public class SniperScope : MonoBehaviour
             // Rigidbody. The material and piercing reduction below still apply to every hit.
             if (hitObj != null && hitObj.GetComponent<Rigidbody>() != null)
             {
-                Quaternion q2 = Quaternion.LookRotation(scopeCamera.transform.position - contact, Vector3.up);
+                Quaternion hitRotation = Quaternion.LookRotation(scopeCamera.transform.position - contact, Vector3.up);
 
                 if ((hitObj.gameObject) != null)
                 {
@@ -1044,22 +1043,22 @@ public class SniperScope : MonoBehaviour
 
                     HealthBase hb = gameObjectParent.GetCachedComponentInChildren<HealthBase>();
                     EnemyAttack ea = gameObjectParent.GetCachedComponentInChildren<EnemyAttack>();
-                    OnTriggerInteraction[] otis = gameObjectParent.GetCachedComponentsInChildren<OnTriggerInteraction>(true);
-                    if (otis.Length > 0)
+                    OnTriggerInteraction[] hitTriggers = gameObjectParent.GetCachedComponentsInChildren<OnTriggerInteraction>(true);
+                    if (hitTriggers.Length > 0)
                     {
-                        for (int q = 0; q < otis.Length; q++)
+                        for (int q = 0; q < hitTriggers.Length; q++)
                         {
-                            if (otis[q].actionTrigger.Contains(bullet.action))
+                            if (hitTriggers[q].actionTrigger.Contains(bullet.action))
                             {
-                                otis[q].OnTrigger();
+                                hitTriggers[q].OnTrigger();
                             }
                         }
                     }
 
                     if (material != null)
                     {
-                        material.InstantiateHitEffect(contact, q2);
-                        material.InstantiateBulletDecal(hitObj, contact, raycastHit.Value, q2);
+                        material.InstantiateHitEffect(contact, hitRotation);
+                        material.InstantiateBulletDecal(hitObj, contact, raycastHit, hitRotation);
                         material.PlaySound(contact);
                     }
 
@@ -1167,8 +1166,8 @@ public class SniperScope : MonoBehaviour
                                         // pick is the target just hit, the index shifts by one.
                                         // Needs more than one target in range so the shifted index
                                         // stays inside the list.
-                                        int targetIndex = objectsInRange.size;
-                                        int randomTarget = UnityEngine.Random.Range(0, targetIndex);
+                                        int targetCount = objectsInRange.size;
+                                        int randomTarget = UnityEngine.Random.Range(0, targetCount);
                                         HealthBase hBase;
                                         Globals.GetHealthOnObject(objectsInRange[randomTarget].gameObject, out hBase);
                                         if (hBase == hb)

@@ -75,13 +75,13 @@ public class SniperWeaponSwitcher : MonoBehaviour
         // A slot that has no bound weapon is skipped.
         for (int i = 0; i < weaponButtonSelection.Length; i++)
         {
-            SniperWeapon sw;
-            if (weaponSlotsUsed[i] == null || !GlobalStatistics.guiBinderWeapons.TryGetValue(weaponSlotsUsed[i].autoBoundWeapon, out sw))
+            SniperWeapon weapon;
+            if (weaponSlotsUsed[i] == null || !GlobalStatistics.guiBinderWeapons.TryGetValue(weaponSlotsUsed[i].autoBoundWeapon, out weapon))
                 continue;
 
-            if (sw.guiInteraction.IsReloading)
+            if (weapon.guiInteraction.IsReloading)
             {
-                sw.weapon.ReloadBullets(Time.deltaTime);
+                weapon.weapon.ReloadBullets(Time.deltaTime);
             }
         }
     }
@@ -154,16 +154,15 @@ public class SniperWeaponSwitcher : MonoBehaviour
             myWeapon.ShowVisuals();
         myWeapon.WeaponActive();
 
-        Weapon tempWeapon = SniperScope.instance.CurrentWeapon.weapon;
+        Weapon currentWeapon = SniperScope.instance.CurrentWeapon.weapon;
         // Scales ammo only when the mag plus ammoLevel is more than internalMaxBullets. Example:
         // mag 10 with ammoLevel 5 gives a modifier of 1.5.
-        if (tempWeapon.internalMaxBullets < tempWeapon.maxBulletsInMag + ammoLevel)
+        if (currentWeapon.internalMaxBullets < currentWeapon.maxBulletsInMag + ammoLevel)
         {
-            float tempAmmoModifier = (tempWeapon.maxBulletsInMag + ammoLevel) / (float)tempWeapon.maxBulletsInMag;
-            tempWeapon.ammoModifier = tempAmmoModifier;
+            currentWeapon.ammoModifier = (currentWeapon.maxBulletsInMag + ammoLevel) / (float)currentWeapon.maxBulletsInMag;
         }
 
-        UpdateWeaponFactors(tempWeapon);
+        UpdateWeaponFactors(currentWeapon);
         firstEnabled = true;
     }
 
