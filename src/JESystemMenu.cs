@@ -67,7 +67,7 @@ public class JESystemMenu : MonoBehaviour
         }
 
         Assets.Scripts.System.Security.JEDataAccess.SetInt("GyroSetting", newGyroSetting);
-        SniperMouse.SetGyro((newGyroSetting == 0) ? false : true);
+        SniperMouse.SetGyro(newGyroSetting != 0);
     }
 
     private void OnValueChangeMusic()
